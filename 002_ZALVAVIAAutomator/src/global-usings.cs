@@ -1,0 +1,11 @@
+global using Common.Logging;
+global using ZALVAVIA.Automator.Configuration;
+global using ZALVAVIA.Automator.Globals.Extensions;
+global using System;
+global using System.Collections.Generic;
+global using System.Drawing;
+global using System.IO;
+global using System.Reflection;
+global using System.Text;
+global using System.Threading;
+global using System.Threading.Tasks;

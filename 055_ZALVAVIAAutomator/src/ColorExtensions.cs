@@ -1,0 +1,76 @@
+using System;
+using System.Drawing;
+
+namespace ZALVAVIA.Automator
+{
+    public static class ColorExtensions
+    {
+        /// <summary>
+        /// Copies all four channels, alpha included, so converting between the two colour types
+        /// keeps transparency.
+        /// </summary>
+        public static System.Drawing.Color ToSystemDrawingColor(this System.Windows.Media.Color color)
+        {
+            return System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B);
+        }
+
+        public static System.Windows.Media.Color ToSystemWindowsMediaColor(this System.Drawing.Color color)
+        {
+            return System.Windows.Media.Color.FromArgb(color.A, color.R, color.G, color.B);
+        }
+
+
+        /// <summary>
+        /// Converts a Color to a string.  If the format parameter is null, the format "#AARRGGBB" will be used.
+        /// </summary>
+        public static String ToString(this Color color, String format)
+        {
+            // Arguments are passed as A, R, G, B, so {0} is alpha in a custom format; the default
+            // turns opaque red into "#FFFF0000".
+            if (format == null)
+            {
+                format = "#{0:X2}{1:X2}{2:X2}{3:X2}";
+            }
+
+            return String.Format(format, color.A, color.R, color.G, color.B);
+        }
+
+
+        /// <summary>
+        /// Converts a string to a System.Drawing.Color:<br />
+        /// - #AARRGGBB, where AA is the alpha value, RR is the value of red, GG is the value of green, and BB is the value of blue. All of these values are hexadecimal values.<br />
+        /// - #RRGGBB, where RR is the value of red, GG is the value of green, and BB is the value of blue. All of these values are hexadecimal values, and the alpha value is considered to be 255 (fully opaque).<br />
+        /// - Solid color names, such as blue, Red, GreenYellow, which represent the predefined colors described by the System.Drawing.Color structure.<br />
+        /// </summary>
+        public static System.Drawing.Color ToSystemDrawingColor(this String colorString, System.Drawing.Color defaultColor)
+        {
+            // Null or empty returns the fallback instead of throwing.
+            if (String.IsNullOrEmpty(colorString))
+            {
+                return defaultColor;
+            }
+
+            // Try to find a known color
+            var foundColor = System.Drawing.Color.FromName(colorString);
+            if (!foundColor.IsKnownColor)
+            {
+                // Missing the # on a hex value?
+                try
+                {
+                    // Names are tried first, so a bare hex value like "FF0000" only reaches here
+                    // and gets the missing "#" added.
+                    var color = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(colorString.StartsWith("#") ? colorString : "#" + colorString);
+                    foundColor = System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B);
+                }
+                catch (Exception ex)
+                {
+                    // Any conversion failure becomes an ArgumentException, with the original
+                    // exception kept as inner.
+                    throw new ArgumentException(String.Format(Automator.Globals.I18N.L10NEx("i18n_office_error_unknown_color_name", "There is no color named \"{0}\""), colorString), ex);
+                }
+            }
+
+            return foundColor;
+        }
+    }
+}
