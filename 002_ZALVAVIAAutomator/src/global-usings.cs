@@ -1,5 +1,4 @@
 global using Common.Logging;
-global using ZALVAVIA.Automator.Configuration;
 global using ZALVAVIA.Automator.Globals.Extensions;
 global using System;
 global using System.Collections.Generic;

@@ -14,10 +14,8 @@ using System.Xml;
 using System.Xml.XPath;
 using Common.Logging;
 using ICSharpCode.SharpZipLib.Zip;
-using ZALVAVIA.Automator.Coding;
 using ZALVAVIA.Automator.LocalizationContract;
 using ZALVAVIA.Automator.Models;
-using ZALVAVIA.Foundation.Contract;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace ZALVAVIA.Automator.Globals
