@@ -1,4 +1,3 @@
-using ZALVAVIA.Licensing;
 using System;
 
 namespace ZALVAVIA.Automator

@@ -15,6 +15,8 @@ namespace WorkflowEngine.API.Client.v1
     /// </summary>
     public abstract class WorkflowEngineClientBase
     {
+        private static readonly JsonSerializerSettings JsonSettings = new JsonSerializerSettings { Converters = { new Newtonsoft.Json.Converters.XmlNodeConverter() } };
+
         private readonly HttpClient _httpClient;
         private readonly string _area;
 
@@ -29,7 +31,7 @@ namespace WorkflowEngine.API.Client.v1
         protected T Invoke<T>(string operation, object arguments)
         {
             var json = Invoke(operation, arguments);
-            return string.IsNullOrEmpty(json) ? default(T) : JsonConvert.DeserializeObject<T>(json);
+            return string.IsNullOrEmpty(json) ? default(T) : JsonConvert.DeserializeObject<T>(json, JsonSettings);
         }
 
         protected string Invoke(string operation, object arguments)
