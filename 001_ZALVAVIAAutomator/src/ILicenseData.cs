@@ -47,7 +47,13 @@ namespace ZALVAVIA.Automator
         /// <summary>
         /// LicenseLevel repeats these values, so an integer cast keeps the meaning for 0 to 16.
         /// </summary>
-        ZALVAVIA = 16
+        ZALVAVIA = 16,
+        Evaluation = 32,
+        ContentValidator = 64,
+        Multiple = 128,
+        ViewOnly = 256,
+        Expired = 512,
+        ClientLicenseV = 1024
     };
 
     /// <summary>
@@ -66,5 +72,15 @@ namespace ZALVAVIA.Automator
         ZALVAVIA = 16,
         Locked = 32,
         OneWayOnly = 64,
+        None = 128,
+        /// <summary>
+        /// Same value as None; EngineContainer spells it lower case.
+        /// </summary>
+        none = None,
+        Default = 256,
+        App = 512,
+        UsedForReport = 1024,
+        Expert = 2048,
+        EarlyAdoptersPAE = 4096,
     };
 }

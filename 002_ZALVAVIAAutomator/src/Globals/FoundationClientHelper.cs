@@ -36,7 +36,7 @@ namespace ZALVAVIA.Automator.Globals
                     var connectionSettings = new ConnectionSettings
                     {
                         BaseAddressOverride = string.Empty,
-                        Mode = ConnectMode.MachineAccount, // we always need a machine account to authenticate towards Foundation.WebServices
+                        Mode = ConnectMode.Service, // we always need a machine account to authenticate towards Foundation.WebServices
                         UserName = s, // Try to impersonate using the given user name, but not required
                         UserId = userId // this is used for most of the services to get the user specific stuff (like language)
                     };
@@ -59,7 +59,7 @@ namespace ZALVAVIA.Automator.Globals
                     {
                         var connectionSettings = new ConnectionSettings
                         {
-                            Mode = ConnectMode.MachineAccount
+                            Mode = ConnectMode.Service
                         };
                         return _connector.Connect(connectionSettings);
                     });

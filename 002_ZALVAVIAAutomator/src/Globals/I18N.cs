@@ -778,7 +778,7 @@ namespace ZALVAVIA.Automator.Globals
 
             if (t is ActionParam)
             {
-                return $"i18n_extension_{((ActionParam)t).MethodMetaId}_param__{((ActionParam)t).Name}";
+                return $"i18n_extension_{((ActionParam)(object)t).MethodMetaId}_param__{((ActionParam)(object)t).Name}";
             }
 
             // Types not listed give an empty code, which translates to an empty string.
