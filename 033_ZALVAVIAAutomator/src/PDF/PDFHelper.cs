@@ -87,7 +87,7 @@ namespace ZALVAVIA.Automator.PDF
                 foreach (var filename in Directory.EnumerateFiles(Path.Combine(Path.GetDirectoryName(mainReportFileName), "files")))
                 {
                     if (filename.EndsWith(".xml", StringComparison.InvariantCultureIgnoreCase) &&
-                        !filename.EndsWith("\\profile.xml", StringComparison.InvariantCultureIgnoreCase))
+                        !Path.GetFileName(filename).Equals("profile.xml", StringComparison.InvariantCultureIgnoreCase))
                     {
                         embeddedXml.DocumentElement.AppendChild(XmlHelper.Child(embeddedXml, "subreport", "", XmlHelper.Attr(embeddedXml, "file", "files/" + Path.GetFileName(filename))))
                             .Attributes.Append(XmlHelper.Attr(embeddedXml, "id", Path.GetFileName(filename).Replace(".xml", "")));
