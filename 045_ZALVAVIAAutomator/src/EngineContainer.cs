@@ -116,7 +116,7 @@ namespace ZALVAVIA.Automator
                 Config.ConfigPath = configPath;
             }
 
-            I18N.Init(def: "en-US");
+            I18N.Init(culture: "en-US");
             // Configuration is read only once per process; a second Initialize with another path
             // does not reload it.
             if (!Config.IsPopulated)

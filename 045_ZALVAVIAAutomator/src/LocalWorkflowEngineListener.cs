@@ -289,7 +289,7 @@ namespace ZALVAVIA.Automator
                 groupModule.ProfileData.Groups.Add(groupModule);
 
                 //load group children
-                Collection<WorkflowActivity> activities = this.Engine.ProfileData.LoadCompositeChildren(xGroup, groupModule);
+                Collection<WorkflowActivity> activities = new Collection<WorkflowActivity>(new List<WorkflowActivity>(this.Engine.ProfileData.LoadCompositeChildren(xGroup, groupModule)));
                 foreach (var item in activities)
                 {
                     groupModule.Children.Add(item);
@@ -423,7 +423,7 @@ namespace ZALVAVIA.Automator
         {
             try
             {
-                return this.Engine.RuntimeData.Reporting.GetReport(reportName).OuterXml;
+                return ((XmlNode)this.Engine.RuntimeData.Reporting.GetReport(reportName)).OuterXml;
             }
             catch (Exception ex)
             {
@@ -486,7 +486,7 @@ namespace ZALVAVIA.Automator
 
                 if (returnSummaryReport)
                 {
-                    return this.Engine.RuntimeData.Reporting.GetReport("__I18N_REPORTNAME_SUMMARY").OuterXml;
+                    return ((XmlNode)this.Engine.RuntimeData.Reporting.GetReport("__I18N_REPORTNAME_SUMMARY")).OuterXml;
                 }
                 else
                 {
@@ -626,7 +626,7 @@ namespace ZALVAVIA.Automator
                 string currentGuid = this.Get("r_progress_current_group_guid", null).ToString();
                 xResults.Add(new XElement("currentItemGuid", currentGuid));
 
-                Collection<IWorkflowCompositeItem> rootGroups = this.Engine.ProfileData.GetRootGroups();
+                Collection<IWorkflowCompositeItem> rootGroups = new Collection<IWorkflowCompositeItem>(new List<IWorkflowCompositeItem>(this.Engine.ProfileData.GetRootGroups()));
 
                 foreach (IWorkflowCompositeItem r in rootGroups)
                 {

@@ -104,10 +104,10 @@ namespace ZALVAVIA.Automator
             {
                 dir = dir.Substring(0, dir.Length - 1);
             }
-            this.Settings.Add("p_fullpathname", new ProfileSetting(Automator.Globals.LicenseLevel.None, this.FullName, "text", ".*", ""));
-            this.Settings.Add("p_profile_fullpathname", new ProfileSetting(Automator.Globals.LicenseLevel.None, this.FullName, "text", ".*", ""));
-            this.Settings.Add("p_profile_path", new ProfileSetting(Automator.Globals.LicenseLevel.None, dir, "text", ".*", ""));
-            this.Settings.Add("p_profile_path_backslash", new ProfileSetting(Automator.Globals.LicenseLevel.None, dir + "\\", "text", ".*", ""));
+            this.Settings.Add("p_fullpathname", new ProfileSetting(LicenseLevel.None, this.FullName, "text", ".*", ""));
+            this.Settings.Add("p_profile_fullpathname", new ProfileSetting(LicenseLevel.None, this.FullName, "text", ".*", ""));
+            this.Settings.Add("p_profile_path", new ProfileSetting(LicenseLevel.None, dir, "text", ".*", ""));
+            this.Settings.Add("p_profile_path_backslash", new ProfileSetting(LicenseLevel.None, dir + "\\", "text", ".*", ""));
 
             this.NamingFilesEmbedded = new Dictionary<string, XmlDocument>();
 
@@ -208,7 +208,7 @@ namespace ZALVAVIA.Automator
             throw new Exception(key);
         }
 
-        public virtual string ResolveVariables(string input, bool isRegExScope)
+        public virtual string ResolveVariables(string input, bool isRegExScope = false)
         {
             try
             {
@@ -907,7 +907,7 @@ namespace ZALVAVIA.Automator
         {
             // p_name is added with Add, so it throws if it is already there, as happens on a
             // second load.
-            this.Settings.Add("p_name", new ProfileSetting(Automator.Globals.LicenseLevel.None, this.Name, "text", ".*", ""));
+            this.Settings.Add("p_name", new ProfileSetting(LicenseLevel.None, this.Name, "text", ".*", ""));
 
             foreach (XmlNode setting in this.XProfile.SelectNodes("//profile/settings/setting"))
             {
@@ -946,7 +946,7 @@ namespace ZALVAVIA.Automator
             }
             else
             {
-                this.Settings[key.ToLower()] = new ProfileSetting(Automator.Globals.LicenseLevel.None, value, "text", ".*", key.L10N());
+                this.Settings[key.ToLower()] = new ProfileSetting(LicenseLevel.None, value, "text", ".*", key.L10N());
             }
         }
 
@@ -1022,7 +1022,7 @@ namespace ZALVAVIA.Automator
             }
             else
             {
-                this.Settings[key.ToLower()] = new ProfileSetting(Automator.Globals.LicenseLevel.None, value, "text", ".*", key.L10N());
+                this.Settings[key.ToLower()] = new ProfileSetting(LicenseLevel.None, value, "text", ".*", key.L10N());
             }
         }
 
@@ -1457,7 +1457,7 @@ namespace ZALVAVIA.Automator
             {
                 // Only settings with a license level are saved, so runtime and derived values with
                 // None are left out.
-                if (kvp.Value.LicenseLevel != Automator.Globals.LicenseLevel.None)
+                if (kvp.Value.LicenseLevel != LicenseLevel.None)
                 {
                     XmlNode node = s.AppendChild(this.XProfile.Child("setting", XmlHelper.ReplaceNonXmlChars(kvp.Value.Value.ToString())));
                     this.XProfile.Append(node, "@name", kvp.Key);
@@ -1882,7 +1882,7 @@ namespace ZALVAVIA.Automator
                     }
                     else if (algorithm.Equals("rsa", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        EncryptDecrypt_KeyBased.Decrypt_RSA(xDoc);
+                        EncryptDecrypt_KeyBased.Decrypt_RSA(xDoc, null);
                     }
                     else
                     {

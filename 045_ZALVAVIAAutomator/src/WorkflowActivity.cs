@@ -127,6 +127,19 @@ namespace ZALVAVIA.Automator
       }
     }
 
+    public void Run()
+    {
+      Run(null);
+    }
+
+    /// <summary>
+    /// Runs this rule without its parent composite.
+    /// </summary>
+    public void Run(Dictionary<string, ActionParam> modParams)
+    {
+      Run(modParams, null);
+    }
+
     /// <summary>
     /// Run this rule and its implementations
     /// </summary>
@@ -369,7 +382,7 @@ namespace ZALVAVIA.Automator
         this.ProfileData.SaveVariables(Path.Combine(this.RuntimeData.Reporting.GetReportPath(), "ProfileVariables.xml"));
 
         // update results
-        this.RuntimeData.Reporting.SaveReportSnapshot("");
+        this.RuntimeData.Reporting.SaveReportSnapshot("", true, false, false);
 
         // update report with current state                   
         Logger.Info("Rule says: Snapshot taken (for resuming right here)");

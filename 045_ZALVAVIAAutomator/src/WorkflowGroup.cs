@@ -47,6 +47,11 @@ namespace ZALVAVIA.Automator
 
 
 
+        public void Run()
+        {
+            Run(null);
+        }
+
         /// <summary>
         /// Runs the children in order. Order matters: a breakpoint suspends before the enabled and
         /// suspended checks, so a breakpoint group itself does not run.
