@@ -11,7 +11,9 @@ namespace Zalvavia.docuBridge
 	{
 		Item,
 		Branch,
-		SubItems
+		SubItems,
+		Synchronous,
+		AllowPartialExecution
 	}
 	public enum AutoUpdateVersionMode : int
 	{

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Zalvavia.docuBridge.API.Common;
 
 namespace Zalvavia.docuBridge.InfoBroker.API.Legacy.v3
 {
