@@ -22,7 +22,7 @@ namespace Zalvavia.docuBridge.InfoBroker.API.Client.Legacy.v3
     /// GET  api/infobroker/Configuration/GetConfiguredCMSArchiveLocations  query: systemType  body: -  answer: ICollection{ConfiguredCMSArchiveLocationDTO}
     /// GET  api/infobroker/Content/DownloadFile  query: fileName  body: -  answer: file
     /// POST api/infobroker/Content/DeleteFileFromTemp  query: destinationFile  body: -  answer: bool
-    /// POST api/infobroker/Content/UploadFile  query: fileLocation, destinationFile, unzip  body: stream  answer: bool
+    /// POST api/infobroker/Content/UploadFile  query: fileLocation, destinationFile, unzip, fileName  body: stream  answer: bool
     /// GET  api/infobroker/Content/CanUploadTo  query: fileLocation  body: -  answer: bool
     /// POST api/infobroker/Document/GetCMSDocument  query: renditionSelection  body: CMSDragDropInfoDTO  answer: CMSDocumentDTO
     /// POST api/infobroker/Document/GetCMSDocumentByKeys  query: cmsId, getPDF  body: IDictionary{GetCMSDocumentKeyEnumDTO, string}  answer: CMSDocumentDTO
