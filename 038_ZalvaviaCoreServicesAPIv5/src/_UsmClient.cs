@@ -2,6 +2,7 @@ using Zalvavia.CoreServices.API.v5;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
