@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Zalvavia.JobManagementServices.Execution.Contracts.v1;
 
 namespace Zalvavia.JobManagementServices.Report.Contracts.v1
 {
