@@ -1,4 +1,3 @@
-using NJsonSchema.Converters;
 namespace Zalvavia.SubmissionRepository.API.Client.v3
 {
     [System.CodeDom.Compiler.GeneratedCode("NJsonSchema", "13.20.0.0 (NJsonSchema v10.9.0.0 (Newtonsoft.Json v11.0.0.0))")]

@@ -34,7 +34,7 @@ namespace Zalvavia.CoreServices.API.v5
 
         public static JsonSerializerSettings JsonSettings { get; } = new JsonSerializerSettings
         {
-            ContractResolver = new CamelCasePropertyNamesContractResolver(),
+            ContractResolver = new DefaultContractResolver { NamingStrategy = new CamelCaseNamingStrategy() },
             Converters = { new StringEnumConverter() }
         };
 

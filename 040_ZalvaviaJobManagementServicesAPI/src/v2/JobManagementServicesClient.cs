@@ -33,7 +33,7 @@ namespace Zalvavia.JobManagementServices.API.v2
 
         public static JsonSerializerSettings JsonSettings { get; } = new JsonSerializerSettings
         {
-            ContractResolver = new CamelCasePropertyNamesContractResolver(),
+            ContractResolver = new DefaultContractResolver { NamingStrategy = new CamelCaseNamingStrategy() },
             Converters = { new StringEnumConverter() }
         };
 
