@@ -11,7 +11,9 @@ using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Pkcs;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509;
+using Castle.Windsor;
 using Xunit;
+using Zalvavia.Api.CastleWindsor;
 using Zalvavia.Api.Configuration;
 using Zalvavia.Api.Security;
 using Zalvavia.Api.SystemClient;
@@ -48,6 +50,7 @@ namespace Api.Tests
             File.WriteAllText(Path.Combine(current, "accesstoken.xml"),
                 "<internalAccessToken issuer='zalvavia' audience='zalvavia-services' maxLifeTime='01:00:00' minLifeTime='00:10:00' sessionBlacklistRefreshInterval='00:00:00.1'>" +
                 "<certificate file='system.pfx' password='test'/></internalAccessToken>");
+            File.WriteAllText(Path.Combine(current, "systemcertificate.xml"), "<systemCertificate file='system.pfx' password='test'/>");
             File.WriteAllText(Path.Combine(current, "serviceretry.xml"),
                 "<serviceRetry retryCount='2' medianFirstRetryDelay='10' fastFirst='true'><handledResultCode>503</handledResultCode></serviceRetry>");
             File.WriteAllText(Path.Combine(current, "metrics.xml"),
@@ -76,7 +79,7 @@ namespace Api.Tests
                 $"<service name='JobManagementServices' scheme='http' host='127.0.0.1' port='{Host.Port}' path='JobManagementServices/'/>" +
                 $"<service name='SubmissionRepositoryService' scheme='http' host='127.0.0.1' port='{Host.Port}' path='SubmissionRepositoryService/'/>" +
                 $"<service name='Flaky' scheme='http' host='127.0.0.1' port='{Host.Port}' path='Flaky/'/></serviceHosts>");
-            Factory = new SystemHttpClientFactory();
+            Factory = (SystemHttpClientFactory)new WindsorContainer().RegisterZalvaviaSystemClient().Resolve<ISystemHttpClientFactory>();
         }
 
         public string Root { get; }
