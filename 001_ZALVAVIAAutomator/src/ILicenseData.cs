@@ -53,7 +53,7 @@ namespace ZALVAVIA.Automator
         Multiple = 128,
         ViewOnly = 256,
         Expired = 512,
-        ClientLicenseV = 1024
+        ClientLicenseV2 = 1024
     };
 
     /// <summary>

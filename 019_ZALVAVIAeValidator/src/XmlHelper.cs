@@ -9,7 +9,7 @@ namespace ZALVAVIA.eValidator
         /// Each character that XmlConvert.IsXmlChar rejects is replaced by the whole replacement
         /// string, which may be empty to drop it.
         /// </summary>
-        public static string ReplaceInvalidCharacters(string value, string invalidCharacterReplacement)
+        public static string ReplaceInvalidCharacters(this string value, string invalidCharacterReplacement)
         {
             var sb = new StringBuilder();
             foreach (var c in value)

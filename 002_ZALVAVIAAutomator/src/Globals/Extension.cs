@@ -40,6 +40,14 @@ namespace ZALVAVIA.Automator.Globals
 
         private ILocalization _localization;
 
+        /// <summary>
+        ///     Placeholder instance for a field initializer; the extension's Initialize replaces it
+        ///     with one created from the profile and runtime data.
+        /// </summary>
+        public Extension()
+        {
+        }
+
         public Extension(IProfileData pd, IWorkflowRuntimeData rd)
         {
             Initialize(pd, rd, null);
@@ -78,6 +86,20 @@ namespace ZALVAVIA.Automator.Globals
             {
                 OutBaselinOptimizationCache("overwrite", file + "/PDF?", activity.Name);
             }
+        }
+
+        public void FindingPDF(IWorkflowActivity activity, int implementationIndex, string file, string[] params_repl)
+        {
+            FindingPDF(activity, implementationIndex, file, null, false, params_repl);
+        }
+
+        /// <summary>
+        ///     FindingPDF as written by callers that name the fifth argument actionFailed: it is
+        ///     the overrideActivitySubject flag.
+        /// </summary>
+        public void FindingPDF(IWorkflowActivity activity, int implementationIndex, string file, string subjectDetailsText, bool? actionFailed, params string[] findingItems)
+        {
+            FindingPDF(activity, implementationIndex, file, subjectDetailsText, actionFailed ?? false, findingItems);
         }
 
         public static string GetReportSubject(WorkflowAction action)
@@ -132,6 +154,20 @@ namespace ZALVAVIA.Automator.Globals
         public void Finding(IWorkflowActivity activity, int implementationIndex, string subjectDetailsText, bool overrideActivitySubject, params string[] findingItems)
         {
             Finding(activity, implementationIndex, (FindingDto)null, subjectDetailsText, overrideActivitySubject, findingItems);
+        }
+
+        public void Finding(IWorkflowActivity activity, int implementationIndex, string subjectDetailsText, string[] params_repl)
+        {
+            Finding(activity, implementationIndex, subjectDetailsText, false, params_repl);
+        }
+
+        /// <summary>
+        ///     Finding as written by callers that name the arguments subject, warn (the
+        ///     overrideActivitySubject flag) and text.
+        /// </summary>
+        public void Finding(IWorkflowActivity activity, int implementationIndex, string subject, bool? warn, string[] text)
+        {
+            Finding(activity, implementationIndex, subject, warn ?? false, text);
         }
 
         public void Finding(IWorkflowActivity activity, int implementationIndex, FindingDto detail, string subjectDetailsText, bool overrideActivitySubject, params string[] findingItems)
@@ -316,6 +352,66 @@ namespace ZALVAVIA.Automator.Globals
                 return defaultValue;
             }
             return GetParamResolved(paramName, actionParams, modParams, isRegExScope);
+        }
+
+        /// <summary>
+        ///     Form with optional arguments. Older callers name the regex-scope flag onDemandPullOnly,
+        ///     showStrParamNotes, modify, replaceVars or checkIfDefaultValue and the default value
+        ///     defaultValueString; all mean isRegExScope and defaultValue of the 5-argument form.
+        ///     Without a default (or with required true) a missing parameter is an error as in the
+        ///     4-argument form; with required false it gives "". A fallbackValue (or fallback) is
+        ///     used both for a missing parameter and for one that resolves to "".
+        /// </summary>
+        public string GetParamResolved(string paramName, Dictionary<string, ActionParam> actionParams, Dictionary<string, ActionParam> modParams,
+            bool? onDemandPullOnly = null, string defaultValue = null, bool? required = null, bool? _required = null, string fallbackValue = null, string fallback = null,
+            bool? showStrParamNotes = null, string defaultValueString = null, bool? modify = null, bool? replaceVars = null, bool? checkIfDefaultValue = null)
+        {
+            var isRegExScope = onDemandPullOnly ?? showStrParamNotes ?? modify ?? replaceVars ?? checkIfDefaultValue ?? false;
+            var fallbackText = fallbackValue ?? fallback;
+            var defaultText = defaultValue ?? defaultValueString ?? fallbackText;
+            var isRequired = required ?? _required ?? true;
+
+            if (defaultText == null && isRequired)
+                return GetParamResolved(paramName, actionParams, modParams, isRegExScope);
+
+            var result = GetParamResolved(paramName, actionParams, modParams, isRegExScope, defaultText ?? "");
+            return fallbackText != null && string.IsNullOrEmpty(result) ? fallbackText : result;
+        }
+
+        /// <summary>
+        ///     5-argument form as written by callers that name the fourth argument _required.
+        /// </summary>
+        public string GetParamResolved(string paramName, Dictionary<string, ActionParam> actionParams, Dictionary<string, ActionParam> modParams, bool? _required, string defaultValue)
+        {
+            return GetParamResolved(paramName, actionParams, modParams, required: _required, defaultValue: defaultValue);
+        }
+
+        /// <summary>
+        ///     5-argument form as written by callers that name the fourth argument replaceVars (the
+        ///     regex-scope flag). The default is typed object so that plain 5-argument calls keep
+        ///     the form taking a string.
+        /// </summary>
+        public string GetParamResolved(string paramName, Dictionary<string, ActionParam> actionParams, Dictionary<string, ActionParam> modParams, bool replaceVars, object defaultValue)
+        {
+            return GetParamResolved(paramName, actionParams, modParams, replaceVars, Convert.ToString(defaultValue));
+        }
+
+        /// <summary>
+        ///     GetParam converted to T (invariant culture).
+        /// </summary>
+        public T GetParam<T>(string paramName, Dictionary<string, ActionParam> actionParams, Dictionary<string, ActionParam> modParams)
+        {
+            return (T)Convert.ChangeType(GetParam(paramName, actionParams, modParams), typeof(T), CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        ///     GetParam converted to T, or defaultValue when the parameter is missing.
+        /// </summary>
+        public T GetParam<T>(string paramName, Dictionary<string, ActionParam> actionParams, Dictionary<string, ActionParam> modParams, T defaultValue)
+        {
+            if (!actionParams.ContainsKey(paramName.ToLower()))
+                return defaultValue;
+            return GetParam<T>(paramName, actionParams, modParams);
         }
 
         public string GetParam(string paramName, Dictionary<string, ActionParam> actionParams, Dictionary<string, ActionParam> modParams)
@@ -523,7 +619,7 @@ namespace ZALVAVIA.Automator.Globals
             return value;
         }
 
-        public XmlNamespaceManager GetXmlNameSpaceManager(string file, bool parseDTD, string namespaces = null)
+        public XmlNamespaceManager GetXmlNameSpaceManager(string file, bool parseDTD = false, string namespaces = null)
         {
             if (string.IsNullOrEmpty(file)) return null;
             if (file.StartsWith("<")) return null;
@@ -581,7 +677,7 @@ namespace ZALVAVIA.Automator.Globals
         }
 
         // load and return xml document object for a path
-        public XmlDocument GetXmlDocument(string file, bool parseDTD, IWorkflowActivity activity, string namespaces = null)
+        public XmlDocument GetXmlDocument(string file, bool parseDTD = false, IWorkflowActivity activity = null, string namespaces = null)
         {
             if (string.IsNullOrEmpty(file)) return null;
             if (file.StartsWith("<")) return null;
@@ -994,7 +1090,7 @@ namespace ZALVAVIA.Automator.Globals
         }
 
         // build path from two path elements
-        public string BuildFullPath(string strPath1, string strPath2, bool checkExistence)
+        public string BuildFullPath(string strPath1, string strPath2, bool checkExistence = false)
         {
             if (string.IsNullOrEmpty(strPath1)) return "";
             if (string.IsNullOrEmpty(strPath2))
@@ -1167,7 +1263,7 @@ namespace ZALVAVIA.Automator.Globals
             }
         }
 
-        public string GetIndexFileFromBackboneKeyOrFile(IWorkflowActivity activity, int implementationIndex, string backboneKeyOrFile, bool reportFinding)
+        public string GetIndexFileFromBackboneKeyOrFile(IWorkflowActivity activity, int implementationIndex, string backboneKeyOrFile, bool reportFinding = true)
         {
             if (string.IsNullOrEmpty(backboneKeyOrFile)) return null;
 
@@ -2152,6 +2248,20 @@ namespace ZALVAVIA.Automator.Globals
             {
                 Logger.Error("Could not create or close proxy for Workflow REST Service", ex);
             }
+        }
+
+        public void HandleError(IWorkflowActivity activity, int implementationIndex, string saveSuccessTo, string saveErrorTo, bool reportError, string wrappedErrorText)
+        {
+            HandleError(activity, implementationIndex, saveSuccessTo, saveErrorTo, reportError, "", wrappedErrorText, null);
+        }
+
+        /// <summary>
+        ///     Subject and error text without an exception. The text is typed object so that a
+        ///     literal null in that place still selects the form taking an Exception.
+        /// </summary>
+        public void HandleError(IWorkflowActivity activity, int implementationIndex, string saveSuccessTo, string saveErrorTo, bool reportError, string subject, object wrappedErrorText)
+        {
+            HandleError(activity, implementationIndex, saveSuccessTo, saveErrorTo, reportError, subject, Convert.ToString(wrappedErrorText), null);
         }
 
         public void HandleError(IWorkflowActivity activity, int implementationIndex, string saveSuccessTo, string saveErrorTo, bool reportError, string wrappedErrorText, Exception exc)

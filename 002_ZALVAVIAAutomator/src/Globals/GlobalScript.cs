@@ -131,7 +131,7 @@ namespace ZALVAVIA.Automator.Globals
 
 
         /// <summary> Entschlüsselt einen Text aus dem Geheimkontrollelement </summary>
-        public static void Decrypt_RSA(XmlDocument xDoc, string keyName)
+        public static void Decrypt_RSA(XmlDocument xDoc, string keyName = null)
         {
             if (xDoc == null)
                 throw new ArgumentNullException("Decrypt_RSA: xDoc Parameter must not be null!");

@@ -518,12 +518,12 @@ namespace ZALVAVIA.Automator.Globals
         /// </summary>
         /// <param name="i18nCode">Raw i18n code to be translated.</param>
         /// <returns>Translated code.</returns>
-        public static string L10N(string i18nCode)
+        public static string L10N(this string i18nCode)
         {
             return L10N(i18nCode, DefaultCulture);
         }
 
-        public static string L10NEx(string i18nCode, string defaultTranslation)
+        public static string L10NEx(this string i18nCode, string defaultTranslation)
         {
             string translated = L10N(i18nCode, DefaultCulture);
             // A translation equal to the code means no entry was found, and only then is the
@@ -734,7 +734,7 @@ namespace ZALVAVIA.Automator.Globals
         /// <param name="t"></param>
         /// <param name="fallbackText"></param>
         /// <returns></returns>
-        public static string L10N<T>(T t, string fallbackText)
+        public static string L10N<T>(this T t, string fallbackText)
         {
             var result = L10N(GetI18N(t));
 
@@ -838,7 +838,7 @@ namespace ZALVAVIA.Automator.Globals
             return lang;
         }
 
-        public static string AddWrapper(string i18NCode, params string[] parameters)
+        public static string AddWrapper(this string i18NCode, params string[] parameters)
         {
             var translation = L10N(i18NCode);
             var regex = new Regex("\\{\\{(?>\\{\\{(?<c>)|[^{}]+|\\}\\}(?<-c>))*(?(c)(?!))\\}\\}|" + // remove indicies with nested '{}' characters
@@ -860,7 +860,7 @@ namespace ZALVAVIA.Automator.Globals
             return "L10N[[" + i18NCode + para + "]]";
         }
 
-        public static string AddWrapperWithDefault(string i18NCode, string defaultTranslation, params string[] parameters)
+        public static string AddWrapperWithDefault(this string i18NCode, string defaultTranslation, params string[] parameters)
         {
             // The "{def}" prefix marks the default so L10NWrapper can pick it out from the first
             // parameter.

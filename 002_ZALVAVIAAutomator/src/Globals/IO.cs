@@ -75,7 +75,7 @@ namespace ZALVAVIA.Automator.Globals
         /// itself for every subfolder, and files from subfolders come before the files of the
         /// folder itself.
         /// </summary>
-        public static IEnumerable<string> EnumerateFiles(string path, string searchPattern, SearchOption searchOpt, string searchRegEx)
+        public static IEnumerable<string> EnumerateFiles(string path, string searchPattern, SearchOption searchOpt, string searchRegEx = null)
         {
             // The regex is built before the try, so an invalid searchRegEx throws to the caller
             // instead of being logged.
@@ -113,7 +113,7 @@ namespace ZALVAVIA.Automator.Globals
         /// searchRegEx on the full path. The recursion always walks every subfolder, so a folder
         /// that fails the pattern is still searched beneath.
         /// </summary>
-        public static IEnumerable<string> EnumerateDirectories(string path, string searchPattern, SearchOption searchOpt, string searchRegEx)
+        public static IEnumerable<string> EnumerateDirectories(string path, string searchPattern, SearchOption searchOpt, string searchRegEx = null)
         {
             var rexSearchPattern = new Regex(string.IsNullOrEmpty(searchRegEx) ? ".*" : searchRegEx);
             try
@@ -287,7 +287,7 @@ namespace ZALVAVIA.Automator.Globals
         /// </summary>
         /// <param name="path"></param>
         /// <returns></returns>
-        public static string AddLongPathPrefix(string path)
+        public static string AddLongPathPrefix(this string path)
         {
             // Long path support is off unless the setting "disable_long_path_support" is false.
             // When it is off, the path is returned unchanged.

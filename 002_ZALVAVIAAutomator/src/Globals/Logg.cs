@@ -60,13 +60,16 @@ namespace ZALVAVIA.Automator.Globals
 
         public static int LogSplitSize { get; private set; }
 
-        public static void Initialize(string logFile, bool isEnabled, bool isDebug, string jobId, string logLevel, int logSplitSize, bool? isLogSeparationEnabled = null)
+        public static void Initialize(string logFile, bool isEnabled, bool isDebug, string jobId, string logLevel, int logSplitSize, bool? isLogSeparationEnabled = null, bool forceSingleLogFile = false)
         {
             LogLevel = logLevel;
             LogFile = logFile;
             _isLogFileEnabled = isEnabled;
             if (isLogSeparationEnabled != null)
                 IsLogSeparationEnabled = isLogSeparationEnabled.Value;
+            // One log file for all processes: no per-process separation.
+            if (forceSingleLogFile)
+                IsLogSeparationEnabled = false;
             LogSplitSize = logSplitSize;
 
             //Only use jobid for automator log

@@ -26,7 +26,7 @@ namespace ZALVAVIA.Automator.Globals
             set { _localization = value; }
         }
 
-        public static bool IsNumeric(string s)
+        public static bool IsNumeric(this string s)
         {
             try
             {
@@ -50,7 +50,7 @@ namespace ZALVAVIA.Automator.Globals
                 return false;
             }
         }
-        public static bool BoolFromString(object o)
+        public static bool BoolFromString(this object o)
         {
             if (o == null)
                 return false;
@@ -79,7 +79,7 @@ namespace ZALVAVIA.Automator.Globals
         /// not exist. The StreamReader is used only for its BaseStream, so no text decoding
         /// happens.
         /// </summary>
-        public static string GetMD5FromFile(string strFile)
+        public static string GetMD5FromFile(this string strFile)
         {
             if (!File.Exists(strFile))
                 return "";
