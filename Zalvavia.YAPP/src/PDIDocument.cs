@@ -165,7 +165,14 @@ namespace Zalvavia.YAPP
                 o = PDObject.NullObject;
                 try
                 {
-                    ObjectToken token = _pig.Structure.GetObject(new IndirectReference(num, gen));
+                    // An object missing from the cross-reference table is the null object.
+                    var reference = new IndirectReference(num, gen);
+                    if (!_pig.Structure.CrossReferenceTable.ObjectOffsets.ContainsKey(reference))
+                    {
+                        _objects[key] = o;
+                        return o;
+                    }
+                    ObjectToken token = _pig.Structure.GetObject(reference);
                     if (token != null && token.Data != null)
                     {
                         o = Convert(token.Data);
@@ -497,7 +504,7 @@ namespace Zalvavia.YAPP
         {
             get
             {
-                if (!Encrypted) return UserAccessPermissions.All;
+                if (!Encrypted) return UserAccessPermissionsHelper.All;
                 PDDictionary enc = _encrypt.GetDict();
                 if (enc == null) return UserAccessPermissions.UNKNOWN;
                 PDObject p = enc.Lookup("P");

@@ -9,10 +9,10 @@ namespace Zalvavia.YAPP
     /// </summary>
     public class PDRectangle
     {
-        public float Left { get; private set; }
-        public float Bottom { get; private set; }
-        public float Right { get; private set; }
-        public float Top { get; private set; }
+        internal float Left { get; private set; }
+        internal float Bottom { get; private set; }
+        internal float Right { get; private set; }
+        internal float Top { get; private set; }
         public float Width { get { return Right - Left; } }
         public float Height { get { return Top - Bottom; } }
 

@@ -79,17 +79,8 @@ namespace Zalvavia.YAPP
         internal static PDObject MakeDict(PDDictionary d) { return new PDObject(PDObjectType.Dict) { DictValue = d }; }
         internal static PDObject MakeStream(PDStream s) { return new PDObject(PDObjectType.Stream) { StreamValue = s }; }
 
-        /// <summary>Text string (UTF-16BE with BOM, UTF-8 with BOM, or PDFDocEncoding) as a PDF string object.</summary>
-        internal static PDObject MakeTextString(string text)
-        {
-            var bytes = new List<byte> { 0xFE, 0xFF };
-            bytes.AddRange(Encoding.BigEndianUnicode.GetBytes(text));
-            return MakeString(bytes.ToArray());
-        }
-
         #region type tests
 
-        public bool IsBool() { return Type == PDObjectType.Bool; }
         public bool IsInt() { return Type == PDObjectType.Int; }
         public bool IsNum() { return Type == PDObjectType.Int || Type == PDObjectType.Real; }
         public bool IsString() { return Type == PDObjectType.String; }
@@ -102,7 +93,7 @@ namespace Zalvavia.YAPP
         public bool IsDict() { return Type == PDObjectType.Dict; }
         public bool IsStream() { return Type == PDObjectType.Stream; }
         public bool IsRef() { return Type == PDObjectType.Ref; }
-        public bool IsCmd() { return Type == PDObjectType.Cmd; }
+        internal bool IsCmd() { return Type == PDObjectType.Cmd; }
         public bool IsCmd(string cmd) { return Type == PDObjectType.Cmd && NameValue == cmd; }
         public bool IsEOF() { return Type == PDObjectType.EOF; }
         public bool IsNone() { return Type == PDObjectType.None; }

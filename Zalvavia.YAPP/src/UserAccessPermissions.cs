@@ -26,12 +26,15 @@ namespace Zalvavia.YAPP
         /// <summary>Bit 11: insert, rotate or delete pages, create bookmarks and thumbnails.</summary>
         DocumentAssembly = 1 << 10,
         /// <summary>Bit 12: print in full quality.</summary>
-        PrintHighRes = 1 << 11,
-        All = Print | ModifyContents | ExtractTextAndGraphics | ModifyAnnotations | FillIn | Extract | DocumentAssembly | PrintHighRes
+        PrintHighRes = 1 << 11
     }
 
     internal static class UserAccessPermissionsHelper
     {
+        internal const UserAccessPermissions All = UserAccessPermissions.Print | UserAccessPermissions.ModifyContents
+            | UserAccessPermissions.ExtractTextAndGraphics | UserAccessPermissions.ModifyAnnotations | UserAccessPermissions.FillIn
+            | UserAccessPermissions.Extract | UserAccessPermissions.DocumentAssembly | UserAccessPermissions.PrintHighRes;
+
         /// <summary>
         /// Permissions from a /P value. Revision 2 handlers have no bits 9 to 12; there form
         /// filling follows bit 6, accessibility extraction bit 5, assembly bit 4 and full quality
@@ -39,7 +42,7 @@ namespace Zalvavia.YAPP
         /// </summary>
         internal static UserAccessPermissions FromP(int p, int revision)
         {
-            var perms = (UserAccessPermissions)p & UserAccessPermissions.All;
+            var perms = (UserAccessPermissions)p & All;
             if (revision < 3)
             {
                 perms &= UserAccessPermissions.Print | UserAccessPermissions.ModifyContents | UserAccessPermissions.ExtractTextAndGraphics | UserAccessPermissions.ModifyAnnotations;
@@ -48,6 +51,8 @@ namespace Zalvavia.YAPP
                 if ((perms & UserAccessPermissions.ModifyContents) != 0) perms |= UserAccessPermissions.DocumentAssembly;
                 if ((perms & UserAccessPermissions.Print) != 0) perms |= UserAccessPermissions.PrintHighRes;
             }
+            // Bit 12 only refines bit 3: without permission to print there is no full quality printing.
+            if ((perms & UserAccessPermissions.Print) == 0) perms &= ~UserAccessPermissions.PrintHighRes;
             return perms;
         }
     }
