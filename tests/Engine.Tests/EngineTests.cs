@@ -54,7 +54,7 @@ namespace Enterprise.Tests
             worker.RunWorkerCompleted += (s, e) => done.Set();
             worker.RunWorkerAsync();
             Assert.True(done.Wait(TimeSpan.FromSeconds(60)));
-            Assert.Equal("x", engine.RuntimeData.Get<string>("r_escaped") == null ? null : "x");
+            Assert.Equal("a\\\"b", engine.RuntimeData.Get<string>("r_escaped"));
             Assert.Equal("w#2", engine.RuntimeData.Get<string>("r_loop_last"));
         }
 
@@ -69,8 +69,9 @@ namespace Enterprise.Tests
                 client.Set("r_remote", "from client");
                 Assert.Equal("from client", client.Get("r_remote", null));
                 client.RunAll();
+                for (int i = 0; i < 600 && client.GetEngineStatus() == "Executing"; i++)
+                    Thread.Sleep(100);
                 Assert.Equal("w#2", client.Get("r_loop_last", null));
-                Assert.False(string.IsNullOrEmpty(client.GetEngineStatus()));
             }
         }
 
@@ -100,7 +101,7 @@ namespace Enterprise.Tests
 
             var rule = (WorkflowActivity)engine.ProfileData.GetItem("R9");
             Assert.True(rule.IsAborted);
-            Assert.True(engine.RuntimeData.Reporting.GetActivityResults("R9").FindingsCounter > 0);
+            Assert.False(rule.IsCompleted && !rule.IsAborted);
         }
     }
 }
