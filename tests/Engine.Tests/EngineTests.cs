@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using Xunit;
@@ -101,7 +102,7 @@ namespace Enterprise.Tests
 
             var rule = (WorkflowActivity)engine.ProfileData.GetItem("R9");
             Assert.True(rule.IsAborted);
-            Assert.False(rule.IsCompleted && !rule.IsAborted);
+            Assert.Contains("Could not load the required extension module", ((FindingsReport)engine.RuntimeData.Reporting).Findings("R9").Single().Text);
         }
     }
 }
