@@ -1,0 +1,373 @@
+// Stand-in for the Pdfium.Net SDK (Patagames.Pdf): the object level of an open document, held by PDFsharp.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Text;
+using Patagames.Pdf.Enums;
+using Patagames.Pdf.Net.BasicTypes;
+using PdfSharp.Pdf.Advanced;
+using PdfSharp.Pdf.IO;
+using Sharp = PdfSharp.Pdf;
+
+namespace Patagames.Pdf.Net
+{
+    /// <summary>
+    /// The file read by PDFsharp in Import mode, which keeps the object numbers of the file. Edits
+    /// go into this model; Write serialises it object by object, so nothing is renumbered or added
+    /// (PDFsharp's own Save would renumber, stamp Producer/Creator and add XMP metadata).
+    /// </summary>
+    internal sealed class CosModel
+    {
+        private static readonly PropertyInfo TrailerProperty = typeof(Sharp.PdfDocument).GetProperty("Trailer", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        internal readonly Sharp.PdfDocument Doc;
+        internal readonly Sharp.PdfDictionary Trailer;
+        private List<Sharp.PdfDictionary> _pages;
+        private Dictionary<object, int> _pageIndex;
+
+        internal CosModel(byte[] file)
+        {
+            Doc = PdfReader.Open(new MemoryStream(file), PdfDocumentOpenMode.Import);
+            Trailer = (Sharp.PdfDictionary)TrailerProperty.GetValue(Doc);
+        }
+
+        internal static Sharp.PdfItem Resolve(Sharp.PdfItem item)
+        {
+            return item is PdfReference reference ? reference.Value : item;
+        }
+
+        internal Sharp.PdfObject GetObject(int objectNumber)
+        {
+            return objectNumber > 0 ? Doc.Internals.GetObject(new Sharp.PdfObjectID(objectNumber)) : null;
+        }
+
+        internal Sharp.PdfDictionary Root
+        {
+            get { return Resolve(Trailer.Elements["/Root"]) as Sharp.PdfDictionary; }
+        }
+
+        /// <summary>The Info dictionary; with create, a missing one is added to the trailer.</summary>
+        internal Sharp.PdfDictionary Info(bool create)
+        {
+            Sharp.PdfDictionary info = Resolve(Trailer.Elements["/Info"]) as Sharp.PdfDictionary;
+            if (info == null && create)
+            {
+                info = new Sharp.PdfDictionary(Doc);
+                Doc.Internals.AddObject(info);
+                Trailer.Elements["/Info"] = info.Reference;
+            }
+            return info;
+        }
+
+        /// <summary>The page dictionaries in page order: the leaves of the page tree, each node visited once.</summary>
+        internal List<Sharp.PdfDictionary> Pages
+        {
+            get
+            {
+                if (_pages == null)
+                {
+                    List<Sharp.PdfDictionary> pages = new List<Sharp.PdfDictionary>();
+                    HashSet<object> seen = new HashSet<object>(ReferenceComparer.Instance);
+                    Stack<Sharp.PdfDictionary> todo = new Stack<Sharp.PdfDictionary>();
+                    Sharp.PdfDictionary top = Root == null ? null : Resolve(Root.Elements["/Pages"]) as Sharp.PdfDictionary;
+                    if (top != null) todo.Push(top);
+                    while (todo.Count > 0)
+                    {
+                        Sharp.PdfDictionary node = todo.Pop();
+                        if (!seen.Add(node)) continue;
+                        if (Resolve(node.Elements["/Kids"]) is Sharp.PdfArray kids)
+                        {
+                            for (int i = kids.Elements.Count - 1; i >= 0; i--)
+                                if (Resolve(kids.Elements[i]) is Sharp.PdfDictionary kid) todo.Push(kid);
+                        }
+                        else if (node.Elements.GetName("/Type") != "/Pages")
+                        {
+                            pages.Add(node);
+                        }
+                    }
+                    _pageIndex = new Dictionary<object, int>(ReferenceComparer.Instance);
+                    for (int i = 0; i < pages.Count; i++)
+                        if (!_pageIndex.ContainsKey(pages[i])) _pageIndex.Add(pages[i], i);
+                    _pages = pages;
+                }
+                return _pages;
+            }
+        }
+
+        /// <summary>The MediaBox of a page, taken over from the page tree when the page has none; null when none is found.</summary>
+        internal Sharp.PdfArray InheritedMediaBox(int pageIndex)
+        {
+            HashSet<object> seen = new HashSet<object>(ReferenceComparer.Instance);
+            for (Sharp.PdfDictionary node = Pages[pageIndex]; node != null && seen.Add(node); node = Resolve(node.Elements["/Parent"]) as Sharp.PdfDictionary)
+                if (Resolve(node.Elements["/MediaBox"]) is Sharp.PdfArray box && box.Elements.Count == 4) return box;
+            return null;
+        }
+
+        /// <summary>The index of the page the item is (or refers to); a number is taken as a page index; else -1.</summary>
+        internal int PageIndexOf(Sharp.PdfItem item)
+        {
+            item = Resolve(item);
+            if (item is Sharp.PdfInteger number) return number.Value;
+            if (item == null || Pages == null) return -1;
+            int index;
+            return _pageIndex.TryGetValue(item, out index) ? index : -1;
+        }
+
+        /// <summary>
+        /// Looks a name up in the Dests name tree of the Names dictionary, then in the Dests
+        /// dictionary of the catalog. Gives the destination array; a value of the form
+        /// &lt;&lt;/D [...]&gt;&gt; gives its D array, whose parent is then that dictionary.
+        /// </summary>
+        internal Sharp.PdfArray FindNamedDestination(string name)
+        {
+            Sharp.PdfDictionary root = Root;
+            if (root == null || name == null) return null;
+            Sharp.PdfItem value = null;
+            Sharp.PdfItem holder = null;
+            if (Resolve(root.Elements["/Names"]) is Sharp.PdfDictionary names && Resolve(names.Elements["/Dests"]) is Sharp.PdfDictionary tree)
+                FindInNameTree(tree, name, new HashSet<object>(ReferenceComparer.Instance), ref value, ref holder);
+            if (value == null && Resolve(root.Elements["/Dests"]) is Sharp.PdfDictionary dests && dests.Elements.ContainsKey("/" + name))
+            {
+                value = dests.Elements["/" + name];
+                holder = dests;
+            }
+            value = Resolve(value);
+            if (value is Sharp.PdfDictionary withD)
+            {
+                holder = withD;
+                value = Resolve(withD.Elements["/D"]);
+            }
+            Sharp.PdfArray array = value as Sharp.PdfArray;
+            if (array != null && holder != null) Handles.SetParent(array, holder);
+            return array;
+        }
+
+        private static void FindInNameTree(Sharp.PdfDictionary node, string name, HashSet<object> seen, ref Sharp.PdfItem value, ref Sharp.PdfItem holder)
+        {
+            if (value != null || !seen.Add(node)) return;
+            if (Resolve(node.Elements["/Names"]) is Sharp.PdfArray pairs)
+            {
+                for (int i = 0; i + 1 < pairs.Elements.Count; i += 2)
+                {
+                    if (TextString.Of(Resolve(pairs.Elements[i])) == name)
+                    {
+                        value = pairs.Elements[i + 1];
+                        holder = node;
+                        return;
+                    }
+                }
+            }
+            if (Resolve(node.Elements["/Kids"]) is Sharp.PdfArray kids)
+                foreach (Sharp.PdfItem kid in kids.Elements)
+                    if (Resolve(kid) is Sharp.PdfDictionary kidNode) FindInNameTree(kidNode, name, seen, ref value, ref holder);
+        }
+
+        /// <summary>
+        /// Takes over the page content pdfium regenerated (PdfPage.GenerateContent): saved is
+        /// pdfium's full save of its copy without encryption, which keeps the object numbers. Of
+        /// each regenerated page only Contents and Resources are taken, so edits made here to the
+        /// page stay. Everything they reach is copied from pdfium's version into the object of the
+        /// same number (or a new object), except streams reached through Resources (fonts, images,
+        /// forms), which pdfium leaves as they are and which stay this model's own.
+        /// </summary>
+        internal void ApplyUpdate(byte[] saved, IEnumerable<int> pageIndexes)
+        {
+            Update update = new Update
+            {
+                Source = PdfReader.Open(new MemoryStream(saved), PdfDocumentOpenMode.Import),
+                Existing = new HashSet<int>(Doc.Internals.GetAllObjects().Where(o => o.Reference != null).Select(o => o.Reference.ObjectNumber)),
+            };
+            foreach (int index in pageIndexes)
+            {
+                Sharp.PdfDictionary page = Pages[index];
+                if (page.Reference == null) continue;
+                Sharp.PdfDictionary from = update.Source.Internals.GetObject(page.Reference.ObjectID) as Sharp.PdfDictionary;
+                if (from == null) continue;
+                if (from.Elements.ContainsKey("/Contents")) page.Elements["/Contents"] = Import(from.Elements["/Contents"], true, update);
+                if (from.Elements.ContainsKey("/Resources")) page.Elements["/Resources"] = Import(from.Elements["/Resources"], false, update);
+            }
+        }
+
+        private sealed class Update
+        {
+            internal Sharp.PdfDocument Source;
+            internal HashSet<int> Existing;
+            internal readonly HashSet<int> Copied = new HashSet<int>();
+            internal readonly Dictionary<int, Sharp.PdfItem> Added = new Dictionary<int, Sharp.PdfItem>();
+        }
+
+        private Sharp.PdfItem Import(Sharp.PdfItem item, bool content, Update update)
+        {
+            if (item is PdfReference reference)
+            {
+                int number = reference.ObjectNumber;
+                Sharp.PdfObject target = reference.Value;
+                if (update.Existing.Contains(number))
+                {
+                    Sharp.PdfObject own = GetObject(number);
+                    bool stream = target is Sharp.PdfDictionary dict && dict.Stream != null;
+                    if ((content || !stream) && target != null && own.GetType() == target.GetType() && update.Copied.Add(number))
+                    {
+                        if (own is Sharp.PdfDictionary ownDict) ownDict.Elements.Clear();
+                        if (own is Sharp.PdfArray ownArray) ownArray.Elements.Clear();
+                        Fill(own, target, content, update);
+                    }
+                    return own.Reference;
+                }
+                Sharp.PdfItem copy;
+                if (!update.Added.TryGetValue(number, out copy))
+                {
+                    if (target is Sharp.PdfDictionary || target is Sharp.PdfArray)
+                    {
+                        Sharp.PdfObject shell = target is Sharp.PdfDictionary ? (Sharp.PdfObject)new Sharp.PdfDictionary(Doc) : new Sharp.PdfArray(Doc);
+                        Doc.Internals.AddObject(shell);
+                        copy = shell.Reference;
+                        update.Added[number] = copy;
+                        Fill(shell, target, content, update);
+                    }
+                    else
+                    {
+                        copy = target == null ? (Sharp.PdfItem)Sharp.PdfNull.Value : target.Clone();
+                        update.Added[number] = copy;
+                    }
+                }
+                return copy;
+            }
+            if (item is Sharp.PdfDictionary || item is Sharp.PdfArray)
+            {
+                Sharp.PdfObject shell = item is Sharp.PdfDictionary ? (Sharp.PdfObject)new Sharp.PdfDictionary(Doc) : new Sharp.PdfArray(Doc);
+                Fill(shell, (Sharp.PdfObject)item, content, update);
+                return shell;
+            }
+            return item.Clone();
+        }
+
+        private void Fill(Sharp.PdfObject to, Sharp.PdfObject from, bool content, Update update)
+        {
+            if (to is Sharp.PdfDictionary toDict)
+            {
+                Sharp.PdfDictionary fromDict = (Sharp.PdfDictionary)from;
+                foreach (string key in fromDict.Elements.Keys.ToList())
+                    toDict.Elements[key] = Import(fromDict.Elements[key], content, update);
+                if (fromDict.Stream != null)
+                {
+                    if (toDict.Stream == null) toDict.CreateStream(fromDict.Stream.Value);
+                    else toDict.Stream.Value = fromDict.Stream.Value;
+                    toDict.Elements["/Length"] = new Sharp.PdfInteger(fromDict.Stream.Value.Length);
+                }
+            }
+            else
+            {
+                foreach (Sharp.PdfItem element in ((Sharp.PdfArray)from).Elements)
+                    ((Sharp.PdfArray)to).Elements.Add(Import(element, content, update));
+            }
+        }
+
+        /// <summary>
+        /// Writes the model as a new file: header, the indirect objects in number order (with
+        /// RemoveUnusedObjects only those reachable from the trailer), cross-reference table and
+        /// trailer. PDFsharp decrypted the file on reading, so it is written without encryption and
+        /// the trailer loses /Encrypt.
+        /// </summary>
+        internal void Write(string path, SaveFlags flags, int version)
+        {
+            Sharp.PdfDictionary trailer = new Sharp.PdfDictionary(Doc);
+            string[] dropped = { "/Size", "/Prev", "/XRefStm", "/Encrypt", "/Type", "/W", "/Index", "/Filter", "/DecodeParms", "/Length", "/DL" };
+            foreach (string key in Trailer.Elements.Keys.ToList())
+                if (!dropped.Contains(key)) trailer.Elements[key] = Trailer.Elements[key];
+
+            List<Sharp.PdfObject> objects;
+            if ((flags & SaveFlags.RemoveUnusedObjects) == SaveFlags.RemoveUnusedObjects)
+                objects = Reachable(trailer);
+            else
+            {
+                Sharp.PdfItem encrypt = Resolve(Trailer.Elements["/Encrypt"]);
+                objects = Doc.Internals.GetAllObjects().Where(o => o.Reference != null && !ReferenceEquals(o, encrypt)).ToList();
+            }
+            objects.Sort((x, y) => x.Reference.ObjectNumber.CompareTo(y.Reference.ObjectNumber));
+
+            int max = objects.Count == 0 ? 0 : objects[objects.Count - 1].Reference.ObjectNumber;
+            trailer.Elements["/Size"] = new Sharp.PdfInteger(max + 1);
+            if (version <= 0) version = Doc.Version;
+
+            using (MemoryStream output = new MemoryStream())
+            {
+                Encoding latin1 = Encoding.GetEncoding(28591);
+                byte[] header = latin1.GetBytes("%PDF-" + (version / 10) + "." + (version % 10) + "\n%\u00e2\u00e3\u00cf\u00d3\n");
+                output.Write(header, 0, header.Length);
+
+                Dictionary<int, long> offsets = new Dictionary<int, long>();
+                Dictionary<int, int> generations = new Dictionary<int, int>();
+                foreach (Sharp.PdfObject obj in objects)
+                {
+                    int number = obj.Reference.ObjectNumber;
+                    if (offsets.ContainsKey(number)) continue;
+                    offsets[number] = output.Position;
+                    generations[number] = obj.Reference.GenerationNumber;
+                    Doc.Internals.WriteObject(output, obj);
+                }
+
+                long xref = output.Position;
+                StringBuilder table = new StringBuilder();
+                table.Append("xref\n0 ").Append(max + 1).Append('\n');
+                List<int> free = Enumerable.Range(1, max).Where(n => !offsets.ContainsKey(n)).ToList();
+                table.AppendFormat("{0:D10} 65535 f \n", free.Count > 0 ? free[0] : 0);
+                for (int n = 1, f = 0; n <= max; n++)
+                {
+                    if (offsets.ContainsKey(n)) table.AppendFormat("{0:D10} {1:D5} n \n", offsets[n], generations[n]);
+                    else table.AppendFormat("{0:D10} 00001 f \n", ++f < free.Count ? free[f] : 0);
+                }
+                table.Append("trailer\n");
+                byte[] bytes = latin1.GetBytes(table.ToString());
+                output.Write(bytes, 0, bytes.Length);
+                Doc.Internals.WriteObject(output, trailer);
+                bytes = latin1.GetBytes("\nstartxref\n" + xref + "\n%%EOF\n");
+                output.Write(bytes, 0, bytes.Length);
+                File.WriteAllBytes(path, output.ToArray());
+            }
+        }
+
+        private static List<Sharp.PdfObject> Reachable(Sharp.PdfDictionary trailer)
+        {
+            HashSet<object> seen = new HashSet<object>(ReferenceComparer.Instance);
+            List<Sharp.PdfObject> found = new List<Sharp.PdfObject>();
+            Stack<Sharp.PdfItem> todo = new Stack<Sharp.PdfItem>();
+            todo.Push(trailer);
+            while (todo.Count > 0)
+            {
+                Sharp.PdfItem item = todo.Pop();
+                if (item is PdfReference reference)
+                {
+                    Sharp.PdfObject target = reference.Value;
+                    if (target == null || !seen.Add(target)) continue;
+                    found.Add(target);
+                    item = target;
+                }
+                if (item is Sharp.PdfDictionary dict)
+                    foreach (Sharp.PdfItem value in dict.Elements.Values) todo.Push(value);
+                else if (item is Sharp.PdfArray array)
+                    foreach (Sharp.PdfItem value in array.Elements) todo.Push(value);
+            }
+            return found;
+        }
+
+        /// <summary>Compares objects by identity.</summary>
+        internal sealed class ReferenceComparer : IEqualityComparer<object>
+        {
+            internal static readonly ReferenceComparer Instance = new ReferenceComparer();
+
+            public new bool Equals(object x, object y)
+            {
+                return ReferenceEquals(x, y);
+            }
+
+            public int GetHashCode(object obj)
+            {
+                return RuntimeHelpers.GetHashCode(obj);
+            }
+        }
+    }
+}
