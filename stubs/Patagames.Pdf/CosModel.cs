@@ -118,51 +118,62 @@ namespace Patagames.Pdf.Net
 
         /// <summary>
         /// Looks a name up in the Dests name tree of the Names dictionary, then in the Dests
-        /// dictionary of the catalog. Gives the destination array; a value of the form
-        /// &lt;&lt;/D [...]&gt;&gt; gives its D array, whose parent is then that dictionary.
+        /// dictionary of the catalog (both read once; the first entry of a name counts). Gives the
+        /// destination array; a value of the form &lt;&lt;/D [...]&gt;&gt; gives its D array, whose
+        /// parent is then that dictionary, else the parent is the node that lists the name.
         /// </summary>
         internal Sharp.PdfArray FindNamedDestination(string name)
         {
-            Sharp.PdfDictionary root = Root;
-            if (root == null || name == null) return null;
-            Sharp.PdfItem value = null;
-            Sharp.PdfItem holder = null;
-            if (Resolve(root.Elements["/Names"]) is Sharp.PdfDictionary names && Resolve(names.Elements["/Dests"]) is Sharp.PdfDictionary tree)
-                FindInNameTree(tree, name, new HashSet<object>(ReferenceComparer.Instance), ref value, ref holder);
-            if (value == null && Resolve(root.Elements["/Dests"]) is Sharp.PdfDictionary dests && dests.Elements.ContainsKey("/" + name))
-            {
-                value = dests.Elements["/" + name];
-                holder = dests;
-            }
-            value = Resolve(value);
+            if (name == null) return null;
+            if (_namedDestinations == null) _namedDestinations = ReadNamedDestinations();
+            KeyValuePair<Sharp.PdfItem, Sharp.PdfItem> entry;
+            if (!_namedDestinations.TryGetValue(name, out entry)) return null;
+            Sharp.PdfItem value = Resolve(entry.Key);
+            Sharp.PdfItem holder = entry.Value;
             if (value is Sharp.PdfDictionary withD)
             {
                 holder = withD;
                 value = Resolve(withD.Elements["/D"]);
             }
             Sharp.PdfArray array = value as Sharp.PdfArray;
-            if (array != null && holder != null) Handles.SetParent(array, holder);
+            if (array != null) Handles.SetParent(array, holder);
             return array;
         }
 
-        private static void FindInNameTree(Sharp.PdfDictionary node, string name, HashSet<object> seen, ref Sharp.PdfItem value, ref Sharp.PdfItem holder)
+        private Dictionary<string, KeyValuePair<Sharp.PdfItem, Sharp.PdfItem>> _namedDestinations;
+
+        /// <summary>Name, value and the dictionary that lists it, for every named destination.</summary>
+        private Dictionary<string, KeyValuePair<Sharp.PdfItem, Sharp.PdfItem>> ReadNamedDestinations()
         {
-            if (value != null || !seen.Add(node)) return;
-            if (Resolve(node.Elements["/Names"]) is Sharp.PdfArray pairs)
+            Dictionary<string, KeyValuePair<Sharp.PdfItem, Sharp.PdfItem>> found = new Dictionary<string, KeyValuePair<Sharp.PdfItem, Sharp.PdfItem>>();
+            Sharp.PdfDictionary root = Root;
+            if (root == null) return found;
+            if (Resolve(root.Elements["/Names"]) is Sharp.PdfDictionary names && Resolve(names.Elements["/Dests"]) is Sharp.PdfDictionary tree)
             {
-                for (int i = 0; i + 1 < pairs.Elements.Count; i += 2)
+                HashSet<object> seen = new HashSet<object>(ReferenceComparer.Instance);
+                Stack<Sharp.PdfDictionary> todo = new Stack<Sharp.PdfDictionary>();
+                todo.Push(tree);
+                while (todo.Count > 0)
                 {
-                    if (TextString.Of(Resolve(pairs.Elements[i])) == name)
+                    Sharp.PdfDictionary node = todo.Pop();
+                    if (!seen.Add(node)) continue;
+                    if (Resolve(node.Elements["/Names"]) is Sharp.PdfArray pairs)
                     {
-                        value = pairs.Elements[i + 1];
-                        holder = node;
-                        return;
+                        for (int i = 0; i + 1 < pairs.Elements.Count; i += 2)
+                        {
+                            string key = TextString.Of(Resolve(pairs.Elements[i]));
+                            if (key != null && !found.ContainsKey(key)) found.Add(key, new KeyValuePair<Sharp.PdfItem, Sharp.PdfItem>(pairs.Elements[i + 1], node));
+                        }
                     }
+                    if (Resolve(node.Elements["/Kids"]) is Sharp.PdfArray kids)
+                        for (int i = kids.Elements.Count - 1; i >= 0; i--)
+                            if (Resolve(kids.Elements[i]) is Sharp.PdfDictionary kid) todo.Push(kid);
                 }
             }
-            if (Resolve(node.Elements["/Kids"]) is Sharp.PdfArray kids)
-                foreach (Sharp.PdfItem kid in kids.Elements)
-                    if (Resolve(kid) is Sharp.PdfDictionary kidNode) FindInNameTree(kidNode, name, seen, ref value, ref holder);
+            if (Resolve(root.Elements["/Dests"]) is Sharp.PdfDictionary dests)
+                foreach (string key in dests.Elements.Keys.ToList())
+                    if (!found.ContainsKey(key.TrimStart('/'))) found.Add(key.TrimStart('/'), new KeyValuePair<Sharp.PdfItem, Sharp.PdfItem>(dests.Elements[key], dests));
+            return found;
         }
 
         /// <summary>

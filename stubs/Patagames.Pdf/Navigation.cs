@@ -169,9 +169,9 @@ namespace Patagames.Pdf.Net
     /// <summary>A destination: page, view and zoom of an explicit destination array, and its name when it was looked up by name.</summary>
     public class PdfDestination
     {
-        private readonly IntPtr _handle;
+        private readonly Func<IntPtr> _handle;
 
-        internal PdfDestination(string name, int pageIndex, DestinationTypes type, float? zoom, IntPtr handle)
+        internal PdfDestination(string name, int pageIndex, DestinationTypes type, float? zoom, Func<IntPtr> handle)
         {
             Name = name;
             PageIndex = pageIndex;
@@ -196,7 +196,7 @@ namespace Patagames.Pdf.Net
                 PdfTypeBase value = PdfTypeBase.Wrap(array.Elements[4], array);
                 if (value is PdfTypeNumber number) zoom = number.FloatValue;
             }
-            return new PdfDestination(name, page, type, zoom, Handles.Of(array));
+            return new PdfDestination(name, page, type, zoom, () => Handles.Of(array));
         }
 
         /// <summary>The destination of a bookmark or link: its Dest entry, else the D entry of its GoTo action.</summary>
@@ -228,14 +228,15 @@ namespace Patagames.Pdf.Net
         /// <summary>The handle of the destination array (see Pdfium.FPDFOBJ_GetParentObj).</summary>
         public IntPtr Handle
         {
-            get { return _handle; }
+            get { return _handle(); }
         }
     }
 
-    /// <summary>The named destinations as pdfium lists them (Dests name tree and Dests dictionary).</summary>
+    /// <summary>The named destinations as pdfium lists them (Dests name tree and Dests dictionary); each is read once.</summary>
     public class PdfDestinationCollections
     {
         private readonly PdfDocument _document;
+        private readonly Dictionary<int, PdfDestination> _read = new Dictionary<int, PdfDestination>();
 
         internal PdfDestinationCollections(PdfDocument document)
         {
@@ -252,6 +253,8 @@ namespace Patagames.Pdf.Net
         {
             get
             {
+                PdfDestination known;
+                if (_read.TryGetValue(index, out known)) return known;
                 long length = 0;
                 IntPtr dest = Native.FPDF_GetNamedDest(_document.Ptr, index, null, ref length);
                 if (dest == IntPtr.Zero || length <= 0) throw new ArgumentOutOfRangeException("index");
@@ -267,8 +270,9 @@ namespace Patagames.Pdf.Net
                 float? zoom = null;
                 if (type == DestinationTypes.XYZ && count >= 3 && !float.IsNaN(values[2])) zoom = values[2];
 
-                Sharp.PdfArray array = _document.Cos.FindNamedDestination(name);
-                return new PdfDestination(name, page, type, zoom, array == null ? IntPtr.Zero : Handles.Of(array));
+                PdfDestination destination = new PdfDestination(name, page, type, zoom, () => Handles.Of(_document.Cos.FindNamedDestination(name)));
+                _read[index] = destination;
+                return destination;
             }
         }
     }

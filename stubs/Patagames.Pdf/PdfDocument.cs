@@ -26,6 +26,7 @@ namespace Patagames.Pdf.Net
         private CosModel _cos;
         private PdfPageCollection _pages;
         private PdfForms _forms;
+        private PdfDestinationCollections _namedDestinations;
         internal readonly HashSet<int> RegeneratedPages = new HashSet<int>();
 
         private PdfDocument(IntPtr handle, string path)
@@ -123,7 +124,7 @@ namespace Patagames.Pdf.Net
 
         public PdfDestinationCollections NamedDestinations
         {
-            get { return new PdfDestinationCollections(this); }
+            get { return _namedDestinations ?? (_namedDestinations = new PdfDestinationCollections(this)); }
         }
 
         public PdfAttachmentCollection Attachments
