@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
+using System.Text.RegularExpressions;
 using Patagames.Pdf.Enums;
 using Patagames.Pdf.Net.BasicTypes;
 using PdfSharp.Pdf.Advanced;
@@ -30,8 +31,88 @@ namespace Patagames.Pdf.Net
 
         internal CosModel(byte[] file)
         {
-            Doc = PdfReader.Open(new MemoryStream(file), PdfDocumentOpenMode.Import);
+            Doc = Read(file);
             Trailer = (Sharp.PdfDictionary)TrailerProperty.GetValue(Doc);
+        }
+
+        /// <summary>Reads a file; one PDFsharp cannot read as it is is read with a rebuilt cross-reference table.</summary>
+        private static Sharp.PdfDocument Read(byte[] file)
+        {
+            try
+            {
+                return PdfReader.Open(new MemoryStream(file), PdfDocumentOpenMode.Import);
+            }
+            catch (Exception unreadable)
+            {
+                try
+                {
+                    return PdfReader.Open(new MemoryStream(RebuildCrossReference(file)), PdfDocumentOpenMode.Import);
+                }
+                catch (Exception)
+                {
+                    throw new InvalidDataException("PDFsharp could not read the objects of the document", unreadable);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The file with a cross-reference table rebuilt from the "n g obj" headers found in it (the
+        /// last one of a number counts) and the last trailer (without one, /Root is the last
+        /// catalog found), appended as a new section. For files PDFsharp cannot read as they are,
+        /// e.g. with wrong offsets; objects inside object streams are not found this way.
+        /// </summary>
+        internal static byte[] RebuildCrossReference(byte[] file)
+        {
+            Encoding latin1 = Encoding.GetEncoding(28591);
+            string text = latin1.GetString(file);
+            SortedDictionary<int, KeyValuePair<int, int>> found = new SortedDictionary<int, KeyValuePair<int, int>>();
+            foreach (Match m in Regex.Matches(text, @"(?<![0-9])([0-9]{1,9})\s+([0-9]{1,5})\s+obj\b"))
+                found[int.Parse(m.Groups[1].Value)] = new KeyValuePair<int, int>(m.Index, int.Parse(m.Groups[2].Value));
+            if (found.Count == 0) throw new InvalidDataException("No objects found");
+
+            string entries = null;
+            int trailer = text.LastIndexOf("trailer", StringComparison.Ordinal);
+            int start = trailer < 0 ? -1 : text.IndexOf("<<", trailer, StringComparison.Ordinal);
+            if (start >= 0)
+            {
+                int depth = 0;
+                for (int i = start; i + 1 < text.Length; i++)
+                {
+                    if (text[i] == '<' && text[i + 1] == '<') { depth++; i++; }
+                    else if (text[i] == '>' && text[i + 1] == '>' && --depth == 0) { entries = text.Substring(start + 2, i - start - 2); break; }
+                }
+            }
+            if (entries == null)
+            {
+                foreach (KeyValuePair<int, KeyValuePair<int, int>> obj in found.Reverse())
+                {
+                    int end = text.IndexOf("endobj", obj.Value.Key, StringComparison.Ordinal);
+                    if (end > 0 && Regex.IsMatch(text.Substring(obj.Value.Key, end - obj.Value.Key), @"/Type\s*/Catalog\b"))
+                    {
+                        entries = "/Root " + obj.Key + " " + obj.Value.Value + " R";
+                        break;
+                    }
+                }
+                if (entries == null) throw new InvalidDataException("No trailer and no catalog found");
+            }
+            entries = Regex.Replace(entries, @"/(Size|Prev|XRefStm)\s+[0-9]+", "");
+            entries = Regex.Replace(entries, @"/[A-Za-z]+\s+([0-9]+)\s+[0-9]+\s+R", m => found.ContainsKey(int.Parse(m.Groups[1].Value)) ? m.Value : "");
+
+            int max = found.Keys.Last();
+            StringBuilder section = new StringBuilder("\nxref\n0 ").Append(max + 1).Append('\n');
+            section.Append("0000000000 65535 f \n");
+            for (int n = 1; n <= max; n++)
+            {
+                KeyValuePair<int, int> obj;
+                if (found.TryGetValue(n, out obj)) section.AppendFormat("{0:D10} {1:D5} n \n", obj.Key, obj.Value);
+                else section.Append("0000000000 00001 f \n");
+            }
+            section.Append("trailer\n<< /Size ").Append(max + 1).Append(' ').Append(entries).Append(" >>\nstartxref\n").Append(file.Length + 1).Append("\n%%EOF\n");
+            byte[] appended = latin1.GetBytes(section.ToString());
+            byte[] repaired = new byte[file.Length + appended.Length];
+            Buffer.BlockCopy(file, 0, repaired, 0, file.Length);
+            Buffer.BlockCopy(appended, 0, repaired, file.Length, appended.Length);
+            return repaired;
         }
 
         internal static Sharp.PdfItem Resolve(Sharp.PdfItem item)
@@ -188,7 +269,7 @@ namespace Patagames.Pdf.Net
         {
             Update update = new Update
             {
-                Source = PdfReader.Open(new MemoryStream(saved), PdfDocumentOpenMode.Import),
+                Source = Read(saved),
                 Existing = new HashSet<int>(Doc.Internals.GetAllObjects().Where(o => o.Reference != null).Select(o => o.Reference.ObjectNumber)),
             };
             foreach (int index in pageIndexes)
