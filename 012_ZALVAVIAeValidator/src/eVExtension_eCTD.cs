@@ -1,10 +1,7 @@
 using Common.Logging;
 using ZALVAVIA.Automator;
 using ZALVAVIA.Automator.Globals;
-using ZALVAVIA.Automator.GuidelinesChecks;
-using ZALVAVIA.Automator.Jobs;
 using ZALVAVIA.Automator.Models;
-using ZALVAVIA.Automator.WorkflowEngine;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;

@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 using System.Xml;
 using ZALVAVIA.Automator;
 using ZALVAVIA.Automator.Globals;
+using Globals = ZALVAVIA.Automator.Globals;
 using Common.Logging;
 
 namespace ZALVAVIA.eValidator
