@@ -85,7 +85,7 @@ namespace ZALVAVIA.eValidator
         /// <summary>
         /// Initializes the extension and clears the cached backbones
         /// </summary>
-        [Export("MethodExport", typeof(Action<IWorkflowActivity, Dictionary<string, ActionParam>>)), WorkflowExtensionExport(
+        [Export("MethodExport", typeof(Action<string>)), WorkflowExtensionExport(
             Id = "",
             Category = CATEGORY, Subject = SUBJECT,
             Check = "",
