@@ -673,9 +673,10 @@ namespace ZALVAVIA.eValidator
                     catch { }
                 }
 
-                if (!refFileFullPath.StartsWith(Extension.GetVariable<string>("r_sequence_path_backslash"), StringComparison.InvariantCultureIgnoreCase)) return false;
+                refFileFullPath = refFileFullPath.Replace('/', '\\'); strIndexFile = strIndexFile.Replace('/', '\\');
+                if (!refFileFullPath.StartsWith(Extension.GetVariable<string>("r_sequence_path_backslash").Replace('/', '\\'), StringComparison.InvariantCultureIgnoreCase)) return false;
 
-                if (!refFileFullPath.StartsWith(Extension.GetVariable<string>("r_app_path"), StringComparison.InvariantCultureIgnoreCase)) return false;
+                if (!refFileFullPath.StartsWith(Extension.GetVariable<string>("r_app_path").Replace('/', '\\'), StringComparison.InvariantCultureIgnoreCase)) return false;
 
                 // same in m1
                 if (strIndexFile.Contains("\\m1\\"))

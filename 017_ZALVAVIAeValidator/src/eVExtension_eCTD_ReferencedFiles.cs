@@ -245,7 +245,7 @@ namespace ZALVAVIA.eValidator
 
 				// A file counts as referenced only if its full lower-cased path equals a resolved
 				// reference exactly, so both sides must be built the same way.
-				if (!filesReferenced.Contains(file.ToLower()))
+				if (!filesReferenced.Contains(file.Replace('/', '\\').ToLower()))
 				{
 					//File not referenced
 					if (!hideFindings)
@@ -450,7 +450,7 @@ namespace ZALVAVIA.eValidator
 					continue;
 				}
 
-				if (!filesReferenced.Contains(file.ToLower()))
+				if (!filesReferenced.Contains(file.Replace('/', '\\').ToLower()))
 				{
 					//File not referenced
 					if (!hideFindings)

@@ -1,5 +1,7 @@
 using System.IO;
 using System.Linq;
+using System.Xml;
+using ZALVAVIA.Automator.Globals;
 using Xunit;
 using static Enterprise.Tests.EctdApp;
 using static Enterprise.Tests.EngineTestHost;
@@ -60,6 +62,18 @@ namespace Enterprise.Tests
             Assert.Contains("<sequence number=\"0001\">", activity);
             Assert.Contains("operation=\"replace\" href=\"m2/23-qos/quality-overall-summary-v2.pdf\" modified-file=\"../0000/index.xml#qos\" id=\"qos-1\" checksum_org=\"" +
                 Md5(app.Path("0000", "m2/23-qos/quality-overall-summary.pdf")) + "\"", activity);
+        }
+
+        [Fact]
+        public void PrefixesOfTheChecksNameTheDefaultNamespaceUnlessTheDocumentDeclaresThem()
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml("<ectd xmlns='urn:d' xmlns:jp='urn:jp'><leaf/></ectd>");
+            var nsmgr = new XmlNamespaceManager(doc.NameTable);
+            nsmgr.SetNamespaces(doc);
+
+            Assert.NotNull(doc.SelectSingleNode("//jw:leaf", nsmgr));
+            Assert.Equal("urn:jp", nsmgr.LookupNamespace("jp"));
         }
     }
 }

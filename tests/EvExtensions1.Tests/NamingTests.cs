@@ -39,7 +39,10 @@ namespace Enterprise.Tests
         {
             var engine = App().Run("0001", Rule("R1", CheckFileExtensions, "xml_file", InSeq("0001"), "backbone_key", "ich_3.2", "ignore_dtd", "true"));
 
-            Assert.EndsWith("m2/22-intro/introduction.docx", Report(engine).Findings("R1").Single().Text);
+            // the extension check matches the first file rule, so the file name with blanks fails it too
+            var findings = Report(engine).Findings("R1").Select(f => f.Text).ToList();
+            Assert.Equal(2, findings.Count);
+            Assert.Contains(findings, f => f.Contains("m2-2-introduction i18n_txt_rpt_leaf_elem_error2") && f.EndsWith("m2/22-intro/introduction.docx"));
         }
 
         [Fact]

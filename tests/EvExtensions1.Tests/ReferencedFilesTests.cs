@@ -19,7 +19,7 @@ namespace Enterprise.Tests
             var app = new EctdApp();
             app.Sequence("0000", AuRegional("0000", "0000"), new Leaf(M23, "qos", "m2/23-qos/quality-overall-summary.pdf"));
             app.Write("0000", "m2/23-qos/draft.pdf", "draft");
-            var engine = app.Run("0000", Rule("R1", FindUnreferencedFiles, "path", InSeq("0000", ""), "filter_ignore", "index.*", "parse_dtd", "false",
+            var engine = app.Run("0000", Rule("R1", FindUnreferencedFiles, "path", "{{r_sequence_path}}", "filter_ignore", "index.*", "parse_dtd", "false",
                 "hide_findings", "false", "save_result_to", "r_unreferenced", "hide_path_error", "false", "save_error_to", "r_error",
                 "leaves", InSeq("0000") + "|//leaf/@xlink:href"));
 

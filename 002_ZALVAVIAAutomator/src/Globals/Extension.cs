@@ -1030,7 +1030,7 @@ namespace ZALVAVIA.Automator.Globals
                 try
                 {
                     if (!context.EndsWith("\\")) context += "\\";
-                    if (path.StartsWith(context, StringComparison.OrdinalIgnoreCase))
+                    if (path.Replace('/', '\\').StartsWith(context.Replace('/', '\\'), StringComparison.OrdinalIgnoreCase))
                         return true;
                 }
                 catch { }
@@ -2022,9 +2022,9 @@ namespace ZALVAVIA.Automator.Globals
             var appPath = GetVariable<string>("r_app_path");
             var altRootPath = GetVariable<string>("r_alternative_root_paths", "");
 
-            var dirs = (appPath + "|" + altRootPath).ToLower().Split('|');
+            var dirs = (appPath + "|" + altRootPath).ToLower().Replace('/', '\\').Split('|');
 
-            file = file.ToLower();
+            file = file.ToLower().Replace('/', '\\');
 
             foreach (var dir in dirs)
             {
