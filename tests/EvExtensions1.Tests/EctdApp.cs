@@ -95,7 +95,7 @@ namespace Enterprise.Tests
             var root = doc.AppendChild(doc.CreateElement("ectd", "ectd", Ectd));
             ((XmlElement)root).SetAttribute("xmlns:xlink", Xlink);
             ((XmlElement)root).SetAttribute("dtd-version", "3.2");
-            var m1 = new Leaf("m1-administrative-information-and-prescribing-information", "m1-" + seq, "m1/au/au-regional.xml") { Content = regional };
+            var m1 = new Leaf(M1, "m1-" + seq, "m1/au/au-regional.xml") { Content = regional };
             foreach (var leaf in new List<Leaf> { m1 }.Concat(leaves))
             {
                 XmlNode parent = root;
