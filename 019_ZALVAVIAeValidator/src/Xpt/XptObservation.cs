@@ -15,9 +15,10 @@ namespace ZALVAVIA.eValidator.Xpt
 
 		/// <summary>
 		/// Numeric fields become doubles and Char fields become strings. Embedded NULs are removed
-		/// from strings and trailing blanks are trimmed. Any other type throws.
+		/// from strings and trailing blanks are trimmed, unless fileAlignedCharColumns keeps the
+		/// padding to the column width. Any other type throws.
 		/// </summary>
-		public XptObservation(Byte[] bytes, List<XptNameStr> nameStrs)
+		public XptObservation(Byte[] bytes, List<XptNameStr> nameStrs, bool fileAlignedCharColumns = false)
 		{
 			foreach (var nameStr in nameStrs)
 			{
@@ -29,7 +30,8 @@ namespace ZALVAVIA.eValidator.Xpt
                         Values.Add(nameStr, XptDataConverter.ConvertToDouble(bytes, nameStr.Position, nameStr.Length));
 						break;
 					case XptNameStrType.Char:
-						Values.Add(nameStr, Encoding.ASCII.GetString(bytes, nameStr.Position, nameStr.Length).Replace("\0", string.Empty).TrimEnd());
+						var value = Encoding.ASCII.GetString(bytes, nameStr.Position, nameStr.Length).Replace("\0", string.Empty);
+						Values.Add(nameStr, fileAlignedCharColumns ? value : value.TrimEnd());
 						break;
 					default:
 						throw new ArgumentOutOfRangeException();

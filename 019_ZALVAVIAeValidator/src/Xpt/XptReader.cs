@@ -21,25 +21,29 @@ namespace ZALVAVIA.eValidator.Xpt
 		private readonly Func<XptMember, bool> _nameStrReadHandler;
 		private readonly Func<XptDocument, XptMember, bool> _endOfMemberHandler;
 		private readonly bool _createObservationObjects;
+		private readonly bool _fileAlignedCharColumns;
 		private readonly Func<XptMember, XptObservation, bool> _observationHandler;
 
 		private bool _continueReading = true;
 
 		public XptReader(Func<XptDocument, bool> documentMetadataReadHandler = null, 
                          Func<XptMember, bool> metaDataReadHandler = null,
-                         Func<XptMember, bool> nameStrReadHandler = null,
-						 Func<XptMember, XptObservation, bool> observationHandler = null,
-						 Func<XptDocument, XptMember, bool> endOfMemberHandler = null,
-						 bool createObservationObjects = true)
+                         Func<XptMember, bool> nameStrReadFunction = null,
+						 Func<XptMember, XptObservation, bool> observationCheckFunction = null,
+						 Func<XptDocument, XptMember, bool> memberReadFunction = null,
+						 bool createObservationObjects = true,
+						 bool fileAlignedCharColumns = false)
 		{
 			_documentMetadataReadHandler = documentMetadataReadHandler;
 			_metaDataReadHandler = metaDataReadHandler;
-			_nameStrReadHandler = nameStrReadHandler;
+			_nameStrReadHandler = nameStrReadFunction;
 			// If no observation handler is given, rows are collected into the member. Callers that
 			// supply their own handler receive them instead.
-			_observationHandler = observationHandler ?? StoreObservationInDocument;
-			_endOfMemberHandler = endOfMemberHandler;
+			_observationHandler = observationCheckFunction ?? StoreObservationInDocument;
+			_endOfMemberHandler = memberReadFunction;
 			_createObservationObjects = createObservationObjects;
+			// Char values keep the blank padding of their column width in the file.
+			_fileAlignedCharColumns = fileAlignedCharColumns;
 		}
 
 		public XptDocument ReadDocument(Stream stream)
@@ -309,7 +313,7 @@ namespace ZALVAVIA.eValidator.Xpt
 							{
 								// With object creation switched off, the handler receives null and
 								// sees only the row count.
-								observation = new XptObservation(namestrBuffer, member.NameStrs);
+								observation = new XptObservation(namestrBuffer, member.NameStrs, _fileAlignedCharColumns);
 							}
 							if (!this._observationHandler(member, observation))
 							{
