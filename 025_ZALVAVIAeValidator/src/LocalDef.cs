@@ -1,6 +1,5 @@
 using System;
 using System.Resources;
-using AutomatorContracts;
 
 namespace ZALVAVIA.eValidator
 {

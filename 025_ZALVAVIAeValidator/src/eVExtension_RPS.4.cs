@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ZALVAVIA.eValidator.SubmissionCache;
 using System.ComponentModel.Composition;
-using ZALVAVIA.Data.NetStandard.Extensions;
 using ZALVAVIA.eValidator.SubmissionCache.Models;
 using System.Xml.Linq;
 using ZALVAVIA.Automator;

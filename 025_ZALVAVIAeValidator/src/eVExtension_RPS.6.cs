@@ -309,13 +309,13 @@ namespace ZALVAVIA.eValidator
 							causedByLeafId = originalLeaf.LeafId;
 							submissionUnitDefiningSuspension = _submissionCache.GetSubmissionUnit(originalLeaf.SubmissionUnitIdFk);
 						}
-						else if (IsLeafAlreadyModified(originalLeaf, coUsThatContainLeaf.Where(c => !string.IsNullOrEmpty(c.IdExtension) && (c.StatusCode?.Equals(COU_STATUS_SUSPENDED, StringComparison.InvariantCultureIgnoreCase) ?? false)).ToArray(), leafsThatContainLeaf.Where(l => l.Operation?.Equals("delete", StringComparison.InvariantCultureIgnoreCase) ?? false).ToArray(), out SubmissionUnit submissionUnitThatModifiesLeaf, out string containingLeafId, includeAppend: true))
+						else if (IsLeafAlreadyModified(originalLeaf, coUsThatContainLeaf.Where(c => !string.IsNullOrEmpty(c.IdExtension) && (c.StatusCode?.Equals(COU_STATUS_SUSPENDED, StringComparison.InvariantCultureIgnoreCase) ?? false)).ToArray(), leafsThatContainLeaf.Where(l => l.Operation?.Equals("delete", StringComparison.InvariantCultureIgnoreCase) ?? false).ToArray(), out SubmissionUnit submissionUnitThatModifiesLeaf, out string containingLeafId, checkDeleteNotReplaceOperation: true))
 						{
 							status = COU_STATUS_SUSPENDED;
 							causedByLeafId = containingLeafId;
 							submissionUnitDefiningSuspension = submissionUnitThatModifiesLeaf;
 						}
-						else if (IsLeafAlreadyModified(originalLeaf, coUsThatContainLeaf.Where(c => c.Replaces.Any(replace => !string.IsNullOrEmpty(replace.ReplaceIdExtension))).ToArray(), leafsThatContainLeaf.Where(l => (l.Operation?.Equals("replace", StringComparison.InvariantCultureIgnoreCase) ?? false) || (l.Operation?.Equals("append", StringComparison.InvariantCultureIgnoreCase) ?? false)).ToArray(), out SubmissionUnit replacingSubmissionUnit, out string replacingLeafId, includeAppend: false))
+						else if (IsLeafAlreadyModified(originalLeaf, coUsThatContainLeaf.Where(c => c.Replaces.Any(replace => !string.IsNullOrEmpty(replace.ReplaceIdExtension))).ToArray(), leafsThatContainLeaf.Where(l => (l.Operation?.Equals("replace", StringComparison.InvariantCultureIgnoreCase) ?? false) || (l.Operation?.Equals("append", StringComparison.InvariantCultureIgnoreCase) ?? false)).ToArray(), out SubmissionUnit replacingSubmissionUnit, out string replacingLeafId, checkDeleteNotReplaceOperation: false))
 						{
 							status = COU_STATUS_OBSOLETE;
 							causedByLeafId = replacingLeafId;

@@ -11,7 +11,6 @@ using ZALVAVIA.Automator;
 using ZALVAVIA.Automator.Globals;
 using ZALVAVIA.eValidator.SubmissionCache;
 using ZALVAVIA.eValidator.SubmissionCache.Models;
-using DataTable = ZALVAVIA.Data.DataTable;
 
 namespace ZALVAVIA.eValidator
 {

@@ -16,6 +16,7 @@ namespace ZALVAVIA.eValidator
   public partial class eVExtension_RPS
   {
     private static readonly Lazy<ILog> LoggerLazy = new Lazy<ILog>(LogManager.GetLogger<eVExtension_RPS>);
+    private static ILog Logger => LoggerLazy.Value;
 
     [Flags]
     private enum CustomRelation
@@ -203,7 +204,7 @@ namespace ZALVAVIA.eValidator
     {
       var connectionSettings = new ConnectionSettings
       {
-        Mode = ConnectMode.Application
+        Mode = ConnectMode.Service
       };
       return this._connector.Connect(connectionSettings);
     }

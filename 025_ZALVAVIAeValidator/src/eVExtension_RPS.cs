@@ -6,9 +6,9 @@ using ZALVAVIA.Automator.docuBridge;
 using System.Xml;
 using System.Xml.XPath;
 using static ZALVAVIA.Automator.Globals.Misc;
-using static ZALVAVIA.Automator.Globals.File;
 using static ZALVAVIA.Automator.Globals.I18N;
 using ZALVAVIA.Automator.Globals;
+using Globals = ZALVAVIA.Automator.Globals;
 using System.ComponentModel.Composition;
 using System.Configuration;
 using System.Linq;
@@ -205,7 +205,7 @@ namespace ZALVAVIA.eValidator
             var xpath_id = Extension.GetParamResolved(P_XPATH_ID, implArgs, modParams, false, "");                      //optional
             var xpath_progress = Extension.GetParamResolved(P_XPATH_FOR_PROGRESS, implArgs, modParams, false, "jp:title/@value"); //optional
             var findingsHelper = Extension.GetParamResolved("findings_helper", implArgs, modParams, false, "").Trim();
-            var parseDtd = BoolFromString(Extension.GetParamResolved(P_PARSE_DTD, implArgs, modParams, false));
+            var parseDtd = Misc.BoolFromString(Extension.GetParamResolved(P_PARSE_DTD, implArgs, modParams, false));
             var databaseSubjectCode = Extension.GetParamResolved(P_DATABASE_SUBJECT_CODE, implArgs, modParams, false, "");
             var databaseItemId = Extension.GetParamResolved(P_DATABASE_ITEM_ID, implArgs, modParams, false, "");
             var databaseItemType = Extension.GetParamResolved(P_DATABASE_ITEM_TYPE, implArgs, modParams, false, "");
@@ -221,7 +221,7 @@ namespace ZALVAVIA.eValidator
             if (_xmlns == null)
             {
                 Extension.Finding(rule, usedImpl,
-                    AddWrapper("i18n_rpt_cannot_load_file"), true, indexFile);
+                    I18N.AddWrapper("i18n_rpt_cannot_load_file"), true, indexFile);
                 return;
             }
 
@@ -275,7 +275,7 @@ namespace ZALVAVIA.eValidator
             var xpath_title = Extension.GetParamResolved(P_XPATH_TITLE, implArgs, modParams, false, "");                    //optional
             var xpath_checksum = Extension.GetParamResolved(P_XPATH_CHECKSUM, implArgs, modParams, false, "");              //optional
             var findingsHelper = Extension.GetParamResolved("findings_helper", implArgs, modParams, false, "").Trim();
-            var parseDtd = BoolFromString(Extension.GetParamResolved(P_PARSE_DTD, implArgs, modParams, false));
+            var parseDtd = Misc.BoolFromString(Extension.GetParamResolved(P_PARSE_DTD, implArgs, modParams, false));
             var databaseSubjectCode = Extension.GetParamResolved(P_DATABASE_SUBJECT_CODE, implArgs, modParams, false, "");
             var databaseItemId = Extension.GetParamResolved(P_DATABASE_ITEM_ID, implArgs, modParams, false, "");
             var databaseItemType = Extension.GetParamResolved(P_DATABASE_ITEM_TYPE, implArgs, modParams, false, "");
@@ -291,7 +291,7 @@ namespace ZALVAVIA.eValidator
             if (_xmlns == null)
             {
                 Extension.Finding(rule, usedImpl,
-                    AddWrapper("i18n_rpt_cannot_load_file"), true, indexFile);
+                    I18N.AddWrapper("i18n_rpt_cannot_load_file"), true, indexFile);
                 return;
             }
 
@@ -319,7 +319,7 @@ namespace ZALVAVIA.eValidator
                             finding,
                             findingsHelperInfo,
                             false,
-                            AddWrapper("i18n_txt_rpt_xmlanalysis_missing_checksum"));
+                            I18N.AddWrapper("i18n_txt_rpt_xmlanalysis_missing_checksum"));
                     }
                     else
                     {
@@ -346,7 +346,7 @@ namespace ZALVAVIA.eValidator
                                     finding,
                                     findingsHelperInfo,
                                     false,
-                                    AddWrapper("i18n_txt_rpt_xmlanalysis_correct_checksum") + hash_calculated + " / " + AddWrapper("i18n_txt_rpt_xmlanalysis_provided_checksum") + checksum_fromXml);
+                                    I18N.AddWrapper("i18n_txt_rpt_xmlanalysis_correct_checksum") + hash_calculated + " / " + I18N.AddWrapper("i18n_txt_rpt_xmlanalysis_provided_checksum") + checksum_fromXml);
                             }
                         }
                     }
@@ -370,13 +370,13 @@ namespace ZALVAVIA.eValidator
             var submissionRootId = Extension.GetParamResolved(P_SUBMISSION_ROOT_ID, implArgs, modParams, false, string.Empty);
             var saveSuccessTo = Extension.GetParamResolved(P_SAVE_SUCCESS_TO, implArgs, modParams, false, string.Empty);
             var saveErrorTo = Extension.GetParamResolved(P_SAVE_ERROR_TO, implArgs, modParams, false, string.Empty);
-            var reportError = BoolFromString(Extension.GetParamResolved(P_REPORT_ERROR, implArgs, modParams, false, "false"));
+            var reportError = Misc.BoolFromString(Extension.GetParamResolved(P_REPORT_ERROR, implArgs, modParams, false, "false"));
             var mockValidSequencesXml = Extension.GetParamResolved(P_MOCK_VALID_SEQUENCES_XML, implArgs, modParams, false, string.Empty);
-            var ignoreImportAttribute = BoolFromString(Extension.GetParamResolved(P_IGNORE_IMPORT_ATTRIBUTE, implArgs, modParams, false, "false"));
+            var ignoreImportAttribute = Misc.BoolFromString(Extension.GetParamResolved(P_IGNORE_IMPORT_ATTRIBUTE, implArgs, modParams, false, "false"));
             var cvFolderPaths = Extension.GetParamResolved(P_CV_FOLDER_PATHS, implArgs, modParams, false, string.Empty);
-            var skipCvXmlCreation = BoolFromString(Extension.GetParamResolved(P_SKIP_CV_XML_CREATION, implArgs, modParams, false, "false"));
+            var skipCvXmlCreation = Misc.BoolFromString(Extension.GetParamResolved(P_SKIP_CV_XML_CREATION, implArgs, modParams, false, "false"));
             var overWriteSequenceBasedOn = Extension.GetParamResolved(P_OVERWRITE_SEQUENCE_BASED_ON, implArgs, modParams, false, string.Empty);
-            var isStagingContext = BoolFromString(Extension.GetParamResolved(P_IS_STAGING_CONTEXT, implArgs, modParams, false, "false"));
+            var isStagingContext = Misc.BoolFromString(Extension.GetParamResolved(P_IS_STAGING_CONTEXT, implArgs, modParams, false, "false"));
             // The success flag starts as false and the error text as empty, so an early failure
             // never leaves values from an earlier run. The success flag is set to true only at the
             // end.
@@ -390,7 +390,7 @@ namespace ZALVAVIA.eValidator
             _submissionCache.ResetCurrentSubmissionUnit();
             var application_folder = Extension.GetVariable<string>("r_app_path", string.Empty);
             var alternativeRootPaths = Extension.GetVariable<string>("r_alternative_root_paths", string.Empty);
-            var enforceAlternative = BoolFromString(Extension.GetVariable("r_enforce_alt", bool.FalseString));
+            var enforceAlternative = Misc.BoolFromString(Extension.GetVariable("r_enforce_alt", bool.FalseString));
             if (!string.IsNullOrEmpty(alternativeRootPaths))
             {
                 var appDirName = new DirectoryInfo(application_folder).Name;
@@ -551,7 +551,7 @@ namespace ZALVAVIA.eValidator
             var implArgs = rule.Implementations[usedImpl].ActionParameters;
             string saveSuccessTo = Extension.GetParamResolved(P_SAVE_SUCCESS_TO, implArgs, modParams, false, string.Empty).Trim();
             string saveErrorTo = Extension.GetParamResolved(P_SAVE_ERROR_TO, implArgs, modParams, false, string.Empty).Trim();
-            bool reportError = BoolFromString(Extension.GetParamResolved(P_REPORT_ERROR, implArgs, modParams, false, "false").Trim());
+            bool reportError = Misc.BoolFromString(Extension.GetParamResolved(P_REPORT_ERROR, implArgs, modParams, false, "false").Trim());
             var region = Extension.GetParamResolved(P_REGION, implArgs, modParams, false, string.Empty).Trim();
             var applicationNumber = Extension.GetParamResolved(P_APPLICATION_NUMBER, implArgs, modParams, false, string.Empty).Trim();
             var applicationType = Extension.GetParamResolved(P_APPLICATION_TYPE, implArgs, modParams, false, string.Empty).Trim();
@@ -576,7 +576,7 @@ namespace ZALVAVIA.eValidator
                 }
                 catch (Exception ex)
                 {
-                    Extension.HandleError(rule, usedImpl, saveSuccessTo, saveErrorTo, reportError, AddWrapper("i18n_txt_rpt_delete_application_sequence_error", seq, applicationNumber, applicationType), ex);
+                    Extension.HandleError(rule, usedImpl, saveSuccessTo, saveErrorTo, reportError, I18N.AddWrapper("i18n_txt_rpt_delete_application_sequence_error", seq, applicationNumber, applicationType), ex);
                     // A failed deletion is reported and the loop moves on to the remaining
                     // sequences, so the deletions that already happened are kept.
                     continue;

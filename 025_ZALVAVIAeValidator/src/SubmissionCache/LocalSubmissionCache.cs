@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ZALVAVIA.Globals.Logging;
 using ZALVAVIA.eValidator.SubmissionCache.DAL;
 using ZALVAVIA.eValidator.SubmissionCache.DAL.Repositories;
 using ZALVAVIA.eValidator.SubmissionCache.Models;
