@@ -2,7 +2,6 @@ namespace ZALVAVIA.Automator
 {
   using System.ComponentModel.Composition;
   using System.Xml.Serialization;
-  using ZALVAVIA.Automator.API_AM01;
 
   /// <summary>
   /// Shared string constants for this workflow extension; values are lookup keys and parameter

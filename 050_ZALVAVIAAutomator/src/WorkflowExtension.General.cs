@@ -1,4 +1,3 @@
-using AutomatorGlobals;
 using Common.Logging;
 using ZALVAVIA.Automator.Globals;
 using System;

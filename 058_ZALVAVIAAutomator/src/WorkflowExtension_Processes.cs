@@ -2,9 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using Common.Logging;
-using Automator.Recorder;
-using AutomatorContracts;
-using Automator;
 
 
 namespace ZALVAVIA.Automator
