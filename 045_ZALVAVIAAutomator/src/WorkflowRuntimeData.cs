@@ -95,10 +95,12 @@ namespace ZALVAVIA.Automator
             return Get<object>(key);
         }
 
+        /// <summary>
+        /// The variables themselves (not a copy): callers that change them hold ThisLock.
+        /// </summary>
         public Dictionary<string, object> GetVariables()
         {
-            lock (ThisLock)
-                return new Dictionary<string, object>(Settings, StringComparer.OrdinalIgnoreCase);
+            return Settings;
         }
 
         private static T Convert<T>(object value)
@@ -184,7 +186,11 @@ namespace ZALVAVIA.Automator
             XmlNode root = doc.AppendChild(doc.CreateElement("variables"));
             var exclusions = Config.GetAppSetting<string>("jobhandler_svc_persistence_exclude_list", "").Split(',');
 
-            foreach (var kvp in GetVariables())
+            Dictionary<string, object> variables;
+            lock (ThisLock)
+                variables = new Dictionary<string, object>(Settings);
+
+            foreach (var kvp in variables)
             {
                 if (kvp.Value == null || Array.Exists(exclusions, e => !string.IsNullOrEmpty(e) && kvp.Key.StartsWith(e)))
                     continue;

@@ -49,10 +49,12 @@ namespace ZALVAVIA.Automator
         /// without those on the persistence exclude list; secrets are shown as hidden unless
         /// includeSecret.
         /// </summary>
-        private static IEnumerable<KeyValuePair<string, string>> FilterVariables(Dictionary<string, object> variables, string filter, bool includeSecret, string[] secretVariablePrefixes, string[] persistenceExc)
+        private IEnumerable<KeyValuePair<string, string>> FilterVariables(Dictionary<string, object> variables, string filter, bool includeSecret, string[] secretVariablePrefixes, string[] persistenceExc)
         {
             Regex rxFilter = string.IsNullOrEmpty(filter) ? null : new Regex(filter, RegexOptions.IgnoreCase);
-            foreach (var kvp in variables.OrderBy(v => v.Key, StringComparer.OrdinalIgnoreCase))
+            KeyValuePair<string, object>[] items;
+            lock (_runtimeData.ThisLock) items = variables.OrderBy(v => v.Key, StringComparer.OrdinalIgnoreCase).ToArray();
+            foreach (var kvp in items)
             {
                 if (rxFilter != null && !rxFilter.IsMatch(kvp.Key)) continue;
                 if (persistenceExc.Any(e => kvp.Key.StartsWith(e.Trim(), StringComparison.OrdinalIgnoreCase))) continue;
