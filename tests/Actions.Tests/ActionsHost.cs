@@ -19,7 +19,8 @@ namespace Enterprise.Tests
 
         public static FindingsReport Report(this EngineContainer engine) => (FindingsReport)engine.RuntimeData.Reporting;
 
-        public static string Var(this EngineContainer engine, string name) => engine.RuntimeData.Get<string>(name, null);
+        public static string Var(this EngineContainer engine, string name) =>
+            name.StartsWith("p_") ? engine.ProfileData.Get<string>(name, null) : engine.RuntimeData.Get<string>(name, null);
 
         public static string FindingText(this EngineContainer engine, string ruleId) => string.Join("\n", engine.Report().Findings(ruleId).Select(f => f.Text));
     }
