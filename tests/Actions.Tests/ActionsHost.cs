@@ -2,6 +2,9 @@ using System.Linq;
 using ZALVAVIA.Automator;
 using static Enterprise.Tests.EngineTestHost;
 
+// The engine keeps static state (configuration, composition): one profile run at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Enterprise.Tests
 {
     /// <summary>
