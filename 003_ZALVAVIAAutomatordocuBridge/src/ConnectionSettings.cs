@@ -58,6 +58,11 @@ namespace ZALVAVIA.Automator.docuBridge
         /// <summary>
         /// The Service user.
         /// </summary>
-        Service
+        Service,
+
+        /// <summary>
+        /// Local connection only, for when the service server may not be available.
+        /// </summary>
+        ForcedLocal
     }
 }

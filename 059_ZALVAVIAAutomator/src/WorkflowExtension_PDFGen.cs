@@ -1,8 +1,5 @@
-using AutomatorGlobals;
 using Common.Logging;
-using Zalvavia.Data;
 using Zalvavia.JobManagementServices.Report.Contracts.v1;
-using Zalvavia.Settings;
 using ZALVAVIA.Automator.Globals;
 using System;
 using System.Collections.Generic;
