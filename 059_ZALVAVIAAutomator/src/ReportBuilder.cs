@@ -100,7 +100,6 @@ namespace ZALVAVIA.Automator
             AddContext("__I18N_RPT_APPLICATION", AppName, true);
             AddContext("__I18N_RPT_SEQUENCE", sequence, true);
             AddContext("__I18N_RPT_APP_PATH", _appPath, true);
-            AddContext("__I18N_RPT_COPYRIGHT", I18N.L10N("__i18n_copyright") + " (" + _extension.GetVariable<string>("r_systemversion", "") + ")", true);
             AddContext("__I18N_RPT_STYLESHEET_MAIN", _mainStylesheet, true);
 
             var results = (XmlElement)Report.DocumentElement.AppendChild(Report.CreateElement("results"));

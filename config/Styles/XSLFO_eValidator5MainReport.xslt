@@ -12,7 +12,10 @@
       </fo:layout-master-set>
       <fo:page-sequence master-reference="page">
         <fo:flow flow-name="xsl-region-body" font-family="sans-serif" font-size="9pt">
-          <fo:block font-size="16pt" font-weight="bold" space-after="6pt"><xsl:value-of select="context/item[@i18n='__I18N_RPT_HEADER_TITLE']"/></fo:block>
+          <fo:block font-size="16pt" font-weight="bold" space-after="6pt">
+            <xsl:value-of select="context/item[@i18n='__I18N_RPT_HEADER_TITLE']"/>
+            <xsl:if test="normalize-space(context/item[@i18n='__I18N_RPT_HEADER_TITLE']) = ''"><xsl:value-of select="context/item[@i18n='__I18N_RPT_APPLICATION']"/></xsl:if>
+          </fo:block>
           <fo:block font-size="14pt" font-weight="bold" space-after="6pt" color="{results/@reportcolor_toplevel}"><xsl:value-of select="results/@report_result_text"/></fo:block>
           <xsl:for-each select="results/severity">
             <fo:block><xsl:value-of select="@name"/>: <xsl:value-of select="@count"/></fo:block>

@@ -18,7 +18,10 @@
         </style>
       </head>
       <body>
-        <h1><xsl:value-of select="context/item[@i18n='__I18N_RPT_HEADER_TITLE']"/></h1>
+        <h1>
+          <xsl:value-of select="context/item[@i18n='__I18N_RPT_HEADER_TITLE']"/>
+          <xsl:if test="normalize-space(context/item[@i18n='__I18N_RPT_HEADER_TITLE']) = ''"><xsl:value-of select="context/item[@i18n='__I18N_RPT_APPLICATION']"/></xsl:if>
+        </h1>
         <h2 class="verdict" style="color:{results/@reportcolor_toplevel}"><xsl:value-of select="results/@report_result_text"/></h2>
         <table class="severities">
           <xsl:for-each select="results/severity">

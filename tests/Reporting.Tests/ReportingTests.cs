@@ -221,6 +221,24 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void VerdictIsWarningsBelowHighestSeverityAndPassedWithoutFindings()
+        {
+            var warnings = NewTempFolder("report");
+            var engine = StartReport(ReportProfile(Rules.Replace("severity=\"3\"", "severity=\"2\"")), warnings);
+            engine.RunProfile();
+            var report = ReadXmlReport(Path.Combine(warnings, engine.RuntimeData.Reporting.GetMainXmlReportFileName()));
+            Assert.Equal("Warnings", report.Results.ReportResultText);
+            Assert.Equal("#FFAA00", report.Results.ReportColorTopLevel);
+
+            var passed = NewTempFolder("report");
+            engine = StartReport(ReportProfile(Rule("R2", EscapeJson, "json_string", "a", "save_value_to_variable", "r_escaped")), passed);
+            engine.RunProfile();
+            report = ReadXmlReport(Path.Combine(passed, engine.RuntimeData.Reporting.GetMainXmlReportFileName()));
+            Assert.Equal("Passed", report.Results.ReportResultText);
+            Assert.True(report.Results.ReportResultOk);
+        }
+
+        [Fact]
         public void UnknownReportFormatIsRefused()
         {
             var ex = Assert.ThrowsAny<Exception>(() => StartReport(ReportProfile(Rules), NewTempFolder("report"), reportFormat: "Word"));
