@@ -96,8 +96,9 @@ namespace Enterprise.Tests
             Assert.Contains(">Warning<", html);
 
             var xmlFile = Path.Combine(reportPath, engine.RuntimeData.Reporting.GetMainXmlReportFileName());
-            Assert.Contains("href=\"eValidatorMainReport.xslt\"", File.ReadAllText(xmlFile));
             var report = ReadXmlReport(xmlFile);
+            // written from the stored report by GenerateXmlReport(...).Serialize()
+            Assert.Contains(report.Context, item => item.I18N == "__I18N_RPT_FOLD_ALL");
             Assert.Equal("Failed", report.Results.ReportResultText);
             Assert.Equal(1, report.Results.Severities.Single(s => s.Level == 3).Count);
             Assert.Equal(3, Check(report, "R1").Result.Level);
