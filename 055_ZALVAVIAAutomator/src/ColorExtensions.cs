@@ -59,8 +59,14 @@ namespace ZALVAVIA.Automator
                 {
                     // Names are tried first, so a bare hex value like "FF0000" only reaches here
                     // and gets the missing "#" added.
-                    var color = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(colorString.StartsWith("#") ? colorString : "#" + colorString);
-                    foundColor = System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B);
+                    // Read as #AARRGGBB or #RRGGBB without WPF's ColorConverter, which Mono lacks.
+                    var hex = colorString.TrimStart('#');
+                    uint argb = Convert.ToUInt32(hex, 16);
+                    if (hex.Length == 6)
+                        argb |= 0xFF000000;
+                    else if (hex.Length != 8)
+                        throw new FormatException(colorString);
+                    foundColor = System.Drawing.Color.FromArgb((int)argb);
                 }
                 catch (Exception ex)
                 {

@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
-using DocumentFormat.OpenXml.Spreadsheet;
 using ZALVAVIA.Automator.Globals;
 using OfficeOpenXml;
 using OfficeOpenXml.Drawing;

@@ -74,7 +74,7 @@ namespace ZALVAVIA.Automator
             }
             catch (Exception e)
             {
-                _extension.HandleError(activity, index, saveSuccess, saveError, reportError, AddWrapperWithDefault("i18n_office_error_unable_to_load_document", "Unable to load the document \"{0}\".", filePath), e);
+                _extension.HandleError(activity, index, saveSuccess, saveError, reportError, I18N.AddWrapperWithDefault("i18n_office_error_unable_to_load_document", "Unable to load the document \"{0}\".", filePath), e);
             }
         }
 
