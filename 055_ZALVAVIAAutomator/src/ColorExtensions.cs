@@ -6,21 +6,6 @@ namespace ZALVAVIA.Automator
     public static class ColorExtensions
     {
         /// <summary>
-        /// Copies all four channels, alpha included, so converting between the two colour types
-        /// keeps transparency.
-        /// </summary>
-        public static System.Drawing.Color ToSystemDrawingColor(this System.Windows.Media.Color color)
-        {
-            return System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B);
-        }
-
-        public static System.Windows.Media.Color ToSystemWindowsMediaColor(this System.Drawing.Color color)
-        {
-            return System.Windows.Media.Color.FromArgb(color.A, color.R, color.G, color.B);
-        }
-
-
-        /// <summary>
         /// Converts a Color to a string.  If the format parameter is null, the format "#AARRGGBB" will be used.
         /// </summary>
         public static String ToString(this Color color, String format)
