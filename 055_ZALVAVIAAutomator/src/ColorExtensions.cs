@@ -42,9 +42,9 @@ namespace ZALVAVIA.Automator
                 // Missing the # on a hex value?
                 try
                 {
-                    // Names are tried first, so a bare hex value like "FF0000" only reaches here
-                    // and gets the missing "#" added.
-                    // Read as #AARRGGBB or #RRGGBB without WPF's ColorConverter, which Mono lacks.
+                    // Names are tried first, so a bare hex value like "FF0000" only reaches here;
+                    // with or without "#" it is read as #AARRGGBB or #RRGGBB (not through WPF's
+                    // ColorConverter, which Mono lacks).
                     var hex = colorString.TrimStart('#');
                     uint argb = Convert.ToUInt32(hex, 16);
                     if (hex.Length == 6)

@@ -86,7 +86,8 @@ namespace ZALVAVIA.Automator
             }
             catch (OpenXmlPackageException e)
             {
-                if (e.ToString().Contains("Invalid Hyperlink"))
+                // "A malformed URI was found" in the served SDK, "Invalid Hyperlink: Malformed URI" in older ones.
+                if (e.ToString().IndexOf("malformed URI", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     var copy = new MemoryStream();
                     using var stream = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Read);

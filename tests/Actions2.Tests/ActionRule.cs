@@ -3,7 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Xunit;
 using ZALVAVIA.Automator;
+
+// The engine keeps static state (Config, the licence data): one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Enterprise.Tests
 {

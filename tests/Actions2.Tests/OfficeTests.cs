@@ -194,7 +194,8 @@ namespace Enterprise.Tests
         }
 
         /// <summary>
-        /// A document with a heading, a paragraph and a one-cell table, and its style definitions.
+        /// A document with a heading, a paragraph and a one-cell table, its style definitions and
+        /// settings.
         /// </summary>
         private static string NewDocument()
         {
@@ -203,6 +204,7 @@ namespace Enterprise.Tests
             {
                 var main = document.AddMainDocumentPart();
                 main.AddNewPart<StyleDefinitionsPart>().Styles = new Styles(new Style { Type = StyleValues.Paragraph, StyleId = "Heading1" });
+                main.AddNewPart<DocumentSettingsPart>().Settings = new Settings();
                 main.Document = new Document(new Body(
                     new Paragraph(new ParagraphProperties(new ParagraphStyleId { Val = "Heading1" }), new Run(new Text("Title"))),
                     new Paragraph(new Run(new Text("First ")), new Run(new Text("line"))),
@@ -231,6 +233,28 @@ namespace Enterprise.Tests
             Assert.Contains("<table>", cell);
             Assert.Equal("false", Var(engine, "r_more"));
             Assert.Equal("True", Var(engine, "r_closed"));
+        }
+
+        [Fact]
+        public void WordDocumentWithMalformedHyperlinkOpensAfterTheUriIsFixed()
+        {
+            var file = NewDocument();
+            using (var document = WordprocessingDocument.Open(file, true))
+                document.MainDocumentPart.AddExternalRelationship("http://schemas.openxmlformats.org/officeDocument/2006/relationships/image", new Uri("http://example.com/ok"));
+            using (var zip = ZipFile.Open(file, ZipArchiveMode.Update))
+            {
+                var rels = zip.GetEntry("word/_rels/document.xml.rels");
+                string xml;
+                using (var reader = new StreamReader(rels.Open()))
+                    xml = reader.ReadToEnd();
+                rels.Delete();
+                using (var writer = new StreamWriter(zip.CreateEntry("word/_rels/document.xml.rels").Open()))
+                    writer.Write(xml.Replace("http://example.com/ok", "http://exa mple:port"));
+            }
+            var engine = Run(Rule("R1", WordOpen, "file_path", file, "save_success_to", "r_opened", "save_external_references_to", "r_refs"));
+
+            Assert.Equal("True", Var(engine, "r_opened"));
+            Assert.Equal("error://invalid-uri/", Var(engine, "r_refs"));
         }
 
         [Fact]
