@@ -6,21 +6,6 @@ namespace ZALVAVIA.Automator
     public static class ColorExtensions
     {
         /// <summary>
-        /// Copies all four channels, alpha included, so converting between the two colour types
-        /// keeps transparency.
-        /// </summary>
-        public static System.Drawing.Color ToSystemDrawingColor(this System.Windows.Media.Color color)
-        {
-            return System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B);
-        }
-
-        public static System.Windows.Media.Color ToSystemWindowsMediaColor(this System.Drawing.Color color)
-        {
-            return System.Windows.Media.Color.FromArgb(color.A, color.R, color.G, color.B);
-        }
-
-
-        /// <summary>
         /// Converts a Color to a string.  If the format parameter is null, the format "#AARRGGBB" will be used.
         /// </summary>
         public static String ToString(this Color color, String format)
@@ -57,10 +42,16 @@ namespace ZALVAVIA.Automator
                 // Missing the # on a hex value?
                 try
                 {
-                    // Names are tried first, so a bare hex value like "FF0000" only reaches here
-                    // and gets the missing "#" added.
-                    var color = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(colorString.StartsWith("#") ? colorString : "#" + colorString);
-                    foundColor = System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B);
+                    // Names are tried first, so a bare hex value like "FF0000" only reaches here;
+                    // with or without "#" it is read as #AARRGGBB or #RRGGBB (not through WPF's
+                    // ColorConverter, which Mono lacks).
+                    var hex = colorString.TrimStart('#');
+                    uint argb = Convert.ToUInt32(hex, 16);
+                    if (hex.Length == 6)
+                        argb |= 0xFF000000;
+                    else if (hex.Length != 8)
+                        throw new FormatException(colorString);
+                    foundColor = System.Drawing.Color.FromArgb((int)argb);
                 }
                 catch (Exception ex)
                 {
