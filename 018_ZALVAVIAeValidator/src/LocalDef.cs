@@ -1,4 +1,3 @@
-using AutomatorGlobals;
 
 namespace ZALVAVIA.eValidator
 {

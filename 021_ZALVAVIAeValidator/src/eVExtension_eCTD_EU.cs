@@ -3,6 +3,7 @@ using System.ComponentModel.Composition;
 using System.IO;
 using ZALVAVIA.Automator;
 using ZALVAVIA.Automator.Globals;
+using ActionParameters = System.Collections.Generic.Dictionary<string, ZALVAVIA.Automator.ActionParam>;
 
 namespace ZALVAVIA.eValidator {
     /// <summary>

@@ -11,7 +11,6 @@ using C = ZALVAVIA.Automator.Globals.Constants;
 using Common.Logging;
 using System.ComponentModel.Design;
 
-using Zip = ZALVAVIA.Automator.Globals.Zip;
 using System.ComponentModel;
 
 

@@ -5,6 +5,7 @@ using System.ComponentModel.Composition.Hosting;
 using System.Xml;
 using ZALVAVIA.Automator;
 using g = ZALVAVIA.Automator.Globals;
+using Globals = ZALVAVIA.Automator.Globals;
 using System.IO;
 using Common.Logging;
 using System.Text.RegularExpressions;
