@@ -45,6 +45,7 @@ namespace ZALVAVIA.eValidator
          Check = "",
          Parameters = "",
          LicKey = "NeeS")]
+        [WorkflowExtensionExport(Id = "", Category = "VNeeS", Subject = SUBJECT, Check = "", Parameters = "", LicKey = "NeeS")]
         public void Initialize(string context = null)
         {
             // Every check dereferences Extension, so Initialize must run before them or they throw
@@ -149,7 +150,7 @@ namespace ZALVAVIA.eValidator
                 // Both names are lowercased so the prefix and folder tests ignore case, e.g.
                 // "P1-TOC.PDF" in "...\\P1" matches.
                 string fileName = Path.GetFileName(filePath).ToLower();
-                string directory = Path.GetDirectoryName(filePath).ToLower();
+                string directory = Path.GetDirectoryName(filePath).ToLower().Replace('/', '\\');
                 // Part tables must sit in a folder named exactly p1 to p6, while m2 and m3 tables
                 // may sit in any folder whose name starts with m2 or m3, such as "m2-quality".
                 // Prefixes not listed, such as m1, m4 and m5, are never flagged.
