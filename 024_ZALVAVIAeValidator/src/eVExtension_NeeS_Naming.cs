@@ -173,8 +173,8 @@ namespace ZALVAVIA.eValidator
             myModules.AddRange(moduleList.Split(','));
 
             Extension.GetVariable<string>("r_app_path");
-            string mySequencePathBackslash = Extension.GetVariable<string>("r_sequence_path_backslash");
-            string mySequencePath = Extension.GetVariable<string>("r_sequence_path");
+            string mySequencePathBackslash = Extension.GetVariable<string>("r_sequence_path_backslash").Replace('/', '\\');
+            string mySequencePath = Extension.GetVariable<string>("r_sequence_path").Replace('/', '\\');
 
             // Both a thrown exception and a null result are reported as one "could not load"
             // finding so the rule still shows why nothing was checked.
@@ -209,7 +209,7 @@ namespace ZALVAVIA.eValidator
 
             if (checkMode.Equals(FileCheckMode.folders_recursively))
             {
-                foreach (string directory in g.IO.EnumerateDirectories(folder, "*.*", System.IO.SearchOption.AllDirectories))
+                foreach (string directory in System.Linq.Enumerable.Select(g.IO.EnumerateDirectories(folder, "*.*", System.IO.SearchOption.AllDirectories), d => Path.GetFullPath(d).Replace('/', '\\')))
                 {
                     System.IO.DirectoryInfo subDirInfo = new System.IO.DirectoryInfo(directory);
                     try
@@ -295,7 +295,7 @@ namespace ZALVAVIA.eValidator
             }
             else
             {
-                foreach (string fileName in g.IO.EnumerateFiles(folder, "*", System.IO.SearchOption.AllDirectories))
+                foreach (string fileName in System.Linq.Enumerable.Select(g.IO.EnumerateFiles(folder, "*", System.IO.SearchOption.AllDirectories), f => Path.GetFullPath(f).Replace('/', '\\')))
                 {
                     if (myModules.Count > 0)
                     {
@@ -303,7 +303,7 @@ namespace ZALVAVIA.eValidator
                         foreach (string moduleName in myModules)
                         {
                             System.IO.FileInfo fileInfo = new System.IO.FileInfo(fileName);
-                            string directory = fileInfo.DirectoryName.EndsWith("\\") ? fileInfo.DirectoryName : fileInfo.DirectoryName + "\\";
+                            string directory = (fileInfo.DirectoryName.EndsWith("\\") ? fileInfo.DirectoryName : fileInfo.DirectoryName + "\\").Replace('/', '\\');
                             directory = directory.ToLower();
 
                             if ((moduleName.Equals("[root]")) && (directory.Equals(mySequencePathBackslash)))
@@ -334,7 +334,7 @@ namespace ZALVAVIA.eValidator
                     subPath = fileName.Replace(mySequencePathBackslash, "");
 
                     System.IO.FileInfo FileInfo = new System.IO.FileInfo(fileName);
-                    string directoryName = FileInfo.DirectoryName;
+                    string directoryName = FileInfo.DirectoryName.Replace('/', '\\');
 
                     if ((directoryName + "\\").Equals(mySequencePathBackslash))
                     {
@@ -342,7 +342,7 @@ namespace ZALVAVIA.eValidator
                     }
                     else
                     {
-                        checkPath = FileInfo.DirectoryName.Replace(mySequencePathBackslash, "");
+                        checkPath = directoryName.Replace(mySequencePathBackslash, "");
                     }
 
                     // foundMatch records that some folder pattern fits; validPatimPath that the

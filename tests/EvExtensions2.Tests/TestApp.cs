@@ -29,9 +29,44 @@ namespace Enterprise.Tests
             return app;
         }
 
+        /// <summary>
+        /// Backbone definitions a profile carries (//resx/definitions): the eCTD 3.2 index (DTD
+        /// at the config root), the ICH study tagging file and the eCTD 4.0 submission unit (XSD
+        /// in config/DTD).
+        /// </summary>
+        public const string Definitions =
+            "<resx><definitions>" +
+            "<version id=\"ich_3.2\" versionno=\"3.2\" description=\"eCTD 3.2 index\"><namespace tag=\"ectd\">http://www.ich.org/ectd</namespace>" +
+            "<xpath_identify>/ectd:ectd</xpath_identify><definition><file type=\"dtd\" path=\"ich-ectd-3-2.dtd\" checksum=\"\" validation=\"true\"/></definition></version>" +
+            "<version id=\"stf_2.2\" versionno=\"2.2\" description=\"ICH study tagging file 2.2\"><namespace tag=\"ectd\">http://www.ich.org/ectd</namespace>" +
+            "<xpath_identify>/ectd:study</xpath_identify></version>" +
+            "<version id=\"ich_4.0\" versionno=\"4.0\" description=\"eCTD 4.0 submission unit\"><namespace tag=\"hl7\">urn:hl7-org:v3</namespace>" +
+            "<xpath_identify>/hl7:submissionUnit</xpath_identify><schema_namespace>urn:hl7-org:v3</schema_namespace>" +
+            "<definition><file type=\"xsd\" path=\"ich-ectd-4-0.xsd\" checksum=\"\" validation=\"true\"/></definition></version>" +
+            "</definitions></resx>";
+
+        /// <summary>
+        /// An eCTD profile with the rules and the backbone definitions.
+        /// </summary>
+        public static string EctdProfile(string body) => Profile(body, "eCTD").Replace("</profile>", Definitions + "</profile>");
+
+        /// <summary>
+        /// An eCTD 3.2 index.xml holding the given leaves in module 5.
+        /// </summary>
+        public static string Index(string leaves) =>
+            "<?xml version=\"1.0\" encoding=\"UTF-8\"?><ectd:ectd xmlns:ectd=\"http://www.ich.org/ectd\" xmlns:xlink=\"http://www.w3c.org/1999/xlink\" dtd-version=\"3.2\">" +
+            "<m5-clinical-study-reports><m5-3-clinical-study-reports>" + leaves + "</m5-3-clinical-study-reports></m5-clinical-study-reports></ectd:ectd>";
+
+        /// <summary>
+        /// A leaf: ID, operation, href, title and further attributes (name="value" text).
+        /// </summary>
+        public static string Leaf(string id, string operation, string href, string title, string more = "") =>
+            "<leaf ID=\"" + id + "\" operation=\"" + operation + "\" xlink:href=\"" + href + "\" " + more + "><title>" + title + "</title></leaf>";
+
         public static FindingsReport Run(EngineContainer engine)
         {
             engine.RunProfile();
+            System.IO.File.AppendAllLines("/tmp/ev2-debug.txt", ((FindingsReport)engine.RuntimeData.Reporting).Entries.Select(e => e.ToString()).Concat(new[]{"----"}));//DEBUG
             return (FindingsReport)engine.RuntimeData.Reporting;
         }
 
