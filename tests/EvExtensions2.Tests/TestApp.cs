@@ -66,7 +66,6 @@ namespace Enterprise.Tests
         public static FindingsReport Run(EngineContainer engine)
         {
             engine.RunProfile();
-            System.IO.File.AppendAllLines("/tmp/ev2-debug.txt", ((FindingsReport)engine.RuntimeData.Reporting).Entries.Select(e => e.ToString()).Concat(new[]{"----"}));//DEBUG
             return (FindingsReport)engine.RuntimeData.Reporting;
         }
 
