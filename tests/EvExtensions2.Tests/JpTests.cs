@@ -24,8 +24,7 @@ namespace Enterprise.Tests
                     Leaf("syn1", "new", "m5/53/synopsis.pdf", "Synopsis", Checksum("synopsis")) +
                     Leaf("lng1", "new", "m5/53/study-report-body-with-a-long-name.pdf", "Body", Checksum("body")) +
                     Leaf("mis1", "new", "m5/53/missing.pdf", "Missing") +
-                    Leaf("rpl1", "replace", "m5/53/report-v2.pdf", "Report v2", Checksum("v2") + " modified-file=\"../0002/index.xml#rep1\"")
-                    ).Replace("<ectd:ectd ", "<ectd:ectd xmlns:jp=\"urn:example:jp-regional\" "), // leaf descriptions read jp:title
+                    Leaf("rpl1", "replace", "m5/53/report-v2.pdf", "Report v2", Checksum("v2") + " modified-file=\"../0002/index.xml#rep1\"")),
                 "0000/m5/53/report.pdf", "report",
                 "0000/m5/53/synopsis.pdf", "synopsis",
                 "0000/m5/53/study-report-body-with-a-long-name.pdf", "body",
