@@ -8,7 +8,6 @@ using Common.Logging;
 using ZALVAVIA.Automator.Globals;
 using ZALVAVIA.Automator.Globals.Extensions;
 using ZALVAVIA.eValidator.eVSharedLib;
-using ZALVAVIA.eValidator.WorkflowEngine;
 using GlobalsConfig = ZALVAVIA.Automator.Globals.Config;
 
 namespace eValidatorConsole
@@ -41,7 +40,7 @@ namespace eValidatorConsole
                 Logg.ConfigureLogging(parsedCmdLine, null, true, true);
 
                 // Configure for displaying of localized texts
-                Console.OutputEncoding = Encoding.UTF8;
+                Console.OutputEncoding = new UTF8Encoding(false);
 
                 // now, set some properties
                 eVConsole.CommandLineArgs = parsedCmdLine;

@@ -616,6 +616,15 @@ namespace eValidatorConsole
                 PrintError(e.Message);
                 return false;
             }
+            return StartValidation(profileName, jobId, variablesToSet);
+        }
+
+        /// <summary>
+        /// The rest of ExecuteProfile once the engine is initialized and the profile loaded: checks
+        /// the application, applies the settings, sets up the application and starts the worker.
+        /// </summary>
+        private static bool StartValidation(string profileName, string jobId, Dictionary<string, string> variablesToSet)
+        {
             string appFormat = _eVContainer.ProfileDataExport.Format;
             // The format comes from the profile, not from AppFormat. "File" formats need an
             // existing file. Other formats are checked as folders here only in interactive mode
@@ -1039,14 +1048,14 @@ namespace eValidatorConsole
                     jobLic = Path.Combine(Config.ConfigPath, "Repositories\\JobStorage\\" + jobId);
                     if (!string.IsNullOrEmpty(jobId) && File.Exists(jobLic))
                     {
-                        licPath = jobId;
+                        licPath = jobLic;
                         Logger.Info("Cached Lic");
                     }
                 }
                 EngineContainer.LicenseData.LoadLicense(licPath);
                 try
                 {
-                    if (licPath.Equals(jobId))File.Delete(jobLic);
+                    if (licPath.Equals(jobLic))File.Delete(jobLic);
                 }
                 catch
                 {

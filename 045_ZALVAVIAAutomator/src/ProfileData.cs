@@ -578,6 +578,15 @@ namespace ZALVAVIA.Automator
         }
 
         /// <summary>
+        /// Sets the specified action parameter outside the advanced edit mode (only user-editable
+        /// parameters change).
+        /// </summary>
+        public void SetActionParam(string ruleGUID, int paramIndex, string paramName, object value)
+        {
+            SetActionParam(ruleGUID, paramIndex, paramName, value, false);
+        }
+
+        /// <summary>
         /// Rebuilds XProfile from the objects in memory instead of editing the loaded XML. The
         /// vendor signature is not written again.
         /// </summary>
