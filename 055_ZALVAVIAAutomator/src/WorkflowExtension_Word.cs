@@ -74,7 +74,7 @@ namespace ZALVAVIA.Automator
             }
             catch (Exception e)
             {
-                _extension.HandleError(activity, index, saveSuccess, saveError, reportError, AddWrapperWithDefault("i18n_office_error_unable_to_load_document", "Unable to load the document \"{0}\".", filePath), e);
+                _extension.HandleError(activity, index, saveSuccess, saveError, reportError, I18N.AddWrapperWithDefault("i18n_office_error_unable_to_load_document", "Unable to load the document \"{0}\".", filePath), e);
             }
         }
 
@@ -86,7 +86,8 @@ namespace ZALVAVIA.Automator
             }
             catch (OpenXmlPackageException e)
             {
-                if (e.ToString().Contains("Invalid Hyperlink"))
+                // "A malformed URI was found" in the served SDK, "Invalid Hyperlink: Malformed URI" in older ones.
+                if (e.ToString().IndexOf("malformed URI", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     var copy = new MemoryStream();
                     using var stream = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Read);
