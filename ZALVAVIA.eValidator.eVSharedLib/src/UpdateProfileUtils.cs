@@ -19,13 +19,13 @@ namespace ZALVAVIA.eValidator.eVSharedLib
         private static readonly Lazy<ILog> LoggerLazy = new Lazy<ILog>(() => LogManager.GetLogger(typeof(UpdateProfileUtils).FullName));
         private static ILog Logger => LoggerLazy.Value;
 
-        public const string APP_SETTING_UPDATE_SERVER_URL = "update_server_url";
-        public const string APP_SETTING_CONFIGURATION_PACKAGE_VERSION = "configuration_package_version";
+        private const string APP_SETTING_UPDATE_SERVER_URL = "update_server_url";
+        private const string APP_SETTING_CONFIGURATION_PACKAGE_VERSION = "configuration_package_version";
 
         /// <summary>
         /// Folder the configuration update profile downloads and unpacks the package into.
         /// </summary>
-        public static string UpdateCachePath => Path.Combine(Path.GetTempPath(), "ZALVAVIA eValidator", "UpdateCache");
+        private static string UpdateCachePath => Path.Combine(Path.GetTempPath(), "ZALVAVIA eValidator", "UpdateCache");
 
         /// <summary>
         /// Sends the installed software and configuration package versions, the licence type and

@@ -19,10 +19,15 @@ namespace Enterprise.Tests
 
         private const string Severities = "<severities default_color=\"Green\"><severity level=\"1\" name=\"Error\" reportcolor=\"Red\"/><severity level=\"2\" name=\"Warning\" reportcolor=\"Orange\"/></severities>";
 
-        private static string WriteProfile(string body, string format = "None", string fileName = null)
+        /// <summary>
+        /// A profile with two severities; with report true the HTML report (059) is made,
+        /// otherwise p_create_report is false.
+        /// </summary>
+        private static string WriteProfile(string body, string format = "None", string fileName = null, bool report = false)
         {
             var path = fileName == null ? Path.Combine(NewTempFolder("profile"), "profile.xml") : Path.Combine(ConfigPath, "Profiles", fileName);
-            File.WriteAllText(path, Profile(body, format).Replace("<settings>", Severities + "<settings>"));
+            var xml = report ? Profile(body, format, "") : Profile(body, format);
+            File.WriteAllText(path, xml.Replace("<settings>", Severities + "<settings>"));
             return path;
         }
 
@@ -38,7 +43,7 @@ namespace Enterprise.Tests
         [Fact]
         public void ValidatesApplicationFolderWithProfileToReport()
         {
-            var profile = WriteProfile(Rule("R1", EscapeJson, "json_string", "a\"b", "save_value_to_variable", "r_escaped"), "eCTD");
+            var profile = WriteProfile(Rule("R1", EscapeJson, "json_string", "a\"b", "save_value_to_variable", "r_escaped"), "eCTD", report: true);
             var report = NewTempFolder("report");
 
             var run = ConsoleHost.Run("/application:" + Sequence(), "/profile:" + profile, "/report:" + report, "/show_progress_info");
@@ -46,8 +51,25 @@ namespace Enterprise.Tests
             Assert.True(run.ExitCode == 0, run.Output);
             Assert.NotEmpty(run.Lines("Progress:"));
             Assert.Equal("Results:1:0;2:0;", run.Lines("Results:").Single());
-            Assert.Single(run.Lines("Report:"));
+            var html = run.Lines("Report:").Single().Substring("Report:".Length);
+            Assert.StartsWith(report, html);
+            Assert.True(File.Exists(html), run.Output);
             Assert.Single(run.Lines("***"));
+        }
+
+        [Fact]
+        public void ExtendedResultsListFindingsPerRule()
+        {
+            // R1 names no loaded action: the engine reports that as a finding of R1 (severity 2).
+            var profile = WriteProfile(Rule("R1", "{00000000-0000-0000-0000-000000000000}").Replace("<rule ", "<rule severity=\"2\" ") +
+                                       Rule("R2", EscapeJson, "json_string", "x", "save_value_to_variable", "r_escaped"), report: true);
+
+            var run = ConsoleHost.Run("/profile:" + profile, "/report:" + NewTempFolder("report"), "/extended_results");
+
+            Assert.True(run.ExitCode == 0, run.Output);
+            Assert.Equal("Results:1:0;2:1;", run.Lines("Results:").Single());
+            Assert.StartsWith("Rule:R1|Findings:1|SeverityLevel:2|SeverityName:", run.Lines("Rule:").Single());
+            Assert.Empty(run.Lines("Error:"));
         }
 
         [Fact]
@@ -133,7 +155,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void MissingProfileOrApplicationGivesErrorLineAndExitCodeMinus1()
+        public void MissingProfileOrApplicationOrPathNotAllowedGivesErrorLineAndExitCodeMinus1()
         {
             var report = NewTempFolder("report");
 
@@ -144,7 +166,24 @@ namespace Enterprise.Tests
             var profile = WriteProfile(Rule("R1", EscapeJson, "json_string", "x", "save_value_to_variable", "r_escaped"), "eCTD");
             run = ConsoleHost.Run("/application:" + Path.Combine(NewTempFolder("app"), "missing", "0000"), "/profile:" + profile, "/report:" + report);
             Assert.Equal(-1, run.ExitCode);
-            Assert.Equal("Error:!i18n_application_does_not_exist", run.Lines("Error:").Single());
+            Assert.Equal("Error:!The application folder does not exist.", run.Lines("Error:").Single());
+
+            // allowed_application_paths names a folder whose name only begins like the application's
+            var sequence = Sequence();
+            var application = Path.GetDirectoryName(sequence);
+            var systemConfig = Path.Combine(ConfigPath, "system.config");
+            var original = File.ReadAllText(systemConfig);
+            File.WriteAllText(systemConfig, original.Replace("<appSettings>", "<appSettings><add key=\"allowed_application_paths\" value=\"" + application.Substring(0, application.Length - 1) + "\"/>"));
+            try
+            {
+                run = ConsoleHost.Run("/application:" + sequence, "/profile:" + profile, "/report:" + report);
+            }
+            finally
+            {
+                File.WriteAllText(systemConfig, original);
+            }
+            Assert.Equal(-1, run.ExitCode);
+            Assert.Equal("Error: The selected application path is not in the list of allowed application paths.", run.Lines("Error:").Single());
         }
     }
 }

@@ -12,7 +12,7 @@ namespace ZALVAVIA.eValidator.eVSharedLib.Models.Configuration
     /// </summary>
     public class ValidatorConfiguration : IValidatorConfiguration
     {
-        public const string APP_SETTING_ALLOWED_APPLICATION_PATHS = "allowed_application_paths";
+        private const string APP_SETTING_ALLOWED_APPLICATION_PATHS = "allowed_application_paths";
 
         private readonly List<string> _allowedApplicationPaths;
 
