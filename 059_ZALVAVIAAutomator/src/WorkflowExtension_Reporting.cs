@@ -1031,7 +1031,10 @@ namespace ZALVAVIA.Automator
                     // generated.
                     if (_useClassicReporting) return;
 
-                    XDocument xml = GenerateReport(currentReportContext, I18N.L10N, _reportBuilder.GetContext("__I18N_RPT_USERNAME"));
+                    // Severity names are taken from the profile in memory: saving the profile
+                    // (files/profile.xml) rekeys its severities to new keys that only the saved
+                    // file's resources hold, so the loaded resources would not know them.
+                    XDocument xml = GenerateReport(currentReportContext, i18N => _profileData.Severities.FirstOrDefault(s => "i18n_severity_" + s.I18N == i18N)?.Name ?? I18N.L10N(i18N), _reportBuilder.GetContext("__I18N_RPT_USERNAME"));
                     // This overwrites the builder's main XML file with the XML produced from
                     // storage, and the HTML is then rendered from that XML.
                     xml.Save(_reportBuilder.MainReportFileName);
