@@ -2770,7 +2770,7 @@ namespace ZALVAVIA.Automator
             // Searches class-level extensions first, and method exports under "MethodExport" only
             // if nothing matched. Metadata Id is an array, because one export can carry several
             // ids.
-            foreach (System.Lazy<Automator.Globals.IWorkflowExtension, Automator.Globals.IWorkflowExtensionMetadata> extension in _myCC.GetExports<Automator.Globals.IWorkflowExtension, Automator.Globals.IWorkflowExtensionMetadata>())
+            foreach (System.Lazy<Automator.IWorkflowExtension, Automator.IWorkflowExtensionMetadata> extension in _myCC.GetExports<Automator.IWorkflowExtension, Automator.IWorkflowExtensionMetadata>())
             {
                 for (int i = 0; i < extension.Metadata.Id.Length; i++)
                 {

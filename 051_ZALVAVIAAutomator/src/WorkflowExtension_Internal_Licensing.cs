@@ -11,7 +11,7 @@ namespace ZALVAVIA.Automator
 	public class WorkflowExtension_Internal_Licensing
 	{
 		private static readonly Lazy<ILog> LoggerLazy = 
-			new Lazy<ILog>(LogManager.GetLogger<WorkflowExtension_Internal_Log>);
+			new Lazy<ILog>(LogManager.GetLogger<WorkflowExtension_Internal_Licensing>);
 		private static ILog Logger => LoggerLazy.Value;
 
 #pragma warning disable 0649
