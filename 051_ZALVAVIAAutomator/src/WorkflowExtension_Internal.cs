@@ -148,9 +148,10 @@ namespace ZALVAVIA.Automator
                 Logger.Error(handler => handler("Possible error in SetNextRule? Rule does not exist: {0}", nextRule));
             }
 
-            // The engine reads "p_profile_resume_at" to pick the next rule. Settings.Add is a
-            // dictionary-style add, so a key already present may make it throw.
-            _profileData.Settings.Add("p_profile_resume_at", new ProfileSetting(LicenseLevel.Premium, nextRule));
+            // The engine reads "p_profile_resume_at" to pick the next rule. After an earlier jump
+            // the key is still there (emptied when its rule was reached), so it is set again.
+            if (_profileData.Settings.ContainsKey("p_profile_resume_at")) _profileData.Settings["p_profile_resume_at"].Value = nextRule;
+            else _profileData.Settings.Add("p_profile_resume_at", new ProfileSetting(LicenseLevel.Premium, nextRule));
 
             // set execution mode to resuming when ignoring the conditions
             if (ignoreconditions) _runtimeData.Set<string>("r_execution_mode", "resuming");
