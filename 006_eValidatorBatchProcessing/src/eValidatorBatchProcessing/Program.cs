@@ -7,15 +7,13 @@ using System.Windows.Forms;
 using System.Threading;
 using System.Xml;
 using ZALVAVIA.Automator;
-using ZALVAVIA.Automator.Config;
+using Globals = ZALVAVIA.Automator.Globals;
 using System.IO;
 using ZALVAVIA.Automator.Globals;
 
 using System.Linq;
 using Common.Logging;
 using ZALVAVIA.Automator.Models;
-using ZALVAVIA.Automator.Globals.Util;
-using ZALVAVIA.Automator.Utilities;
 
 namespace eValidatorBatchProcessing
 {

@@ -15,8 +15,6 @@ using ZALVAVIA.Automator.Globals;
 using ZALVAVIA.Automator.Globals.Extensions;
 using ZALVAVIA.eValidator.eVSharedLib.Models.Configuration;
 using ProxyAssembly;
-using ZALVAVIA.eValidator.WinFormsUI;
-using ZALVAVIA.eValidator.WinFormsUI.Helper;
 
 namespace eValidatorBatchProcessing
 {
