@@ -1,6 +1,7 @@
 using System;
 using System.Xml.XPath;
 using ZALVAVIA.Automator;
+using Globals = ZALVAVIA.Automator.Globals;
 
 namespace eValidatorWorkstation
 {

@@ -1,8 +1,6 @@
 using Common.Logging;
 using eValidatorWorkstation.Properties;
 using ZALVAVIA.Automator;
-using ZALVAVIA.SharedLib;
-using ZALVAVIA.SharedLib.WinForms;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -12,7 +10,8 @@ using System.Net;
 using System.Text;
 using System.Xml;
 using System.Xml.Xsl;
-using static ZALVAVIA.Automator.Globals;
+using ZALVAVIA.Automator.Globals;
+using Globals = ZALVAVIA.Automator.Globals;
 namespace eValidatorWorkstation {
     public class ProfileHandler : IDisposable {
         private static readonly Lazy<Common.Logging.ILog> LoggerLazy = new Lazy<Common.Logging.ILog>(LogManager.GetLogger<ProfileHandler>);

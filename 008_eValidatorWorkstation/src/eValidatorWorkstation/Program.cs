@@ -9,6 +9,7 @@ using Common.Logging;
 using ZALVAVIA.Automator;
 using ZALVAVIA.Automator.Globals;
 using ZALVAVIA.eValidator.eVSharedLib;
+using Globals = ZALVAVIA.Automator.Globals;
 
 namespace eValidatorWorkstation
 {
@@ -28,7 +29,7 @@ namespace eValidatorWorkstation
 		[STAThread]
 		private static void Main(string[] args)
 		{
-			if (Environment.OSVersion.Version.Major >= 6)
+			if (Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major >= 6)
 				SetProcessDPIAware();
 
 			Application.EnableVisualStyles();

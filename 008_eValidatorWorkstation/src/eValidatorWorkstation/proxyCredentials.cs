@@ -1,14 +1,11 @@
 using Common.Logging;
 using System;
 using System.Windows.Forms;
-using eValidatorWorkstation.Entities.Settings;
 using ZALVAVIA.Automator.Globals;
 using System.Security;
 using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
-using NGS.Utils.Workflow;
 using ProxyAssembly;
-using ProxyAssembly.Helpers;
 
 namespace eValidatorWorkstation
 {

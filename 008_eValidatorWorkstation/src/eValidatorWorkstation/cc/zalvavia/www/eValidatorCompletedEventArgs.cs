@@ -1,7 +1,6 @@
 using ZALVAVIA.Automator.Globals;
 using ZALVAVIA.eValidator.eVSharedLib;
 using ZALVAVIA.eValidator.eVSharedLib.Models;
-using Ribbon;
 using System;
 using System.Diagnostics;
 using System.Security.Cryptography.X509Certificates;
