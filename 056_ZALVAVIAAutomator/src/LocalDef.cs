@@ -1,5 +1,4 @@
 using ZALVAVIA.Automator.Globals;
-using static ZALVAVIA.Automator.Globals.Utils;
 
 namespace ZALVAVIA.Automator
 {

@@ -10,9 +10,7 @@ namespace ZALVAVIA.Automator
     using System.Xml;
     using Common.Logging;
     using ZALVAVIA.Automator.Globals;
-    using ZALVAVIA.Automator.Lib;
     using ZALVAVIA.Automator.Models;
-    using ZALVAVIA.Enums;
 
     public partial class WorkflowExtension_PDF
     {
@@ -131,7 +129,7 @@ namespace ZALVAVIA.Automator
             else
             {
                 listBookmarks = new List<LinkInfo>();
-                var docObj = LoadPDFDocument(file, modParams, out documentHasBeenOpened);
+                var docObj = LoadPDFDocument(file, modParams, ref documentHasBeenOpened);
 
                 if (docObj == null)
                 {
@@ -448,7 +446,7 @@ namespace ZALVAVIA.Automator
             {
                 listBookmarks = new List<LinkInfo>();
 
-                var docObj = LoadPDFDocument(file, modParams, out documentHasBeenOpened);
+                var docObj = LoadPDFDocument(file, modParams, ref documentHasBeenOpened);
 
                 if (docObj == null)
                 {
@@ -729,7 +727,7 @@ namespace ZALVAVIA.Automator
             // The extra argument changes how LoadPDFDocument loads for this check. Unlike the
             // other checks, the document is always loaded, even when its bookmarks are already
             // cached, because page count and outline are read from it.
-            var docObj = LoadPDFDocument(file, modParams, out documentHasBeenOpened, true);
+            var docObj = LoadPDFDocument(file, modParams, ref documentHasBeenOpened, true);
 
             if (docObj == null)
             {

@@ -8,7 +8,6 @@ using System.Text.RegularExpressions;
 using ZALVAVIA.Automator.Globals;
 using Zalvavia.YAPP;
 using Common.Logging;
-using UnMan;
 
 namespace ZALVAVIA.Automator
 {

@@ -7,7 +7,6 @@ using System.Xml;
 using System.Text.RegularExpressions;
 using System.Dynamic;
 
-using AutomatorContracts;
 using ZALVAVIA.Automator.Globals;
 using ZALVAVIA.Automator.Models;
 using Patagames.Pdf.Net;

@@ -327,7 +327,7 @@ namespace ZALVAVIA.Automator
                 {
                     try
                     {
-                        foreach (FontInfo font in FontsAnalyzer.GetFonts(pdf))
+                        foreach (var font in FontsAnalyzer.GetFonts(pdf))
                             UpdateCachedFontsList(fileName, font);
                     }
                     catch (Exception exp)

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using ZALVAVIA.Automator.Globals;
 using System.Xml;
-using Zalvavia.PDF;
 using Zalvavia.YAPP;
 using System.ComponentModel.Composition;
 using System.Drawing;

@@ -13,7 +13,6 @@ using System.Xml.Xsl;
 using System.Xml.XPath;
 using System.Runtime.CompilerServices;
 
-using ZALVAVIA.Automator.ActivityContracts;
 using ZALVAVIA.Automator.Globals;
 using Zalvavia.YAPP;
 
@@ -762,7 +761,7 @@ namespace ZALVAVIA.Automator
                                     // The constructor takes the one-based page number, but Page is
                                     // then set to the zero-based index that the callers add one
                                     // to.
-                                    LinkInfo li = new LinkInfo(p + 1, "", LinkType.extother, 0);
+                                    LinkInfo li = new LinkInfo(p + 1, "", LinkType.extother, 0, "", "", false, "", "", "", "");
                                     li.Page = p;
                                     li.Target = s + (s.Equals("Widget") ? " (Form Field)" : "");
                                     li.Action = s;
@@ -838,7 +837,7 @@ namespace ZALVAVIA.Automator
                                 // "Text|Highlight" admits both subtypes through the regex path.
                                 if (listTypes.Contains("*") || listTypes.Contains(s) || Regex.IsMatch(s, listTypes[0]))
                                 {
-                                    LinkInfo li = new LinkInfo(p + 1, "", LinkType.extother, 0);
+                                    LinkInfo li = new LinkInfo(p + 1, "", LinkType.extother, 0, "", "", false, "", "", "", "");
                                     li.Page = p;
                                     li.Target = s;
                                     li.Action = s;

@@ -1,9 +1,7 @@
 #region Used namespaces
 
 using Common.Logging;
-using Zalvavia.Automator;
 using Zalvavia.YAPP;
-using Zalvavia.YAPP.IO;
 using Patagames.Pdf.Enums;
 using Patagames.Pdf.Net;
 using Patagames.Pdf.Net.Annotations;
@@ -20,13 +18,7 @@ using System.Security.Permissions;
 using System.Threading;
 using IFilterTextReader;
 using Patagames.Pdf;
-using Patagames.Pdf.Net.EventArguments;
-using Zalvavia.YAPP.CodingConventions;
 using ZALVAVIA.Automator.Globals;
-using Zalvavia.YAPP.Wrappers;
-using Patagames.Pdf.Net.JavaScript;
-using Zalvavia.YAPP.Tools.FontsAnalyzer;
-using Zalvavia.YAPP.Tools.AnnotationParserFactory;
 #endregion
 
 /** \addtogroup YAPPWorkflowExtensions
@@ -91,7 +83,7 @@ namespace ZALVAVIA.Automator
 
                 if (_listFonts == null)
                 {
-                    _listFonts = new Dictionary<string, List<FontInfo>>();
+                    _listFonts = new Dictionary<string, List<Zalvavia.YAPP.Tools.FontsAnalyzer.FontInfo>>();
                 }
                 else
                 {
@@ -172,12 +164,12 @@ namespace ZALVAVIA.Automator
             }
         }
 
-        private void UpdateCachedFontsList(string file, FontInfo fontInfo)
+        private void UpdateCachedFontsList(string file, Zalvavia.YAPP.Tools.FontsAnalyzer.FontInfo fontInfo)
         {
             lock (ThisLock)
             {
                 if (!_listFonts.ContainsKey(file))
-                    _listFonts.Add(file, new List<FontInfo>());
+                    _listFonts.Add(file, new List<Zalvavia.YAPP.Tools.FontsAnalyzer.FontInfo>());
                 _listFonts[file].Add(fontInfo);
             }
         }
@@ -652,7 +644,7 @@ namespace ZALVAVIA.Automator
                         bool load_valid_results_from_app_pool = !string.IsNullOrEmpty(app_url) &&
                                                                 !string.IsNullOrEmpty(path_in_app_pool);
 
-                        IWorkflowItem compositeParent = activity.Parent as IWorkflowCompositeItem;
+                        IWorkflowCompositeItem compositeParent = activity.Parent as IWorkflowCompositeItem;
                         foreach (IWorkflowItem somebody in _profileData.GetCompositeChildren(compositeParent))
                         {
                             // The path is turned into a URL inside the loop, so from the second

@@ -9,7 +9,6 @@ using System.Xml;
 using System.Text;
 using System.Xml.XPath;
 using Common.Logging;
-using Zalvavia.Automator.Gui.Tools.Viewer;
 using ZALVAVIA.Automator.Globals;
 using Zalvavia.YAPP;
 using Patagames.Pdf;
@@ -205,7 +204,7 @@ namespace ZALVAVIA.Automator
             {
                 try
                 {
-                    ignoreList = _runtimeData.ResolveVariables(ignoreList);
+                    ignoreList = _runtimeData.ResolveVariables(ignoreList, false);
                     if (!string.IsNullOrEmpty(ignoreList))
                     {
                         foreach (var ignoreOption in ignoreList.Split(','))

@@ -6,14 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using Common.Logging;
-using Zalvavia.YAPP.Tools.FontsAnalyzer;
-using Zalvavia.YAPP.Tools.HyphenDetector;
-using Zalvavia.YAPP.Tools.ReadingOrder;
-using ZALVAVIA.Automator.Extensions;
 using ZALVAVIA.Automator.Globals;
-using ZALVAVIA.Automator.Globals.Security;
-using ZALVAVIA.Automator.Globals.Shared;
-using PageObject = ZALVAVIA.Automator.PageObject;
 
 namespace ZALVAVIA.Automator
 {
@@ -94,7 +87,7 @@ namespace ZALVAVIA.Automator
         /// <summary>
         /// job
         /// </summary>
-        private static IFilterTextReader.Job _job = IFilterTextReader.Job.WEXT_pdf;
+        private static IFilterTextReader.Job _job = null;
 
         /// <summary>
         /// Fallback handling for documents opened by the PDFium engine
@@ -104,7 +97,7 @@ namespace ZALVAVIA.Automator
         /// <summary>
         /// List of fonts per document
         /// </summary>
-        private Dictionary<string, List<FontInfo>> _listFonts;
+        private Dictionary<string, List<Zalvavia.YAPP.Tools.FontsAnalyzer.FontInfo>> _listFonts;
     
           /// <summary>
         /// Method export PDF

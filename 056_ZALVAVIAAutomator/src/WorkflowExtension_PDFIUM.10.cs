@@ -393,7 +393,7 @@ namespace ZALVAVIA.Automator
                         int index = 0;
                         // The collected link information is discarded. The reported value is the
                         // raw array text.
-                        pdfium_ProcessHyperlinkActions("x", pex, null, element_OpenAction, -1, ref linkInfos, index);
+                        pdfium_ProcessHyperlinkActions("x", pex, null, element_OpenAction, -1, ref linkInfos, index, false, "");
                         details["openaction"] = element_OpenAction.As<PdfTypeArray>().ToString();
                     }
                     else if ((element_OpenAction != null) && !element_OpenAction.Is<PdfTypeNull>())

@@ -531,7 +531,7 @@ namespace ZALVAVIA.Automator
         /// Each character that fails the XML character test becomes the whole replaceWith string;
         /// an empty replaceWith just drops it. A null or empty input is returned unchanged.
         /// </summary>
-        public static string MakeStringXmlCompliant(string s, string replaceWith)
+        public static string MakeStringXmlCompliant(string s, string replaceWith = "")
         {
             if (string.IsNullOrEmpty(s)) return s;
 

@@ -53,7 +53,7 @@ namespace ZALVAVIA.Automator
         /// otherwise it is just disposed. A "pdfex" entry is removed only when a Pdfium document
         /// was open. Errors are logged, never thrown.
         /// </summary>
-        public void Close(Dictionary<string, ActionParam> modParams)
+        public void Close(Dictionary<string, ActionParam> modParams = null)
         {
             try
             {
@@ -186,6 +186,21 @@ namespace ZALVAVIA.Automator
         }
     }
 
+
+    /// <summary>
+    /// A document kept open in the Pdfium cache, with the file it was loaded from.
+    /// </summary>
+    class PDFExCache
+    {
+        public string file;
+        public PDFEx pex;
+
+        public PDFExCache(string f, PDFEx p)
+        {
+            file = f;
+            pex = p;
+        }
+    }
 
     public class XDestination
     {

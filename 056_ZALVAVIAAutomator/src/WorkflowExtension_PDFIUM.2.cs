@@ -359,7 +359,7 @@ namespace ZALVAVIA.Automator
         /// <param name="file">the pdf file to be checked</param>
         /// <param name="returnNullWhenCorrupted">blank the PDF document if the PDF file is corrupted</param>
         /// <param name="loadNamedDestinations">enables the reading of Named Destinations</param>
-        public PDFEx pdfium_TryLoadPDF(string file, Dictionary<string, ActionParam> modParams, bool returnNullWhenCorrupted, bool loadNamedDestinations, IWorkflowActivity activity = null)
+        public PDFEx pdfium_TryLoadPDF(string file, Dictionary<string, ActionParam> modParams, bool returnNullWhenCorrupted = true, bool loadNamedDestinations = false, IWorkflowActivity activity = null)
         {
             // The returned object is never null. When loading fails, PdfiumDoc stays null and the
             // flags describe why.

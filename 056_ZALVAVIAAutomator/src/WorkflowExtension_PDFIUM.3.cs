@@ -6,13 +6,11 @@ using System.Reflection;
 using System.Xml;
 using Common.Logging;
 using ZALVAVIA.Automator.Globals;
-using ZALVAVIA.Interfaces;
 using Zalvavia.YAPP;
 using Patagames.Pdf;
 using Patagames.Pdf.Enums;
 using Patagames.Pdf.Net;
 using Patagames.Pdf.Net.BasicTypes;
-using Patagames.Pdf.Net.EditTools;
 
 namespace ZALVAVIA.Automator
 {

@@ -7,7 +7,6 @@
 	using Common.Logging;
 	using System.Text.RegularExpressions;
 	using System.Xml;
-	using AutomatorContracts;
 	using AutomatorGlobals = ZALVAVIA.Automator.Globals;
 	using System.Windows;
 	using ZALVAVIA.Automator.Globals;
@@ -201,7 +200,7 @@
 				        allLinks.Add(i2);
 				    if (Extension.GetVariable("r_bool_sort_links_before_destination_check", true))
 				    {
-				        allLinks.Sort(this.Sort_LinkInfo);
+				        allLinks.Sort(Sort_LinkInfo);
 				    }
 
 				    foreach (LinkInfo i2 in allLinks)

@@ -11,8 +11,6 @@ using Common.Logging;
 using Patagames.Pdf.Net;
 using Patagames.Pdf.Net.BasicTypes;
 using Patagames.Pdf.Net.Annotations;
-using Zalvavia.YAPP.Content;
-using Patagames.Pdf.Net.Metadata;
 using PdfDocument = Patagames.Pdf.Net.PdfDocument;
 using Zalvavia.YAPP;
 
@@ -74,7 +72,7 @@ namespace ZALVAVIA.Automator
                     if (pex.File.ToLower().Equals(inf.FullTargetPath.ToLower()))
                         pexToTest = pex;
                     else
-                        pexToTest = pdfium_GetDocumenFromCache(inf.FullTargetPath, useDocCache: true);
+                        pexToTest = pdfium_GetDocumenFromCache(inf.FullTargetPath, loadIfNecessary: true);
 
                     // The cached document may have failed to open; in that case the link counts as
                     // broken and nothing is thrown.
@@ -286,7 +284,7 @@ namespace ZALVAVIA.Automator
 
             // Ignored documents and paths that do not end in ".pdf" set success to "false" and are
             // not opened.
-            if (pdfium_IgnoreThisDocument(activity, iParams, showMessage: true, strPath, strIgnorelist, showInResults: bShowIgnored)
+            if (pdfium_IgnoreThisDocument(activity, iParams, skipWhenUserPasswordSet: true, strPath, strIgnorelist, showIgnored: bShowIgnored)
                 || !strPath.EndsWith(".pdf", StringComparison.CurrentCultureIgnoreCase)
                 )
             {
@@ -431,7 +429,7 @@ namespace ZALVAVIA.Automator
             if (!string.IsNullOrEmpty(strSaveResultTo)) Extension.SetVariable<string>(strSaveResultTo, "");
             if (!string.IsNullOrEmpty(strSaveSuccessTo)) Extension.SetVariable<string>(strSaveSuccessTo, "true");
 
-            if (pdfium_IgnoreThisDocument(activity, iParams, showMessage: true, strPath, strIgnorelist, showInResults: bShowIgnored)
+            if (pdfium_IgnoreThisDocument(activity, iParams, skipWhenUserPasswordSet: true, strPath, strIgnorelist, showIgnored: bShowIgnored)
                 || !strPath.EndsWith(".pdf", StringComparison.CurrentCultureIgnoreCase)
                 )
             {
@@ -668,7 +666,7 @@ namespace ZALVAVIA.Automator
 
             if (!string.IsNullOrEmpty(strSaveResultTo)) Extension.SetVariable<string>(strSaveResultTo, "");
 
-            if (pdfium_IgnoreThisDocument(activity, iParams, showMessage: true, strPath, strIgnorelist, showInResults: bShowIgnored)
+            if (pdfium_IgnoreThisDocument(activity, iParams, skipWhenUserPasswordSet: true, strPath, strIgnorelist, showIgnored: bShowIgnored)
                 || !strPath.EndsWith(".pdf", StringComparison.CurrentCultureIgnoreCase)
                 )
             {

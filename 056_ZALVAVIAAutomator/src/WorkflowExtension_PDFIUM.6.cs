@@ -17,7 +17,6 @@ using Patagames.Pdf.Net;
 using Patagames.Pdf.Net.BasicTypes;
 using Patagames.Pdf.Net.Exceptions;
 using Zalvavia.YAPP;
-using Patagames.Pdf.Declarations.Enums;
 
 namespace ZALVAVIA.Automator
 {

@@ -6,7 +6,6 @@ using System.IO;
 using System.Text.RegularExpressions;
 using System.Drawing;
 using System.Drawing.Imaging;
-using WorkflowExtensionLib;
 using Zalvavia.YAPP;
 using Common.Logging;
 using System.Collections;
@@ -18,9 +17,7 @@ using Patagames.Pdf;
 using Patagames.Pdf.Enums;
 using Patagames.Pdf.Net;
 using Patagames.Pdf.Net.BasicTypes;
-using Patagames.Pdf.Net.Actions;
 using Patagames.Pdf.Net.Exceptions;
-using Patagames.Pdf.Net.UnsafeNative;
 
 namespace ZALVAVIA.Automator
 {

@@ -11,7 +11,6 @@ using System.Reflection;
 
 using Common.Logging;
 
-using PDFZen;
 
 using ZALVAVIA.Automator.Globals;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.IO;
 using System.Xml;
-using AutomatorContracts;
 using ZALVAVIA.Automator.Globals;
 using Zalvavia.YAPP;
 using Patagames.Pdf;

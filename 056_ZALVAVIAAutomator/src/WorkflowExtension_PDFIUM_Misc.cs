@@ -7,11 +7,9 @@ using System.Text.RegularExpressions;
 using System.Xml.XPath;
 using Patagames.Pdf;
 using Patagames.Pdf.Net;
-using Patagames.Pdf.Net.AdvancedFormFilling;
 using Patagames.Pdf.Net.Annotations;
 using Patagames.Pdf.Net.BasicTypes;
 using Patagames.Pdf.Net.Exceptions;
-using Patagames.Pdf.Net.LowLevel;
 using ZALVAVIA.Automator.Globals;
 
 namespace ZALVAVIA.Automator

@@ -11,7 +11,6 @@ using Patagames.Pdf.Net;
 using Patagames.Pdf.Net.BasicTypes;
 using Patagames.Pdf.Net.Annotations;
 using Patagames.Pdf;
-using Patagames.Pdf.Net.Wrappers;
 using System.Linq;
 using System.Drawing;
 using System.Windows;

@@ -1,5 +1,4 @@
 using Common.Logging;
-using ZALVAVIA.of.Yapp.Workflow.Lib;
 using Patagames.Pdf.Enums;
 using Patagames.Pdf.Net;
 using Patagames.Pdf.Net.BasicTypes;
@@ -51,7 +50,7 @@ namespace ZALVAVIA.Automator
                     // as inactive with an empty action, and nothing else is checked.
                     if (link.Dictionary != null && dest == null)
                     {
-                        var li = new LinkInfo(iPage + 1, "", LinkType.notset, 0);
+                        var li = new LinkInfo(iPage + 1, "", LinkType.notset, 0, "", "", false, "", "", "", "");
                         li.Action = "";
                         li.LinkType |= LinkType.inactive;
                         li.ID = id;
@@ -64,7 +63,7 @@ namespace ZALVAVIA.Automator
 
             // DestPage starts at -1, meaning no known target page. AddLinkToVar writes that value
             // as an empty destpage.
-            LinkInfo liNew = new LinkInfo(iPage + 1, "", LinkType.notset, -1);
+            LinkInfo liNew = new LinkInfo(iPage + 1, "", LinkType.notset, -1, "", "", false, "", "", "", "");
 
             #region INTERNAL-1
             // A link with only a destination and no action counts as a GoTo inside the same file.
