@@ -4,21 +4,7 @@ using System.Windows.Forms;
 using System.Xml.Schema;
 using Common.Logging;
 using Zalvavia;
-using Zalvavia.Config;
-using Zalvavia.Globals;
-using Zalvavia.Kom;
-using Zalvavia.Services;
-using Zalvavia.Tools;
-using Zalvavia.UI;
-using Zalvavia.Validation;
-using Zalvavia.Validation.AdditionalCheck;
 using Zalvavia.YAPP;
-using Zalvavia.YAPP.ModuleCodes;
-using Zalvavia.YAPP.ModuleCodes.DatabaseMaintenance;
-using Zalvavia.YAPP.ModuleCodes.DesktopMaintenance;
-using Zalvavia.YAPP.ModuleCodes.eSubmissionPublishing;
-using Zalvavia.YAPP.ModuleCodes.LifeCycleMaintenance;
-using WAppGlobal;
 using static ZALVAVIA.eValidator.LocalDef;
 namespace ZALVAVIA.eValidator
 {

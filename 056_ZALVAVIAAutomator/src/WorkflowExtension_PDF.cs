@@ -24,7 +24,7 @@ namespace ZALVAVIA.Automator
         [Import]
         private ILicenseData _licenseData = null;
 
-        private Globals.Extension Extension = new Globals.Extension();
+        private Globals.Extension Extension;
 
         private const string CATEGORY = "PDF";
         private const string P_PDF = "pdf";

@@ -1,0 +1,31 @@
+using System.Linq;
+using static Enterprise.Tests.EngineTestHost;
+
+namespace Enterprise.Tests
+{
+    /// <summary>
+    /// Profiles for 056's actions: a loop over PDF files whose init rule (INIT) is the PDF
+    /// action "PDF loading with loop", which takes each file from the mod param "pdf".
+    /// </summary>
+    public static class PdfProfile
+    {
+        public const string InitializeLoop = "{4A96F0F7-C0B6-46ED-84FD-E4484E6068F6}";
+        public const string GetPageCount = "{E6098ECF-B120-4618-80F0-21766D6E8C12}";
+
+        public static string Loop(string files, params string[] rules)
+        {
+            return Profile("<loop guid=\"L1\" id=\"1.1\" name=\"PDFs\" foreach=\"pdf=" + files + "\" initrule=\"INIT\">" +
+                           Rule("INIT", InitializeLoop).Replace("<rule ", "<rule loopinit=\"true\" ") +
+                           string.Join("", rules) + "</loop>");
+        }
+
+        /// <summary>
+        /// A rule in the loop: its "pdf" parameter is the loop's file; the ignore list is empty
+        /// (the actions read it without a default, as a profile always has it).
+        /// </summary>
+        public static string Rule(string guid, string actionId, params string[] parameters)
+        {
+            return EngineTestHost.Rule(guid, actionId, new[] { "pdf", "", "ignore_file_list", "" }.Concat(parameters).ToArray());
+        }
+    }
+}
