@@ -1,7 +1,7 @@
 using System.IO;
-using System.Linq;
 using Xunit;
 using static Enterprise.Tests.EngineTestHost;
+using static Enterprise.Tests.PdfProfile;
 
 namespace Enterprise.Tests
 {
@@ -17,14 +17,12 @@ namespace Enterprise.Tests
             var notPdf = Path.Combine(folder, "notes.pdf");
             File.WriteAllText(notPdf, "meeting notes, not a PDF");
 
-            var engine = StartWithProfile(PdfProfile.Loop(a + "|" + notPdf + "|" + b,
-                PdfProfile.Rule("R1", PdfProfile.GetPageCount, "save_result_to", "r_pages", "save_success_to", "r_ok")));
-            engine.RunProfile();
+            var engine = Run(new[] { a, notPdf, b },
+                PdfRule("R1", "{E6098ECF-B120-4618-80F0-21766D6E8C12}", "save_result_to", "r_pages"));
 
-            var report = (FindingsReport)engine.RuntimeData.Reporting;
-            Assert.Equal(new[] { notPdf }, report.Findings("INIT").Select(f => f.Data.Last()));
+            Assert.Equal(new[] { "L10N[[i18n_txt_rpt_pdf_corrupted_or_invalid]] | " + notPdf }, engine.Findings("INIT"));
             Assert.Equal(5.0, engine.RuntimeData.Get<double>("r_pdf_total_pages"));
-            Assert.Equal("3", engine.RuntimeData.Get<string>("r_pages"));
+            Assert.Equal("3", engine.Var("r_pages"));
         }
     }
 }

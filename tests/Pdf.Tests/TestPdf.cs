@@ -22,12 +22,20 @@ namespace Enterprise.Tests
             {
                 var page = doc.AddPage();
                 page.Resources.Elements["/Font"] = Dict(doc, false, "/F1", font.Reference);
-                page.Contents.CreateSingleContent().Stream.Value = Encoding.ASCII.GetBytes("BT /F1 12 Tf 72 720 Td (" + text + " " + (i + 1) + ") Tj ET");
+                SetContent(page, "BT /F1 12 Tf 72 720 Td (" + text + " " + (i + 1) + ") Tj ET");
             }
             edit?.Invoke(doc);
             var path = Path.Combine(folder, name);
             doc.Save(path);
             return path;
+        }
+
+        /// <summary>Gives the page one content stream with the given operators.</summary>
+        public static void SetContent(PdfPage page, string operators)
+        {
+            var content = Dict(page.Owner, true);
+            content.CreateStream(Encoding.ASCII.GetBytes(operators));
+            page.Elements["/Contents"] = content.Reference;
         }
 
         /// <summary>

@@ -1,0 +1,288 @@
+using System.IO;
+using System.Linq;
+using System.Text;
+using PdfSharp.Pdf;
+using PdfSharp.Pdf.Advanced;
+using PdfSharp.Pdf.Security;
+using Xunit;
+using static Enterprise.Tests.EngineTestHost;
+using static Enterprise.Tests.PdfProfile;
+using static Enterprise.Tests.TestPdf;
+
+namespace Enterprise.Tests
+{
+    /// <summary>
+    /// The PDF checks of 056's WorkflowExtension_PDF (on Zalvavia.YAPP), each run through the
+    /// engine in a loop over a PDF that has what the check looks for and one that has not.
+    /// </summary>
+    public class PdfJobTests
+    {
+        private readonly string _folder = NewTempFolder("pdf");
+
+        private string Plain(string name = "plain.pdf", int pages = 1) => Write(_folder, name, pages);
+
+        [Fact]
+        public void BookmarksOfDocumentAreCountedAndBrokenOnesReported()
+        {
+            var marked = Write(_folder, "marked.pdf", 2, doc =>
+            {
+                doc.Outlines.Add("Intro", doc.Pages[1]);
+                var missing = doc.Outlines.Add("Annex", doc.Pages[0]);
+                missing.Elements.Remove("/Dest");
+                missing.Elements["/A"] = Dict(doc, false, "/S", "/GoToR", "/F", "annex.pdf", "/D", Array(doc, 0, "/Fit"));
+            });
+            var plain = Plain("plain.pdf", 2);
+
+            var engine = Run(new[] { marked, plain },
+                PdfRule("R1", "{E1F07B6A-F183-4EAD-AEBA-ED22832BB42B}", "type_list", "broken", "save_count_to", "r_bookmarks_[mod_param:#index]"),
+                PdfRule("R2", "{90D72EC9-7EB9-4E91-89CE-D7FED2AD36C7}", "page_threshold", "1", "bookmarks_min_count", "1"));
+
+            Assert.Equal(new[] { " | " + marked + " | Annex | annex.pdf" }, engine.Findings("R1"));
+            Assert.Equal("2", engine.Var("r_bookmarks_0"));
+            Assert.Equal(new[] { " | " + plain + " | 2" }, engine.Findings("R2"));
+        }
+
+        [Fact]
+        public void HyperlinksAreClassifiedAndBrokenFileLinksReported()
+        {
+            var target = Plain("target.pdf");
+            var linked = Write(_folder, "linked.pdf", 2, doc =>
+            {
+                doc.Pages[0].AddWebLink(new PdfRectangle(new PdfSharp.Drawing.XRect(10, 10, 50, 20)), "https://example.org/");
+                doc.Pages[0].AddFileLink(new PdfRectangle(new PdfSharp.Drawing.XRect(10, 40, 50, 20)), "target.pdf");
+                doc.Pages[0].AddFileLink(new PdfRectangle(new PdfSharp.Drawing.XRect(10, 70, 50, 20)), "gone.pdf");
+                doc.Pages[1].AddDocumentLink(new PdfRectangle(new PdfSharp.Drawing.XRect(10, 10, 50, 20)), 1);
+            });
+
+            var engine = Run(new[] { linked, target },
+                PdfRule("R1", "{CB5B5E4A-D1C0-4BFF-90ED-64E5C91D6F64}", "type_list", "broken", "save_count_to", "r_links"),
+                PdfRule("R2", "{CB5B5E4A-D1C0-4BFF-90ED-64E5C91D6F64}", "type_list", "extwww"));
+
+            Assert.Single(engine.Findings("R1"), f => f.Contains("gone.pdf"));
+            Assert.Single(engine.Findings("R2"), f => f.Contains("https://example.org/"));
+        }
+
+        [Fact]
+        public void PageCountAndOddPageSizeAreFound()
+        {
+            var mixed = Write(_folder, "mixed.pdf", 3, doc => { doc.Pages[2].Width = PdfSharp.Drawing.XUnit.FromPoint(400); doc.Pages[2].Height = PdfSharp.Drawing.XUnit.FromPoint(400); });
+
+            var engine = Run(new[] { mixed },
+                PdfRule("R1", "{E6098ECF-B120-4618-80F0-21766D6E8C12}", "save_result_to", "r_pages"),
+                PdfRule("R2", "{19829920-C06B-4851-B1E8-DD493484CE69}", "page_number", "*", "save_result_to", "r_sizes", "save_success_to", "r_sizes_ok"));
+
+            Assert.Equal("3", engine.Var("r_pages"));
+            Assert.Equal("false", engine.Var("r_sizes_ok"));
+            Assert.Contains("page=\"3\"", engine.Var(engine.Var("r_sizes")));
+            Assert.DoesNotContain("page=\"1\"", engine.Var(engine.Var("r_sizes")));
+        }
+
+        [Fact]
+        public void TextIsExtractedFromPages()
+        {
+            var file = Write(_folder, "text.pdf", 2, text: "Quality summary");
+
+            var engine = Run(new[] { file },
+                PdfRule("R1", "{B29F934E-2432-4402-B5A8-18825FB534DA}", "text_length", "100", "random_text_max_length", "", "random_text_min_length", "",
+                    "save_text_to_var", "r_text", "save_text_to_file", "", "save_error_to", "r_text_error", "save_success_to", "r_text_ok", "save_char_count_to", "r_chars"));
+
+            Assert.Contains("Quality summary 1", engine.Var("r_text"));
+            Assert.Contains("Quality summary 2", engine.Var("r_text"));
+            Assert.Equal(engine.Var("r_text").Length.ToString(), engine.Var("r_chars"));
+        }
+
+        [Fact]
+        public void AnnotationsOtherThanLinksAreReported()
+        {
+            var annotated = Write(_folder, "annotated.pdf", 1, doc =>
+            {
+                doc.Pages[0].AddWebLink(new PdfRectangle(new PdfSharp.Drawing.XRect(10, 10, 50, 20)), "https://example.org/");
+                doc.Pages[0].Annotations.Elements.Add(Dict(doc, true, "/Type", "/Annot", "/Subtype", "/Text", "/Rect", Array(doc, 100, 100, 120, 120), "/Contents", "Fix this"));
+            });
+
+            var engine = Run(new[] { annotated, Plain() },
+                PdfRule("R1", "{AB9A5E77-33DB-4D02-8AC6-32C5C547FA3F}"));
+
+            Assert.Equal(new[] { " | " + annotated + " | 000001 | Fix this" }, engine.Findings("R1"));
+        }
+
+        [Fact]
+        public void FormFieldsAndXfaDataAreRead()
+        {
+            var acro = Write(_folder, "acro.pdf", 1, doc =>
+            {
+                var field = Dict(doc, true, "/Type", "/Annot", "/Subtype", "/Widget", "/FT", "/Tx", "/T", "applicant", "/V", "Alice", "/Rect", Array(doc, 10, 10, 200, 30));
+                doc.Pages[0].Annotations.Elements.Add(field);
+                doc.Internals.Catalog.Elements["/AcroForm"] = Dict(doc, false, "/Fields", Array(doc, field.Reference));
+            });
+            var xfa = Write(_folder, "xfa.pdf", 1, doc =>
+            {
+                var stream = Dict(doc, true);
+                stream.CreateStream(Encoding.UTF8.GetBytes("<xdp:xdp xmlns:xdp=\"http://ns.adobe.com/xdp/\"><xfa:datasets xmlns:xfa=\"http://www.xfa.org/schema/xfa-data/1.0/\"><xfa:data><form1><applicant>Bob</applicant></form1></xfa:data></xfa:datasets></xdp:xdp>"));
+                doc.Internals.Catalog.Elements["/AcroForm"] = Dict(doc, false, "/Fields", Array(doc), "/XFA", stream.Reference);
+            });
+
+            var engine = Run(new[] { xfa, acro },
+                PdfRule("R1", "{98BC3100-5602-478F-9863-766D9759BBCE}", "save_result_to", "r_acro_[mod_param:#index]", "save_success_to", "", "save_errors_to", ""),
+                PdfRule("R2", "{A8D38EAF-16BF-4529-8829-641EF22F0B2F}", "field_name", "applicant", "save_value_to", "r_value", "save_success_to", "r_value_ok"),
+                PdfRule("R3", "{A745D3BC-0583-4AAA-88CE-14B8D8B1FD38}", "save_result_to", "r_has_xfa_[mod_param:#index]", "save_success_to", ""),
+                PdfRule("R4", "{ADDEA975-3F7D-456C-8E9F-62697BE3EFFD}", "save_value_to_variable", "r_xfa_[mod_param:#index]", "save_value_to_file", "", "save_success_to", ""));
+
+            Assert.Equal("Alice", engine.Var("r_value"));
+            Assert.Equal(new[] { "True", "False" }, new[] { engine.Var("r_has_xfa_0"), engine.Var("r_has_xfa_1") });
+            Assert.Equal(new[] { "False", "True" }, new[] { engine.Var("r_acro_0"), engine.Var("r_acro_1") });
+            Assert.Contains("<applicant>Bob</applicant>", engine.Var("r_xfa_0"));
+        }
+
+        [Fact]
+        public void LayoutVersionAndFastWebViewAreChecked()
+        {
+            var odd = Write(_folder, "odd.pdf", 2, doc =>
+            {
+                doc.Version = 17;
+                doc.PageLayout = PdfPageLayout.TwoColumnLeft;
+                doc.Outlines.Add("Start", doc.Pages[0]);
+                doc.PageMode = PdfPageMode.UseNone;
+            });
+            var plain = Write(_folder, "plain.pdf", 1, doc => doc.Version = 14);
+
+            var engine = Run(new[] { odd, plain },
+                PdfRule("R1", "{7BAF1E69-2E61-4770-8A88-838E8C555ECC}", "options", "layout,bookmarks_pane", "save_result_to", "", "report_text", ""),
+                PdfRule("R2", "{5697A3A8-B613-4244-8D74-96C0102B4921}", "version_list", "1.4,1.5,1.6", "fallback_version", "", "report_text", "", "save_result_to", "r_version", "save_success_to", "", "save_error_to", ""),
+                PdfRule("R3", "{7272BAF7-5101-4075-801D-2C292EDB23C1}", "save_result_to", "", "report_text", ""),
+                PdfRule("R4", "{2FB0B0F4-C350-43DF-B051-2926B905CB71}", "save_layout_to", "r_layout", "save_magnification_to", "", "save_navigationmode_to", "", "save_success_to", ""));
+
+            Assert.Equal(2, engine.Findings("R1").Length);
+            Assert.All(engine.Findings("R1"), f => Assert.Contains(odd, f));
+            Assert.Equal(new[] { " | " + odd + " | 1.7" }, engine.Findings("R2"));
+            Assert.Equal(2, engine.Findings("R3").Length);
+            Assert.Equal("1.4", engine.Var("r_version"));
+        }
+
+        [Fact]
+        public void InfoItemAndXmpMetadataAreRead()
+        {
+            var file = Write(_folder, "info.pdf", 1, doc => doc.Info.Title = "Clinical Overview");
+
+            var engine = Run(new[] { file },
+                PdfRule("R1", "{B2AB86CF-54A8-44A1-91C0-D7CA6F971010}", "metadata_item_name", "Title", "save_value_to", "r_title", "save_success_to", "r_title_ok", "save_error_to", ""),
+                PdfRule("R2", "{19003AB9-0390-46EF-8372-092683924DE4}", "save_value_to", "r_xmp"));
+
+            Assert.Equal("Clinical Overview", engine.Var("r_title"));
+            // PDFsharp writes the XMP packet itself, with the title in dc:title
+            Assert.Contains("<rdf:li xml:lang=\"x-default\">Clinical Overview</rdf:li>", engine.Var("r_xmp"));
+        }
+
+        [Fact]
+        public void ImagesWithCompressionAndReferenceXObjectsAreFound()
+        {
+            var images = Write(_folder, "images.pdf", 2, doc =>
+            {
+                var image = Dict(doc, true, "/Type", "/XObject", "/Subtype", "/Image", "/Width", 1, "/Height", 1, "/ColorSpace", "/DeviceGray", "/BitsPerComponent", 8, "/Filter", "/LZWDecode");
+                image.CreateStream(new byte[] { 0x80, 0x0B, 0x60, 0x50, 0x22, 0x0C, 0x0C, 0x85, 0x01 });
+                var form = Dict(doc, true, "/Type", "/XObject", "/Subtype", "/Form", "/BBox", Array(doc, 0, 0, 10, 10), "/Ref", Dict(doc, false, "/F", "other.pdf", "/Page", 0));
+                form.CreateStream(new byte[0]);
+                doc.Pages[1].Resources.Elements["/XObject"] = Dict(doc, false, "/Im1", image.Reference, "/Fm1", form.Reference);
+            });
+
+            var engine = Run(new[] { images, Plain() },
+                PdfRule("R1", "{E7B42B18-DB96-4B1B-A268-1F57EC8C7222}", "compression_name", "LZWDecode", "save_result_to", "r_lzw_pages"),
+                PdfRule("R2", "{44BBE602-6CB5-4E30-9309-2AC44DDFB5E1}", "save_result_to", "r_ref_pages"));
+
+            Assert.Equal(new[] { "Images with invalid compression found (page list) | 2" }, engine.Findings("R1"));
+            Assert.Equal(new[] { "Reference XObjects found | " + images + " | 2" }, engine.Findings("R2"));
+        }
+
+        [Fact]
+        public void PortfolioAndAttachmentsAreFound()
+        {
+            var portfolio = Write(_folder, "portfolio.pdf", 1, doc =>
+            {
+                doc.Internals.Catalog.Elements["/Extensions"] = Dict(doc, false, "/ADBE", Dict(doc, false, "/BaseVersion", "/1.7", "/ExtensionLevel", 3));
+                doc.Internals.Catalog.Elements["/Collection"] = Dict(doc, false, "/Type", "/Collection");
+            });
+            var attached = Write(_folder, "attached.pdf", 1, doc =>
+            {
+                doc.AddEmbeddedFile("tool.exe", new MemoryStream(new byte[] { 1, 2, 3 }));
+                doc.AddEmbeddedFile("data.csv", new MemoryStream(Encoding.ASCII.GetBytes("a,b")));
+            });
+
+            var engine = Run(new[] { portfolio, attached, Plain() },
+                PdfRule("R1", "{139AB9A0-A60D-4BC3-9723-FD4B70B3D997}", "invalid_embedded_file_types", "\\.exe$", "save_result_to", "r_portfolio"));
+
+            var findings = engine.Findings("R1");
+            Assert.Equal(2, findings.Length);
+            Assert.Contains(findings, f => f.Contains("i18n_txt_rpt_pdf_portfolio_found") && f.EndsWith(portfolio));
+            Assert.Contains(findings, f => f.Contains("i18n_txt_rpt_pdf_invalid_attachments_found") && f.Contains(attached + " | tool.exe") && !f.Contains("data.csv"));
+        }
+
+        [Fact]
+        public void DocumentLevelJavaScriptIsFound()
+        {
+            var scripted = Write(_folder, "scripted.pdf", 1, doc =>
+            {
+                var js = Dict(doc, true, "/S", "/JavaScript", "/JS", "app.alert('hi');");
+                doc.Internals.Catalog.Elements["/Names"] = Dict(doc, false, "/JavaScript", Dict(doc, false, "/Names", Array(doc, "init", js.Reference)));
+            });
+
+            var engine = Run(new[] { scripted, Plain() },
+                PdfRule("R1", "{ECFFEB3E-B0CB-455A-9795-DF39A9A88C1A}", "save_result_to", "r_js"),
+                PdfRule("R2", "{A7085990-737A-4791-8A0B-A39FE692AC82}", "save_result_to", "r_all_js"));
+
+            Assert.Equal(new[] { "Documents with Javascript in the document level catalog | " + scripted }, engine.Findings("R1"));
+            Assert.Single(engine.Findings("R2"), f => f.Contains(scripted));
+        }
+
+        [Fact]
+        public void NonStandardFontsThatAreNotEmbeddedAreReported()
+        {
+            var fonts = Write(_folder, "fonts.pdf", 1, doc =>
+            {
+                var fontDict = (PdfDictionary)doc.Pages[0].Resources.Elements["/Font"];
+                fontDict.Elements["/F2"] = Dict(doc, true, "/Type", "/Font", "/Subtype", "/TrueType", "/BaseFont", "/Verdana").Reference;
+                fontDict.Elements["/F3"] = Dict(doc, true, "/Type", "/Font", "/Subtype", "/TrueType", "/BaseFont", "/Arial").Reference;
+            });
+
+            var engine = Run(new[] { fonts, Plain() },
+                PdfRule("R1", "{DEA0466F-8FA5-40C4-ADC6-588D331BC56B}", "valid_fonts_list", "arial", "check_type", "not_embedded", "save_result_to", "r_fonts", "report_text", ""));
+
+            Assert.Equal(new[] { " | " + fonts + " | [Verdana] " }, engine.Findings("R1"));
+        }
+
+        [Fact]
+        public void CorruptedPagesAndLeftoverXfaPagesAreFound()
+        {
+            var broken = Write(_folder, "broken.pdf", 2, doc => SetContent(doc.Pages[1], "q /Im9 Do Q"));
+            var leftover = Write(_folder, "leftover.pdf", 1, text: "Please wait... If this message is not eventually replaced, your viewer may not be able to display this type of document");
+
+            var engine = Run(new[] { broken, leftover, Plain() },
+                PdfRule("R1", "{86C375A8-D9A9-45B2-8922-C03D76DDA0E6}", "save_result_to", "r_corrupted", "report_text", ""));
+
+            var findings = engine.Findings("R1");
+            Assert.Equal(2, findings.Length);
+            Assert.Contains(findings, f => f.Contains(broken) && f.Contains("i18n_txt_rpt_pdf_corrupted_or_invalid_page"));
+            Assert.Contains(findings, f => f.EndsWith(leftover));
+        }
+
+        [Fact]
+        public void PasswordAndPermissionProtectionAreReported()
+        {
+            var locked = Write(_folder, "locked.pdf", 1, doc => doc.SecuritySettings.UserPassword = "secret");
+            var restricted = Write(_folder, "restricted.pdf", 1, doc =>
+            {
+                doc.SecuritySettings.OwnerPassword = "owner";
+                doc.SecuritySettings.PermitPrint = false;
+                doc.SecuritySettings.PermitFullQualityPrint = false;
+            });
+
+            var engine = Run(new[] { locked, restricted, Plain() },
+                PdfRule("R1", "{565E82BF-6889-4684-BE4F-F128A3683A12}", "check_mode", "cannot_open, no_print", "save_result_to", "r_protection", "report_text", ""));
+
+            var findings = engine.Findings("R1");
+            Assert.Equal(2, findings.Length);
+            Assert.Contains(findings, f => f.Contains("i18n_txt_rpt_pdf_document_requires_password") && f.EndsWith(locked));
+            Assert.Contains(findings, f => f.Contains("i18n_txt_rpt_pdf_protection_found") && f.Contains(restricted) && f.Contains("i18n_txt_rpt_pdf_document_denies_printing"));
+            Assert.Empty(engine.Findings("INIT"));
+        }
+    }
+}
