@@ -63,6 +63,26 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void NeesMainTocMustLinkEveryFileOfTheSequence()
+        {
+            var sequence = Path.Combine(_folder, "app", "0000");
+            Directory.CreateDirectory(Path.Combine(sequence, "m2"));
+            Write(sequence, "cover.pdf");
+            Write(Path.Combine(sequence, "m2"), "overview.pdf");
+            Write(Path.Combine(sequence, "m2"), "summary.pdf");
+            var toc = Write(sequence, "ctd-toc.pdf", 1, doc =>
+            {
+                doc.Pages[0].AddFileLink(new PdfRectangle(new PdfSharp.Drawing.XRect(10, 10, 50, 20)), "cover.pdf");
+                doc.Pages[0].AddFileLink(new PdfRectangle(new PdfSharp.Drawing.XRect(10, 40, 50, 20)), "m2/overview.pdf");
+            });
+
+            var engine = StartWithProfile(Profile(EngineTestHost.Rule("R1", "{5510210A-D093-4213-926B-01372E47F4A7}", "toc_file", toc), "NeeS"), Path.Combine(_folder, "app"), "0000");
+            engine.RunProfile();
+
+            Assert.Equal(new[] { "L10N[[i18n_txt_rpt_pdf_nees_missing_link]] | L10N[[i18n_txt_rpt_pdf_missing_link_to]]" + Path.Combine(sequence, "m2", "summary.pdf") }, engine.Findings("R1"));
+        }
+
+        [Fact]
         public void PageCountAndOddPageSizeAreFound()
         {
             var mixed = Write(_folder, "mixed.pdf", 3, doc => { doc.Pages[2].Width = PdfSharp.Drawing.XUnit.FromPoint(400); doc.Pages[2].Height = PdfSharp.Drawing.XUnit.FromPoint(400); });

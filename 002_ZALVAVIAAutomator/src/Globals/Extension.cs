@@ -1030,7 +1030,7 @@ namespace ZALVAVIA.Automator.Globals
                 try
                 {
                     if (!context.EndsWith("\\")) context += "\\";
-                    if (path.StartsWith(context, StringComparison.OrdinalIgnoreCase))
+                    if (path.Replace('/', '\\').StartsWith(context.Replace('/', '\\'), StringComparison.OrdinalIgnoreCase))
                         return true;
                 }
                 catch { }
@@ -1123,8 +1123,8 @@ namespace ZALVAVIA.Automator.Globals
                     strPath2 = strPath2.Substring(3);
                 }
 
-                if (checkExistence) return LocateFile(strPath1 + "\\" + strPath2);
-                return strPath1 + "\\" + strPath2;
+                if (checkExistence) return LocateFile((strPath1 + "\\" + strPath2).Replace('\\', Path.DirectorySeparatorChar));
+                return (strPath1 + "\\" + strPath2).Replace('\\', Path.DirectorySeparatorChar);
             }
             catch (Exception exc)
             {
