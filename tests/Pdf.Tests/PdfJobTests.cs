@@ -55,11 +55,12 @@ namespace Enterprise.Tests
             });
 
             var engine = Run(new[] { linked, target },
-                PdfRule("R1", "{CB5B5E4A-D1C0-4BFF-90ED-64E5C91D6F64}", "type_list", "broken", "save_count_to", "r_links"),
+                PdfRule("R1", "{CB5B5E4A-D1C0-4BFF-90ED-64E5C91D6F64}", "type_list", "broken", "save_count_to", "r_links_[mod_param:#index]"),
                 PdfRule("R2", "{CB5B5E4A-D1C0-4BFF-90ED-64E5C91D6F64}", "type_list", "extwww"));
 
-            Assert.Single(engine.Findings("R1"), f => f.Contains("gone.pdf"));
-            Assert.Single(engine.Findings("R2"), f => f.Contains("https://example.org/"));
+            Assert.Equal(new[] { " | " + linked + " | 000001 | gone.pdf" }, engine.Findings("R1"));
+            Assert.Equal(new[] { " | " + linked + " | 000001 | https://example.org/" }, engine.Findings("R2"));
+            Assert.Equal("4", engine.Var("r_links_0"));
         }
 
         [Fact]
@@ -170,13 +171,13 @@ namespace Enterprise.Tests
                 PdfRule("R1", "{7BAF1E69-2E61-4770-8A88-838E8C555ECC}", "options", "layout,bookmarks_pane", "save_result_to", "", "report_text", ""),
                 PdfRule("R2", "{5697A3A8-B613-4244-8D74-96C0102B4921}", "version_list", "1.4,1.5,1.6", "fallback_version", "", "report_text", "", "save_result_to", "r_version", "save_success_to", "", "save_error_to", ""),
                 PdfRule("R3", "{7272BAF7-5101-4075-801D-2C292EDB23C1}", "save_result_to", "", "report_text", ""),
-                PdfRule("R4", "{2FB0B0F4-C350-43DF-B051-2926B905CB71}", "save_layout_to", "r_layout", "save_magnification_to", "", "save_navigationmode_to", "", "save_success_to", ""));
+                PdfRule("R4", "{2FB0B0F4-C350-43DF-B051-2926B905CB71}", "save_layout_to", "r_layout_[mod_param:#index]", "save_magnification_to", "", "save_navigationmode_to", "", "save_success_to", ""));
 
-            Assert.Equal(2, engine.Findings("R1").Length);
-            Assert.All(engine.Findings("R1"), f => Assert.Contains(odd, f));
+            Assert.Equal(new[] { " | " + odd + " | L10N[[i18n_txt_rpt_pdf_invalid_layout_or_magnification]]", " | " + odd + " | L10N[[i18n_txt_rpt_pdf_bookmarks_panel_not_visible]]" }, engine.Findings("R1"));
             Assert.Equal(new[] { " | " + odd + " | 1.7" }, engine.Findings("R2"));
-            Assert.Equal(2, engine.Findings("R3").Length);
+            Assert.Equal(new[] { " | " + odd, " | " + plain }, engine.Findings("R3"));
             Assert.Equal("1.4", engine.Var("r_version"));
+            Assert.Equal(new[] { "TwoColumnLeft", "null" }, new[] { engine.Var("r_layout_0"), engine.Var("r_layout_1") });
         }
 
         [Fact]
@@ -250,7 +251,7 @@ namespace Enterprise.Tests
                 PdfRule("R2", "{A7085990-737A-4791-8A0B-A39FE692AC82}", "save_result_to", "r_all_js"));
 
             Assert.Equal(new[] { "Documents with Javascript in the document level catalog | " + scripted }, engine.Findings("R1"));
-            Assert.Single(engine.Findings("R2"), f => f.Contains(scripted));
+            Assert.Equal(new[] { "Documents with Javascript | " + scripted }, engine.Findings("R2"));
         }
 
         [Fact]
@@ -278,10 +279,7 @@ namespace Enterprise.Tests
             var engine = Run(new[] { broken, leftover, Plain() },
                 PdfRule("R1", "{86C375A8-D9A9-45B2-8922-C03D76DDA0E6}", "save_result_to", "r_corrupted", "report_text", ""));
 
-            var findings = engine.Findings("R1");
-            Assert.Equal(2, findings.Length);
-            Assert.Contains(findings, f => f.Contains(broken) && f.Contains("i18n_txt_rpt_pdf_corrupted_or_invalid_page"));
-            Assert.Contains(findings, f => f.EndsWith(leftover));
+            Assert.Equal(new[] { " | " + broken + "L10N[[i18n_txt_rpt_pdf_corrupted_or_invalid_page|2]]", " | " + leftover }, engine.Findings("R1"));
         }
 
         [Fact]
