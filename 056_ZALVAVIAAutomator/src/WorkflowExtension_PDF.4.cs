@@ -237,7 +237,7 @@ namespace ZALVAVIA.Automator
                             continue;
                         }
 
-                        if (Extension.BuildFullPath(directory, linkInfo.TargetFile).ToLower().Equals(fpath.ToLower()))
+                        if (Extension.BuildFullPath(directory, linkInfo.TargetFile).ToLower().Equals(fpath.Replace('/', '\\').ToLower()))
                         {
                             hasLink = true;
                             ReportBrokenLink(activity, implIDontNeedThis, linkInfo, tocFile);

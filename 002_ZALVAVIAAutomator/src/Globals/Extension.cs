@@ -231,7 +231,7 @@ namespace ZALVAVIA.Automator.Globals
         {
             if (suppressPastFindings)
             {
-                if (subjectDetailsText.ToLower().Contains(GetVariable<string>("r_sequence_path", "??").ToLower()))
+                if (subjectDetailsText.ToLower().Replace('\\', Path.DirectorySeparatorChar).Contains(GetVariable<string>("r_sequence_path", "??").ToLower()))
                     Finding(activity, implementationIndex, subjectDetailsText, overrideActivitySubject, findingItems);
             }
             else
@@ -996,7 +996,7 @@ namespace ZALVAVIA.Automator.Globals
 
             if (ApplicationSequenceFoldersCombined.ContainsKey(iSequence.ToString(format)))
             {
-                var resolvedPath = BuildFullPath(dFIIndex.DirectoryName, strHREF, false);
+                var resolvedPath = BuildFullPath(dFIIndex.DirectoryName, strHREF, false).Replace('\\', Path.DirectorySeparatorChar);
 
                 var altResolvedPath = !string.IsNullOrEmpty(altRootPaths) ? resolvedPath.Replace(appPath, altRootPaths) : resolvedPath;
 
@@ -1123,8 +1123,8 @@ namespace ZALVAVIA.Automator.Globals
                     strPath2 = strPath2.Substring(3);
                 }
 
-                if (checkExistence) return LocateFile((strPath1 + "\\" + strPath2).Replace('\\', Path.DirectorySeparatorChar));
-                return (strPath1 + "\\" + strPath2).Replace('\\', Path.DirectorySeparatorChar);
+                if (checkExistence) return LocateFile(strPath1 + "\\" + strPath2);
+                return strPath1 + "\\" + strPath2;
             }
             catch (Exception exc)
             {
