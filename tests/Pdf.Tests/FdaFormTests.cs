@@ -40,7 +40,7 @@ namespace Enterprise.Tests
             Assert.Equal("acroform", engine.RuntimeData.Get<string>("r_form_type"));
             Assert.Empty(engine.Report().Findings("R1"));
             Assert.Equal("false", engine.RuntimeData.Get<string>("r_ind_ok"));
-            Assert.Single(engine.Report().Findings("R2"), f => f.Text.Contains("i18n_txt_rpt_pdf_form_could_not_get_appno"));
+            Assert.Contains("i18n_txt_rpt_pdf_form_could_not_get_appno", Assert.Single(engine.Report().Findings("R2")).Text);
         }
     }
 }

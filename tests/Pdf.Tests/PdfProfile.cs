@@ -3,6 +3,9 @@ using System.Linq;
 using ZALVAVIA.Automator;
 using static Enterprise.Tests.EngineTestHost;
 
+// the engine keeps static state (configuration, licence data): the tests run one after another
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Enterprise.Tests
 {
     /// <summary>
