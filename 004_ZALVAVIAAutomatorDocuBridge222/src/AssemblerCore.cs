@@ -31,10 +31,10 @@ namespace ZALVAVIA.Automator.DocuBridge222
             // throws rather than being passed through.
             switch (type)
             {
-                case docuBridge.PoolType.Index: return PoolTypeDto.Index;
-                case docuBridge.PoolType.Submission: return PoolTypeDto.Submission;
-                case docuBridge.PoolType.SubmissionExchange: return PoolTypeDto.SubmissionExchange;
-                case docuBridge.PoolType.StagingSubmission: return PoolTypeDto.StagingSubmission;
+                case docuBridge.PoolType.Import: return PoolTypeDto.Import;
+                case docuBridge.PoolType.Publishing: return PoolTypeDto.Publishing;
+                case docuBridge.PoolType.Exchange: return PoolTypeDto.Exchange;
+                case docuBridge.PoolType.TestPublishing: return PoolTypeDto.TestPublishing;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(type), type, null);
             }
@@ -47,10 +47,10 @@ namespace ZALVAVIA.Automator.DocuBridge222
         {
             switch (type)
             {
-                case PoolTypeDto.Index: return docuBridge.PoolType.Index;
-                case PoolTypeDto.Submission: return docuBridge.PoolType.Submission;
-                case PoolTypeDto.SubmissionExchange: return docuBridge.PoolType.SubmissionExchange;
-                case PoolTypeDto.StagingSubmission: return docuBridge.PoolType.StagingSubmission;
+                case PoolTypeDto.Import: return docuBridge.PoolType.Import;
+                case PoolTypeDto.Publishing: return docuBridge.PoolType.Publishing;
+                case PoolTypeDto.Exchange: return docuBridge.PoolType.Exchange;
+                case PoolTypeDto.TestPublishing: return docuBridge.PoolType.TestPublishing;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(type), type, null);
             }
@@ -257,7 +257,7 @@ namespace ZALVAVIA.Automator.DocuBridge222
                 case SubjectType.User: return docuBridge.PermissionSubjectType.User;
                 case SubjectType.Group: return docuBridge.PermissionSubjectType.Group;
                 case SubjectType.Role: return docuBridge.PermissionSubjectType.Role;
-                case SubjectType.Any: return docuBridge.PermissionSubjectType.Any;
+                case SubjectType.Any: return docuBridge.PermissionSubjectType.Unknown;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(type), type, null);
             }
@@ -369,11 +369,11 @@ namespace ZALVAVIA.Automator.DocuBridge222
         /// </summary>
         public static docuBridge.LogInfoType FromDTO(this ActivityLogLevelDto type)
         {
-            // Log levels map one to one by name; an undefined level throws
+            // Log levels map one to one (Debug to Trace, the others by name); an undefined level throws
             // ArgumentOutOfRangeException while building the log entry.
             switch (type)
             {
-                case ActivityLogLevelDto.Debug: return docuBridge.LogInfoType.Debug;
+                case ActivityLogLevelDto.Debug: return docuBridge.LogInfoType.Trace;
                 case ActivityLogLevelDto.Info: return docuBridge.LogInfoType.Info;
                 case ActivityLogLevelDto.Warning: return docuBridge.LogInfoType.Warning;
                 case ActivityLogLevelDto.Error: return docuBridge.LogInfoType.Error;

@@ -85,7 +85,7 @@ namespace ZALVAVIA.Automator.DocuBridge222
             DocuBridgeConnection connection;
             switch (settings.Mode)
             {
-                case docuBridge.ConnectMode.Automator: //the automator supplies the user id of the trigger user
+                case docuBridge.ConnectMode.Service: //the automator supplies the user id of the trigger user
                 {
                     // When neither a nonzero user id nor a user name is given, the connection is
                     // made with user id 0.
@@ -117,7 +117,7 @@ namespace ZALVAVIA.Automator.DocuBridge222
                     connection = new DocuBridgeConnection(_zalvaviaClient, userId);
                     break;
                 }
-                case docuBridge.ConnectMode.Stadalone: //username/password must be supplied
+                case docuBridge.ConnectMode.User: //username/password must be supplied
                     // Standalone mode signs in with user name and password and works on the
                     // returned token instead of a user id. The base address override is passed
                     // through to the token request.

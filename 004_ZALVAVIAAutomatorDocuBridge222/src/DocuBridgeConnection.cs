@@ -3,7 +3,6 @@ using ZALVAVIA.Automator.docuBridge;
 using Zalvavia.Api.Configuration;
 using Zalvavia.Api.Security;
 using Zalvavia.CoreServices.API.v5;
-using Zalvavia.CoreServices.ClientExtensions;
 using Zalvavia.docuBridge.ExplorerService.API.Client.Legacy.v1;
 using Zalvavia.docuBridge.ExplorerService.API.Legacy.v1;
 using Zalvavia.docuBridge.InfoBroker.API.Client.Legacy.v3;
@@ -78,7 +77,7 @@ namespace ZALVAVIA.Automator.DocuBridge222
             return $"Authorization={new ZalvaviaAuthHeader(token)}";
         }
 
-        public (string name, string value) CreateAuthHeader(int userId)
+        public (string authHeaderScheme, string authHeaderString) CreateAuthHeader(int userId)
         {
             return ("Authorization", new ZalvaviaAuthHeader(_zalvaviaClient.GetToken(userId)).ToString());
         }
@@ -609,7 +608,7 @@ namespace ZALVAVIA.Automator.DocuBridge222
             // rather than the local path.
             var newObect = (SimpleObjectDTO)Get<IExplore>().Get(new[] { serverResults[CreateResultEnum.CreatedOid] }).First();
 
-            UploadFile(FileLocationTypeEnumDTO.contentProvider, newObect.RefFile, path);
+            UploadFile(FileLocationTypeEnumDTO.Filepool, newObect.RefFile, path);
             // Content properties are refreshed only after the upload, so they describe the file
             // actually transferred.
             Get<IAccess>().UpdateContentProperties(serverResults[CreateResultEnum.CreatedOid]);
@@ -675,7 +674,7 @@ namespace ZALVAVIA.Automator.DocuBridge222
 
             var newObect = (SimpleObjectDTO)Get<IExplore>().Get(new[] { serverResults[CreateResultEnum.CreatedOid] }).First();
 
-            UploadFile(FileLocationTypeEnumDTO.contentProvider, newObect.RefFile, path);
+            UploadFile(FileLocationTypeEnumDTO.Filepool, newObect.RefFile, path);
 
             Get<IAccess>().UpdateContentProperties(serverResults[CreateResultEnum.CreatedOid]);
 
@@ -702,7 +701,7 @@ namespace ZALVAVIA.Automator.DocuBridge222
 
             var newObect = (SimpleObjectDTO)Get<IExplore>().Get(new[] { serverResults[CreateResultEnum.CreatedOid] }).First();
 
-            UploadFile(FileLocationTypeEnumDTO.contentProvider, newObect.RefFile, path);
+            UploadFile(FileLocationTypeEnumDTO.Filepool, newObect.RefFile, path);
 
             Get<IAccess>().UpdateContentProperties(serverResults[CreateResultEnum.CreatedOid]);
 
@@ -1180,7 +1179,7 @@ namespace ZALVAVIA.Automator.DocuBridge222
 
             var document = infoBroker.GetCMSDocumentByKeys(cmsId, new Dictionary<GetCMSDocumentKeyEnumDTO, string>
             {
-                [GetCMSDocumentKeyEnumDTO.cmsId] = documentumObjectId,
+                [GetCMSDocumentKeyEnumDTO.DCTMObjectId] = documentumObjectId,
             }, getPdf);
 
             // Only documents that have content, shown by a non-empty ContentType, are registered.
@@ -1203,7 +1202,7 @@ namespace ZALVAVIA.Automator.DocuBridge222
                 // Children are fetched with the same rendition choice as the parent, and each
                 // child recurses with the same getPdf. Nesting depth therefore follows the CMS
                 // hierarchy.
-                var docs = infoBroker.GetChildDocuments(null, document, getPdf ? RenditionSelectionDTO.OnlyPDF : RenditionSelectionDTO.OnlySource);
+                var docs = infoBroker.GetChildDocuments(null, document, getPdf ? RenditionSelectionDTO.PDF : RenditionSelectionDTO.Original);
                 foreach (var d in docs)
                 {
                     foreach (var insert in RegisterDocumentumDocument(cmsId, d.CMSSpecificID, getPdf))

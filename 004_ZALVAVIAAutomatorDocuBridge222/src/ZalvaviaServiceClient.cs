@@ -129,7 +129,7 @@ namespace ZALVAVIA.Automator.DocuBridge222
             {
                 client = new SubmissionValidationServicesClient(GetClient("SubmissionValidationServices", userToken, userId));
             }
-            else if (typeof(T) == typeof(IJobManagementServicesClient))
+            else if (typeof(T) == typeof(IJobManagementServicesClient) || typeof(T) == typeof(ZALVAVIA.Automator.IJobManagementServicesClient))
             {
                 // The wrapper shares this instance's system-built user information but builds its
                 // storage client with the caller's token or ID.
