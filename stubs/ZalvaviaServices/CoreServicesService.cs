@@ -85,6 +85,16 @@ namespace ZalvaviaServices
 
         public Task<IEnumerable<string>> GetClosedSessionIdsAsync() => Task.FromResult<IEnumerable<string>>(Locked(() => Store.ClosedSessions.ToArray()));
 
+        /// <summary>
+        /// Closes a user session (a logout): its tokens are refused from now on.
+        /// </summary>
+        public void CloseSession(string sessionId) => Locked(() => { Store.ClosedSessions.Add(sessionId); return sessionId; });
+
+        /// <summary>
+        /// The user with the name (not deleted), or null.
+        /// </summary>
+        public UserInfoDto FindUser(string name) => Locked(() => Store.Users.FirstOrDefault(u => !u.Deleted && string.Equals(u.Name, name, StringComparison.OrdinalIgnoreCase)));
+
         private T Locked<T>(Func<T> read)
         {
             lock (_lock)

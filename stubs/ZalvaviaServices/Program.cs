@@ -9,9 +9,11 @@ namespace ZalvaviaServices
     public static class Program
     {
         /// <summary>
-        /// ZalvaviaServices.exe &lt;dataFolder&gt; [port]: serves the core services, job management and
-        /// submission repository on http://127.0.0.1:&lt;port&gt;/&lt;ServiceName&gt;/ (port 0 or none: a free
-        /// one), seeded from &lt;Name&gt;.json files in the data folder. Tokens are checked with the access token
+        /// ZalvaviaServices.exe &lt;dataFolder&gt; [port]: serves the core services (with the login at the
+        /// root, the external host), job management, submission repository, storage services and the docuBridge
+        /// ExplorerService, InfobrokerService and SubmissionService on http://127.0.0.1:&lt;port&gt;/&lt;ServiceName&gt;/
+        /// (port 0 or none: a free one), seeded from &lt;Name&gt;.json files (docuBridge.json and the content
+        /// folder for the docuBridge services) in the data folder. Tokens are checked with the access token
         /// settings of the Zalvavia config folder (ZALVAVIA_CONFIG_FOLDER); the base URLs the clients use come
         /// from servicehosts.xml there.
         /// </summary>
@@ -24,9 +26,13 @@ namespace ZalvaviaServices
             }
 
             var core = new CoreServicesService(args[0]);
-            var validator = new InternalAccessTokenValidator(SystemConfiguration.Current.GetInternalAccessTokenOptions(), core);
+            var jobs = new JobManagementService(args[0]);
+            var docuBridge = new DocuBridgeStore(args[0], jobs);
+            var tokenOptions = SystemConfiguration.Current.GetInternalAccessTokenOptions();
+            var validator = new InternalAccessTokenValidator(tokenOptions, core);
             using (var host = new ServiceHost(args.Length > 1 ? int.Parse(args[1]) : 0, validator,
-                       core, new JobManagementService(args[0]), new SubmissionRepositoryService(args[0])))
+                       core, jobs, new SubmissionRepositoryService(args[0]), new StorageService(args[0]), new AuthenticationService(core, tokenOptions, args[0]),
+                       new ExplorerService(docuBridge), new InfoBrokerService(docuBridge), new SubmissionService(docuBridge)))
             {
                 host.Start();
                 Console.WriteLine("Listening on " + host.BaseAddress);

@@ -1,6 +1,6 @@
 // Stand-in for the remote Zalvavia services: the HTTP host. Each service is a ServiceModule under
-// http://127.0.0.1:<port>/<ServiceName>/; more services (docuBridge Explorer, InfoBroker, Submission)
-// are added as further modules.
+// http://127.0.0.1:<port>/<ServiceName>/; the root http://127.0.0.1:<port>/ is the external host (the web
+// front), which hands a path such as api/explore/Search to the module that serves it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,9 +17,10 @@ using Zalvavia.Api.Security;
 namespace ZalvaviaServices
 {
     /// <summary>
-    /// Listens on 127.0.0.1 and hands each request to the module named by the first path segment. Every
-    /// request must carry a token the validator accepts, in the header "Authorization: Zalvavia &lt;jwt&gt;"
-    /// or the cookie zalvavia_user; otherwise it is answered 401.
+    /// Listens on 127.0.0.1 and hands each request to the module named by the first path segment, or, when
+    /// no module has that name, to the module with a route for the whole path. Every request but those of
+    /// anonymous routes (the login) must carry a token the validator accepts, in the header
+    /// "Authorization: Zalvavia &lt;jwt&gt;" or the cookie zalvavia_user; otherwise it is answered 401.
     /// </summary>
     public class ServiceHost : IDisposable
     {
@@ -99,34 +100,58 @@ namespace ZalvaviaServices
             try
             {
                 var segments = context.Request.Url.AbsolutePath.Trim('/').Split('/').Select(Uri.UnescapeDataString).ToArray();
+                var method = context.Request.HttpMethod;
+                var path = segments.Skip(1).ToArray();
                 if (!_modules.TryGetValue(segments[0], out var module))
                 {
-                    Write(response, 404, "No service '" + segments[0] + "'.");
-                    return;
+                    path = segments;
+                    module = _modules.Values.FirstOrDefault(m => m.Handles(method, path));
+                    if (module == null)
+                    {
+                        Write(response, 404, "No service '" + segments[0] + "'.");
+                        return;
+                    }
                 }
 
                 var token = ZalvaviaAuthHeader.TryParse(context.Request.Headers["Authorization"], out var header)
                     ? header.Parameter
                     : context.Request.Cookies["zalvavia_user"]?.Value;
                 var identity = string.IsNullOrEmpty(token) ? null : _validator.Validate(token);
-                if (identity == null || !identity.IsAuthenticated)
+                if ((identity == null || !identity.IsAuthenticated) && !module.IsAnonymous(method, path))
                 {
                     response.AddHeader("WWW-Authenticate", ZalvaviaAuthHeader.Scheme);
                     Write(response, 401, "Unauthorized");
                     return;
                 }
 
-                string body;
-                using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+                byte[] rawBody;
+                using (var buffer = new MemoryStream())
                 {
-                    body = reader.ReadToEnd();
+                    context.Request.InputStream.CopyTo(buffer);
+                    rawBody = buffer.ToArray();
                 }
 
-                var request = new ServiceRequest(context.Request.HttpMethod, segments.Skip(1).ToArray(), context.Request.QueryString, body, new ClaimsPrincipal(identity));
+                var request = new ServiceRequest(method, path, context.Request.QueryString, Encoding.UTF8.GetString(rawBody),
+                    identity == null ? new ClaimsPrincipal() : new ClaimsPrincipal(identity), rawBody);
                 var result = module.Dispatch(request);
+                foreach (var cookie in request.ResponseCookies)
+                {
+                    response.AppendHeader("Set-Cookie", cookie.Key + "=" + cookie.Value + "; Path=/; HttpOnly");
+                }
+
                 if (result == null)
                 {
                     response.StatusCode = 204;
+                    response.Close();
+                    return;
+                }
+
+                if (result is byte[] bytes)
+                {
+                    response.ContentType = "application/octet-stream";
+                    response.StatusCode = 200;
+                    response.ContentLength64 = bytes.Length;
+                    response.OutputStream.Write(bytes, 0, bytes.Length);
                     response.Close();
                     return;
                 }

@@ -13,13 +13,14 @@ namespace ZalvaviaServices
 {
     public class ServiceRequest
     {
-        public ServiceRequest(string method, string[] path, NameValueCollection query, string body, ClaimsPrincipal user)
+        public ServiceRequest(string method, string[] path, NameValueCollection query, string body, ClaimsPrincipal user, byte[] rawBody = null)
         {
             Method = method;
             Path = path;
             Query = query;
             Body = body;
             User = user;
+            RawBody = rawBody;
         }
 
         public string Method { get; }
@@ -32,6 +33,16 @@ namespace ZalvaviaServices
         public NameValueCollection Query { get; }
 
         public string Body { get; }
+
+        /// <summary>
+        /// The body as sent (an uploaded file).
+        /// </summary>
+        public byte[] RawBody { get; }
+
+        /// <summary>
+        /// Cookies the answer sets (name, value), e.g. the session cookie of a login.
+        /// </summary>
+        public List<KeyValuePair<string, string>> ResponseCookies { get; } = new List<KeyValuePair<string, string>>();
 
         public ClaimsPrincipal User { get; }
 
@@ -60,11 +71,12 @@ namespace ZalvaviaServices
 
     /// <summary>
     /// One service: its name (the first path segment), its JSON form and its routes
-    /// ("VERB path/{value}/..."), each answered by a handler; a handler's null result answers 204.
+    /// ("VERB path/{value}/..."), each answered by a handler; a handler's null result answers 204, a byte[]
+    /// result is sent as the raw body. Anonymous routes are served without a token.
     /// </summary>
     public abstract class ServiceModule
     {
-        private readonly List<(string Method, string[] Template, Func<ServiceRequest, object> Handler)> _routes = new List<(string, string[], Func<ServiceRequest, object>)>();
+        private readonly List<(string Method, string[] Template, Func<ServiceRequest, object> Handler, bool Anonymous)> _routes = new List<(string, string[], Func<ServiceRequest, object>, bool)>();
 
         protected ServiceModule(string name, JsonSerializerSettings jsonSettings)
         {
@@ -76,38 +88,59 @@ namespace ZalvaviaServices
 
         public JsonSerializerSettings JsonSettings { get; }
 
-        protected void Route(string method, string template, Func<ServiceRequest, object> handler)
+        protected void Route(string method, string template, Func<ServiceRequest, object> handler, bool anonymous = false)
         {
-            _routes.Add((method, template.Split('/'), handler));
+            _routes.Add((method, template.Split('/'), handler, anonymous));
         }
+
+        /// <summary>
+        /// Whether a route answers the method and path (path segments after the service name).
+        /// </summary>
+        public bool Handles(string method, string[] path) => Find(method, path, null) != null;
+
+        public bool IsAnonymous(string method, string[] path) => Find(method, path, null)?.Anonymous == true;
 
         public object Dispatch(ServiceRequest request)
         {
+            var route = Find(request.Method, request.Path, request.RouteValues);
+            if (route == null)
+            {
+                throw new ServiceException(404, $"No operation {request.Method} {string.Join("/", request.Path)} in {Name}.");
+            }
+
+            return route.Value.Handler(request);
+        }
+
+        private (string Method, string[] Template, Func<ServiceRequest, object> Handler, bool Anonymous)? Find(string method, string[] path, Dictionary<string, string> routeValues)
+        {
             // Literal segments win over {value} segments, so "jobs/abort" is not taken for "jobs/{jobId}".
-            foreach (var route in _routes.Where(r => r.Method == request.Method && r.Template.Length == request.Path.Length)
+            foreach (var route in _routes.Where(r => r.Method == method && r.Template.Length == path.Length)
                          .OrderByDescending(r => r.Template.Count(s => !s.StartsWith("{"))))
             {
-                request.RouteValues.Clear();
+                routeValues?.Clear();
                 var match = true;
                 for (int i = 0; i < route.Template.Length && match; i++)
                 {
                     if (route.Template[i].StartsWith("{"))
                     {
-                        request.RouteValues[route.Template[i].Trim('{', '}')] = request.Path[i];
+                        if (routeValues != null)
+                        {
+                            routeValues[route.Template[i].Trim('{', '}')] = path[i];
+                        }
                     }
                     else
                     {
-                        match = string.Equals(route.Template[i], request.Path[i], StringComparison.OrdinalIgnoreCase);
+                        match = string.Equals(route.Template[i], path[i], StringComparison.OrdinalIgnoreCase);
                     }
                 }
 
                 if (match)
                 {
-                    return route.Handler(request);
+                    return route;
                 }
             }
 
-            throw new ServiceException(404, $"No operation {request.Method} {string.Join("/", request.Path)} in {Name}.");
+            return null;
         }
 
         protected T Body<T>(ServiceRequest request) => JsonConvert.DeserializeObject<T>(request.Body, JsonSettings);
