@@ -119,7 +119,7 @@ namespace ZALVAVIA.Automator.docuBridge
         /// Filled by ComposeParts through reflection, which is why a private field with no
         /// assignment in code is set.
         /// </summary>
-        [Import(typeof(IDocuBridgeConnector))]
+        [Import(typeof(IDocuBridgeConnector), AllowDefault = true)]
         private IDocuBridgeConnector _connector;
 
         /// <summary>

@@ -10,7 +10,7 @@ namespace ZalvaviaServices
     {
         /// <summary>
         /// ZalvaviaServices.exe &lt;dataFolder&gt; [port]: serves the core services (with the login at the
-        /// root, the external host), job management, submission repository, storage services and the docuBridge
+        /// root, the external host), job management, submission repository, storage services, submission validation services and the docuBridge
         /// ExplorerService, InfobrokerService and SubmissionService on http://127.0.0.1:&lt;port&gt;/&lt;ServiceName&gt;/
         /// (port 0 or none: a free one), seeded from &lt;Name&gt;.json files (docuBridge.json and the content
         /// folder for the docuBridge services) in the data folder. Tokens are checked with the access token
@@ -31,7 +31,7 @@ namespace ZalvaviaServices
             var tokenOptions = SystemConfiguration.Current.GetInternalAccessTokenOptions();
             var validator = new InternalAccessTokenValidator(tokenOptions, core);
             using (var host = new ServiceHost(args.Length > 1 ? int.Parse(args[1]) : 0, validator,
-                       core, jobs, new SubmissionRepositoryService(args[0]), new StorageService(args[0]), new AuthenticationService(core, tokenOptions, args[0]),
+                       core, jobs, new SubmissionRepositoryService(args[0]), new StorageService(args[0]), new SubmissionValidationService(args[0]), new AuthenticationService(core, tokenOptions, args[0]),
                        new ExplorerService(docuBridge), new InfoBrokerService(docuBridge), new SubmissionService(docuBridge)))
             {
                 host.Start();
