@@ -323,6 +323,8 @@ namespace ZalvaviaServices
                     Created = now, Started = now, Completed = now, Progress = "100%",
                     Attributes = results.ToDictionary(r => r.Key, r => (ICollection<string>)r.Value)
                 });
+                // the job's "application" setting is what its description shows, as for jobs started with settings
+                Jobs.Store.Jobs[Jobs.Store.Jobs.Count - 1].Attributes["application"] = new List<string> { description };
                 Jobs.Store.ActivityLogs[id] = new List<ActivityLogEntryDto>
                 {
                     new ActivityLogEntryDto { TimeStamp = now, Level = ActivityLogLevelDto.Info, ActivityId = jobType, ActivityType = jobType, Message = message }

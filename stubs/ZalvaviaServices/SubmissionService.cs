@@ -150,14 +150,14 @@ namespace ZalvaviaServices
                     var indexPath = Path.Combine(pool.Path, submission.Path);
                     var sequenceFolder = Path.GetDirectoryName(indexPath);
                     var sequence = Path.GetFileName(sequenceFolder);
-                    var application = submission.AsChildApplication ?? Path.GetFileName(Path.GetDirectoryName(sequenceFolder));
+                    var application = string.IsNullOrEmpty(submission.AsChildApplication) ? Path.GetFileName(Path.GetDirectoryName(sequenceFolder)) : submission.AsChildApplication;
                     var index = XDocument.Load(indexPath);
 
                     var document = r.QueryString("containerId") != null
                         ? (DocumentDTO)_store.Get(r.QueryString("containerId"))
                         : _store.Store.Documents.FirstOrDefault(d => DocuBridgeStore.Values("XAF", d, null).Any(v => string.Equals(v, application, StringComparison.OrdinalIgnoreCase)))
                           ?? _store.NewDocument(r.UserId, application, "eCTD", new[] { new AttributeDTO { Key = "XAF", Value = new List<object> { application } } });
-                    var version = _store.NewVersion(r.UserId, document, submission.AsChildSequence ?? sequence, null, submission.SetAsCurrentVersion);
+                    var version = _store.NewVersion(r.UserId, document, string.IsNullOrEmpty(submission.AsChildSequence) ? sequence : submission.AsChildSequence, null, submission.SetAsCurrentVersion);
                     var attributes = (submission.AttributePresets ?? new List<AttributeDTO>()).Where(a => a.Key != "XSF").ToList();
                     attributes.Add(new AttributeDTO { Key = "XSF", Value = new List<object> { version.VersionNo } });
                     _store.AddObject(r.UserId, version, new FolderDTO

@@ -30,7 +30,7 @@ namespace Enterprise.Tests
                 Rule("A2", "{959F053F-EB62-4A8F-81AB-993F4CC3D05F}", User(_f), "dvo_id", "O3", "attribute_key", "XCO", "resolve_dictionary_keys", "true", "resolve_with_dictionary", "COUNTRY", "concat_string", ", ", "save_value_to", "r_countries") +
                 Rule("A3", "{96DA2A8B-2518-41F0-8DFD-B9ED28A661F8}", Service, "attribute_key", "COUNTRY", "save_result_to_variable", "r_dict"));
 
-            Assert.Equal("", engine.Findings());
+            Assert.True(engine.Findings() == "", engine.Findings());
             Assert.Equal("True", engine.Var("r_set_ok"));
             Assert.Equal(new object[] { "DE", "FR" }, _f.Store.Find("O3").Attributes.Single(a => a.Key == "XCO").Value);
             Assert.Equal("Germany, France", engine.Var("r_countries"));
@@ -45,7 +45,7 @@ namespace Enterprise.Tests
                 Rule("S2", "{C5665257-37CD-445F-9B60-9D0BF7CF6CEC}", Service, "application", "app-1", "sequence", "0001", "save_folder_id_to", "r_folder") +
                 Rule("S3", "{7CFC72D3-4200-4953-A501-AE449F31517F}", Service, "application", "app-1", "save_document_id_to", "r_document"));
 
-            Assert.Equal("", engine.Findings());
+            Assert.True(engine.Findings() == "", engine.Findings());
             Assert.Equal(("D1/V2/O3,D1/V4/O5", "2"), (engine.Var("r_hits"), engine.Var("r_count")));
             Assert.Equal(("O5", "D1"), (engine.Var("r_folder"), engine.Var("r_document")));
         }
@@ -71,7 +71,7 @@ namespace Enterprise.Tests
                 Rule("O5", "{CB271724-C459-4BB0-9486-5FECF87380A2}", Service, "dvo_ids", "D6", "custom_procedure", "Renumber", "named_param_start", "start=1", "save_success_to", "r_procedure_ok") +
                 Rule("O6", "{4772F90C-8107-4DE3-A561-1D0355BD827E}", Service, "item_id", "{{r_copy}}", "save_version_count_to", "r_versions", "save_object_count_to", "r_objects"));
 
-            Assert.Equal("", engine.Findings());
+            Assert.True(engine.Findings() == "", engine.Findings());
             Assert.Equal(ConnectorFixture.Pdf, File.ReadAllText(target));
             var permission = _f.Store.Find("D6").Permissions.Single();
             Assert.Equal((Zalvavia.docuBridge.ExplorerService.API.Legacy.v1.SubjectType.Group, 10, (Zalvavia.docuBridge.Permissions)3), (permission.SubjectType, permission.SubjectId, permission.Value));
