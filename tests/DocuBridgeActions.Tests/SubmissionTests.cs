@@ -87,5 +87,57 @@ namespace Enterprise.Tests
             Assert.Equal(ConnectorFixture.Pdf, File.ReadAllText(Path.Combine(_f.Pools, "outgoing", "app-1", "0001", "m1", "us", "cover.pdf")));
             Assert.Contains(_f.Store.Jobs.Store.Jobs, j => j.Id == engine.Var("r_publish_job") && j.JobType == "Publish");
         }
+        [Fact]
+        public void InfoQueries_VersionPoolsJobCurrentViewAndRepositorySequences()
+        {
+            // in the archive, sequence 0000 of app-1 holds a study with its report
+            _f.Store.Locked(() =>
+            {
+                var nodes = _f.Store.Store.Containers["D1"];
+                nodes.Add(new DocuBridgeStore.ContainerNode { Id = "N90", XId = @"0000\ectd:ectd\stf-2", CodePath = "m5-3-1-1" });
+                nodes.Add(new DocuBridgeStore.ContainerNode { Id = "N91", ParentId = "N90", XId = @"0000\ectd:ectd\stf-2\stf-2", CodePath = "ectd:ectd#3.2/m5-3-1-1/ectd:study", Attributes = { new AttributeDTO { Key = "4C4", Value = new List<object> { "STUDY-2" } } } });
+                nodes.Add(new DocuBridgeStore.ContainerNode { Id = "N92", ParentId = "N90", XId = @"0000\ectd:ectd\stf-2\report", CodePath = "ectd:study#2.2/study-report", Description = "Study report", ReferencedFile = @"app-1\0000::\m5\report.xml" });
+                return nodes;
+            });
+            var repository = (SubmissionRepositoryService)_f.Host.Modules.Single(m => m is SubmissionRepositoryService);
+            lock (repository.Store)
+            {
+                repository.Store.Applications.Add(new ApplicationDto { Id = "A1", Folder = "app-1" });
+                repository.Store.Sequences.Add(new SequenceDto { ApplicationId = "A1", Folder = "0000", IsMaster = true, ActionsSummary = new SequenceActionsSummaryDto { ActionStates = new Dictionary<string, ActionStateDto> { ["IMPORT"] = ActionStateDto.Succeeded } } });
+            }
+
+            // the local application: sequence 0001 replaces the study of 0000
+            var application = Path.Combine(_f.Root, "apps", "app-1");
+            Directory.CreateDirectory(Path.Combine(application, "0001"));
+            File.WriteAllText(Path.Combine(application, "0001", "index.xml"),
+                "<ectd:ectd xmlns:ectd='http://www.ich.org/ectd' xmlns:xlink='http://www.w3.org/1999/xlink' dtd-version='3.2'><m5-clinical-study-reports><m5-3-clinical-study-reports><m5-3-1-reports-of-biopharmaceutic-studies><m5-3-1-1-bioavailability-study-reports>" +
+                "<leaf ID='stf-2' operation='replace' modified-file='../0000/index.xml#stf-2' xlink:href='m5/stf-2.xml'/></m5-3-1-1-bioavailability-study-reports></m5-3-1-reports-of-biopharmaceutic-studies></m5-3-clinical-study-reports></m5-clinical-study-reports></ectd:ectd>");
+            // the code lists naming eCTD sections and study file tags
+            var codeLists = Path.Combine(EngineTestHost.ConfigPath, "Repositories", "docuBridge");
+            Directory.CreateDirectory(codeLists);
+            File.WriteAllText(Path.Combine(codeLists, "ectd_3.2.xml"), "<ectd><m5-3-1-1-bioavailability-study-reports code='ectd:ectd#3.2/m5-3-1-1'/></ectd>");
+            File.WriteAllText(Path.Combine(codeLists, "study_2.2.xml"), "<study><file-tag code='ectd:study#2.2/study-report' name='study-report'/></study>");
+
+            var engine = Run(
+                Rule("N1", "{606B0C2B-CE3E-44E8-B542-C32DE65F9D94}", Service, "save_version_to", "r_version") +
+                Rule("N2", "{2FE896E5-CAB4-43A5-95A9-4705968AA1AD}", Service, "save_pools_to_variable", "r_pools") +
+                Rule("N3", "{A8142863-0BF4-40E4-B2B5-6B5DB03821D3}", Service, "pool_name", "exchange", "package_name", "info.zip", "folder_ids", "O3", "use_async_mode", "true", "save_docubridge_jobid_to", "r_job") +
+                Rule("N4", "{4F904232-C978-4624-89C4-875767FCAFF2}", Service, "job_id", "{{r_job}}", "log_included", "true", "save_result_to_variable", "r_job_info") +
+                Rule("N5", "{5F9BA025-0272-446F-9FDF-34B52B9484C7}", Service, "app_name", "app-1", "sequence", "0001", "stf_leaf_ids", "stf-2", "save_result_to_var", "r_view") +
+                Rule("N6", "{429FCA29-98DD-47B3-B7B7-A445BA91AB9A}", Service, "application_folder_name", "app-1", "save_result_to_var", "r_sequences"),
+                application, "0001");
+
+            Assert.True(engine.Findings() == "", engine.Findings());
+            Assert.Equal("22.2.1", engine.Var("r_version"));
+            Assert.Equal("incoming:Import,outgoing:Publishing,exchange:Exchange", string.Join(",", Load(engine.Xml("r_pools")).SelectNodes("/pools/pool").Cast<XmlElement>().Select(p => p.GetAttribute("name") + ":" + p.GetAttribute("type"))));
+            var job = Load(engine.Xml("r_job_info")).DocumentElement;
+            Assert.Equal(("Completed", "Exchange export info.zip", "info.zip"), (job["State"].InnerText, job["Description"].InnerText, job.SelectSingleNode("setting[@name='package']").InnerText));
+            Assert.StartsWith("Exported 1 folders", job["LogMessage"].InnerText);
+            var document = Load(engine.Xml("r_view")).SelectSingleNode("/root/document");
+            Assert.Equal(("report.xml", "0000", "STUDY-2", "m5-3-1-1-bioavailability-study-reports", "study-report"),
+                (document["file"].InnerText, document["sequence"].InnerText, document["study"]["study-id"].InnerText, document["study"]["section"].InnerText, document["study"]["file-tag"].InnerText));
+            Assert.Equal(Path.Combine(Path.GetDirectoryName(application).ToLower().Replace('/', '\\') + @"\app-1\0000", @"m5\report.xml"), document["file_path"].InnerText);
+            Assert.Equal("<root><sequence is_master=\"True\" grouped_folder=\"\" import=\"Succeeded\">0000</sequence></root>", engine.Xml("r_sequences"));
+        }
     }
 }
