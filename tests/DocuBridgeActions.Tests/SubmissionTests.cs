@@ -63,15 +63,23 @@ namespace Enterprise.Tests
         [Fact]
         public void ExchangeExport_ThenExchangeImportOfThePackage()
         {
+            // an application of its own, so that its copy stays out of the other tests' way
+            var folder = _f.Store.Locked(() =>
+            {
+                var document = _f.Store.NewDocument(5, "app-3", "eCTD", new[] { new AttributeDTO { Key = "XAF", Value = new List<object> { "APP-3" } } });
+                return _f.Store.AddObject(5, _f.Store.NewVersion(5, document, "0000", null, true), new FolderDTO { ContainerId = document.Id, Generation = 0 }).Id;
+            });
+
             var engine = Run(
-                Rule("X1", "{A8142863-0BF4-40E4-B2B5-6B5DB03821D3}", Service, "pool_name", "exchange", "package_name", "app-1.zip", "folder_ids", "O5", "save_docubridge_jobid_to", "r_export_job") +
-                Rule("X2", "{8CDB3EB1-7DBB-4319-991E-A7C0A7B94011}", Service, "pool_name", "exchange", "package_name", "app-1.zip", "save_docubridge_jobid_to", "r_import_job", "save_success_to", "r_imported"));
+                Rule("X1", "{A8142863-0BF4-40E4-B2B5-6B5DB03821D3}", Service, "pool_name", "exchange", "package_name", "app-3.zip", "folder_ids", folder, "save_docubridge_jobid_to", "r_export_job") +
+                Rule("X2", "{8CDB3EB1-7DBB-4319-991E-A7C0A7B94011}", Service, "pool_name", "exchange", "package_name", "app-3.zip", "save_docubridge_jobid_to", "r_import_job", "save_success_to", "r_imported"));
 
             Assert.True(engine.Findings() == "", engine.Findings());
-            Assert.True(File.Exists(Path.Combine(_f.Pools, "exchange", "app-1.zip")));
+            Assert.True(File.Exists(Path.Combine(_f.Pools, "exchange", "app-3.zip")));
             Assert.Equal("True", engine.Var("r_imported"));
-            var copies = _f.Store.Store.Documents.Where(d => d.Description == "app-1" && d.Id != "D1").ToList();
-            Assert.Equal("0001", copies.Single().Versions.Single().VersionNo);
+            var copy = _f.Store.Store.Documents.Where(d => d.Description == "app-3").ElementAt(1);
+            Assert.Equal(("0000", "FolderDTO"), (copy.Versions.Single().VersionNo, copy.Versions.Single().InfoObjects.Single().GetType().Name));
+            Assert.Equal(new[] { "ExchangeExport", "ExchangeImport" }, _f.Store.Jobs.Store.Jobs.Where(j => j.Id == engine.Var("r_export_job") || j.Id == engine.Var("r_import_job")).Select(j => j.JobType));
         }
 
         [Fact]
