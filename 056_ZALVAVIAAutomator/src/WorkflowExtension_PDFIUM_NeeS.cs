@@ -155,7 +155,7 @@ namespace ZALVAVIA.Automator
 						if ((pdfLink.LinkType & LinkType.idoc) == LinkType.idoc) continue;
 						if ((pdfLink.LinkType & LinkType.rooted) == LinkType.rooted) continue;
 						if (string.IsNullOrEmpty(pdfLink.TargetFile)) continue;
-						if (Extension.BuildFullPath(csvDocroot, pdfLink.TargetFile).ToLower().Equals(file.ToLower()))
+						if (Extension.BuildFullPath(csvDocroot, pdfLink.TargetFile).ToLower().Equals(file.Replace('/', '\\').ToLower()))
 						{
 							foundReference = true;
 							ReportBrokenLink(activity, actionParamsIndex, pdfLink, tocFile);

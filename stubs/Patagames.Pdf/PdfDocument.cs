@@ -39,7 +39,8 @@ namespace Patagames.Pdf.Net
         public static PdfDocument Load(string path, PdfForms forms)
         {
             PdfCommon.EnsureInitialized();
-            IntPtr handle = Native.FPDF_LoadDocument(Native.Utf8Z(path), null);
+            // pdfium opens the file itself, past Mono's mapping of Windows paths: backslashes become slashes
+            IntPtr handle = Native.FPDF_LoadDocument(Native.Utf8Z(Path.DirectorySeparatorChar == '/' ? path.Replace('\\', '/') : path), null);
             if (handle == IntPtr.Zero)
             {
                 ulong error = Native.FPDF_GetLastError();

@@ -1,0 +1,28 @@
+using System.IO;
+using Xunit;
+using static Enterprise.Tests.EngineTestHost;
+using static Enterprise.Tests.PdfProfile;
+using static Enterprise.Tests.PdfiumProfile;
+
+namespace Enterprise.Tests
+{
+    public class PdfiumLifecycleTests
+    {
+        [Fact]
+        public void LoopLoadsEachPdfCountsPagesAndReportsFileThatIsNotPdf()
+        {
+            var folder = NewTempFolder("pdfium");
+            var a = TestPdf.Write(folder, "a.pdf", 2);
+            var b = TestPdf.Write(folder, "b.pdf", 3);
+            var notPdf = Path.Combine(folder, "notes.pdf");
+            File.WriteAllText(notPdf, "meeting notes, not a PDF");
+
+            var engine = RunPdfium(new[] { a, notPdf, b },
+                PdfRule("R1", "{D6677F21-6FEE-4C99-8DD6-60FCA39EB05F}", "save_result_to", "r_pages_[mod_param:#index]"));
+
+            Assert.Equal(new[] { "L10N[[i18n_txt_rpt_pdf_corrupted_or_invalid]] | " + notPdf }, engine.Findings("INIT"));
+            Assert.Equal(5.0, engine.RuntimeData.Get<double>("r_pdf_total_pages"));
+            Assert.Equal(new[] { "2", null, "3" }, new[] { engine.Var("r_pages_0"), engine.Var("r_pages_1"), engine.Var("r_pages_2") });
+        }
+    }
+}
