@@ -87,5 +87,59 @@ namespace Enterprise.Tests
 
             Assert.Equal(new[] { "L10N[[i18n_txt_rpt_pdf_nees_missing_link]] | L10N[[i18n_txt_rpt_pdf_missing_link_to]]" + Path.Combine(sequence, "m2", "summary.pdf") }, engine.Findings("R1"));
         }
+
+        [Fact]
+        public void PageCountAndSizesAreReadAndOddSizesFound()
+        {
+            var mixed = Write(_folder, "mixed.pdf", 3, doc =>
+            {
+                doc.Pages[1].Width = XUnit.FromPoint(612);
+                doc.Pages[1].Height = XUnit.FromPoint(792);
+                doc.Pages[2].Width = XUnit.FromPoint(400);
+                doc.Pages[2].Height = XUnit.FromPoint(400);
+            });
+
+            var engine = RunPdfium(new[] { Plain(), mixed },
+                PdfRule("R1", "{D6677F21-6FEE-4C99-8DD6-60FCA39EB05F}", "save_result_to", "r_pages_[mod_param:#index]"),
+                PdfRule("R2", "{6A60259D-2838-4673-80E1-F7C9B4647C96}", "page_number", "*", "save_result_to_var", "r_sizes_[mod_param:#index]"),
+                PdfRule("R3", "{D2E28108-A399-48DD-9F40-B18DFBD56DA5}", "page_number", "*", "save_result_to_var", "r_odd_[mod_param:#index]", "save_result_to", "", "save_result_to_file", "", "tolerance", "",
+                    "width_a4", "", "height_a4", "", "width_letter", "", "height_letter", "", "save_success_to", "r_sizes_ok"));
+
+            Assert.Equal(new[] { "1", "3" }, new[] { engine.Var("r_pages_0"), engine.Var("r_pages_1") });
+            Assert.Contains("<page number=\"3\" width=\"400\"", engine.Var(engine.Var("r_sizes_1")));
+            Assert.Equal("false", engine.Var("r_sizes_ok"));
+            Assert.Contains("<page page=\"2\" width=\"215.9\" height=\"279.4\" Note=\"A4 to Letter?\" />", engine.Var(engine.Var("r_odd_1")));
+            Assert.Equal(new[] { "Incorrect Page Size | " + mixed + " | 2, 3" }, engine.Findings("R3"));
+        }
+
+        [Fact]
+        public void PageQualityChecksFindBlankPagesMarginsSmallFontsColoursAndText()
+        {
+            // page 2 blank; page 3 small print and red text in the left margin; page 4 the text searched for
+            var pages = Write(_folder, "pages.pdf", 4, doc =>
+            {
+                SetContent(doc.Pages[1], "");
+                SetContent(doc.Pages[2], "BT /F1 4 Tf 72 400 Td (small print here) Tj ET BT 1 0 0 rg /F1 12 Tf 10 300 Td (Red warning) Tj ET");
+                SetContent(doc.Pages[3], "BT /F1 12 Tf 72 720 Td (Confidential draft) Tj ET");
+            });
+            var report = new[] { "pages", "*", "show_in_report", "true" };
+            var margins = new[] { "margin_top", "20", "margin_left", "20", "margin_right", "20", "margin_bottom", "20" };
+
+            var engine = RunPdfium(new[] { pages },
+                PdfRule("R1", "{856F7C1A-48C6-4955-811C-471B7A96ED25}", report),
+                PdfRule("R2", "{20DD695D-9964-4FCD-A7E0-DE256712FFE6}", report.Concat(margins).ToArray()),
+                PdfRule("R3", "{3B9E26F1-22BB-4E4C-A07D-30D95B381F66}", report.Concat(new[] { "min_font_size", "6" }).ToArray()),
+                PdfRule("R4", "{53B98860-6114-4E3D-9771-1F68D5F2E04C}", report.Concat(new[] { "color_for_text", "0,0,0", "color_tolerance", "10" }).ToArray()),
+                PdfRule("R5", "{AC8A5CFB-2B9E-43B4-931B-757FD7A58A97}", report.Concat(new[] { "text", "Confidential" }).ToArray()),
+                // a margin given with its unit is not a number: the check says so and stops
+                PdfRule("R6", "{20DD695D-9964-4FCD-A7E0-DE256712FFE6}", report.Concat(margins.Skip(2)).Concat(new[] { "margin_top", "20mm", "report_error", "true" }).ToArray()));
+
+            Assert.Equal(new[] { "Blank Pages | " + pages + " | 2" }, engine.Findings("R1"));
+            Assert.Equal(new[] { "L10N[[i18n_txt_margin_error|{def}Incorrect Page Margins]] | " + pages + " | 3  (left)" }, engine.Findings("R2"));
+            Assert.Equal(new[] { "L10N[[i18n_txt_font_size_error|{def}Pages with Font size smaller than ]]6 | " + pages + " | 3" }, engine.Findings("R3"));
+            Assert.Equal(new[] { "L10N[[i18n_txt_font_color_text_error|{def}Pages with incorrect text font colors]] | " + pages + " | 3" }, engine.Findings("R4"));
+            Assert.Equal(new[] { " | " + pages + " | 4" }, engine.Findings("R5"));
+            Assert.Equal(new[] { "L10N[[i18n_txt_rpt_error|{def}Error]] | L10N[[i18n_txt_margin_parameter_error|{def}Incorrect margin values]]" }, engine.Findings("R6"));
+        }
     }
 }
