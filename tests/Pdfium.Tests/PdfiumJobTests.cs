@@ -141,5 +141,39 @@ namespace Enterprise.Tests
             Assert.Equal(new[] { " | " + pages + " | 4" }, engine.Findings("R5"));
             Assert.Equal(new[] { "L10N[[i18n_txt_rpt_error|{def}Error]] | L10N[[i18n_txt_margin_parameter_error|{def}Incorrect margin values]]" }, engine.Findings("R6"));
         }
+
+        [Fact]
+        public void TextIsExtractedFromPagesAndFromAnArea()
+        {
+            var file = Write(_folder, "text.pdf", 2, doc => SetContent(doc.Pages[1], "BT /F1 12 Tf 72 720 Td (Quality summary 2) Tj ET BT /F1 12 Tf 72 100 Td (Footer) Tj ET"), text: "Quality summary");
+
+            var engine = RunPdfium(new[] { file },
+                PdfRule("R1", "{22C90949-9939-4497-860D-2C83838A52C7}", "save_result_to_var", "r_text"),
+                PdfRule("R2", "{22C90949-9939-4497-860D-2C83838A52C7}", "pages", "2", "save_as_xml", "true", "save_result_to_var", "r_area",
+                    "rect_left", "20", "rect_top", "250", "rect_width", "100", "rect_height", "10"),
+                PdfRule("R3", "{E50F4ED9-BDF8-4671-BC57-D1CE54B2B46D}", "pages", "last", "save_result_to_var", "r_old"));
+
+            Assert.Equal("Quality summary 1Quality summary 2\nFooter", engine.Var("r_text").Replace("\r", ""));
+            Assert.Equal("<root><page number=\"2\">Quality summary 2</page></root>", engine.Var(engine.Var("r_area")));
+            Assert.Equal("Quality summary 2\nFooter", engine.Var("r_old").Replace("\r", ""));
+        }
+
+        [Fact]
+        public void AnnotationsAreListedByType()
+        {
+            var annotated = Write(_folder, "annotated.pdf", 1, doc =>
+            {
+                doc.Pages[0].AddWebLink(Box(10), "https://example.org/");
+                doc.Pages[0].Annotations.Elements.Add(Dict(doc, true, "/Type", "/Annot", "/Subtype", "/Text", "/Rect", Array(doc, 100, 100, 120, 120), "/Contents", "Fix this"));
+            });
+
+            var engine = RunPdfium(new[] { annotated, Plain() },
+                PdfRule("R1", "{C5DE0E3D-777D-46BE-A1C5-0B045E213912}"),
+                PdfRule("R2", "{07978E97-6400-4104-8598-C1FF842E62D6}", "annotation_types", ",Link,", "show_in_report", "true", "use_subreport_output", "true"));
+
+            // R1 leaves out links and widgets by default
+            Assert.Equal(new[] { " | " + annotated + " | 1 | Fix this" }, engine.Findings("R1"));
+            Assert.Equal(new[] { " | " + annotated + " | 1 |  | Link" }, engine.Findings("R2"));
+        }
     }
 }
