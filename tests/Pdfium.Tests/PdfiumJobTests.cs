@@ -175,5 +175,36 @@ namespace Enterprise.Tests
             Assert.Equal(new[] { " | " + annotated + " | 1 | Fix this" }, engine.Findings("R1"));
             Assert.Equal(new[] { " | " + annotated + " | 1 |  | Link" }, engine.Findings("R2"));
         }
+
+        [Fact]
+        public void FormFieldsAndXfaDataAreRead()
+        {
+            var acro = Write(_folder, "acro.pdf", 1, doc =>
+            {
+                var field = Dict(doc, true, "/Type", "/Annot", "/Subtype", "/Widget", "/FT", "/Tx", "/T", "applicant", "/V", "Alice", "/Rect", Array(doc, 10, 10, 200, 30));
+                doc.Pages[0].Annotations.Elements.Add(field);
+                doc.Internals.Catalog.Elements["/AcroForm"] = Dict(doc, false, "/Fields", Array(doc, field.Reference));
+            });
+            var xfa = Write(_folder, "xfa.pdf", 1, doc =>
+            {
+                var stream = Dict(doc, true);
+                stream.CreateStream(Encoding.UTF8.GetBytes("<xdp:xdp xmlns:xdp=\"http://ns.adobe.com/xdp/\"><xfa:datasets xmlns:xfa=\"http://www.xfa.org/schema/xfa-data/1.0/\"><xfa:data><form1><applicant>Bob</applicant></form1></xfa:data></xfa:datasets></xdp:xdp>"));
+                doc.Internals.Catalog.Elements["/AcroForm"] = Dict(doc, false, "/Fields", Array(doc), "/XFA", stream.Reference);
+            });
+
+            var engine = RunPdfium(new[] { xfa, acro },
+                PdfRule("R1", "{B292AEE2-DE53-4275-B227-E501E5818C6E}", "save_result_to", "r_acro_[mod_param:#index]"),
+                PdfRule("R2", "{50BA4D80-9213-4396-94BC-69773C85AFF9}", "field_name", "applicant", "save_value_to", "r_value"),
+                PdfRule("R3", "{66AF9EF5-84D5-434F-9C85-4897AC255110}", "save_result_to", "r_has_xfa_[mod_param:#index]"),
+                PdfRule("R4", "{3C696842-2343-472E-B123-7C640349EC6B}", "save_value_to_variable", "r_xfa_[mod_param:#index]"),
+                PdfRule("R5", "{8794EDD7-889B-46BB-B516-CFFAF610AC4B}", "save_to_var", "r_fields_[mod_param:#index]"));
+
+            Assert.Equal("Alice", engine.Var("r_value"));
+            Assert.Equal(new[] { "False", "True" }, new[] { engine.Var("r_acro_0"), engine.Var("r_acro_1") });
+            Assert.Equal(new[] { "True", "False" }, new[] { engine.Var("r_has_xfa_0"), engine.Var("r_has_xfa_1") });
+            Assert.Contains("<applicant>Bob</applicant>", engine.Var("r_xfa_0"));
+            Assert.Contains("<applicant>Bob</applicant>", engine.Var("r_fields_0_"));
+            Assert.Equal("<root><field><page>1</page><name>applicant</name><value>Alice</value></field></root>", engine.Var("r_fields_1_"));
+        }
     }
 }
