@@ -206,5 +206,31 @@ namespace Enterprise.Tests
             Assert.Contains("<applicant>Bob</applicant>", engine.Var("r_fields_0_"));
             Assert.Equal("<root><field><page>1</page><name>applicant</name><value>Alice</value></field></root>", engine.Var("r_fields_1_"));
         }
+
+        [Fact]
+        public void InitialViewVersionAndFastWebViewAreChecked()
+        {
+            var odd = Write(_folder, "odd.pdf", 2, doc =>
+            {
+                doc.Version = 17;
+                doc.PageLayout = PdfPageLayout.TwoColumnLeft;
+                doc.Outlines.Add("Start", doc.Pages[0]);
+                doc.PageMode = PdfPageMode.UseNone;
+            });
+            var plain = Write(_folder, "plain.pdf", 1, doc => doc.Version = 14);
+
+            var engine = RunPdfium(new[] { odd, plain },
+                PdfRule("R1", "{C7E8A9D2-2288-4B07-8510-2FC6EE8BCE36}", "options", "layout,bookmarks_pane"),
+                PdfRule("R2", "{514087F8-E687-44A1-9C45-13A6050E16F0}", "version_list", "1.4,1.5,1.6", "save_result_to", "r_version"),
+                PdfRule("R3", "{1DF9EEB8-A85B-4BCF-A70D-5E901557265A}"),
+                PdfRule("R4", "{E383C202-992F-42BD-AF88-765C46AA21A0}", "save_layout_to", "r_layout_[mod_param:#index]"));
+
+            Assert.Equal(new[] { " | " + odd + " | L10N[[i18n_txt_rpt_pdf_invalid_layout_or_magnification]]", " | " + odd + " | L10N[[i18n_txt_rpt_pdf_bookmarks_panel_not_visible]]" }, engine.Findings("R1"));
+            Assert.Equal(new[] { " | " + odd + " | 1.7" }, engine.Findings("R2"));
+            Assert.Equal("1.4", engine.Var("r_version"));
+            // PDFsharp writes no linearized files
+            Assert.Equal(new[] { " | " + odd, " | " + plain }, engine.Findings("R3"));
+            Assert.Equal(new[] { "TwoColumnLeft", "null" }, new[] { engine.Var("r_layout_0"), engine.Var("r_layout_1") });
+        }
     }
 }
