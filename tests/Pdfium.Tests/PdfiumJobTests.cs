@@ -232,5 +232,42 @@ namespace Enterprise.Tests
             Assert.Equal(new[] { " | " + odd, " | " + plain }, engine.Findings("R3"));
             Assert.Equal(new[] { "TwoColumnLeft", "null" }, new[] { engine.Var("r_layout_0"), engine.Var("r_layout_1") });
         }
+
+        [Fact]
+        public void InfoItemAndXmpMetadataAreRead()
+        {
+            var file = Write(_folder, "info.pdf", 1, doc => doc.Info.Title = "Clinical Overview");
+
+            var engine = RunPdfium(new[] { file },
+                PdfRule("R1", "{A7391039-E8BC-4CEC-9570-7C1ABA8EB294}", "item_name", "Title", "save_value_to", "r_title", "save_success_to", "r_title_ok", "save_error_to", ""),
+                PdfRule("R2", "{2E101423-CABE-41DE-BE13-1820BB122A8A}", "save_value_to", "r_xmp"));
+
+            Assert.Equal(new[] { "Clinical Overview", "true" }, new[] { engine.Var("r_title"), engine.Var("r_title_ok") });
+            // PDFsharp writes the XMP packet itself, with the title in dc:title
+            Assert.Contains("<rdf:li xml:lang=\"x-default\">Clinical Overview</rdf:li>", engine.Var("r_xmp"));
+        }
+
+        [Fact]
+        public void ImagesWithCompressionAndReferenceXObjectsAreFound()
+        {
+            var images = Write(_folder, "images.pdf", 2, doc =>
+            {
+                var image = Dict(doc, true, "/Type", "/XObject", "/Subtype", "/Image", "/Width", 1, "/Height", 1, "/ColorSpace", "/DeviceGray", "/BitsPerComponent", 8, "/Filter", "/LZWDecode");
+                image.CreateStream(new byte[] { 0x80, 0x0B, 0x60, 0x50, 0x22, 0x0C, 0x0C, 0x85, 0x01 });
+                var form = Dict(doc, true, "/Type", "/XObject", "/Subtype", "/Form", "/BBox", Array(doc, 0, 0, 10, 10), "/Ref", Dict(doc, false, "/F", "other.pdf", "/Page", 0));
+                form.CreateStream(new byte[0]);
+                doc.Pages[1].Resources.Elements["/XObject"] = Dict(doc, false, "/Im1", image.Reference, "/Fm1", form.Reference);
+                SetContent(doc.Pages[1], "q 10 0 0 10 100 100 cm /Im1 Do Q q /Fm1 Do Q");
+            });
+
+            var engine = RunPdfium(new[] { images, Plain() },
+                PdfRule("R1", "{AB632441-31C1-4C1A-886D-E849B5CDBD9D}", "compression_name", "LZWDecode", "save_result_to", "r_lzw_pages_[mod_param:#index]", "save_success_to", "", "save_error_to", "", "report_text", ""),
+                PdfRule("R2", "{15EA3DE0-0F25-472E-B6D0-154CEA38519C}", "save_result_to", "r_ref_pages_[mod_param:#index]"));
+
+            Assert.Equal(new[] { "Images with invalid compression found (page list) | 2" }, engine.Findings("R1"));
+            Assert.Equal(new[] { "2", "" }, new[] { engine.Var("r_lzw_pages_0"), engine.Var("r_lzw_pages_1") });
+            Assert.Equal(new[] { "Reference XObjects found | " + images + " | 2" }, engine.Findings("R2"));
+            Assert.Equal(new[] { "2", "" }, new[] { engine.Var("r_ref_pages_0"), engine.Var("r_ref_pages_1") });
+        }
     }
 }
