@@ -269,5 +269,66 @@ namespace Enterprise.Tests
             Assert.Equal(new[] { "Reference XObjects found | " + images + " | 2" }, engine.Findings("R2"));
             Assert.Equal(new[] { "2", "" }, new[] { engine.Var("r_ref_pages_0"), engine.Var("r_ref_pages_1") });
         }
+
+        [Fact]
+        public void PortfolioAndAttachmentsAreFound()
+        {
+            var portfolio = Write(_folder, "portfolio.pdf", 1, doc =>
+            {
+                doc.Internals.Catalog.Elements["/Extensions"] = Dict(doc, false, "/ADBE", Dict(doc, false, "/BaseVersion", "/1.7", "/ExtensionLevel", 3));
+                doc.Internals.Catalog.Elements["/Collection"] = Dict(doc, false, "/Type", "/Collection");
+            });
+            var attached = Write(_folder, "attached.pdf", 1, doc =>
+            {
+                doc.AddEmbeddedFile("tool.exe", new MemoryStream(new byte[] { 1, 2, 3 }));
+                doc.AddEmbeddedFile("data.csv", new MemoryStream(Encoding.ASCII.GetBytes("a,b")));
+            });
+
+            var engine = RunPdfium(new[] { portfolio, attached, Plain() },
+                PdfRule("R1", "{739C6325-B57F-402A-A641-67AF15E4F430}", "invalid_embedded_file_types", "\\.exe$", "save_result_to", "r_attached_[mod_param:#index]"));
+
+            // the file spec holds the name under F and UF, and both match
+            Assert.Equal(new[] { "L10N[[i18n_txt_rpt_pdf_portfolio_found]] | " + portfolio, "L10N[[i18n_txt_rpt_pdf_invalid_attachments_found]] | " + attached + " | tool.exe,tool.exe" }, engine.Findings("R1"));
+            Assert.Equal(new[] { "portfolio", "tool.exe,tool.exe", "" }, new[] { engine.Var("r_attached_0"), engine.Var("r_attached_1"), engine.Var("r_attached_2") });
+        }
+
+        [Fact]
+        public void DocumentLevelAndOtherJavaScriptIsFound()
+        {
+            var scripted = Write(_folder, "scripted.pdf", 1, doc =>
+            {
+                var js = Dict(doc, true, "/S", "/JavaScript", "/JS", "app.alert('hi');");
+                doc.Internals.Catalog.Elements["/Names"] = Dict(doc, false, "/JavaScript", Dict(doc, false, "/Names", Array(doc, "init", js.Reference)));
+            });
+            var button = Write(_folder, "button.pdf", 1, doc =>
+                doc.Pages[0].Annotations.Elements.Add(Dict(doc, true, "/Type", "/Annot", "/Subtype", "/Link", "/Rect", Array(doc, 10, 10, 60, 30),
+                    "/A", Dict(doc, true, "/S", "/JavaScript", "/JS", "this.print();").Reference)));
+
+            var engine = RunPdfium(new[] { scripted, button, Plain() },
+                PdfRule("R1", "{14313B60-F0FB-42D7-A6E0-454D290E8A7F}"),
+                PdfRule("R2", "{9E2F22D6-8128-45FB-83E8-CCD536767968}", "save_details_to_var", "r_js_[mod_param:#index]"));
+
+            Assert.Equal(new[] { "Documents with Javascript in the document level catalog | " + scripted }, engine.Findings("R1"));
+            Assert.Equal(new[] { "Documents with Javascript | " + scripted, "Documents with Javascript | " + button }, engine.Findings("R2"));
+            Assert.EndsWith("this.print();", engine.Var("r_js_1"));
+        }
+
+        [Fact]
+        public void NonStandardFontsThatAreNotEmbeddedAreReported()
+        {
+            var fonts = Write(_folder, "fonts.pdf", 1, doc =>
+            {
+                var fontDict = (PdfDictionary)doc.Pages[0].Resources.Elements["/Font"];
+                fontDict.Elements["/F2"] = Dict(doc, true, "/Type", "/Font", "/Subtype", "/TrueType", "/BaseFont", "/Verdana").Reference;
+                fontDict.Elements["/F3"] = Dict(doc, true, "/Type", "/Font", "/Subtype", "/TrueType", "/BaseFont", "/Arial").Reference;
+                SetContent(doc.Pages[0], "BT /F1 12 Tf 72 720 Td (Helvetica) Tj ET BT /F2 12 Tf 72 700 Td (Verdana) Tj ET BT /F3 12 Tf 72 680 Td (Arial) Tj ET");
+            });
+
+            var engine = RunPdfium(new[] { fonts, Plain() },
+                PdfRule("R1", "{68A9D9E6-48C3-486F-8331-A3E28C96C08A}", "valid_fonts_list", "arial", "check_type", "not_embedded", "save_result_to", "r_fonts_[mod_param:#index]"));
+
+            Assert.Equal(new[] { " | " + fonts + " | [Verdana] " }, engine.Findings("R1"));
+            Assert.Equal(new[] { "[Verdana] ", "" }, new[] { engine.Var("r_fonts_0"), engine.Var("r_fonts_1") });
+        }
     }
 }
