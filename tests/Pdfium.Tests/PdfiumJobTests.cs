@@ -330,5 +330,43 @@ namespace Enterprise.Tests
             Assert.Equal(new[] { " | " + fonts + " | [Verdana] " }, engine.Findings("R1"));
             Assert.Equal(new[] { "[Verdana] ", "" }, new[] { engine.Var("r_fonts_0"), engine.Var("r_fonts_1") });
         }
+
+        [Fact]
+        public void CorruptedPagesLeftoverXfaPagesAndTextAfterTheTrailerAreFound()
+        {
+            var broken = Write(_folder, "broken.pdf", 2, doc => SetContent(doc.Pages[1], "q /Im9 Do Q"));
+            var leftover = Write(_folder, "leftover.pdf", 1, text: "Please wait... If this message is not eventually replaced, your viewer may not be able to display this type of document");
+            var appended = Plain("appended.pdf");
+            File.AppendAllText(appended, new string('x', 1100));
+
+            var engine = RunPdfium(new[] { broken, leftover, appended, Plain() },
+                PdfRule("R1", "{13322026-B06D-49B8-BD7A-3029C7098A86}", "save_result_to", "r_corrupted_[mod_param:#index]"));
+
+            var corrupted = "L10N[[i18n_txt_rpt_pdf_corrupted_or_invalid]] | ";
+            var expected = new[] { corrupted + broken + "L10N[[i18n_txt_rpt_pdf_corrupted_or_invalid_page|2]]", corrupted + leftover, corrupted + appended };
+            Assert.Equal(expected, engine.Findings("INIT"));
+            Assert.Equal(expected, engine.Findings("R1"));
+            Assert.Equal(new[] { "corrupted:2", "corrupted", "corrupted", "" }, Enumerable.Range(0, 4).Select(i => engine.Var("r_corrupted_" + i)));
+        }
+
+        [Fact]
+        public void PasswordAndPermissionProtectionAreReported()
+        {
+            var locked = Write(_folder, "locked.pdf", 1, doc => doc.SecuritySettings.UserPassword = "secret");
+            var restricted = Write(_folder, "restricted.pdf", 1, doc =>
+            {
+                doc.SecuritySettings.OwnerPassword = "owner";
+                doc.SecuritySettings.PermitPrint = false;
+                doc.SecuritySettings.PermitFullQualityPrint = false;
+            });
+
+            var engine = RunPdfium(new[] { locked, restricted, Plain() },
+                PdfRule("R1", "{32A09AE6-EA33-4CD7-8331-1BA20D2445DD}", "check_mode", "cannot_open, no_print, owner_password", "save_result_to", "r_protection_[mod_param:#index]"));
+
+            Assert.Empty(engine.Findings("INIT"));
+            Assert.Equal(new[] { "L10N[[i18n_txt_rpt_pdf_document_requires_password]] | " + locked,
+                "L10N[[i18n_txt_rpt_pdf_protection_found]] | " + restricted + " | i18n_txt_rpt_pdf_document_denies_printingi18n_txt_rpt_pdf_document_has_ownerpw" }, engine.Findings("R1"));
+            Assert.Equal(new[] { "[Open Password]", "i18n_txt_rpt_pdf_document_denies_printingi18n_txt_rpt_pdf_document_has_ownerpw", "" }, Enumerable.Range(0, 3).Select(i => engine.Var("r_protection_" + i)));
+        }
     }
 }
