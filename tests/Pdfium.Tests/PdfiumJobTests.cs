@@ -368,5 +368,44 @@ namespace Enterprise.Tests
                 "L10N[[i18n_txt_rpt_pdf_protection_found]] | " + restricted + " | i18n_txt_rpt_pdf_document_denies_printingi18n_txt_rpt_pdf_document_has_ownerpw" }, engine.Findings("R1"));
             Assert.Equal(new[] { "[Open Password]", "i18n_txt_rpt_pdf_document_denies_printingi18n_txt_rpt_pdf_document_has_ownerpw", "" }, Enumerable.Range(0, 3).Select(i => engine.Var("r_protection_" + i)));
         }
+
+        [Fact]
+        public void InPlaceEditsAreSavedWhenTheLoopClosesTheFile()
+        {
+            var edit = Write(_folder, "edit.pdf", 1, doc =>
+            {
+                doc.Info.Title = "Draft";
+                doc.Info.Elements["/Sponsor"] = new PdfString("ACME");
+                doc.Pages[0].AddWebLink(Box(10), "https://example.org/");
+                doc.Pages[0].Annotations.Elements.Add(Dict(doc, true, "/Type", "/Annot", "/Subtype", "/Text", "/Rect", Array(doc, 100, 100, 120, 120), "/Contents", "Fix this"));
+                doc.AddEmbeddedFile("data.csv", new MemoryStream(Encoding.ASCII.GetBytes("a,b")));
+                doc.PageLayout = PdfPageLayout.TwoColumnLeft;
+                doc.Internals.Catalog.Elements["/OpenAction"] = Array(doc, doc.Pages[0].Reference, "/Fit");
+            });
+
+            var engine = RunPdfium(new[] { edit },
+                PdfRule("R1", "{1EFF9A90-FAED-40A5-9DBD-810EE56086C8}", "item_name", "Title", "item_value", "Final"),
+                PdfRule("R2", "{1EFF9A90-FAED-40A5-9DBD-810EE56086C8}", "item_name", "Study", "item_value", "S-101"),
+                PdfRule("R3", "{260FC28F-9E17-4253-945D-0F1E5694F245}", "item_name", "Sponsor"),
+                PdfRule("R4", "{FF08D609-480E-4D05-9F66-02B815CF18E4}", "annotation_types", "Text", "show_in_report", "true"),
+                PdfRule("R5", "{AFF88C1D-5928-4DCB-A1E1-9FBF52F64F07}", "show_in_report", "true"),
+                PdfRule("R6", "{BF240D79-DE62-4851-B32A-7762BF936E88}"));
+
+            Assert.Equal(new[] { "Annotations removed | " + edit + " | 1 | 1" }, engine.Findings("R4"));
+            Assert.Equal(new[] { "Attachments removed | " + edit + " | data.csv" }, engine.Findings("R5"));
+            Assert.Equal(new[] { "Opening settings | " + edit + " | Opening settings have been updated." }, engine.Findings("R6"));
+            using (var doc = PdfSharp.Pdf.IO.PdfReader.Open(edit, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import))
+            {
+                var info = doc.Info.Elements;
+                Assert.Equal(new[] { "Final", "S-101", "ZALVAVIA eValidator" }, new[] { info.GetString("/Title"), info.GetString("/Study"), info.GetString("/Producer") });
+                Assert.False(info.ContainsKey("/Sponsor"));
+                Assert.Equal("/Link", ((PdfDictionary)doc.Pages[0].Annotations.Elements.GetObject(0)).Elements.GetName("/Subtype"));
+                Assert.Equal(1, doc.Pages[0].Annotations.Count);
+                var catalog = doc.Internals.Catalog.Elements;
+                Assert.False(catalog.GetDictionary("/Names").Elements.ContainsKey("/EmbeddedFiles"));
+                Assert.IsType<PdfNull>(catalog["/PageLayout"]);
+                Assert.False(catalog.ContainsKey("/OpenAction"));
+            }
+        }
     }
 }
