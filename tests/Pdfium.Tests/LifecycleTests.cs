@@ -24,5 +24,18 @@ namespace Enterprise.Tests
             Assert.Equal(5.0, engine.RuntimeData.Get<double>("r_pdf_total_pages"));
             Assert.Equal(new[] { "2", null, "3" }, new[] { engine.Var("r_pages_0"), engine.Var("r_pages_1"), engine.Var("r_pages_2") });
         }
+
+        [Fact]
+        public void FileLoadedWithoutLoopIsCheckedForTextAfterTheTrailer()
+        {
+            var appended = TestPdf.Write(NewTempFolder("pdfium"), "appended.pdf");
+            File.AppendAllText(appended, new string('x', 1100));
+
+            var engine = StartWithProfile(Profile(EngineTestHost.Rule("R1", "{05D85C5A-DDC6-4D0A-BA5B-0226A79B8471}", "pdf", appended, "ignore_file_list", "", "save_trailer_error_to", "r_trailer")));
+            engine.RunProfile();
+
+            Assert.Equal(new[] { "L10N[[i18n_txt_rpt_pdf_corrupted_or_invalid]] | " + appended }, engine.Findings("R1"));
+            Assert.Equal("Missing %%EOF", engine.Var("r_trailer"));
+        }
     }
 }

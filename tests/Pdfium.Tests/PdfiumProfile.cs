@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using ZALVAVIA.Automator;
 using static Enterprise.Tests.EngineTestHost;
 
