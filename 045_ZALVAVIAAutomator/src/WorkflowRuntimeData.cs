@@ -58,16 +58,11 @@ namespace ZALVAVIA.Automator
         }
 
         /// <summary>
-        /// A missing key throws an exception whose message is the key.
+        /// A missing key gives the type's default value (callers test for null or empty).
         /// </summary>
         public T Get<T>(string key)
         {
-            lock (ThisLock)
-            {
-                if (!Settings.ContainsKey(key))
-                    throw new Exception(key);
-                return Convert<T>(Settings[key]);
-            }
+            return Get<T>(key, default(T));
         }
 
         /// <summary>
