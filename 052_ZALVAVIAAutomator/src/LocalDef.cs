@@ -1,6 +1,5 @@
 using System.ComponentModel.Composition;
 using ZALVAVIA.Automator;
-using ZALVAVIA.DocuBridgeConnection;
 
 namespace ZALVAVIA.Automator
 {

@@ -789,7 +789,7 @@ namespace ZALVAVIA.Automator
                         && !actionParam.Key.StartsWith("job_")
                         && !actionParam.Key.StartsWith("var_", StringComparison.InvariantCultureIgnoreCase)
                         && !actionParam.Key.StartsWith("report_", StringComparison.InvariantCultureIgnoreCase)
-                        && ((!actionParam.Key.StartsWith("r_") && !actionParam.Key.StartsWith("p_")) || !string.IsNullOrEmpty(actionParam.Value.Value)))
+                        && ((!actionParam.Key.StartsWith("r_") && !actionParam.Key.StartsWith("p_")) || !string.IsNullOrEmpty(actionParam.Value.Value?.ToString())))
                     {
                         var rawValue = _extension.GetParamResolved(actionParam.Key, actionParams, modParams);
                         settings[actionParam.Key] = rawValue;

@@ -1,5 +1,5 @@
-// Stand-in for the remote Foundation core services (user management, settings, licence info,
-// translations) and their system client routes.
+// Stand-in for the remote Foundation core services (user management, settings, licence info (always
+// refused), translations) and their system client routes.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -13,7 +13,7 @@ using Zalvavia.CoreServices.API.v5;
 namespace ZalvaviaServices
 {
     /// <summary>
-    /// Users, groups, modules, licence info, translations, user settings and closed sessions, seeded from
+    /// Users, groups, modules, translations, user settings and closed sessions, seeded from
     /// CoreServices.json in the data folder (an object with the members of <see cref="Data"/>).
     /// Also the closed-session list the host's token validator checks.
     /// </summary>
@@ -26,8 +26,6 @@ namespace ZalvaviaServices
             public List<GroupDto> Groups { get; set; } = new List<GroupDto>();
 
             public List<ModuleDto> Modules { get; set; } = new List<ModuleDto>();
-
-            public Dictionary<string, string> LicenseInfo { get; set; } = new Dictionary<string, string>();
 
             /// <summary>
             /// Module code → resource name → language → key → text.
@@ -68,7 +66,8 @@ namespace ZalvaviaServices
 
             // Modules, licence, translations
             Route("GET", "api/v5/modules", r => Locked(() => Store.Modules.ToArray()));
-            Route("GET", "api/v5/licenseinfo", r => Locked(() => new Dictionary<string, string>(Store.LicenseInfo)));
+            // A stand-in holds no licence: the licence info is always refused.
+            Route("GET", "api/v5/licenseinfo", r => throw new ServiceException(403, "No licence is issued by this service."));
             Route("GET", "api/v5/translations", r => Resources(r.QueryString("moduleCode")).Select(x => x.Key).Distinct().ToArray());
             Route("GET", "api/v5/translations/{resourceName}", r => Resource(r).Keys.ToArray());
             Route("GET", "api/v5/translations/{resourceName}/{language}", r => Resource(r).TryGetValue(r["language"], out var texts) ? texts : throw ServiceException.NotFound("Language " + r["language"]));

@@ -44,7 +44,7 @@ namespace Api.Tests
 
             Assert.Equal("review", (await system.Groups_GetAsync(10, false)).Attributes.Single().Value);
             Assert.Equal("22.2", (await system.ModuleInfo_GetModulesAsync()).Single().Version);
-            Assert.Equal("Test Pharma", (await system.LicenseInfo_GetAsync())["customer"]);
+            await Assert.ThrowsAsync<HttpRequestException>(() => system.LicenseInfo_GetAsync());
 
             await alice.UserSettings_PutAsync("Automator", new Dictionary<string, string> { ["Layout"] = "wide", ["Zoom"] = "2" });
             await alice.UserSettings_DeleteAsync("Automator", "Zoom");

@@ -154,7 +154,6 @@ namespace Api.Tests
                 },
                 Groups = { new GroupDto { Id = 10, Name = "Reviewers", Attributes = new[] { new UsmAttributeValueDto { ModuleCode = "AUT", Key = "queue", Value = "review" } } } },
                 Modules = { new ModuleDto { Name = "Automator", Version = "22.2" } },
-                LicenseInfo = { ["customer"] = "Test Pharma" },
                 Translations = { ["AUT"] = new Dictionary<string, Dictionary<string, Dictionary<string, string>>> { ["Automator"] = new Dictionary<string, Dictionary<string, string>> { ["en"] = new Dictionary<string, string> { ["hello"] = "Hello" } } } },
                 UiSettings = { [5] = new UserUiSettingsDto { UiLanguage = "de", RegionalFormat = "de-CH", ThemeName = "dark" } }
             };

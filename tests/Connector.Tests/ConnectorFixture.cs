@@ -92,12 +92,12 @@ namespace Connector.Tests
             Store = new DocuBridgeStore(data, jobs);
             var tokenOptions = SystemConfiguration.Current.GetInternalAccessTokenOptions();
             Validator = new InternalAccessTokenValidator(tokenOptions, core);
-            Host = new ServiceHost(0, Validator, core, jobs, new SubmissionRepositoryService(data), new StorageService(data), new AuthenticationService(core, tokenOptions, data),
+            Host = new ServiceHost(0, Validator, core, jobs, new SubmissionRepositoryService(data), new StorageService(data), new SubmissionValidationService(data), new AuthenticationService(core, tokenOptions, data),
                 new ExplorerService(Store), new InfoBrokerService(Store), new SubmissionService(Store));
             Host.Start();
 
             var services = "";
-            foreach (var name in new[] { "CoreServices", "JobManagementServices", "SubmissionRepositoryService", "StorageServices", "ExplorerService", "InfobrokerService", "SubmissionService" })
+            foreach (var name in new[] { "CoreServices", "JobManagementServices", "SubmissionRepositoryService", "StorageServices", "SubmissionValidationServices", "ExplorerService", "InfobrokerService", "SubmissionService" })
             {
                 services += $"<service name='{name}' scheme='http' host='127.0.0.1' port='{Host.Port}' path='{name}/'/>";
             }

@@ -139,7 +139,7 @@ namespace ZALVAVIA.Automator.Globals
                     
                     if (profileData != null)
                     {
-                        string version = profileData.Get<string>("p_docubridge_connector_version");
+                        string version = profileData.Get<string>("p_docubridge_connector_version", null);
                         
                         // Use the version defined by the action parameter if given
                         if (!string.IsNullOrEmpty(version))
