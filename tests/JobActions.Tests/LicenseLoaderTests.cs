@@ -11,6 +11,7 @@ namespace Enterprise.Tests
         [Fact]
         public void LicenceFromTheFoundationServices_IsRefused()
         {
+            JobActionsTests.CopyConnectorBesideGlobals();
             // servicehosts.xml is in the Zalvavia config folder, so the loader asks the core services, which
             // issue no licence.
             var e = Assert.Throws<HttpRequestException>(() => LicenseLoader.LoadLicense());
