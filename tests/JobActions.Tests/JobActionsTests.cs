@@ -54,7 +54,8 @@ namespace Enterprise.Tests
 
         /// <summary>
         /// FoundationClientHelper (002) loads the connector from WorkflowExtensions\docuBridge beside its own
-        /// assembly, as in out/; here 002 is a shadow copy, so the built connector folder is copied beside it.
+        /// assembly, as in out/; here 002 is a shadow copy (without shadow copies Mono would give the test
+        /// domain the test host's older Newtonsoft.Json), so the built connector folder is copied beside it.
         /// </summary>
         public static void CopyConnectorBesideGlobals()
         {
@@ -128,7 +129,8 @@ namespace Enterprise.Tests
             Jobs.ActivityResults["done-1"] = new Dictionary<string, List<string>> { ["verdict"] = new List<string> { "failed", "late" }, ["pages"] = new List<string> { "12" } };
 
             var engine = Run(
-                Act("S1", StartJob, "job__profile", "Validate", "job__name_or_application_path", " app-9 ", "job_comment", "first", "job_application_folder_relative", "", "var_save_jobid_to", "r_new", "var_save_success_to", "r_started") +
+                Act("S1", StartJob, "job__profile", "Validate", "job__name_or_application_path", " app-9 ", "job_comment", "first", "job_application_folder_relative", "", "p_report_title", "Weekly",
+                    "var_save_jobid_to", "r_new", "var_save_success_to", "r_started") +
                 Act("S2", GetSetting, "job_id", "{{r_new}}", "key", "application", "save_to", "r_app") +
                 Act("S3", UpdateSetting, "job_id", "{{r_new}}", "key", "stage", "value", "review", "save_success_to", "r_updated") +
                 Act("S4", SetComment, "job_id", "{{r_new}}", "text", ", second", "is_append", "true", "save_success_to", "r_commented") +
@@ -142,6 +144,7 @@ namespace Enterprise.Tests
             var created = Jobs.Jobs.Single(j => j.Id == id);
             Assert.Equal(("true", "app-9", "true", "true", "true"), (Var(engine, "r_started"), Var(engine, "r_app"), Var(engine, "r_updated"), Var(engine, "r_commented"), Var(engine, "r_user_set")));
             Assert.Equal(("run-1", "first, second", 5, "reports", "review"), (created.ParentId, created.Comment, created.Owner, created.Attributes["_report_pool"].Single(), created.Attributes["stage"].Single()));
+            Assert.Equal(("Weekly", false), (created.Attributes["p_report_title"].Single(), created.Attributes.ContainsKey("r_keep_raw_xml_reports")));
             Assert.Equal(("true", "-1.00 %;step 2;100;111"), (Var(engine, "r_progressed"), Var(engine, "r_progress")));
             Assert.Equal(("true", "verdict=failed,late"), (Var(engine, "r_got_results"), Var(engine, "r_results")));
         }
