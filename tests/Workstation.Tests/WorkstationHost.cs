@@ -67,7 +67,7 @@ namespace Enterprise.Tests
         /// Opens the main window with the given profile (none: Util's binder or the profile
         /// choice) and runs the test's body on its thread; the window is closed afterwards.
         /// </summary>
-        public static void WithMainForm(string profile, Action<MainForm, DialogWatcher> body, string binder = "")
+        public static void WithMainForm(string profile, Action<MainForm, DialogWatcher> body, string binder = "", Action<DialogWatcher> onStart = null)
         {
             Exception failure = null;
             var thread = new Thread(() =>
@@ -79,6 +79,7 @@ namespace Enterprise.Tests
                     SetUtil("Binder", binder);
                     using (var watcher = new DialogWatcher())
                     {
+                        onStart?.Invoke(watcher);
                         var form = new MainForm();
                         try
                         {

@@ -1,4 +1,6 @@
 using System;
+using System.ComponentModel;
+using System.Xml;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -31,6 +33,82 @@ namespace Enterprise.Tests
                 Assert.All(group.Nodes.Cast<TreeNode>(), n => Assert.True(n.Checked));
                 Assert.Empty(dialogs.Messages);
             });
+        }
+
+        [Fact]
+        public void ProfileSelectChoosesBinderAndLoadsItsDefaultProfile()
+        {
+            var profiles = Path.Combine(ConfigPath, "Profiles");
+            WriteProfile(Rule("A1", EscapeJson, "json_string", "x", "save_value_to_variable", "r_a"), path: Path.Combine(profiles, "ws_first.xml"));
+            var preferred = WriteProfile(Rule("B1", EscapeJson, "json_string", "x", "save_value_to_variable", "r_b"), path: Path.Combine(profiles, "ws_default.xml"));
+            var binder = Path.Combine(profiles, "ProfileBinder_ws.xml");
+            File.WriteAllText(binder, "<binder name=\"Workstation binder\" tooltip=\"two profiles\"><Profile file=\"ws_first.xml\"/><Profile file=\"ws_default.xml\" default=\"true\"/></binder>");
+            string shown = null;
+
+            WithMainForm(null, (form, dialogs) =>
+            {
+                Assert.Equal(binder, GetUtil<string>("Binder"));
+                Assert.Equal(preferred, GetUtil<string>("Profile"));
+                Assert.Equal("B1", GetField<TreeView>(form, "_treeProfile").Nodes[0].Nodes[0].Text);
+            }, onStart: dialogs => dialogs.On<ProfileSelect>(select =>
+            {
+                var list = GetField<ComponentOwl.BetterListView.BetterListView>(select, "listViewProfileBrowser");
+                var item = list.Items.Single(i => (string)i.Key == binder);
+                shown = item.Text;
+                item.Selected = true;
+                Click(select, "btnOK");
+            }));
+            Assert.Equal("Workstation binder", shown);
+        }
+
+        [Fact]
+        public void CustomisedProfileIsSaved()
+        {
+            var profile = TwoRules();
+            WithMainForm(profile, (form, dialogs) =>
+            {
+                var tree = GetField<TreeView>(form, "_treeProfile");
+                tree.Nodes[0].Nodes[1].Checked = false;
+
+                tree.SelectedNode = tree.Nodes[0].Nodes[0];
+                var settings = (PropertyBag)GetField<PropertyGrid>(form, "_gridSettings").SelectedObject;
+                var properties = TypeDescriptor.GetProperties(settings);
+                Assert.Equal(new[] { "Severity", "json_string" }, properties.Cast<PropertyDescriptor>().Select(p => p.Name));
+                var severities = properties["Severity"].Converter.GetStandardValues(new Context(properties["Severity"])).Cast<string>().ToList();
+                Assert.Equal(2, severities.Count);
+                properties["Severity"].SetValue(settings, severities[1]);
+                properties["json_string"].SetValue(settings, "changed");
+
+                var search = GetField<ToolStripTextBox>(form, "_txtSearch");
+                search.Text = "R2";
+                Click(form, "_btnSearch");
+                var matches = GetField<ListBox>(form, "_listSearch");
+                Assert.Contains("Name", matches.Items.Cast<SearchMatch>().Select(m => m.Text));
+                Assert.All(matches.Items.Cast<SearchMatch>(), m => Assert.Equal("R2", m.Item.Name));
+                matches.SelectedIndex = 0;
+                Assert.Equal("R2", tree.SelectedNode.Text);
+
+                Click(form, "_btnSave");
+                Assert.Equal("The profile has been saved.", dialogs.Messages.Single());
+            });
+
+            var saved = new XmlDocument();
+            saved.Load(profile);
+            Assert.Equal("false", saved.SelectSingleNode("//rule[@name='R2']/@enabled").Value);
+            Assert.Equal("2", saved.SelectSingleNode("//rule[@name='R1']/@severity").Value);
+            Assert.Equal("changed", saved.SelectSingleNode("//rule[@name='R1']//param[@name='json_string']").InnerText);
+        }
+
+        /// <summary>The property grid's context for a property's standard values.</summary>
+        private class Context : ITypeDescriptorContext
+        {
+            public Context(PropertyDescriptor property) { PropertyDescriptor = property; }
+            public IContainer Container => null;
+            public object Instance => null;
+            public PropertyDescriptor PropertyDescriptor { get; }
+            public object GetService(Type serviceType) => null;
+            public void OnComponentChanged() { }
+            public bool OnComponentChanging() => true;
         }
 
         [Fact]
