@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -70,7 +71,7 @@ namespace Enterprise.Tests
         public static void WithMainForm(string profile, Action<MainForm, DialogWatcher> body, string binder = "", Action<DialogWatcher> onStart = null)
         {
             Exception failure = null;
-            var thread = new Thread(() =>
+            OnUiThread(() =>
             {
                 try
                 {
@@ -100,11 +101,47 @@ namespace Enterprise.Tests
                     failure = ex;
                 }
             });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            thread.Join();
             if (failure != null)
                 throw new Exception(failure.Message, failure);
+        }
+
+        private static readonly BlockingCollection<Action> UiWork = new BlockingCollection<Action>();
+        private static Thread _uiThread;
+
+        /// <summary>
+        /// Runs the action on the one STA thread all tests' windows live on (Mono's WinForms posts
+        /// to the thread its first window was made on) and waits for it.
+        /// </summary>
+        private static void OnUiThread(Action action)
+        {
+            lock (UiWork)
+            {
+                if (_uiThread == null)
+                {
+                    _uiThread = new Thread(() =>
+                    {
+                        foreach (var work in UiWork.GetConsumingEnumerable())
+                            work();
+                    }) { IsBackground = true };
+                    _uiThread.SetApartmentState(ApartmentState.STA);
+                    _uiThread.Start();
+                }
+            }
+            using (var done = new ManualResetEventSlim())
+            {
+                UiWork.Add(() =>
+                {
+                    try
+                    {
+                        action();
+                    }
+                    finally
+                    {
+                        done.Set();
+                    }
+                });
+                done.Wait();
+            }
         }
 
         /// <summary>

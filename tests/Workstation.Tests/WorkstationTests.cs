@@ -111,6 +111,54 @@ namespace Enterprise.Tests
             public bool OnComponentChanging() => true;
         }
 
+        /// <summary>An eCTD application folder holding sequence 0000.</summary>
+        private static string Sequence()
+        {
+            var sequence = Path.Combine(NewTempFolder("app"), "0000");
+            Directory.CreateDirectory(sequence);
+            File.WriteAllText(Path.Combine(sequence, "index.xml"), "<ectd/>");
+            return sequence;
+        }
+
+        [Fact]
+        public void ValidatesApplicationFolderAndAbortsARun()
+        {
+            var profile = WriteProfile(Rule("R1", EscapeJson, "json_string", "a\"b", "save_value_to_variable", "r_escaped") +
+                                       Rule("R2", "{00000000-0000-0000-0000-000000000000}").Replace("<rule guid=\"R2\"", "<rule severity=\"2\" guid=\"R2\""), "eCTD", settings: "");
+            WithMainForm(profile, (form, dialogs) =>
+            {
+                SetUtil("ApplicationPath", Sequence());
+                Click(form, "_btnStart");
+                Assert.True(form.Presenter.IsValidating);
+                WaitUntil(() => !form.Presenter.IsValidating);
+
+                var results = GetField<ComponentOwl.BetterListView.BetterListView>(form, "_listResults");
+                Assert.Equal(new[] { "Group", "Show Report" }, results.Items.Select(i => i.Text));
+                Assert.Equal(new[] { "0", "1" }, results.Items[0].SubItems.Skip(1).Select(s => s.Text));
+                var report = (string)results.Items[1].GetType().GetProperty("Url").GetValue(results.Items[1]);
+                Assert.StartsWith(GetUtil<string>("ReportFolder"), report);
+                Assert.True(File.Exists(report));
+                Assert.Equal("a\\\"b", form.Presenter.Handler.GetRuntimeVariable("r_escaped", ""));
+            });
+
+            // a loop that only an abort ends: [while] repeats until an exit point completes, and it has none
+            var slow = WriteProfile("<loop guid=\"L1\" id=\"1.1\" name=\"Loop\" foreach=\"[while]\" initrule=\"S1\">" +
+                                    Rule("S1", EscapeJson, "json_string", "[mod_param:#index]", "save_value_to_variable", "r_pass").Replace("<rule ", "<rule loopinit=\"true\" ") + "</loop>", "eCTD");
+            WithMainForm(slow, (form, dialogs) =>
+            {
+                SetUtil("ApplicationPath", Sequence());
+                Click(form, "_btnStart");
+                var started = DateTime.Now;
+                WaitUntil(() => form.Presenter.Handler.GetWorkflowWorker().WorkerThread != null && DateTime.Now > started.AddSeconds(1), 20);
+                Click(form, "_btnAbort");
+                WaitUntil(() => !form.Presenter.IsValidating, 10);
+                Assert.Equal("Abort the validation?", dialogs.Messages.Single());
+                Assert.Equal("", form.Presenter.ReportPath);
+                Assert.NotEqual("", form.Presenter.Handler.GetRuntimeVariable("r_pass", ""));
+                Assert.Equal("Aborted", GetField<ToolStripStatusLabel>(form, "_lblProgress").Text);
+            });
+        }
+
         [Fact]
         public void MissingOrEmptyApplicationFolderGivesTheProgramsMessage()
         {
