@@ -244,7 +244,9 @@ namespace Enterprise.Tests
                 else if (_handlers.TryGetValue(form.GetType(), out var handler))
                 {
                     _seen.Add(form);
-                    handler(form);
+                    // after this tick: a handler may open a further dialog, whose own modal loop
+                    // needs the timer again
+                    form.BeginInvoke(new Action(() => handler(form)));
                 }
             }
         }

@@ -1,4 +1,12 @@
 using System;
+using System.Configuration;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography.Pkcs;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Threading.Tasks;
 using System.ComponentModel;
 using System.Xml;
 using System.IO;
@@ -157,6 +165,167 @@ namespace Enterprise.Tests
                 Assert.NotEqual("", form.Presenter.Handler.GetRuntimeVariable("r_pass", ""));
                 Assert.Equal("Aborted", GetField<ToolStripStatusLabel>(form, "_lblProgress").Text);
             });
+        }
+
+        [Fact]
+        public void OpensTheReportInTheDefaultBrowser()
+        {
+            // the default browser as xdg-settings names it: a desktop file whose program writes
+            // down the address it is given
+            var bin = NewTempFolder("bin");
+            var opened = Path.Combine(bin, "opened.txt");
+            File.WriteAllText(Path.Combine(bin, "xdg-settings"), "#!/bin/sh\necho testbrowser.desktop\n");
+            File.WriteAllText(Path.Combine(bin, "testbrowser"), "#!/bin/sh\nprintf '%s' \"$1\" > " + opened + "\n");
+            Process.Start("chmod", "+x " + bin + "/xdg-settings " + bin + "/testbrowser").WaitForExit();
+            var path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+            var profile = WriteProfile(Rule("R1", EscapeJson, "json_string", "x", "save_value_to_variable", "r_escaped"), "eCTD", settings: "");
+            try
+            {
+                WithMainForm(profile, (form, dialogs) =>
+                {
+                    var applications = Path.Combine(Environment.GetEnvironmentVariable("XDG_DATA_HOME"), "applications");
+                    Directory.CreateDirectory(applications);
+                    File.WriteAllText(Path.Combine(applications, "testbrowser.desktop"), "[Desktop Entry]\nExec=testbrowser %u\n");
+                    SetUtil("ApplicationPath", Sequence());
+                    Click(form, "_btnStart");
+                    WaitUntil(() => !form.Presenter.IsValidating);
+
+                    Click(form, "_btnReport");
+                    WaitUntil(() => File.Exists(opened) && new FileInfo(opened).Length > 0, 20);
+                    Assert.Equal(form.Presenter.ReportPath, File.ReadAllText(opened));
+                    Assert.Empty(dialogs.Messages);
+                });
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+        }
+
+        [Fact]
+        public void OptionsChangeTheSettings()
+        {
+            WithMainForm(TwoRules(), (form, dialogs) =>
+            {
+                dialogs.On<Options>(options =>
+                {
+                    // an unactivated licence keeps timestamped report folders on
+                    Assert.False(GetField<CheckBox>(options, "checkBoxTimestampSubfolder").Enabled);
+                    GetField<TextBox>(options, "txtInitialSequence").Text = "0042";
+                    GetField<CheckBox>(options, "checkBoxOfflineValidation").Checked = true;
+                    Click(options, "btnOK");
+                });
+                Click(form, "_btnOptions");
+
+                Assert.Equal("0042", GetUtil<string>("InitialSequenceNumber"));
+                Assert.True(GetUtil<bool>("IsOfflineValidation"));
+                Assert.True(GetUtil<bool>("IsCreateDateTimeFolder"));
+                Assert.True(ZALVAVIA.Automator.Globals.Config.GetAppSetting<bool>("offline_validation", false));
+            });
+        }
+
+        [Fact]
+        public void ProxyPasswordIsSavedEncryptedWithTheUsersCertificate()
+        {
+            var folder = NewTempFolder("cert");
+            var openssl = Process.Start(new ProcessStartInfo("/bin/sh", "-c \"openssl req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -days 2 -subj /CN=workstation-test 2>/dev/null" +
+                " && openssl pkcs12 -export -inkey key.pem -in cert.pem -out cert.pfx -passout pass:test -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1\"") { WorkingDirectory = folder, UseShellExecute = false });
+            openssl.WaitForExit();
+            var certificate = new X509Certificate2(Path.Combine(folder, "cert.pfx"), "test", X509KeyStorageFlags.Exportable);
+            var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadWrite);
+            store.Add(certificate);
+            try
+            {
+                // the password saved before names the certificate
+                SetUtil("ProxyPassword", "/!!!/" + certificate.Thumbprint);
+                WithMainForm(TwoRules(), (form, dialogs) =>
+                {
+                    dialogs.On<Options>(options =>
+                    {
+                        Click(options, "btnWebProxy");
+                        Click(options, "btnCancel");
+                    });
+                    dialogs.On<ProxyCredentials>(proxy =>
+                    {
+                        GetField<CheckBox>(proxy, "checkBoxBypassProxy").Checked = false;
+                        GetField<CheckBox>(proxy, "checkBoxProxyUseDefaultCredentials").Checked = false;
+                        GetField<TextBox>(proxy, "txtProxyUrl").Text = "http://127.0.0.1:3128";
+                        GetField<TextBox>(proxy, "txtProxyUser").Text = "user";
+                        GetField<TextBox>(proxy, "txtProxyPassword").Text = "secret";
+                        GetField<CheckBox>(proxy, "checkBoxEncryptPassword").Checked = true;
+                        Click(proxy, "btnOK");
+                    });
+                    Click(form, "_btnOptions");
+                });
+
+                var saved = GetUtil<string>("ProxyPassword");
+                Assert.EndsWith("/!!!/" + certificate.Thumbprint, saved);
+                var cms = new EnvelopedCms();
+                cms.Decode(Convert.FromBase64String(saved.Substring(0, saved.IndexOf("/!!!/"))));
+                cms.Decrypt(new X509Certificate2Collection(certificate));
+                Assert.Equal("secret", Encoding.UTF8.GetString(cms.ContentInfo.Content));
+                Assert.Equal("http://127.0.0.1:3128", ProxyAssembly.MyProxy.ProxyUrl);
+                Assert.False(ProxyAssembly.MyProxy.IsProxyBypass);
+                Assert.Equal(saved, ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["proxy_password"].Value);
+            }
+            finally
+            {
+                store.Remove(certificate);
+                store.Close();
+            }
+        }
+
+        [Fact]
+        public void ConfigurationUpdateFromTheUpdateServerRunsTheUpdateProfile()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/updates/";
+            listener.Stop();
+            var server = new HttpListener();
+            server.Prefixes.Add(url);
+            server.Start();
+            string query = null;
+            var answer = Task.Run(() =>
+            {
+                var context = server.GetContext();
+                query = context.Request.Url.Query;
+                var body = Encoding.UTF8.GetBytes("{\"ConfigurationUpdate\":{\"Version\":\"2024.2\",\"DownloadUrl\":\"http://127.0.0.1/cfg-2024.2.zip\"," +
+                                                  "\"ImportantSections\":[{\"Type\":\"General\",\"Text\":\"read me\"}]},\"UpdatesAreExchangeable\":false}");
+                context.Response.ContentType = "application/json";
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+            });
+            WriteProfile(Rule("U1", EscapeJson, "json_string", "x", "save_value_to_variable", "r_updated"), path: Path.Combine(ConfigPath, "Profiles", "Profile_ConfigurationUpdate.xml"));
+            var profile = TwoRules();
+            try
+            {
+                WithMainForm(profile, (form, dialogs) =>
+                {
+                    ZALVAVIA.Automator.Globals.Config.AddAppSetting("update_server_url", url);
+                    bool offered = false;
+                    dialogs.On<eValidatorWorkstation.ViewsPresenters.Updates.UpdatesForm>(updates =>
+                    {
+                        offered = GetField<Label>(updates, "labelConfigurationUpdate").Visible && !GetField<Button>(updates, "btnSoftwareUpdate").Visible;
+                        Click(updates, "btnConfigurationUpdate");
+                    });
+                    Click(form, "_btnUpdates");
+                    WaitUntil(() => !form.Presenter.IsValidating && dialogs.Messages.Count == 2);
+
+                    Assert.True(offered);
+                    Assert.Contains("license_type=", query);
+                    Assert.Contains("target_version=auto", query);
+                    Assert.Equal("The configuration has been updated. Please restart the program.", dialogs.Messages[1]);
+                    Assert.Equal(profile, GetUtil<string>("Profile"));
+                });
+            }
+            finally
+            {
+                ZALVAVIA.Automator.Globals.Config.AddAppSetting("update_server_url", "");
+                server.Close();
+            }
         }
 
         [Fact]
