@@ -165,7 +165,7 @@ namespace eValidatorWorkstation
                 return null;
 
             var bag = new PropertyBag();
-            bag.Properties.Add(new PropertySpec("Severity", typeof(string), I18N.L10NEx(LocalDef.I18N_DLG_RULE_SETTINGS_CAT_SEVERITY, "Severity"), I18N.L10NEx(LocalDef.I18N_DLG_RULE_SETTINGS_SEVERITY, "Severity of the rule's findings"), null) { ConverterType = typeof(SettingValuesConverter) });
+            bag.Properties.Add(new PropertySpec("Severity", typeof(string), I18N.L10NEx(LocalDef.I18N_DLG_RULE_SETTINGS_CAT_SEVERITY, "Rule Severity"), I18N.L10NEx(LocalDef.I18N_DLG_RULE_SETTINGS_SEVERITY, "Severity of the rule's findings"), null) { ConverterType = typeof(SettingValuesConverter) });
             var parameters = new Dictionary<string, ActionParam>();
             foreach (var implementation in rule.Implementations.Values)
             {
