@@ -33,13 +33,15 @@ namespace Enterprise.Tests
 
         /// <summary>
         /// Main's steps before the licence check, and what it sets after it for an unactivated
-        /// licence run with /licmock. The user's application data goes to a folder of the test run.
+        /// licence run with /licmock. The user's application data and settings (isolated storage,
+        /// certificate store) go to folders of the test run.
         /// </summary>
         private static void Start()
         {
             if (_started)
                 return;
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", EngineTestHost.NewTempFolder("userdata"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", EngineTestHost.NewTempFolder("userconfig"));
             CallUtil("InitSettings", new object[] { new[] { "/config:" + EngineTestHost.ConfigPath } });
             new StartUp().SynchUserConfig();
             CallUtil("InitConfig");
