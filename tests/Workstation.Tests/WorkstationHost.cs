@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -32,13 +33,15 @@ namespace Enterprise.Tests
 
         /// <summary>
         /// Main's steps before the licence check, and what it sets after it for an unactivated
-        /// licence run with /licmock. The user's application data goes to a folder of the test run.
+        /// licence run with /licmock. The user's application data and settings (isolated storage,
+        /// certificate store) go to folders of the test run.
         /// </summary>
         private static void Start()
         {
             if (_started)
                 return;
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", EngineTestHost.NewTempFolder("userdata"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", EngineTestHost.NewTempFolder("userconfig"));
             CallUtil("InitSettings", new object[] { new[] { "/config:" + EngineTestHost.ConfigPath } });
             new StartUp().SynchUserConfig();
             CallUtil("InitConfig");
@@ -67,10 +70,10 @@ namespace Enterprise.Tests
         /// Opens the main window with the given profile (none: Util's binder or the profile
         /// choice) and runs the test's body on its thread; the window is closed afterwards.
         /// </summary>
-        public static void WithMainForm(string profile, Action<MainForm, DialogWatcher> body, string binder = "")
+        public static void WithMainForm(string profile, Action<MainForm, DialogWatcher> body, string binder = "", Action<DialogWatcher> onStart = null)
         {
             Exception failure = null;
-            var thread = new Thread(() =>
+            OnUiThread(() =>
             {
                 try
                 {
@@ -79,6 +82,7 @@ namespace Enterprise.Tests
                     SetUtil("Binder", binder);
                     using (var watcher = new DialogWatcher())
                     {
+                        onStart?.Invoke(watcher);
                         var form = new MainForm();
                         try
                         {
@@ -99,11 +103,47 @@ namespace Enterprise.Tests
                     failure = ex;
                 }
             });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            thread.Join();
             if (failure != null)
                 throw new Exception(failure.Message, failure);
+        }
+
+        private static readonly BlockingCollection<Action> UiWork = new BlockingCollection<Action>();
+        private static Thread _uiThread;
+
+        /// <summary>
+        /// Runs the action on the one STA thread all tests' windows live on (Mono's WinForms posts
+        /// to the thread its first window was made on) and waits for it.
+        /// </summary>
+        private static void OnUiThread(Action action)
+        {
+            lock (UiWork)
+            {
+                if (_uiThread == null)
+                {
+                    _uiThread = new Thread(() =>
+                    {
+                        foreach (var work in UiWork.GetConsumingEnumerable())
+                            work();
+                    }) { IsBackground = true };
+                    _uiThread.SetApartmentState(ApartmentState.STA);
+                    _uiThread.Start();
+                }
+            }
+            using (var done = new ManualResetEventSlim())
+            {
+                UiWork.Add(() =>
+                {
+                    try
+                    {
+                        action();
+                    }
+                    finally
+                    {
+                        done.Set();
+                    }
+                });
+                done.Wait();
+            }
         }
 
         /// <summary>
@@ -206,7 +246,9 @@ namespace Enterprise.Tests
                 else if (_handlers.TryGetValue(form.GetType(), out var handler))
                 {
                     _seen.Add(form);
-                    handler(form);
+                    // after this tick: a handler may open a further dialog, whose own modal loop
+                    // needs the timer again
+                    form.BeginInvoke(new Action(() => handler(form)));
                 }
             }
         }
