@@ -13,7 +13,7 @@ namespace ComponentOwl.BetterListView
 
     public enum BetterListViewHeaderStyle { Nonclickable, None }
 
-    public enum BetterListViewHideSelectionMode { Hide, KeepSelection }
+    public enum BetterListViewHideSelectionMode { Hide, KeepSelection, DuringKeyboard }
 
     public enum TextAlignmentHorizontal { Default, Left, Center, Right }
 
@@ -59,6 +59,7 @@ namespace ComponentOwl.BetterListView
     {
         private readonly ListView _list = new ListView { Dock = DockStyle.Fill, View = System.Windows.Forms.View.Details, FullRowSelect = true, OwnerDraw = true, HideSelection = true };
         private int _updateCount;
+        private bool _pendingFill;
         private BetterListViewHeaderStyle _headerStyle;
 
         public BetterListView()
@@ -123,7 +124,8 @@ namespace ComponentOwl.BetterListView
         {
             if (_updateCount > 0)
                 _updateCount--;
-            Fill();
+            if (_pendingFill)
+                Fill();
         }
 
         public void BeginInit()
@@ -198,12 +200,13 @@ namespace ComponentOwl.BetterListView
         internal ListView List => _list;
 
         /// <summary>
-        /// Rebuilds the rows from the items, keeping the selection; nothing happens between
-        /// BeginUpdate and EndUpdate.
+        /// Rebuilds the rows from the items, keeping the selection; between BeginUpdate and
+        /// EndUpdate it only notes that EndUpdate has to.
         /// </summary>
         internal void Fill()
         {
-            if (_updateCount > 0)
+            _pendingFill = _updateCount > 0;
+            if (_pendingFill)
                 return;
             var selected = SelectedItems;
             _list.BeginUpdate();

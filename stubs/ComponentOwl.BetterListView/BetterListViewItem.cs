@@ -108,6 +108,14 @@ namespace ComponentOwl.BetterListView
             }
         }
 
+        /// <summary>
+        /// Scrolls the list to the item's row while it is shown.
+        /// </summary>
+        public void EnsureVisible()
+        {
+            Row?.EnsureVisible();
+        }
+
         internal ListViewItem Row { get; set; }
 
         internal BetterListView ListView

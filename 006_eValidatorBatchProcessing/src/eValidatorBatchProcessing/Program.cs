@@ -30,7 +30,7 @@ namespace eValidatorBatchProcessing
         [STAThread]
         static void Main(string[] args)
         {
-            if (Environment.OSVersion.Version.Major >= 6) SetProcessDPIAware();
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major >= 6) SetProcessDPIAware();
            
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
