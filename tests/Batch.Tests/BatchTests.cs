@@ -190,6 +190,8 @@ namespace Enterprise.Tests
                 form.GetPresenter().StartJobs();
                 WaitUntil(() => !form.GetPresenter().IsJobRunning() && Progress(form, key) != "" && !Progress(form, key).Contains("%"), 120);
                 Assert.Equal("Error checking EngineContainer authorizationNot licensed: version.xml is missing or its signature is not valid.", Progress(form, key));
+                // the console's -1, as Unix reports it; the runner logs it (JobCompleted carries no exit code)
+                Assert.Contains(Log.LoggerEvents, e => e.RenderedMessage == "eValidatorConsole.exe has exited with code: 255");
             });
         }
     }
