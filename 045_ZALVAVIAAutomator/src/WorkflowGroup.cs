@@ -25,24 +25,7 @@ namespace ZALVAVIA.Automator
         public WorkflowGroup(WorkflowGroup group, bool resetParent = false)
             : base(group)
         {
-            foreach (WorkflowItem item in group.Children)
-            {
-                WorkflowItem itemClone = null;
-
-                if (item is WorkflowGroup)
-                    itemClone = new WorkflowGroup(item as WorkflowGroup, resetParent);
-                else if (item is WorkflowLoop)
-                    itemClone = new WorkflowLoop(item as WorkflowLoop, resetParent);
-                else if (item is WorkflowActivity)
-                    itemClone = new WorkflowActivity(item as WorkflowActivity);
-
-                if (itemClone != null)
-                {
-                    Children.Add(itemClone);
-                    if (resetParent)
-                        itemClone.Parent = this;
-                }
-            }
+            CloneChildren(group, resetParent);
         }
 
 
@@ -310,27 +293,7 @@ namespace ZALVAVIA.Automator
             }
 
 
-            // LinkedTo is cleared while saving so that linked groups write their real children,
-            // and it is restored afterwards.
-            var sGUID = LinkedTo;
-
-            //When we SAVE, we try not to save links, rather real stuff
-            if (resolveLinkedTo)
-                LinkedTo = "";
-
-
-            if (string.IsNullOrEmpty(LinkedTo))
-                foreach (WorkflowItem c in ProfileData.GetCompositeChildren(this))
-                    if (c is WorkflowGroup)
-                        (c as WorkflowGroup).SaveToXml(item, resolveLinkedTo, updateResX);
-                    else if (c is WorkflowLoop)
-                        (c as WorkflowLoop).SaveToXml(item, resolveLinkedTo, updateResX);
-                    else
-                        (c as WorkflowActivity).SaveToXml(item, resolveLinkedTo, updateResX);
-
-
-            //And when we're done, we restore our links:
-            LinkedTo = sGUID;
+            SaveChildrenToXml(item, resolveLinkedTo, updateResX);
         }
 
 

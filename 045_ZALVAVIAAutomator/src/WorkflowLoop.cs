@@ -49,31 +49,14 @@ namespace ZALVAVIA.Automator
         }
 
         /// <summary>
-        /// Deep copy as in WorkflowGroup's copy constructor.
+        /// Deep copy, as WorkflowGroup's copy constructor.
         /// </summary>
         public WorkflowLoop(WorkflowLoop loop, bool resetParent = false)
             : base(loop)
         {
             ForEach = loop.ForEach;
             InitActivity = loop.InitActivity;
-            foreach (WorkflowItem item in loop.Children)
-            {
-                WorkflowItem itemClone = null;
-
-                if (item is WorkflowGroup)
-                    itemClone = new WorkflowGroup(item as WorkflowGroup, resetParent);
-                else if (item is WorkflowLoop)
-                    itemClone = new WorkflowLoop(item as WorkflowLoop, resetParent);
-                else if (item is WorkflowActivity)
-                    itemClone = new WorkflowActivity(item as WorkflowActivity);
-
-                if (itemClone != null)
-                {
-                    Children.Add(itemClone);
-                    if (resetParent)
-                        itemClone.Parent = this;
-                }
-            }
+            CloneChildren(loop, resetParent);
         }
 
         public void Run()
@@ -256,20 +239,7 @@ namespace ZALVAVIA.Automator
                 ProfileData.UpdateResxData(fileName, I18N.GetI18N<WorkflowLoop>(this, true), Name, null);
             }
 
-            var sGUID = LinkedTo;
-            if (resolveLinkedTo)
-                LinkedTo = "";
-
-            if (string.IsNullOrEmpty(LinkedTo))
-                foreach (WorkflowItem c in ProfileData.GetCompositeChildren(this))
-                    if (c is WorkflowGroup)
-                        (c as WorkflowGroup).SaveToXml(item, resolveLinkedTo, updateResX);
-                    else if (c is WorkflowLoop)
-                        (c as WorkflowLoop).SaveToXml(item, resolveLinkedTo, updateResX);
-                    else
-                        (c as WorkflowActivity).SaveToXml(item, resolveLinkedTo, updateResX);
-
-            LinkedTo = sGUID;
+            SaveChildrenToXml(item, resolveLinkedTo, updateResX);
         }
 
         /// <summary>
