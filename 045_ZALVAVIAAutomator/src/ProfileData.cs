@@ -2336,6 +2336,25 @@ namespace ZALVAVIA.Automator
                 return;
             }
 
+            ReadVariables(file, Set);
+
+            try
+            {
+                // Custom enums are rebuilt because p_custom_data_embedded_ may have been restored.
+                LoadCustomEnums();
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("Error loading custom enums for profile", ex);
+            }
+        }
+
+        /// <summary>
+        /// Reads the variables that SaveVariables wrote and hands each to set (also used for the
+        /// runtime variables).
+        /// </summary>
+        internal static void ReadVariables(string file, Action<string, object> set)
+        {
             XmlDocument xDoc = new XmlDocument();
             xDoc.Load(file);
 
@@ -2377,23 +2396,13 @@ namespace ZALVAVIA.Automator
                 sw2 = new StringReader(node.InnerXml);
                 try
                 {
-                    Set(node.Attributes["name"].Value, n1.Deserialize(sw2));
+                    set(node.Attributes["name"].Value, n1.Deserialize(sw2));
                 }
                 catch (Exception ex)
                 {
                     Logger.Error(handler => handler("Error restoring variable {0}", node.Attributes["name"].Value), ex);
                 }
                 sw2.Close();
-            }
-
-            try
-            {
-                // Custom enums are rebuilt because p_custom_data_embedded_ may have been restored.
-                LoadCustomEnums();
-            }
-            catch (Exception ex)
-            {
-                Logger.Error("Error loading custom enums for profile", ex);
             }
         }
 

@@ -214,41 +214,12 @@ namespace ZALVAVIA.Automator
         }
 
         /// <summary>
-        /// Reads back what SaveVariables wrote; values are typed by the serializer's root element.
+        /// Reads back what SaveVariables wrote, as ProfileData does.
         /// </summary>
         public void RestoreVariables(string file)
         {
-            if (!File.Exists(file))
-                return;
-
-            var doc = new XmlDocument();
-            doc.Load(file);
-
-            foreach (XmlNode node in doc.SelectNodes("//variable"))
-            {
-                Type type;
-                switch (node.FirstChild.LocalName)
-                {
-                    case "int": type = typeof(int); break;
-                    case "long": type = typeof(long); break;
-                    case "double": type = typeof(double); break;
-                    case "boolean": type = typeof(bool); break;
-                    case "dateTime": type = typeof(DateTime); break;
-                    case "ArrayOfIdentifiedBackbone": type = typeof(List<IdentifiedBackbone>); break;
-                    case "ArrayOfString": type = typeof(List<string>); break;
-                    default: type = typeof(string); break;
-                }
-
-                try
-                {
-                    using (var reader = new StringReader(node.InnerXml))
-                        Set(node.Attributes["name"].Value, new XmlSerializer(type).Deserialize(reader));
-                }
-                catch (Exception ex)
-                {
-                    Logger.Error(handler => handler("Error restoring variable {0}", node.Attributes["name"].Value), ex);
-                }
-            }
+            if (File.Exists(file))
+                ProfileData.ReadVariables(file, Set);
         }
     }
 }
