@@ -1,13 +1,12 @@
 using System.IO;
 using System.Linq;
-using System.Text;
-using PdfSharp.Pdf;
 using PdfSharp.Pdf.Advanced;
 using PdfSharp.Pdf.Security;
 using Xunit;
 using static Enterprise.Tests.EngineTestHost;
 using static Enterprise.Tests.PdfProfile;
 using static Enterprise.Tests.TestPdf;
+using static Enterprise.Tests.TestPdfs;
 
 namespace Enterprise.Tests
 {
@@ -24,13 +23,7 @@ namespace Enterprise.Tests
         [Fact]
         public void BookmarksOfDocumentAreCountedAndBrokenOnesReported()
         {
-            var marked = Write(_folder, "marked.pdf", 2, doc =>
-            {
-                doc.Outlines.Add("Intro", doc.Pages[1]);
-                var missing = doc.Outlines.Add("Annex", doc.Pages[0]);
-                missing.Elements.Remove("/Dest");
-                missing.Elements["/A"] = Dict(doc, false, "/S", "/GoToR", "/F", "annex.pdf", "/D", Array(doc, 0, "/Fit"));
-            });
+            var marked = Bookmarked(_folder);
             var plain = Plain("plain.pdf", 2);
 
             var engine = Run(new[] { marked, plain },
@@ -46,13 +39,7 @@ namespace Enterprise.Tests
         public void HyperlinksAreClassifiedAndBrokenFileLinksReported()
         {
             var target = Plain("target.pdf");
-            var linked = Write(_folder, "linked.pdf", 2, doc =>
-            {
-                doc.Pages[0].AddWebLink(new PdfRectangle(new PdfSharp.Drawing.XRect(10, 10, 50, 20)), "https://example.org/");
-                doc.Pages[0].AddFileLink(new PdfRectangle(new PdfSharp.Drawing.XRect(10, 40, 50, 20)), "target.pdf");
-                doc.Pages[0].AddFileLink(new PdfRectangle(new PdfSharp.Drawing.XRect(10, 70, 50, 20)), "gone.pdf");
-                doc.Pages[1].AddDocumentLink(new PdfRectangle(new PdfSharp.Drawing.XRect(10, 10, 50, 20)), 1);
-            });
+            var linked = Hyperlinked(_folder);
 
             var engine = Run(new[] { linked, target },
                 PdfRule("R1", "{CB5B5E4A-D1C0-4BFF-90ED-64E5C91D6F64}", "type_list", "broken", "save_count_to", "r_links_[mod_param:#index]"),
@@ -67,15 +54,7 @@ namespace Enterprise.Tests
         public void NeesMainTocMustLinkEveryFileOfTheSequence()
         {
             var sequence = Path.Combine(_folder, "app", "0000");
-            Directory.CreateDirectory(Path.Combine(sequence, "m2"));
-            Write(sequence, "cover.pdf");
-            Write(Path.Combine(sequence, "m2"), "overview.pdf");
-            Write(Path.Combine(sequence, "m2"), "summary.pdf");
-            var toc = Write(sequence, "ctd-toc.pdf", 1, doc =>
-            {
-                doc.Pages[0].AddFileLink(new PdfRectangle(new PdfSharp.Drawing.XRect(10, 10, 50, 20)), "cover.pdf");
-                doc.Pages[0].AddFileLink(new PdfRectangle(new PdfSharp.Drawing.XRect(10, 40, 50, 20)), "m2/overview.pdf");
-            });
+            var toc = NeesSequence(sequence);
 
             var engine = StartWithProfile(Profile(EngineTestHost.Rule("R1", "{5510210A-D093-4213-926B-01372E47F4A7}", "toc_file", toc), "NeeS"), Path.Combine(_folder, "app"), "0000");
             engine.RunProfile();
@@ -115,11 +94,7 @@ namespace Enterprise.Tests
         [Fact]
         public void AnnotationsOtherThanLinksAreReported()
         {
-            var annotated = Write(_folder, "annotated.pdf", 1, doc =>
-            {
-                doc.Pages[0].AddWebLink(new PdfRectangle(new PdfSharp.Drawing.XRect(10, 10, 50, 20)), "https://example.org/");
-                doc.Pages[0].Annotations.Elements.Add(Dict(doc, true, "/Type", "/Annot", "/Subtype", "/Text", "/Rect", Array(doc, 100, 100, 120, 120), "/Contents", "Fix this"));
-            });
+            var annotated = Annotated(_folder);
 
             var engine = Run(new[] { annotated, Plain() },
                 PdfRule("R1", "{AB9A5E77-33DB-4D02-8AC6-32C5C547FA3F}"));
@@ -130,18 +105,7 @@ namespace Enterprise.Tests
         [Fact]
         public void FormFieldsAndXfaDataAreRead()
         {
-            var acro = Write(_folder, "acro.pdf", 1, doc =>
-            {
-                var field = Dict(doc, true, "/Type", "/Annot", "/Subtype", "/Widget", "/FT", "/Tx", "/T", "applicant", "/V", "Alice", "/Rect", Array(doc, 10, 10, 200, 30));
-                doc.Pages[0].Annotations.Elements.Add(field);
-                doc.Internals.Catalog.Elements["/AcroForm"] = Dict(doc, false, "/Fields", Array(doc, field.Reference));
-            });
-            var xfa = Write(_folder, "xfa.pdf", 1, doc =>
-            {
-                var stream = Dict(doc, true);
-                stream.CreateStream(Encoding.UTF8.GetBytes("<xdp:xdp xmlns:xdp=\"http://ns.adobe.com/xdp/\"><xfa:datasets xmlns:xfa=\"http://www.xfa.org/schema/xfa-data/1.0/\"><xfa:data><form1><applicant>Bob</applicant></form1></xfa:data></xfa:datasets></xdp:xdp>"));
-                doc.Internals.Catalog.Elements["/AcroForm"] = Dict(doc, false, "/Fields", Array(doc), "/XFA", stream.Reference);
-            });
+            var (acro, xfa) = Forms(_folder);
 
             var engine = Run(new[] { xfa, acro },
                 PdfRule("R1", "{98BC3100-5602-478F-9863-766D9759BBCE}", "save_result_to", "r_acro_[mod_param:#index]", "save_success_to", "", "save_errors_to", ""),
@@ -158,14 +122,7 @@ namespace Enterprise.Tests
         [Fact]
         public void LayoutVersionAndFastWebViewAreChecked()
         {
-            var odd = Write(_folder, "odd.pdf", 2, doc =>
-            {
-                doc.Version = 17;
-                doc.PageLayout = PdfPageLayout.TwoColumnLeft;
-                doc.Outlines.Add("Start", doc.Pages[0]);
-                doc.PageMode = PdfPageMode.UseNone;
-            });
-            var plain = Write(_folder, "plain.pdf", 1, doc => doc.Version = 14);
+            var (odd, plain) = Layouts(_folder);
 
             var engine = Run(new[] { odd, plain },
                 PdfRule("R1", "{7BAF1E69-2E61-4770-8A88-838E8C555ECC}", "options", "layout,bookmarks_pane", "save_result_to", "", "report_text", ""),
@@ -197,14 +154,7 @@ namespace Enterprise.Tests
         [Fact]
         public void ImagesWithCompressionAndReferenceXObjectsAreFound()
         {
-            var images = Write(_folder, "images.pdf", 2, doc =>
-            {
-                var image = Dict(doc, true, "/Type", "/XObject", "/Subtype", "/Image", "/Width", 1, "/Height", 1, "/ColorSpace", "/DeviceGray", "/BitsPerComponent", 8, "/Filter", "/LZWDecode");
-                image.CreateStream(new byte[] { 0x80, 0x0B, 0x60, 0x50, 0x22, 0x0C, 0x0C, 0x85, 0x01 });
-                var form = Dict(doc, true, "/Type", "/XObject", "/Subtype", "/Form", "/BBox", Array(doc, 0, 0, 10, 10), "/Ref", Dict(doc, false, "/F", "other.pdf", "/Page", 0));
-                form.CreateStream(new byte[0]);
-                doc.Pages[1].Resources.Elements["/XObject"] = Dict(doc, false, "/Im1", image.Reference, "/Fm1", form.Reference);
-            });
+            var images = Images(_folder);
 
             var engine = Run(new[] { images, Plain() },
                 PdfRule("R1", "{E7B42B18-DB96-4B1B-A268-1F57EC8C7222}", "compression_name", "LZWDecode", "save_result_to", "r_lzw_pages"),
@@ -217,16 +167,7 @@ namespace Enterprise.Tests
         [Fact]
         public void PortfolioAndAttachmentsAreFound()
         {
-            var portfolio = Write(_folder, "portfolio.pdf", 1, doc =>
-            {
-                doc.Internals.Catalog.Elements["/Extensions"] = Dict(doc, false, "/ADBE", Dict(doc, false, "/BaseVersion", "/1.7", "/ExtensionLevel", 3));
-                doc.Internals.Catalog.Elements["/Collection"] = Dict(doc, false, "/Type", "/Collection");
-            });
-            var attached = Write(_folder, "attached.pdf", 1, doc =>
-            {
-                doc.AddEmbeddedFile("tool.exe", new MemoryStream(new byte[] { 1, 2, 3 }));
-                doc.AddEmbeddedFile("data.csv", new MemoryStream(Encoding.ASCII.GetBytes("a,b")));
-            });
+            var (portfolio, attached) = Portfolio(_folder);
 
             var engine = Run(new[] { portfolio, attached, Plain() },
                 PdfRule("R1", "{139AB9A0-A60D-4BC3-9723-FD4B70B3D997}", "invalid_embedded_file_types", "\\.exe$", "save_result_to", "r_portfolio"));
@@ -240,11 +181,7 @@ namespace Enterprise.Tests
         [Fact]
         public void DocumentLevelJavaScriptIsFound()
         {
-            var scripted = Write(_folder, "scripted.pdf", 1, doc =>
-            {
-                var js = Dict(doc, true, "/S", "/JavaScript", "/JS", "app.alert('hi');");
-                doc.Internals.Catalog.Elements["/Names"] = Dict(doc, false, "/JavaScript", Dict(doc, false, "/Names", Array(doc, "init", js.Reference)));
-            });
+            var scripted = Scripted(_folder);
 
             var engine = Run(new[] { scripted, Plain() },
                 PdfRule("R1", "{ECFFEB3E-B0CB-455A-9795-DF39A9A88C1A}", "save_result_to", "r_js"),
@@ -257,12 +194,7 @@ namespace Enterprise.Tests
         [Fact]
         public void NonStandardFontsThatAreNotEmbeddedAreReported()
         {
-            var fonts = Write(_folder, "fonts.pdf", 1, doc =>
-            {
-                var fontDict = (PdfDictionary)doc.Pages[0].Resources.Elements["/Font"];
-                fontDict.Elements["/F2"] = Dict(doc, true, "/Type", "/Font", "/Subtype", "/TrueType", "/BaseFont", "/Verdana").Reference;
-                fontDict.Elements["/F3"] = Dict(doc, true, "/Type", "/Font", "/Subtype", "/TrueType", "/BaseFont", "/Arial").Reference;
-            });
+            var fonts = Fonts(_folder);
 
             var engine = Run(new[] { fonts, Plain() },
                 PdfRule("R1", "{DEA0466F-8FA5-40C4-ADC6-588D331BC56B}", "valid_fonts_list", "arial", "check_type", "not_embedded", "save_result_to", "r_fonts", "report_text", ""));
@@ -285,13 +217,7 @@ namespace Enterprise.Tests
         [Fact]
         public void PasswordAndPermissionProtectionAreReported()
         {
-            var locked = Write(_folder, "locked.pdf", 1, doc => doc.SecuritySettings.UserPassword = "secret");
-            var restricted = Write(_folder, "restricted.pdf", 1, doc =>
-            {
-                doc.SecuritySettings.OwnerPassword = "owner";
-                doc.SecuritySettings.PermitPrint = false;
-                doc.SecuritySettings.PermitFullQualityPrint = false;
-            });
+            var (locked, restricted) = Protected(_folder);
 
             var engine = Run(new[] { locked, restricted, Plain() },
                 PdfRule("R1", "{565E82BF-6889-4684-BE4F-F128A3683A12}", "check_mode", "cannot_open, no_print", "save_result_to", "r_protection", "report_text", ""));

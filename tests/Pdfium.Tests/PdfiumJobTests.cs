@@ -9,6 +9,7 @@ using static Enterprise.Tests.EngineTestHost;
 using static Enterprise.Tests.PdfProfile;
 using static Enterprise.Tests.PdfiumProfile;
 using static Enterprise.Tests.TestPdf;
+using static Enterprise.Tests.TestPdfs;
 
 namespace Enterprise.Tests
 {
@@ -28,13 +29,7 @@ namespace Enterprise.Tests
         [Fact]
         public void BookmarksOfDocumentAreCountedAndBrokenOnesReported()
         {
-            var marked = Write(_folder, "marked.pdf", 2, doc =>
-            {
-                doc.Outlines.Add("Intro", doc.Pages[1]);
-                var missing = doc.Outlines.Add("Annex", doc.Pages[0]);
-                missing.Elements.Remove("/Dest");
-                missing.Elements["/A"] = Dict(doc, false, "/S", "/GoToR", "/F", "annex.pdf", "/D", Array(doc, 0, "/Fit"));
-            });
+            var marked = Bookmarked(_folder);
             var plain = Plain("plain.pdf", 2);
 
             var engine = RunPdfium(new[] { marked, plain },
@@ -50,13 +45,7 @@ namespace Enterprise.Tests
         public void HyperlinksAreClassifiedAndBrokenFileLinksReported()
         {
             var target = Plain("target.pdf");
-            var linked = Write(_folder, "linked.pdf", 2, doc =>
-            {
-                doc.Pages[0].AddWebLink(Box(10), "https://example.org/");
-                doc.Pages[0].AddFileLink(Box(40), "target.pdf");
-                doc.Pages[0].AddFileLink(Box(70), "gone.pdf");
-                doc.Pages[1].AddDocumentLink(Box(10), 1);
-            });
+            var linked = Hyperlinked(_folder);
             var rest = new[] { "invalid_link_syntax", "", "weblink_pattern", "", "threshold", "", "destination_pattern", "", "save_result_to", "", "save_success_to", "", "save_error_to", "", "case_sensitive", "" };
 
             var engine = RunPdfium(new[] { linked, target },
@@ -72,15 +61,7 @@ namespace Enterprise.Tests
         public void NeesMainTocMustLinkEveryFileOfTheSequence()
         {
             var sequence = Path.Combine(_folder, "app", "0000");
-            Directory.CreateDirectory(Path.Combine(sequence, "m2"));
-            Write(sequence, "cover.pdf");
-            Write(Path.Combine(sequence, "m2"), "overview.pdf");
-            Write(Path.Combine(sequence, "m2"), "summary.pdf");
-            var toc = Write(sequence, "ctd-toc.pdf", 1, doc =>
-            {
-                doc.Pages[0].AddFileLink(Box(10), "cover.pdf");
-                doc.Pages[0].AddFileLink(Box(40), "m2/overview.pdf");
-            });
+            var toc = NeesSequence(sequence);
 
             var engine = StartWithProfile(Profile(EngineTestHost.Rule("R1", "{A62C0560-235A-495B-B8F5-408C64F48C09}", "toc_file", toc), "NeeS"), Path.Combine(_folder, "app"), "0000");
             engine.RunProfile();
@@ -161,11 +142,7 @@ namespace Enterprise.Tests
         [Fact]
         public void AnnotationsAreListedByType()
         {
-            var annotated = Write(_folder, "annotated.pdf", 1, doc =>
-            {
-                doc.Pages[0].AddWebLink(Box(10), "https://example.org/");
-                doc.Pages[0].Annotations.Elements.Add(Dict(doc, true, "/Type", "/Annot", "/Subtype", "/Text", "/Rect", Array(doc, 100, 100, 120, 120), "/Contents", "Fix this"));
-            });
+            var annotated = Annotated(_folder);
 
             var engine = RunPdfium(new[] { annotated, Plain() },
                 PdfRule("R1", "{C5DE0E3D-777D-46BE-A1C5-0B045E213912}"),
@@ -179,18 +156,7 @@ namespace Enterprise.Tests
         [Fact]
         public void FormFieldsAndXfaDataAreRead()
         {
-            var acro = Write(_folder, "acro.pdf", 1, doc =>
-            {
-                var field = Dict(doc, true, "/Type", "/Annot", "/Subtype", "/Widget", "/FT", "/Tx", "/T", "applicant", "/V", "Alice", "/Rect", Array(doc, 10, 10, 200, 30));
-                doc.Pages[0].Annotations.Elements.Add(field);
-                doc.Internals.Catalog.Elements["/AcroForm"] = Dict(doc, false, "/Fields", Array(doc, field.Reference));
-            });
-            var xfa = Write(_folder, "xfa.pdf", 1, doc =>
-            {
-                var stream = Dict(doc, true);
-                stream.CreateStream(Encoding.UTF8.GetBytes("<xdp:xdp xmlns:xdp=\"http://ns.adobe.com/xdp/\"><xfa:datasets xmlns:xfa=\"http://www.xfa.org/schema/xfa-data/1.0/\"><xfa:data><form1><applicant>Bob</applicant></form1></xfa:data></xfa:datasets></xdp:xdp>"));
-                doc.Internals.Catalog.Elements["/AcroForm"] = Dict(doc, false, "/Fields", Array(doc), "/XFA", stream.Reference);
-            });
+            var (acro, xfa) = Forms(_folder);
 
             var engine = RunPdfium(new[] { xfa, acro },
                 PdfRule("R1", "{B292AEE2-DE53-4275-B227-E501E5818C6E}", "save_result_to", "r_acro_[mod_param:#index]"),
@@ -210,14 +176,7 @@ namespace Enterprise.Tests
         [Fact]
         public void InitialViewVersionAndFastWebViewAreChecked()
         {
-            var odd = Write(_folder, "odd.pdf", 2, doc =>
-            {
-                doc.Version = 17;
-                doc.PageLayout = PdfPageLayout.TwoColumnLeft;
-                doc.Outlines.Add("Start", doc.Pages[0]);
-                doc.PageMode = PdfPageMode.UseNone;
-            });
-            var plain = Write(_folder, "plain.pdf", 1, doc => doc.Version = 14);
+            var (odd, plain) = Layouts(_folder);
 
             var engine = RunPdfium(new[] { odd, plain },
                 PdfRule("R1", "{C7E8A9D2-2288-4B07-8510-2FC6EE8BCE36}", "options", "layout,bookmarks_pane"),
@@ -250,15 +209,7 @@ namespace Enterprise.Tests
         [Fact]
         public void ImagesWithCompressionAndReferenceXObjectsAreFound()
         {
-            var images = Write(_folder, "images.pdf", 2, doc =>
-            {
-                var image = Dict(doc, true, "/Type", "/XObject", "/Subtype", "/Image", "/Width", 1, "/Height", 1, "/ColorSpace", "/DeviceGray", "/BitsPerComponent", 8, "/Filter", "/LZWDecode");
-                image.CreateStream(new byte[] { 0x80, 0x0B, 0x60, 0x50, 0x22, 0x0C, 0x0C, 0x85, 0x01 });
-                var form = Dict(doc, true, "/Type", "/XObject", "/Subtype", "/Form", "/BBox", Array(doc, 0, 0, 10, 10), "/Ref", Dict(doc, false, "/F", "other.pdf", "/Page", 0));
-                form.CreateStream(new byte[0]);
-                doc.Pages[1].Resources.Elements["/XObject"] = Dict(doc, false, "/Im1", image.Reference, "/Fm1", form.Reference);
-                SetContent(doc.Pages[1], "q 10 0 0 10 100 100 cm /Im1 Do Q q /Fm1 Do Q");
-            });
+            var images = Images(_folder, doc => SetContent(doc.Pages[1], "q 10 0 0 10 100 100 cm /Im1 Do Q q /Fm1 Do Q"));
 
             var engine = RunPdfium(new[] { images, Plain() },
                 PdfRule("R1", "{AB632441-31C1-4C1A-886D-E849B5CDBD9D}", "compression_name", "LZWDecode", "save_result_to", "r_lzw_pages_[mod_param:#index]", "save_success_to", "", "save_error_to", "", "report_text", ""),
@@ -273,16 +224,7 @@ namespace Enterprise.Tests
         [Fact]
         public void PortfolioAndAttachmentsAreFound()
         {
-            var portfolio = Write(_folder, "portfolio.pdf", 1, doc =>
-            {
-                doc.Internals.Catalog.Elements["/Extensions"] = Dict(doc, false, "/ADBE", Dict(doc, false, "/BaseVersion", "/1.7", "/ExtensionLevel", 3));
-                doc.Internals.Catalog.Elements["/Collection"] = Dict(doc, false, "/Type", "/Collection");
-            });
-            var attached = Write(_folder, "attached.pdf", 1, doc =>
-            {
-                doc.AddEmbeddedFile("tool.exe", new MemoryStream(new byte[] { 1, 2, 3 }));
-                doc.AddEmbeddedFile("data.csv", new MemoryStream(Encoding.ASCII.GetBytes("a,b")));
-            });
+            var (portfolio, attached) = Portfolio(_folder);
 
             var engine = RunPdfium(new[] { portfolio, attached, Plain() },
                 PdfRule("R1", "{739C6325-B57F-402A-A641-67AF15E4F430}", "invalid_embedded_file_types", "\\.exe$", "save_result_to", "r_attached_[mod_param:#index]"));
@@ -295,11 +237,7 @@ namespace Enterprise.Tests
         [Fact]
         public void DocumentLevelAndOtherJavaScriptIsFound()
         {
-            var scripted = Write(_folder, "scripted.pdf", 1, doc =>
-            {
-                var js = Dict(doc, true, "/S", "/JavaScript", "/JS", "app.alert('hi');");
-                doc.Internals.Catalog.Elements["/Names"] = Dict(doc, false, "/JavaScript", Dict(doc, false, "/Names", Array(doc, "init", js.Reference)));
-            });
+            var scripted = Scripted(_folder);
             var button = Write(_folder, "button.pdf", 1, doc =>
                 doc.Pages[0].Annotations.Elements.Add(Dict(doc, true, "/Type", "/Annot", "/Subtype", "/Link", "/Rect", Array(doc, 10, 10, 60, 30),
                     "/A", Dict(doc, true, "/S", "/JavaScript", "/JS", "this.print();").Reference)));
@@ -316,13 +254,7 @@ namespace Enterprise.Tests
         [Fact]
         public void NonStandardFontsThatAreNotEmbeddedAreReported()
         {
-            var fonts = Write(_folder, "fonts.pdf", 1, doc =>
-            {
-                var fontDict = (PdfDictionary)doc.Pages[0].Resources.Elements["/Font"];
-                fontDict.Elements["/F2"] = Dict(doc, true, "/Type", "/Font", "/Subtype", "/TrueType", "/BaseFont", "/Verdana").Reference;
-                fontDict.Elements["/F3"] = Dict(doc, true, "/Type", "/Font", "/Subtype", "/TrueType", "/BaseFont", "/Arial").Reference;
-                SetContent(doc.Pages[0], "BT /F1 12 Tf 72 720 Td (Helvetica) Tj ET BT /F2 12 Tf 72 700 Td (Verdana) Tj ET BT /F3 12 Tf 72 680 Td (Arial) Tj ET");
-            });
+            var fonts = Fonts(_folder, doc => SetContent(doc.Pages[0], "BT /F1 12 Tf 72 720 Td (Helvetica) Tj ET BT /F2 12 Tf 72 700 Td (Verdana) Tj ET BT /F3 12 Tf 72 680 Td (Arial) Tj ET"));
 
             var engine = RunPdfium(new[] { fonts, Plain() },
                 PdfRule("R1", "{68A9D9E6-48C3-486F-8331-A3E28C96C08A}", "valid_fonts_list", "arial", "check_type", "not_embedded", "save_result_to", "r_fonts_[mod_param:#index]"));
@@ -352,13 +284,7 @@ namespace Enterprise.Tests
         [Fact]
         public void PasswordAndPermissionProtectionAreReported()
         {
-            var locked = Write(_folder, "locked.pdf", 1, doc => doc.SecuritySettings.UserPassword = "secret");
-            var restricted = Write(_folder, "restricted.pdf", 1, doc =>
-            {
-                doc.SecuritySettings.OwnerPassword = "owner";
-                doc.SecuritySettings.PermitPrint = false;
-                doc.SecuritySettings.PermitFullQualityPrint = false;
-            });
+            var (locked, restricted) = Protected(_folder);
 
             var engine = RunPdfium(new[] { locked, restricted, Plain() },
                 PdfRule("R1", "{32A09AE6-EA33-4CD7-8331-1BA20D2445DD}", "check_mode", "cannot_open, no_print, owner_password", "save_result_to", "r_protection_[mod_param:#index]"));
