@@ -58,11 +58,12 @@ namespace Api.Tests
             var shortLived = new InternalAccessTokenOptions
             {
                 Certificate = options.Certificate, Issuer = options.Issuer, Audience = options.Audience,
-                MaxLifeTime = TimeSpan.FromSeconds(1), MinLifeTime = TimeSpan.Zero
+                MaxLifeTime = TimeSpan.FromSeconds(3), MinLifeTime = TimeSpan.Zero
             };
             var expiring = new InternalAccessTokenProvider(shortLived).GetToken();
+            // exp is whole seconds, so the token has 2 to 3 s left here, room for a busy machine.
             Assert.NotNull(validator.Validate(expiring));
-            Thread.Sleep(1500);
+            Thread.Sleep(3500);
             Assert.Null(validator.Validate(expiring));
             Assert.Null(validator.Validate(expiring.Substring(0, expiring.Length - 4) + "AAAA"));
         }

@@ -57,7 +57,7 @@ namespace Enterprise.Tests
         /// assembly, as in out/; here 002 is a shadow copy (without shadow copies Mono would give the test
         /// domain the test host's older Newtonsoft.Json), so the built connector folder is copied beside it.
         /// </summary>
-        public static void CopyConnectorBesideGlobals()
+        internal static void CopyConnectorBesideGlobals()
         {
             var from = Path.Combine(OutDir, "WorkflowExtensions", "docuBridge");
             var to = Path.Combine(Path.GetDirectoryName(typeof(ZALVAVIA.Automator.Globals.FoundationClientHelper).Assembly.Location), "WorkflowExtensions", "docuBridge");
