@@ -69,6 +69,22 @@ namespace ZALVAVIA.Automator
             _subReports.Clear();
 
             ReportFolder = reportPath;
+            // With r_create_datetime_folder each run reports into its own date-time subfolder,
+            // which becomes r_report_path: the engine looks for earlier runs beside it and
+            // removes it after a trigger run.
+            if (_extension.GetVariable<bool>("r_create_datetime_folder", false))
+            {
+                var folderName = DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss");
+                ReportFolder = Path.Combine(reportPath, folderName);
+                for (int i = 2; Directory.Exists(ReportFolder); i++)
+                {
+                    ReportFolder = Path.Combine(reportPath, folderName + "_" + i);
+                }
+
+                _extension.SetVariable("r_report_path", ReportFolder);
+                _extension.SetVariable("r_report_path_backslash", ReportFolder + "\\");
+            }
+
             ReportSubFolder = Path.Combine(ReportFolder, "files");
             Directory.CreateDirectory(ReportSubFolder);
 
@@ -260,9 +276,9 @@ namespace ZALVAVIA.Automator
 
         /// <summary>
         /// Adds one subject row set to a check. An info subject carries an infoonly marker and does
-        /// not count; a finding adds 1 to the check's count. With omitDuplicates, a row already
-        /// under the same subject drops the call. For a rule with a report name the data become the
-        /// columns of one row, which also goes to that sub report.
+        /// not count; a finding adds 1 to the check's count. With omitDuplicates, a call whose rows
+        /// all stand under the same subject already is dropped. For a rule with a report name the
+        /// data become the columns of one row, which also goes to that sub report.
         /// </summary>
         public void AddFinding(string ruleId, string subjectTitle, string[] data, bool isInfo, bool omitDuplicates = true, bool isRaw = false)
         {
@@ -292,7 +308,7 @@ namespace ZALVAVIA.Automator
             }
 
             var subject = FindSubject(findings, subjectTitle, isInfo);
-            if (omitDuplicates && subject != null && rows.Any(row => subject.SelectNodes("finding").Cast<XmlNode>().Any(f => f.OuterXml == row.OuterXml)))
+            if (omitDuplicates && subject != null && rows.Count > 0 && rows.All(row => subject.SelectNodes("finding").Cast<XmlNode>().Any(f => f.OuterXml == row.OuterXml)))
             {
                 return;
             }

@@ -397,11 +397,12 @@ namespace ZALVAVIA.Automator
                 }
 
                 // Duplicates are only detected for findings stored one item each. A new finding is
-                // dropped when the same subject already holds an identical Detail.
+                // dropped when the same subject already holds an identical Detail for each of its
+                // items (the count correction added after them is not one of them).
                 if (omitDuplicates && string.IsNullOrEmpty(activity.ReportName))
                 {
-                    if (group.Findings.Where(f => f.Subject == subjectTitle)
-                        .Any(f => findings.Any(newFinding => newFinding.Detail == f.Detail)))
+                    var newFindings = findings.Take(data.Count()).ToList();
+                    if (newFindings.Count > 0 && newFindings.All(newFinding => group.Findings.Any(f => f.Subject == subjectTitle && f.Detail == newFinding.Detail)))
                     {
                         return;
                     }
