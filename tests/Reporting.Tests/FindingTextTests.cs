@@ -1,0 +1,57 @@
+using System.IO;
+using System.Linq;
+using System.Xml;
+using System.Xml.Serialization;
+using Xunit;
+using ZALVAVIA.Automator;
+using Zalvavia.JobManagementServices.Report.Contracts.v1.XmlReport;
+using static Enterprise.Tests.EngineTestHost;
+
+namespace Enterprise.Tests
+{
+    public class FindingTextTests
+    {
+        private const string Severities = "<severities default_color=\"Green\"><severity level=\"1\" name=\"Error\" reportcolor=\"Red\"/></severities>";
+
+        /// <summary>Runs the rules into the HTML report (059) and gives the rows of each finding subject of R1.</summary>
+        private static string[][] RunToReport(string rules, params string[] runtimeVariables)
+        {
+            var engine = Start();
+            var profile = Path.Combine(NewTempFolder("profile"), "profile.xml");
+            File.WriteAllText(profile, Profile(rules, "None", "").Replace("<settings>", Severities + "<settings>"));
+            engine.SetupWorkflowProfile(profile, "en-US");
+            var reportPath = NewTempFolder("report");
+            engine.SetupApplication("", "", reportPath, "HTML");
+            for (int i = 0; i + 1 < runtimeVariables.Length; i += 2)
+                engine.RuntimeData.Set(runtimeVariables[i], runtimeVariables[i + 1]);
+            engine.RunProfile();
+
+            using (var reader = XmlReader.Create(Path.Combine(reportPath, engine.RuntimeData.Reporting.GetMainXmlReportFileName())))
+            {
+                var report = (Report)new XmlSerializer(typeof(Report)).Deserialize(reader);
+                var check = report.Groups.SelectMany(g => g.Elements).OfType<ReportCheck>().Single(c => c.Id == "R1");
+                return check.Findings.Subjects.Select(s => s.Findings.ToArray()).ToArray();
+            }
+        }
+
+        [Fact]
+        public void FindingsSharingOneRowAreBothReported()
+        {
+            // "List Variables" (050) reports each variable as one finding: its name and its value.
+            var rows = RunToReport(Rule("R1", "{3F4821DD-89F4-458F-8687-0D406F838C72}", "filter", "^r_pdf_version_"),
+                "r_pdf_version_a", "1.4", "r_pdf_version_b", "1.4");
+
+            Assert.Equal(new[] { "r_pdf_version_a", "1.4", "r_pdf_version_b", "1.4" }, rows.Single());
+        }
+
+        [Fact]
+        public void TransitionFindingShowsBackboneAndSequence()
+        {
+            // 020's transition check: sequence 0000 used the later backbone ich_4.0.
+            var rows = RunToReport(Rule("R1", "{570D9FFB-EF8C-46DD-898B-E31B7FDBEE99}", "check_transition_for", "ich_"),
+                "r_backbones_found_current_sequence", "ich_3.2", "r_backbones_found_previous_sequences", "0000#ich_4.0");
+
+            Assert.Equal("Backbone ich_4.0(?) was already used in sequence 0000", rows.Single().Single());
+        }
+    }
+}
