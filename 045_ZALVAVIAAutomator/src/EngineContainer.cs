@@ -610,6 +610,7 @@ namespace ZALVAVIA.Automator
             }
 
             RuntimeData.Set("r_app_sequence", sequence);
+            IdentifyBackbones(applicationPath, sequence);
 
             // Without an activated license holding the parallel-execution feature, thread count is
             // forced to 0; otherwise an unset value (-1) gets the optimal count and a restored
@@ -663,6 +664,64 @@ namespace ZALVAVIA.Automator
                     Logger.Info(handler => handler("Second Restore of variables from {0}", restoreFrom));
                 }
             }
+        }
+
+        /// <summary>
+        /// Identifies the backbones of the sequence under check (Sequence empty) and of the
+        /// application's other sequences (Sequence is the folder name): files whose path in the
+        /// sequence matches the IndexFiles pattern of a definition the profile allows and whose
+        /// content matches its IdentXPath. The text forms list "id" for the current sequence and
+        /// "sequence#id" for the previous and next ones, comma-separated, as 020 XMLAnalysis2 reads
+        /// them. Without a backbone r_backbones_found is null, which the checks report.
+        /// </summary>
+        private void IdentifyBackbones(string applicationPath, string sequence)
+        {
+            if (ProfileData.Format.Equals("None"))
+            {
+                return;
+            }
+
+            var singleFile = ProfileData.Format.Equals("File") && File.Exists(applicationPath);
+            var folders = new SortedDictionary<string, string>(StringComparer.Ordinal) { { "", RuntimeData.Get("r_sequence_path_original", "") } };
+            if (!singleFile && !string.IsNullOrEmpty(sequence))
+            {
+                foreach (var folder in Directory.GetDirectories(RuntimeData.Get("r_app_path_original", "")).Where(f => !Path.GetFileName(f).Equals(sequence)))
+                {
+                    folders[Path.GetFileName(folder)] = folder;
+                }
+            }
+
+            var found = new List<IdentifiedBackbone>();
+            foreach (var folder in folders.Where(f => singleFile || Directory.Exists(f.Value)))
+            {
+                foreach (var file in singleFile ? new[] { applicationPath } : Directory.GetFiles(folder.Value, "*", SearchOption.AllDirectories))
+                {
+                    var name = singleFile ? Path.GetFileName(file) : file.Substring(folder.Value.Length).TrimStart('/', '\\');
+                    var definitions = ProfileData.BackboneDefinitions.Where(d => d.Value.IsAllowed && !string.IsNullOrEmpty(d.Value.IndexFiles) &&
+                        System.Text.RegularExpressions.Regex.IsMatch(name, d.Value.IndexFiles, System.Text.RegularExpressions.RegexOptions.IgnoreCase)).ToDictionary(d => d.Key, d => d.Value);
+                    var backbones = new List<IdentifiedBackbone>();
+                    try
+                    {
+                        if (definitions.Count > 0)
+                        {
+                            AutoDetect.FindBackbones(XmlHelper.LoadXmlFile(file, DtdProcessing.Ignore), file, definitions, ref backbones);
+                        }
+                    }
+                    catch (Exception exception)
+                    {
+                        Logger.Error(handler => handler("Could not identify the backbones in {0}", file), exception);
+                    }
+
+                    backbones.ForEach(b => b.Sequence = folder.Key);
+                    found.AddRange(backbones);
+                }
+            }
+
+            var others = found.Where(b => b.Sequence.Length > 0).ToList();
+            RuntimeData.Set(Def.R_BACKBONES_FOUND, found.Count > 0 ? found : null);
+            RuntimeData.Set(Def.R_BACKBONES_FOUND_CURRENT_SEQUENCE, string.Join(",", found.Where(b => b.Sequence.Length == 0).Select(b => b.Id).Distinct()));
+            RuntimeData.Set(Def.R_BACKBONES_FOUND_PREVIOUS_SEQUENCES, string.Join(",", others.Where(b => string.CompareOrdinal(b.Sequence, sequence) < 0).Select(b => b.Sequence + "#" + b.Id).Distinct()));
+            RuntimeData.Set(Def.R_BACKBONES_FOUND_NEXT_SEQUENCES, string.Join(",", others.Where(b => string.CompareOrdinal(b.Sequence, sequence) > 0).Select(b => b.Sequence + "#" + b.Id).Distinct()));
         }
 
         /// <summary>
