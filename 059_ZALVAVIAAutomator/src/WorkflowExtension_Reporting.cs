@@ -713,8 +713,9 @@ namespace ZALVAVIA.Automator
             {
                 ar.ParametersUsed = activity.Implementations;
 
-                XmlNode importNode = ar.ActivityReport.ImportNode(xmlNode, true);
-                ar.ActivityReport.AppendChild(importNode);
+                // A rule that did not run (disabled) has no findings block: its report stays empty.
+                if (xmlNode != null)
+                    ar.ActivityReport.AppendChild(ar.ActivityReport.ImportNode(xmlNode, true));
             }
             else
             {

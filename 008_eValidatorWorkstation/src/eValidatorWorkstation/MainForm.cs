@@ -30,7 +30,8 @@ namespace eValidatorWorkstation
         private readonly ToolStripButton _btnReport = new ToolStripButton { Enabled = false };
         private readonly ToolStripButton _btnOptions = new ToolStripButton();
         private readonly ToolStripButton _btnUpdates = new ToolStripButton();
-        private readonly ToolStripTextBox _txtSearch = new ToolStripTextBox();
+        // Mono sizes a tool strip text box by its text; the minimum keeps the empty box 100 wide.
+        private readonly ToolStripTextBox _txtSearch = new ToolStripTextBox { TextBox = { MinimumSize = new Size(100, 0) } };
         private readonly ToolStripButton _btnSearch = new ToolStripButton();
         private readonly Label _lblApplication = new Label { AutoSize = true, Dock = DockStyle.Left, Padding = new Padding(3, 6, 3, 0) };
         private readonly TextBox _txtApplication = new TextBox { Dock = DockStyle.Fill };

@@ -235,7 +235,7 @@ namespace eValidatorWorkstation
                         _view.ShowMessage(I18N.L10NEx(LocalDef.I18N_CANNOT_OVERWRITE_PROTECTED_PROFILE, "A protected profile cannot be overwritten."), MessageBoxIcon.Error);
                         return false;
                     }
-                    Handler.Save(Util.Profile, false, true, false);
+                    Handler.Save(Util.Profile, true, true, false);
                     Handler.ResetDirty(false);
                 }
             }
@@ -298,6 +298,7 @@ namespace eValidatorWorkstation
             try
             {
                 Handler.Reset();
+                ApplyModifiedSettings();
                 Handler.SetRuntimeVariable("r_app_format", format);
                 Handler.SetRuntimeVariable("r_create_datetime_folder", Util.IsCreateDateTimeFolder);
                 Handler.SetRuntimeVariable("r_app_sequence_initial", Util.InitialSequenceNumber);
@@ -334,6 +335,41 @@ namespace eValidatorWorkstation
             IsValidating = true;
             worker.RunWorkerAsync();
             return true;
+        }
+
+        /// <summary>
+        /// Applies the settings and switches of the command line and the configuration to the
+        /// loaded profile, as the console does: settings, action parameters (rule_param or
+        /// rule!index_param), enabled items and severities, in that order.
+        /// </summary>
+        private void ApplyModifiedSettings()
+        {
+            foreach (var setting in Util.CustomSettings)
+            {
+                if (setting.Key.StartsWith("r_"))
+                    Handler.SetRuntimeVariable(setting.Key, setting.Value);
+                else
+                    Handler.SetProfileVariable(setting.Key, setting.Value, true, false);
+            }
+            foreach (var param in Util.CustomParams)
+            {
+                try
+                {
+                    string rule = param.Key.Substring(0, param.Key.IndexOf("_"));
+                    int index = rule.Contains("!") ? Convert.ToInt32(rule.Substring(rule.IndexOf("!") + 1)) : -1;
+                    Handler.SetActionParameter(rule.Split('!')[0], index, param.Key.Substring(param.Key.IndexOf("_") + 1), param.Value);
+                }
+                catch (Exception e)
+                {
+                    Logger.Error(handler => handler("Error in set_param {0}", param.Key), e);
+                }
+            }
+            foreach (string guid in Util.CustomEnable)
+                Handler.DisableEnableItem(guid, true, false);
+            foreach (string guid in Util.CustomDisable.SelectMany(names => names.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)))
+                Handler.DisableEnableItem(guid, false, false);
+            foreach (var severity in Util.CustomSeverity)
+                Handler.ChangeActivitySeverity(severity.Key, severity.Value);
         }
 
         /// <summary>
