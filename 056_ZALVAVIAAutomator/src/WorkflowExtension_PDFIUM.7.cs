@@ -216,7 +216,7 @@ namespace ZALVAVIA.Automator
             string var_name_success = Extension.GetParamResolved("save_success_to", ___ap, modParams);
             string var_name_error = Extension.GetParamResolved("save_error_to", ___ap, modParams);
 
-            string caseSensitive = Extension.GetParamResolved("case_sensitive", ___ap, modParams);
+            string caseSensitive = Extension.GetParamResolved("case_sensitive", ___ap, modParams, false, "");
 
             if (!string.IsNullOrEmpty(var_result))
                 Extension.SetVariable(var_result, ""); //clear previous results

@@ -586,6 +586,7 @@ namespace ZALVAVIA.Automator
                         pageDoc.Dispose();
                     }
                 }
+                if (!string.IsNullOrEmpty(successVar)) Extension.SetVariable<string>(successVar, "true");
                 try
                 {
                     if (closeDocument) doc.Close(modParams);

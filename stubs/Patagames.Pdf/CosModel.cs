@@ -33,6 +33,52 @@ namespace Patagames.Pdf.Net
         {
             Doc = Read(file);
             Trailer = (Sharp.PdfDictionary)TrailerProperty.GetValue(Doc);
+            KeepUnencryptedStreams(file);
+        }
+
+        /// <summary>
+        /// PDFsharp decrypted the strings and streams of an encrypted file on reading, but reads
+        /// streams stored without encryption as pdfium does not: it leaves a /Crypt filter (already
+        /// applied) to the stream filters, which do not know it, and decrypts the metadata streams of
+        /// a file with /EncryptMetadata false, whose data is stored as it is. So /Crypt leaves the
+        /// filters, and such metadata is taken from a read of the file as stored (its trailers'
+        /// /Encrypt renamed, which keeps every offset).
+        /// </summary>
+        private void KeepUnencryptedStreams(byte[] file)
+        {
+            Sharp.PdfDictionary encrypt = Resolve(Trailer.Elements["/Encrypt"]) as Sharp.PdfDictionary;
+            if (encrypt == null) return;
+            bool plainMetadata = Resolve(encrypt.Elements["/EncryptMetadata"]) is Sharp.PdfBoolean flag && !flag.Value;
+            Sharp.PdfDocument stored = null;
+            foreach (Sharp.PdfDictionary dict in Doc.Internals.GetAllObjects().OfType<Sharp.PdfDictionary>().Where(d => d.Stream != null && d.Reference != null))
+            {
+                Sharp.PdfItem filter = Resolve(dict.Elements["/Filter"]);
+                if (filter is Sharp.PdfName name ? name.Value == "/Crypt" : filter is Sharp.PdfArray filters && filters.Elements.Count > 0 && Resolve(filters.Elements[0]) is Sharp.PdfName first && first.Value == "/Crypt")
+                {
+                    // Crypt is the first filter of an array (ISO 32000-1, 7.4.10)
+                    if (filter is Sharp.PdfArray array && array.Elements.Count > 1)
+                    {
+                        array.Elements.RemoveAt(0);
+                        if (Resolve(dict.Elements["/DecodeParms"]) is Sharp.PdfArray parms && parms.Elements.Count > 0) parms.Elements.RemoveAt(0);
+                    }
+                    else
+                    {
+                        dict.Elements.Remove("/Filter");
+                        dict.Elements.Remove("/DecodeParms");
+                    }
+                }
+                else if (plainMetadata && dict.Elements.GetName("/Type") == "/Metadata")
+                {
+                    if (stored == null)
+                    {
+                        Encoding latin1 = Encoding.GetEncoding(28591);
+                        string text = Regex.Replace(latin1.GetString(file), @"/Encrypt(?=\s+[0-9]+\s+[0-9]+\s+R)", "/Encrypx");
+                        stored = PdfReader.Open(new MemoryStream(latin1.GetBytes(text)), PdfDocumentOpenMode.Import);
+                    }
+                    Sharp.PdfDictionary asStored = stored.Internals.GetObject(dict.Reference.ObjectID) as Sharp.PdfDictionary;
+                    if (asStored != null && asStored.Stream != null) dict.Stream.Value = asStored.Stream.Value;
+                }
+            }
         }
 
         /// <summary>Reads a file; one PDFsharp cannot read as it is is read with a rebuilt cross-reference table.</summary>
