@@ -17,7 +17,8 @@ namespace ZALVAVIA.Automator
     /// ForEach is either "[while]", which repeats until a rule of the pass is an exit point that
     /// completed, or a list of values, optionally preceded by a parameter name ("pdf={{r_files}}").
     /// The list is a "{{variable}}" holding a collection, whose items are taken as they are, or
-    /// text whose "|"-separated parts are the values after variables are resolved. Each pass gets
+    /// text whose "|"-separated parts are the values after variables are resolved, or
+    /// "[xpath]<XPath>[file]<XML file>", whose values are the XmlNodes selected. Each pass gets
     /// the value in the mod params under "loop_variable" and under the name, with "#index".
     /// </summary>
     [System.Serializable()]
@@ -220,7 +221,28 @@ namespace ZALVAVIA.Automator
                 foreach (var kvp in modParams)
                     source = source.Replace(string.Format(Def.PROFILE_MOD_PARAM_EXPRESSION, kvp.Key), kvp.Value.Value?.ToString());
 
-            return ProfileData.ResolveVariables(source, false).Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
+            source = ProfileData.ResolveVariables(source, false);
+
+            // "[xpath]<XPath>[file]<XML file>", as an XPath helper is written, gives the nodes that
+            // the XPath selects in the file (its DTD is not read); a file or XPath that fails gives none.
+            var file = source.LastIndexOf("[file]");
+            if (source.StartsWith("[xpath]") && file > 0)
+            {
+                try
+                {
+                    var document = new XmlDocument();
+                    using (var reader = XmlReader.Create(source.Substring(file + 6).Trim(), new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore }))
+                        document.Load(reader);
+                    return document.SelectNodes(source.Substring(7, file - 7));
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error(handler => handler("Loop {0}: {1}", Name, source), ex);
+                    return new object[0];
+                }
+            }
+
+            return source.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         internal void SaveToXml(XmlNode nParent, bool resolveLinkedTo, bool updateResX)
