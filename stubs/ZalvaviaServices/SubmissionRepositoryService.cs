@@ -43,10 +43,23 @@ namespace ZalvaviaServices
             {
                 return new SequenceResultDto
                 {
-                    Sequences = Store.Sequences.Where(s => s.ApplicationId == r["id"]).ToList(),
+                    Sequences = Store.Sequences.Where(s => s.ApplicationId == r["id"]).Select(WithActionsSummary).ToList(),
                     InvalidApp = Store.Applications.All(a => a.Id != r["id"])
                 };
             }
+        }
+
+        /// <summary>
+        /// The service always sends a sequence's actions summary: the one in its data, its missing
+        /// parts (and a missing summary) empty.
+        /// </summary>
+        private static SequenceDto WithActionsSummary(SequenceDto sequence)
+        {
+            var summary = sequence.ActionsSummary = sequence.ActionsSummary ?? new SequenceActionsSummaryDto();
+            summary.ActionStates = summary.ActionStates ?? new Dictionary<string, ActionStateDto>();
+            summary.ChildActionStates = summary.ChildActionStates ?? new Dictionary<string, ActionStateDto>();
+            summary.RunningActions = summary.RunningActions ?? new List<string>();
+            return sequence;
         }
     }
 }
