@@ -557,9 +557,9 @@ namespace ZALVAVIA.eValidator
 
                 List<string> leafIds = new List<string>();
 
-                // Targets are matched in lower case, pipe-separated, and must equal the full path
-                // built from base_path and each href.
-                fileNames.AddRange((file_path.ToLower().Split('|')));
+                // Targets are matched in lower case with '\' separators, pipe-separated, and must
+                // equal the full path built from base_path and each href.
+                fileNames.AddRange((file_path.ToLower().Replace('/', '\\').Split('|')));
 
                 // The xxx prefix must be bound by the namespace manager returned above.
                 foreach (XmlNode leaf in xmldoc.SelectNodes(@"//xxx:leaf", nsmgr))

@@ -572,7 +572,7 @@ namespace ZALVAVIA.eValidator
                            "ancestor::m5-3-5-2-study-reports-of-uncontrolled-clinical-studies]";
             }
 
-            string strAppName = strAppPath.Substring(strAppPath.LastIndexOf("\\") + 1);
+            string strAppName = Path.GetFileName(strAppPath);
 
             // Initialize a variable for current sequence in case it is missing
             if (String.IsNullOrEmpty(seqNo))
@@ -673,7 +673,7 @@ namespace ZALVAVIA.eValidator
                     // do not go to sequences newer than the current sequence
                     break;
                 }
-                var strAppPathChild = dAppChildDir.Value.Substring(0, dAppChildDir.Value.LastIndexOf("\\"));
+                var strAppPathChild = Path.GetDirectoryName(dAppChildDir.Value);
                 Logger.Info("Calculating current view, sequence " + dAppChildDir.Key);
                 ProcessSequence(act, strAppPathChild, dAppChildDir.Key, strXPath, xCurrentView, bParseDTD, fileTypes);
             }
@@ -682,7 +682,7 @@ namespace ZALVAVIA.eValidator
             if (!String.IsNullOrEmpty(groupingApp) && !String.IsNullOrEmpty(groupingSeq))
             {
                 Logger.Info("Calculating current view, sequence " + seqNo);
-                ProcessSequence(act, Path.Combine(strAppPath.Substring(0, strAppPath.LastIndexOf("\\")), groupingApp), groupingSeq, strXPath, xCurrentView, bParseDTD, fileTypes);
+                ProcessSequence(act, Path.Combine(Path.GetDirectoryName(strAppPath), groupingApp), groupingSeq, strXPath, xCurrentView, bParseDTD, fileTypes);
             }
 
             // update current sequence attribute

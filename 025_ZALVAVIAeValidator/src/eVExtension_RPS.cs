@@ -225,10 +225,9 @@ namespace ZALVAVIA.eValidator
                 return;
             }
 
-            // This is the index file's directory including the trailing backslash. For example,
-            // C:\app\0001\index.xml becomes C:\app\0001\. A path with no backslash yields an empty
-            // string.
-            var _applicationFolder = indexFile.Substring(0, indexFile.LastIndexOf(@"\") + 1);
+            // This is the index file's directory. For example, C:\app\0001\index.xml becomes
+            // C:\app\0001. A path with no folder yields an empty string.
+            var _applicationFolder = Path.GetDirectoryName(indexFile);
 
             // cycle thru all nodes based on parameter "xpath"
             foreach (XmlNode node in _xml.SelectNodes(xpath, _xmlns))

@@ -541,13 +541,13 @@ namespace ZALVAVIA.Automator
             {
                 RuntimeData.Set("r_app_single_file", applicationPath);
                 RuntimeData.Set("r_app_path_backslash", Path.GetDirectoryName(applicationPath).EndsWith("\\") ? Path.GetDirectoryName(applicationPath) : Path.GetDirectoryName(applicationPath) + "\\");
-                // r_app_path is lower-cased and has no trailing backslash; r_app_path_original
-                // keeps the original case.
-                RuntimeData.Set("r_app_path", Path.GetDirectoryName(applicationPath).EndsWith("\\") ? Path.GetDirectoryName(applicationPath).ToLower().Substring(0, Path.GetDirectoryName(applicationPath).Length - 1) : Path.GetDirectoryName(applicationPath).ToLower());
+                // r_app_path keeps the path's case and has no trailing backslash, as
+                // r_app_path_original.
+                RuntimeData.Set("r_app_path", Path.GetDirectoryName(applicationPath).EndsWith("\\") ? Path.GetDirectoryName(applicationPath).Substring(0, Path.GetDirectoryName(applicationPath).Length - 1) : Path.GetDirectoryName(applicationPath));
                 RuntimeData.Set("r_app_path_original", Path.GetDirectoryName(applicationPath).EndsWith("\\") ? Path.GetDirectoryName(applicationPath).Substring(0, Path.GetDirectoryName(applicationPath).Length - 1) : Path.GetDirectoryName(applicationPath));
 
                 RuntimeData.Set("r_sequence_path", new FileInfo(applicationPath).Directory.FullName);
-                RuntimeData.Set("r_sequence_path_backslash", new FileInfo(applicationPath).Directory.FullName.ToLower() + "\\");
+                RuntimeData.Set("r_sequence_path_backslash", new FileInfo(applicationPath).Directory.FullName + "\\");
                 RuntimeData.Set("r_sequence_path_original", new FileInfo(applicationPath).Directory.FullName);
 
                 RuntimeData.Set("r_app_name", new FileInfo(applicationPath).Name);
@@ -555,7 +555,7 @@ namespace ZALVAVIA.Automator
 
                 try
                 {
-                    appParent = Directory.GetParent(new FileInfo(applicationPath).Directory.FullName.ToLower().EndsWith("\\") ? applicationPath.ToLower().Substring(0, applicationPath.Length - 1) : applicationPath).FullName.ToLower();
+                    appParent = Directory.GetParent(new FileInfo(applicationPath).Directory.FullName.EndsWith("\\") ? applicationPath.Substring(0, applicationPath.Length - 1) : applicationPath).FullName;
                 }
                 catch
                 {
@@ -567,15 +567,15 @@ namespace ZALVAVIA.Automator
             else if (!ProfileData.Format.Equals("None"))
             {
                 var root = new DirectoryInfo(applicationPath).FullName.EndsWith("\\") ? new DirectoryInfo(applicationPath).FullName.Substring(0, new DirectoryInfo(applicationPath).FullName.Length - 1) : new DirectoryInfo(applicationPath).FullName;
-                RuntimeData.Set("r_app_path_backslash", root.ToLower() + "\\");
-                RuntimeData.Set("r_app_path", root.ToLower());
+                RuntimeData.Set("r_app_path_backslash", root + "\\");
+                RuntimeData.Set("r_app_path", root);
                 RuntimeData.Set("r_app_path_original", root);
-                RuntimeData.Set("r_sequence_path", Path.Combine(root, sequence).ToLower());
-                RuntimeData.Set("r_sequence_path_backslash", Path.Combine(root, sequence).ToLower() + "\\");
+                RuntimeData.Set("r_sequence_path", Path.Combine(root, sequence));
+                RuntimeData.Set("r_sequence_path_backslash", Path.Combine(root, sequence) + "\\");
                 RuntimeData.Set("r_sequence_path_original", Path.Combine(root, sequence));
 
                 RuntimeData.Set("r_app_name", new DirectoryInfo(applicationPath).Name);
-                RuntimeData.Set("r_app_folder", new DirectoryInfo(applicationPath).Name.ToLower() + "\\");
+                RuntimeData.Set("r_app_folder", new DirectoryInfo(applicationPath).Name + "\\");
 
                 appParent = "";
                 // A drive root has no parent, so the parent stays empty then.
@@ -583,7 +583,7 @@ namespace ZALVAVIA.Automator
                 {
                     try
                     {
-                        appParent = Directory.GetParent(applicationPath.ToLower().EndsWith("\\") ? applicationPath.ToLower().Substring(0, applicationPath.Length - 1) : applicationPath).FullName.ToLower();
+                        appParent = Directory.GetParent(applicationPath.EndsWith("\\") ? applicationPath.Substring(0, applicationPath.Length - 1) : applicationPath).FullName;
                     }
                     catch
                     {
@@ -645,9 +645,9 @@ namespace ZALVAVIA.Automator
 
             // A drive root such as "C:\" keeps its backslash, since "C:" alone would mean the
             // current folder on that drive.
-            RuntimeData.Set("r_report_path", reportPath.EndsWith("\\") && !reportPath.EndsWith(":\\") ? reportPath.Substring(0, reportPath.Length - 1).ToLower() : reportPath.ToLower());
-            RuntimeData.Set("r_report_path_backslash", reportPath.EndsWith("\\") ? reportPath.ToLower() : reportPath.ToLower() + "\\");
-            RuntimeData.Set("r_report_path_org", reportPath.EndsWith("\\") && !reportPath.EndsWith(":\\") ? reportPath.Substring(0, reportPath.Length - 1).ToLower() : reportPath.ToLower());
+            RuntimeData.Set("r_report_path", reportPath.EndsWith("\\") && !reportPath.EndsWith(":\\") ? reportPath.Substring(0, reportPath.Length - 1) : reportPath);
+            RuntimeData.Set("r_report_path_backslash", reportPath.EndsWith("\\") ? reportPath : reportPath + "\\");
+            RuntimeData.Set("r_report_path_org", reportPath.EndsWith("\\") && !reportPath.EndsWith(":\\") ? reportPath.Substring(0, reportPath.Length - 1) : reportPath);
             RuntimeData.Set("r_report_format", reportFormat);
             InitializeReport(reportFormat);
 

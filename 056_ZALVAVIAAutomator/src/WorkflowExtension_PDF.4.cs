@@ -162,27 +162,27 @@ namespace ZALVAVIA.Automator
 
                     // A link to an expected module TOC is still passed to ReportBrokenLink so that
                     // a bad link to it is reported. Any other non-web link counts as unexpected.
-                    if (m1Exists && target.Equals(Path.Combine(directory, "m1\\m1-toc.pdf").ToLower()))
+                    if (m1Exists && target.Equals(Path.Combine(directory, "m1\\m1-toc.pdf").Replace('/', '\\').ToLower()))
                     {
                         matchM1 = true;
                         ReportBrokenLink(activity, implIDontNeedThis, link, tocFile);
                     }
-                    else if (m2Exists && target.Equals(Path.Combine(directory, "m2\\m2-toc.pdf").ToLower()))
+                    else if (m2Exists && target.Equals(Path.Combine(directory, "m2\\m2-toc.pdf").Replace('/', '\\').ToLower()))
                     {
                         matchM2 = true;
                         ReportBrokenLink(activity, implIDontNeedThis, link, tocFile);
                     }
-                    else if (m3Exists && target.Equals(Path.Combine(directory, "m3\\m3-toc.pdf").ToLower()))
+                    else if (m3Exists && target.Equals(Path.Combine(directory, "m3\\m3-toc.pdf").Replace('/', '\\').ToLower()))
                     {
                         matchM3 = true;
                         ReportBrokenLink(activity, implIDontNeedThis, link, tocFile);
                     }
-                    else if (m4Exists && target.Equals(Path.Combine(directory, "m4\\m4-toc.pdf").ToLower()))
+                    else if (m4Exists && target.Equals(Path.Combine(directory, "m4\\m4-toc.pdf").Replace('/', '\\').ToLower()))
                     {
                         matchM4 = true;
                         ReportBrokenLink(activity, implIDontNeedThis, link, tocFile);
                     }
-                    else if (m5Exists && target.Equals(Path.Combine(directory, "m5\\m5-toc.pdf").ToLower()))
+                    else if (m5Exists && target.Equals(Path.Combine(directory, "m5\\m5-toc.pdf").Replace('/', '\\').ToLower()))
                     {
                         matchM5 = true;
                         ReportBrokenLink(activity, implIDontNeedThis, link, tocFile);
@@ -462,7 +462,7 @@ namespace ZALVAVIA.Automator
                         continue;
                     }
 
-                    string target = Extension.BuildFullPath(directory, linkInfo.TargetFile).ToLower();
+                    string target = Extension.BuildFullPath(directory, linkInfo.TargetFile).ToLower().Replace('\\', Path.DirectorySeparatorChar);
 
                     // Lowercased in-sequence targets whose folder is not under the module TOC's
                     // folder are reported as incorrect. The check compares folder prefixes without
@@ -488,7 +488,7 @@ namespace ZALVAVIA.Automator
 
                 // The module TOC files themselves need not be linked from this TOC. Every other
                 // file under the module folder must match at least one link target.
-                if (!targetMatched && !filePath.EndsWith(@"m1\m1-toc.pdf") && !filePath.EndsWith(@"m2\m2-toc.pdf") && !filePath.EndsWith(@"m3\m3-toc.pdf") && !filePath.EndsWith(@"m4\m4-toc.pdf") && !filePath.EndsWith(@"m5\m5-toc.pdf"))
+                if (!targetMatched && !filePath.EndsWith(Path.Combine("m1", "m1-toc.pdf")) && !filePath.EndsWith(Path.Combine("m2", "m2-toc.pdf")) && !filePath.EndsWith(Path.Combine("m3", "m3-toc.pdf")) && !filePath.EndsWith(Path.Combine("m4", "m4-toc.pdf")) && !filePath.EndsWith(Path.Combine("m5", "m5-toc.pdf")))
                 {
                     Extension.FindingPDF(activity, implIDontNeedThis, tocFile, tocFile, false, I18N.AddWrapper("i18n_txt_rpt_pdf_missing_link_to") + filePath);
                 }

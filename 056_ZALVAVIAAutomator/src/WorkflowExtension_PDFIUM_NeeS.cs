@@ -99,27 +99,27 @@ namespace ZALVAVIA.Automator
 				foreach (var pdfLink in pdfLinks)
 				{
 					var rpath = Extension.BuildFullPath(csvDocroot, pdfLink.TargetFile).ToLower();
-					if (expectM1 && rpath.Equals(Path.Combine(csvDocroot, "m1\\m1-toc.pdf").ToLower()))
+					if (expectM1 && rpath.Equals(Path.Combine(csvDocroot, "m1\\m1-toc.pdf").Replace('/', '\\').ToLower()))
 					{
 						foundM1 = true;
 						ReportBrokenLink(activity, actionParamsIndex, pdfLink, tocFile);
 					}
-					else if (expectM2 && rpath.Equals(Path.Combine(csvDocroot, "m2\\m2-toc.pdf").ToLower()))
+					else if (expectM2 && rpath.Equals(Path.Combine(csvDocroot, "m2\\m2-toc.pdf").Replace('/', '\\').ToLower()))
 					{
 						foundM2 = true;
 						ReportBrokenLink(activity, actionParamsIndex, pdfLink, tocFile);
 					}
-					else if (expectM3 && rpath.Equals(Path.Combine(csvDocroot, "m3\\m3-toc.pdf").ToLower()))
+					else if (expectM3 && rpath.Equals(Path.Combine(csvDocroot, "m3\\m3-toc.pdf").Replace('/', '\\').ToLower()))
 					{
 						foundM3 = true;
 						ReportBrokenLink(activity, actionParamsIndex, pdfLink, tocFile);
 					}
-					else if (expectM4 && rpath.Equals(Path.Combine(csvDocroot, "m4\\m4-toc.pdf").ToLower()))
+					else if (expectM4 && rpath.Equals(Path.Combine(csvDocroot, "m4\\m4-toc.pdf").Replace('/', '\\').ToLower()))
 					{
 						foundM4 = true;
 						ReportBrokenLink(activity, actionParamsIndex, pdfLink, tocFile);
 					}
-					else if (expectM5 && rpath.Equals(Path.Combine(csvDocroot, "m5\\m5-toc.pdf").ToLower()))
+					else if (expectM5 && rpath.Equals(Path.Combine(csvDocroot, "m5\\m5-toc.pdf").Replace('/', '\\').ToLower()))
 					{
 						foundM5 = true;
 						ReportBrokenLink(activity, actionParamsIndex, pdfLink, tocFile);
@@ -330,7 +330,7 @@ namespace ZALVAVIA.Automator
 						if ((pdfLink.LinkType & LinkType.idoc) == LinkType.idoc) continue;
 						if ((pdfLink.LinkType & LinkType.rooted) == LinkType.rooted) continue;
 						if (string.IsNullOrEmpty(pdfLink.TargetFile)) continue;
-						var targetFile = Extension.BuildFullPath(rootFolder, pdfLink.TargetFile).ToLower();
+						var targetFile = Extension.BuildFullPath(rootFolder, pdfLink.TargetFile).ToLower().Replace('\\', Path.DirectorySeparatorChar);
 						if (!Path.GetDirectoryName(targetFile).StartsWith(Path.GetDirectoryName(tocFile), StringComparison.InvariantCultureIgnoreCase))
 						{
 							//this case should be handled in a different check
@@ -345,7 +345,7 @@ namespace ZALVAVIA.Automator
 							referenceFound = true;
 						}
 					}
-					if (!referenceFound && !file.EndsWith("m1\\m1-toc.pdf") && !file.EndsWith("m2\\m2-toc.pdf") && !file.EndsWith("m3\\m3-toc.pdf") && !file.EndsWith("m4\\m4-toc.pdf") && !file.EndsWith("m5\\m5-toc.pdf"))
+					if (!referenceFound && !file.EndsWith(Path.Combine("m1", "m1-toc.pdf")) && !file.EndsWith(Path.Combine("m2", "m2-toc.pdf")) && !file.EndsWith(Path.Combine("m3", "m3-toc.pdf")) && !file.EndsWith(Path.Combine("m4", "m4-toc.pdf")) && !file.EndsWith(Path.Combine("m5", "m5-toc.pdf")))
 					{
 						if (!suppressSuccessMessages)
 							Extension.FindingPDF(activity, actionParamsIndex, tocFile, tocFile, false, I18N.AddWrapper("i18n_txt_rpt_pdf_missing_link_to") + file);

@@ -854,7 +854,7 @@ namespace ZALVAVIA.Automator.Globals
         {
             var backboneName = "";
 
-            var appPath = GetVariable<string>("r_app_path").ToLower();
+            var appPath = GetVariable<string>("r_app_path").Replace('/', '\\');
             GetVariable<string>("r_sequence_path_backslash").ToLower();
             var appSequence = GetVariable<string>("r_app_sequence");
 
@@ -868,7 +868,7 @@ namespace ZALVAVIA.Automator.Globals
 
             if (!appPath.EndsWith("\\")) appPath = appPath + "\\";
 
-            currentIndexFile = currentIndexFile.ToLower();
+            currentIndexFile = currentIndexFile.Replace('/', '\\');
             // no backtranslation necessary, if the original file path contains the requested sequence:
             if (fileSequence.Equals(sequence)) return currentIndexFile;
 

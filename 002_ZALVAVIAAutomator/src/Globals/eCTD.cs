@@ -22,10 +22,10 @@ namespace ZALVAVIA.Automator.Globals
         /// <returns></returns>
         public static string GetSequenceFromFilePath(string file, string appPath, string altAppPaths)
         {
-            // All paths and the file are compared lower-cased. An empty altAppPaths just adds an
-            // empty entry, which is skipped.
-            string[] paths = (appPath + "|" + altAppPaths).ToLower().Split('|');
-            file = file.ToLower();
+            // All paths and the file are compared lower-cased, with '\' separators. An empty
+            // altAppPaths just adds an empty entry, which is skipped.
+            string[] paths = (appPath + "|" + altAppPaths).ToLower().Replace('/', '\\').Split('|');
+            file = file.ToLower().Replace('/', '\\');
             foreach (string p in paths)
             {
                 if (!string.IsNullOrEmpty(p))
