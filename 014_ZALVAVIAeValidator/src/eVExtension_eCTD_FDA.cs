@@ -207,7 +207,7 @@ namespace ZALVAVIA.eValidator
                 // If grouped child submission, rename to addendums
                 if (!String.IsNullOrEmpty(grpChildSubmId))
                 {
-                    dirCurrent = Extension.GetVariable<string>("r_app_path", "");
+                    dirCurrent = Extension.GetVariable<string>("r_app_path", "").ToLower();
                     dirParent = Extension.GetVariable<string>("r_app_name", "");
                     dirParent = System.Text.RegularExpressions.Regex.Match(dirParent, "(?i)^[a-z]*").Value + appNoCurrent;
                     dirCurrent = dirCurrent.Replace(Extension.GetVariable<string>("r_app_name", "").ToLower(), dirParent.ToLower());

@@ -505,7 +505,7 @@ namespace ZALVAVIA.Automator
                             {
                                 var cText = cXml.InnerText.ToLower().Replace("/", "\\");
 
-                                if (cText.Contains(file.ToLower().Replace(_runtimeData.Get<string>("r_app_path", ""), "").ToLower()))
+                                if (cText.Contains(file.ToLower().Replace(_runtimeData.Get<string>("r_app_path", "").ToLower(), "").ToLower()))
                                     contain = true;
                             }
 
@@ -525,7 +525,7 @@ namespace ZALVAVIA.Automator
                         {
                             var cText = findingXml.InnerText.ToLower().Replace("/", "\\");
 
-                            if (cText.Contains(file.ToLower().Replace(_runtimeData.Get<string>("r_app_path", ""), "").ToLower()))
+                            if (cText.Contains(file.ToLower().Replace(_runtimeData.Get<string>("r_app_path", "").ToLower(), "").ToLower()))
                             {
                                 Extension.FindingPDF(activity, 0, file, findingXml.ParentNode.SelectSingleNode("details").InnerText, false, findingXml.InnerText);
                             }

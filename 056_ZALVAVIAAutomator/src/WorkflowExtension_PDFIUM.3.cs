@@ -95,7 +95,7 @@ namespace ZALVAVIA.Automator
                             if (node_column.InnerText.Contains("//"))
                             {
                                 string tmpFilename = node_column.InnerText.ToLower().Replace("/", "\\");
-                                if (tmpFilename.Contains(file.ToLower().Replace(_runtimeData.Get<string>("r_app_path", ""), "").ToLower()))
+                                if (tmpFilename.Contains(file.ToLower().Replace(_runtimeData.Get<string>("r_app_path", "").ToLower(), "").ToLower()))
                                     reuseIt = true;
                             }
                         }
@@ -113,7 +113,7 @@ namespace ZALVAVIA.Automator
                         if (n2.InnerText != null && n2.InnerText.Contains("//"))
                         {
                             string tmpFilename = n2.InnerText.ToLower().Replace("/", "\\");
-                            if (tmpFilename.Contains(file.ToLower().Replace(_runtimeData.Get<string>("r_app_path", ""), "").ToLower()))
+                            if (tmpFilename.Contains(file.ToLower().Replace(_runtimeData.Get<string>("r_app_path", "").ToLower(), "").ToLower()))
                             {
                                 Extension.FindingPDF(activity, 0, file, n2.ParentNode.SelectSingleNode("details").InnerText, false, n2.InnerText);
                             }
