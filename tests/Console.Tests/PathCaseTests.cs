@@ -5,6 +5,7 @@ using static Enterprise.Tests.EngineTestHost;
 
 namespace Enterprise.Tests
 {
+    /// <summary>The console's validation of an application and to a report folder with capital letters.</summary>
     public class PathCaseTests
     {
         private const string ResolveFileReference = "{610FEEDD-DD14-46F9-A091-8E88ED8A2EEC}";
