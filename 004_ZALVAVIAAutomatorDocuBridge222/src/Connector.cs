@@ -124,6 +124,8 @@ namespace ZALVAVIA.Automator.DocuBridge222
                     var jwtToken = _zalvaviaClient.GetToken(settings.UserName, settings.Password, settings.BaseAddressOverride);
                     connection = new DocuBridgeConnection(_zalvaviaClient, jwtToken);
                     break;
+                case docuBridge.ConnectMode.ForcedLocal: // local settings only (e.g. the database): no service session, no check
+                    return new DocuBridgeConnection(_zalvaviaClient, 0);
                 default:
                     throw new ArgumentException($"Unsupported connect mode '{settings.Mode}'.");
             }

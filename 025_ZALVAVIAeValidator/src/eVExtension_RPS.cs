@@ -167,7 +167,7 @@ namespace ZALVAVIA.eValidator
                     if (dbConnectionStringSettings == null)
                     {
                         _connector = new Connector(_profileData.Get("p_docubridge_connector_version", Config.GetAppSetting("jobhandler_svc_docubridge_connector_version", "22.2")),
-                                   IsAutomatorContext(), Path.Combine(Path.GetDirectoryName(typeof(eVExtension_RPS).Assembly.Location), "..", "..", "WorkflowExtensions", "docuBridge"));
+                                   IsAutomatorContext(), Path.Combine(Path.GetDirectoryName(typeof(eVExtension_RPS).Assembly.Location), "..", "WorkflowExtensions", "docuBridge"));
                         dbConnectionStringSettings = GetDbConnection();
                     }
                     _submissionCache = new DatabaseSubmissionCache(dbConnectionStringSettings, resetApplication);

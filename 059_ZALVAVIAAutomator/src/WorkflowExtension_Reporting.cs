@@ -145,7 +145,7 @@ namespace ZALVAVIA.Automator
 
                 if (connectionStringSettings == null)
                 {
-                    _connector = new Connector(_profileData.Get<string>("p_docubridge_connector_version", Config.GetAppSetting("jobhandler_svc_docubridge_connector_version", "22.2")), Misc.IsAutomatorContext(), Path.Combine(Path.GetDirectoryName(typeof(WorkflowExtension_Reporting).Assembly.Location), "..", "..", "WorkflowExtensions", "docuBridge"));
+                    _connector = new Connector(_profileData.Get<string>("p_docubridge_connector_version", Config.GetAppSetting("jobhandler_svc_docubridge_connector_version", "22.2")), Misc.IsAutomatorContext(), Path.Combine(Path.GetDirectoryName(typeof(WorkflowExtension_Reporting).Assembly.Location), "..", "WorkflowExtensions", "docuBridge"));
                     var zalvaviaConfigPath = _connector.GetZalvaviaConfigPath();
                     var servicehostsPath = Path.Combine(zalvaviaConfigPath, "Foundation", "CurrentConfig", "servicehosts.xml");
 
