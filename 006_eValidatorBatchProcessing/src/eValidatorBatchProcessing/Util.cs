@@ -791,6 +791,8 @@ namespace eValidatorBatchProcessing
             MyProxy.PW = sstr;
 
             MyProxy.UseConfig = false;
+            // The .exe.config names MyProxy as the default proxy module; Mono does not read that module.
+            System.Net.WebRequest.DefaultWebProxy = new MyProxy();
         }
 
 

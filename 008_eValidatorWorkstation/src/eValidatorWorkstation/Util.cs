@@ -931,6 +931,8 @@ namespace eValidatorWorkstation
 
             MyProxy.PW = ss;
             MyProxy.UseConfig = false;
+            // The .exe.config names MyProxy as the default proxy module; Mono does not read that module.
+            System.Net.WebRequest.DefaultWebProxy = new MyProxy();
         }
 
     }
