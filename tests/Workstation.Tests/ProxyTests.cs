@@ -1,0 +1,77 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace Enterprise.Tests
+{
+    public class ProxyTests
+    {
+        /// <summary>
+        /// In an application domain of the workstation's own (out/ with eValidatorWorkstation.exe.config):
+        /// the proxy settings applied as Util.SetProxy does, then a web request.
+        /// </summary>
+        public class Probe : MarshalByRefObject
+        {
+            public string Get(string proxyUrl, string url)
+            {
+                var util = Assembly.Load("eValidatorWorkstation").GetType("eValidatorWorkstation.Util");
+                util.GetProperty("ProxyUrl").SetValue(null, proxyUrl);
+                util.GetProperty("ProxyBypass").SetValue(null, false);
+                util.GetProperty("ProxyPassword").SetValue(null, "");
+                util.GetMethod("SetProxy").Invoke(null, null);
+                using (var response = WebRequest.Create(url).GetResponse())
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                    return reader.ReadToEnd();
+            }
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void WebRequestGoesThroughTheProxyOfTheSettings()
+        {
+            var proxy = "http://127.0.0.1:" + FreePort() + "/";
+            var target = "http://127.0.0.1:" + FreePort() + "/page";
+            var listener = new HttpListener();
+            listener.Prefixes.Add(proxy);
+            listener.Start();
+            var asked = Task.Run(() =>
+            {
+                var context = listener.GetContext();
+                var body = Encoding.UTF8.GetBytes("from the proxy");
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+                return context.Request.RawUrl;
+            });
+            var domain = AppDomain.CreateDomain("workstation", null, new AppDomainSetup
+            {
+                ApplicationBase = EngineTestHost.OutDir,
+                ConfigurationFile = Path.Combine(EngineTestHost.OutDir, "eValidatorWorkstation.exe.config")
+            });
+            try
+            {
+                var probe = (Probe)domain.CreateInstanceFromAndUnwrap(typeof(Probe).Assembly.Location, typeof(Probe).FullName);
+
+                Assert.Equal("from the proxy", probe.Get(proxy, target));
+                Assert.Equal(target, asked.Result);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                listener.Close();
+            }
+        }
+    }
+}
