@@ -459,12 +459,15 @@ namespace ZALVAVIA.Automator
         /// True when any hyperlink or bookmark of tocFile, from this extension's lists or the
         /// pdfium ones, resolves to a path that file ends with, ignoring case. For example,
         /// TargetFile "m1\a.pdf" in D:\s\toc.pdf resolves to "D:\s\m1\a.pdf", which matches file
-        /// "D:\s\m1\a.pdf". Returns false when tocFile has no entries.
+        /// "D:\s\m1\a.pdf". Returns false when tocFile has no entries. The lists are looked up
+        /// under the key that names tocFile with either separator, and file is compared with '\'.
         /// </summary>
         private bool IsLinked(string tocFile, string file)
         {
             // determine correct full path
             string dir = new FileInfo(tocFile).DirectoryName;
+            tocFile = new[] { _listHyperlinks, _listBookmarks, _pdfiumExtension._listHyperlinks, _pdfiumExtension._listBookmarks }.Where(d => d != null).SelectMany(d => d.Keys).FirstOrDefault(k => k.Replace('/', '\\').Equals(tocFile.Replace('/', '\\'), StringComparison.InvariantCultureIgnoreCase)) ?? tocFile;
+            file = file.Replace('/', '\\');
 
             // check hyperlink list
             if (_listHyperlinks.ContainsKey(tocFile))

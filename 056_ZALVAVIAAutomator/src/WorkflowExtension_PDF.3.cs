@@ -382,8 +382,8 @@ namespace ZALVAVIA.Automator
 
             #region Find main-toc files
             // The candidate sub-TOCs start out as "missing". Each one that a link or bookmark in
-            // the main TOC reaches is removed later. Paths are lower-cased so that the comparisons
-            // later on ignore case.
+            // the main TOC reaches is removed later. Paths are lower-cased and written with '\', as
+            // BuildFullPath writes the link targets, so that the comparisons later on ignore case.
             if (File.Exists(Path.Combine(docPath, "p1\\p1-toc.pdf"))) missingFiles.Add(Path.Combine(docPath, "p1\\p1-toc.pdf").ToLower());
             if (File.Exists(Path.Combine(docPath, "p2\\p2-toc.pdf"))) missingFiles.Add(Path.Combine(docPath, "p2\\p2-toc.pdf").ToLower());
             if (File.Exists(Path.Combine(docPath, "p3\\p3-toc.pdf"))) missingFiles.Add(Path.Combine(docPath, "p3\\p3-toc.pdf").ToLower());
@@ -403,6 +403,7 @@ namespace ZALVAVIA.Automator
                 if (File.Exists(fpath)) missingFiles.Add(fpath.ToLower());
 
             }
+            missingFiles = missingFiles.ConvertAll(f => f.Replace('/', '\\'));
             #endregion
 
             #region hyperlinks
@@ -552,7 +553,7 @@ namespace ZALVAVIA.Automator
                     // &&, because the path test has no side effects.
                     if ((aux.Contains("/add-info/") || aux.Contains("\\add-info\\")) & forbidLinksToAddInfo)
                     {
-                        Extension.FindingPDF(activity, actionIndex, tocFile, Path.GetFileName(tocFile), false, "Found link pointing to document in add-info (which is not allowed): " + aux.Replace(docPath.ToLower() + "\\", ""));
+                        Extension.FindingPDF(activity, actionIndex, tocFile, Path.GetFileName(tocFile), false, "Found link pointing to document in add-info (which is not allowed): " + aux.Replace(docPath.Replace('/', '\\').ToLower() + "\\", ""));
                     }
                     if (missingFiles.Contains(aux.ToLower()))
                     {
@@ -566,7 +567,7 @@ namespace ZALVAVIA.Automator
                         // In strict mode a link that is not listed as a sub-TOC is a finding
                         // unless its target name ends in "-toc.pdf". Empty targets are skipped.
                         if (nees && !string.IsNullOrEmpty(link.TargetFile) && !link.TargetFile.ToLower().EndsWith("-toc.pdf")) Extension.FindingPDF(activity, actionIndex,
-                            tocFile, I18N.AddWrapper("i18n_txt_rpt_issues_found"), false, I18N.AddWrapper("i18n_txt_rpt_pdf_unexpected_link_in_vnees_main_toc") + aux.Replace(docPath.ToLower() + "\\", ""));
+                            tocFile, I18N.AddWrapper("i18n_txt_rpt_issues_found"), false, I18N.AddWrapper("i18n_txt_rpt_pdf_unexpected_link_in_vnees_main_toc") + aux.Replace(docPath.Replace('/', '\\').ToLower() + "\\", ""));
                     }
                     ReportBrokenLink(activity, actionIndex, link, tocFile);
                 }
@@ -576,7 +577,7 @@ namespace ZALVAVIA.Automator
                     var aux = Extension.BuildFullPath(docPath, link.TargetFile, false).ToLower();
                     if ((aux.Contains("/add-info/") || aux.Contains("\\add-info\\")) & forbidLinksToAddInfo)
                     {
-                        Extension.FindingPDF(activity, actionIndex, tocFile, Path.GetFileName(tocFile), true, "Found bookmark pointing to document in add-info (which is not allowed): " + aux.Replace(docPath.ToLower() + "\\", ""));
+                        Extension.FindingPDF(activity, actionIndex, tocFile, Path.GetFileName(tocFile), true, "Found bookmark pointing to document in add-info (which is not allowed): " + aux.Replace(docPath.Replace('/', '\\').ToLower() + "\\", ""));
                     }
                     if (missingFiles.Contains(aux.ToLower()))
                     {
@@ -585,7 +586,7 @@ namespace ZALVAVIA.Automator
                     else
                     {
                         if (nees && !string.IsNullOrEmpty(link.TargetFile) && !link.TargetFile.ToLower().EndsWith("-toc.pdf")) Extension.FindingPDF(activity, actionIndex,  
-                            tocFile, tocFile, false, I18N.AddWrapper("i18n_txt_rpt_pdf_unexpected_bookmark_in_vnees_main_toc") + aux.Replace(docPath.ToLower() + "\\", ""));
+                            tocFile, tocFile, false, I18N.AddWrapper("i18n_txt_rpt_pdf_unexpected_bookmark_in_vnees_main_toc") + aux.Replace(docPath.Replace('/', '\\').ToLower() + "\\", ""));
                     }
                     ReportBrokenBookmark(activity, actionIndex, link, tocFile);
                 }
@@ -593,7 +594,7 @@ namespace ZALVAVIA.Automator
                 foreach (var mf in missingFiles)
                 {
                     Extension.FindingPDF(activity, actionIndex,
-                        tocFile, tocFile, false, I18N.AddWrapper("i18n_txt_rpt_pdf_missing_link_in_vnees_main_toc") + mf.Replace(docPath.ToLower() + "\\", ""));
+                        tocFile, tocFile, false, I18N.AddWrapper("i18n_txt_rpt_pdf_missing_link_in_vnees_main_toc") + mf.Replace(docPath.Replace('/', '\\').ToLower() + "\\", ""));
                 }
             }
             else
@@ -606,7 +607,7 @@ namespace ZALVAVIA.Automator
                     if (file.Equals(Path.Combine(docPath, "gtoc.pdf"), StringComparison.InvariantCultureIgnoreCase)) continue;
 
                     // reports a finding if a link in gtoc is not allowed
-                    if (file.ToLower().Contains("\\add-info\\"))
+                    if (file.ToLower().Replace('/', '\\').Contains("\\add-info\\"))
                     {
                         if (IsLinked(Path.Combine(docPath, "gtoc.pdf"), file) & forbidLinksToAddInfo)
                         {
@@ -617,7 +618,7 @@ namespace ZALVAVIA.Automator
                     // is given, add-info files are checked unless that list matches them.
                     if (string.IsNullOrEmpty(paramIgnores))
                     {
-                        if (file.ToLower().Contains("\\add-info\\"))
+                        if (file.ToLower().Replace('/', '\\').Contains("\\add-info\\"))
                         {
                             continue;
                         }
@@ -641,7 +642,7 @@ namespace ZALVAVIA.Automator
                         if ((link.LinkType & LinkType.rooted) == LinkType.rooted) continue;
                         if (string.IsNullOrEmpty(link.TargetFile)) continue;
 
-                        if (Extension.BuildFullPath(docPath, link.TargetFile, false).ToLower().Equals(file.ToLower()))
+                        if (Extension.BuildFullPath(docPath, link.TargetFile, false).ToLower().Equals(file.Replace('/', '\\').ToLower()))
                         {
                             fileAlreadyReported = true;
                             ReportBrokenLink(activity, actionIndex, link, tocFile);
@@ -660,7 +661,7 @@ namespace ZALVAVIA.Automator
                             if (string.IsNullOrEmpty(link.TargetFile)) continue;
 
 
-                            if (Extension.BuildFullPath(docPath, link.TargetFile, false).ToLower().Equals(file.ToLower()))
+                            if (Extension.BuildFullPath(docPath, link.TargetFile, false).ToLower().Equals(file.Replace('/', '\\').ToLower()))
                             {
                                 fileAlreadyReported = true;
                                 ReportBrokenBookmark(activity, actionIndex, link, tocFile);

@@ -52,7 +52,7 @@ namespace ZALVAVIA.Automator {
 
           // Files under add-info are never reported as unlinked. They only raise a finding when
           // gtoc.pdf links to them and links into add-info are forbidden.
-          if (file.ToLower().Contains("\\add-info\\")) {
+          if (file.ToLower().Replace('/', '\\').Contains("\\add-info\\")) {
             if ((!hideFindings) && IsLinked(Path.Combine(dinfo.FullName, "gtoc.pdf"), file) && forbidlinksToAddInfoFolder) {
               Extension.FindingPDF(activity, ai, Path.GetFileName(tocFile), "gtoc.pdf should not have a link or bookmark to files in add-info", true, new string[] { file });
             }
@@ -60,7 +60,7 @@ namespace ZALVAVIA.Automator {
           }
 
           if (string.IsNullOrEmpty(ignoreFileList)) {
-            if (file.ToLower().Contains("\\add-info\\"))
+            if (file.ToLower().Replace('/', '\\').Contains("\\add-info\\"))
               continue;
           }
           else {
@@ -297,7 +297,7 @@ namespace ZALVAVIA.Automator {
             // finding.
             var file1 = Extension.BuildFullPath(myDocSource, info.TargetFile).ToLower();
             var file2 = Extension.BuildFullPath(System.IO.Path.Combine(myDocSource, "3e-gmo"), info.TargetFile).ToLower();
-            if (file1.Equals(f.ToLower()) || file2.Equals(f.ToLower()))
+            if (file1.Equals(f.Replace('/', '\\').ToLower()) || file2.Equals(f.Replace('/', '\\').ToLower()))
               found = true;
           }
           if (!found) {
@@ -310,23 +310,23 @@ namespace ZALVAVIA.Automator {
               // gtoc.pdf fallback replaced the TOC.
               var file1 = Extension.BuildFullPath(afolder, info.TargetFile).ToLower();
               var file2 = Extension.BuildFullPath(Path.Combine(myDocSource, "3e-gmo"), info.TargetFile).ToLower();
-              if (file1.Equals(f.ToLower()) || file2.Equals(f.ToLower()))
+              if (file1.Equals(f.Replace('/', '\\').ToLower()) || file2.Equals(f.Replace('/', '\\').ToLower()))
                 found = true;
             }
           }
           // TOC files themselves are exempt, because they are entry points rather than linked
           // documents.
           if ((!hideFindings) && (!found) && (bTocFileExists)) {
-            if (!f.EndsWith("\\gtoc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
-                !f.EndsWith("p1\\p1-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
-                !f.EndsWith("p2\\p2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
-                !f.EndsWith("p3\\p3-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
-                !f.EndsWith("p3\\3e-gmo\\p3e-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
-                !f.EndsWith("p4\\p4-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
-                !f.EndsWith("p5\\p5-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
-                !f.EndsWith("\\m2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
-                !f.EndsWith("\\m3-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
-                !f.EndsWith("p6\\p6-toc.pdf", StringComparison.InvariantCultureIgnoreCase)
+            if (!f.Replace('/', '\\').EndsWith("\\gtoc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
+                !f.Replace('/', '\\').EndsWith("p1\\p1-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
+                !f.Replace('/', '\\').EndsWith("p2\\p2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
+                !f.Replace('/', '\\').EndsWith("p3\\p3-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
+                !f.Replace('/', '\\').EndsWith("p3\\3e-gmo\\p3e-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
+                !f.Replace('/', '\\').EndsWith("p4\\p4-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
+                !f.Replace('/', '\\').EndsWith("p5\\p5-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
+                !f.Replace('/', '\\').EndsWith("\\m2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
+                !f.Replace('/', '\\').EndsWith("\\m3-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
+                !f.Replace('/', '\\').EndsWith("p6\\p6-toc.pdf", StringComparison.InvariantCultureIgnoreCase)
                 ) {
               Extension.FindingPDF(activity, ai, tocFile, tocFile, false, new string[] { I18N.AddWrapper("i18n_txt_rpt_pdf_missing_link_to") + f });
             }

@@ -401,6 +401,8 @@ namespace ZALVAVIA.Automator
 				var m3pdf = Path.Combine(folderName, "m3-toc.pdf");
 				if (File.Exists(m3pdf)) possibleExpectations.Add(m3pdf.ToLower());
 			}
+			//written with '\', as BuildFullPath writes the link targets
+			possibleExpectations = possibleExpectations.ConvertAll(f => f.Replace('/', '\\'));
 
 			List<LinkInfo> pdfLinks;
 			if (_listHyperlinks.ContainsKey(tocFile))
@@ -507,7 +509,7 @@ namespace ZALVAVIA.Automator
 					var reference = Extension.BuildFullPath(csvDocroot, link.TargetFile).ToLower();
 					if ((reference.Contains(@"/add-info/") || reference.Contains(@"\add-info\")) && forbidLinksToAddInfo)
 					{
-						if (!suppressSuccessMessages) Extension.FindingPDF(activity, actionParamsIndex, tocFile, Path.GetFileName(tocFile), false, "Found link pointing to document in add-info (which is not allowed): " + reference.Replace(csvDocroot.ToLower() + "\\", ""));
+						if (!suppressSuccessMessages) Extension.FindingPDF(activity, actionParamsIndex, tocFile, Path.GetFileName(tocFile), false, "Found link pointing to document in add-info (which is not allowed): " + reference.Replace(csvDocroot.Replace('/', '\\').ToLower() + "\\", ""));
 					}
 					if (possibleExpectations.Contains(reference.ToLower()))
 					{
@@ -518,7 +520,7 @@ namespace ZALVAVIA.Automator
 					{
 						//INVERTED! all other hyperlinks are bad, except links to toc files!
 						if (!suppressSuccessMessages && strict && !string.IsNullOrEmpty(link.TargetFile) && !link.TargetFile.ToLower().EndsWith("-toc.pdf"))
-							Extension.FindingPDF(activity, actionParamsIndex, tocFile, I18N.AddWrapper("i18n_txt_rpt_issues_found"), false, I18N.AddWrapper("i18n_txt_rpt_pdf_unexpected_link_in_vnees_main_toc") + reference.Replace(csvDocroot.ToLower() + "\\", ""));
+							Extension.FindingPDF(activity, actionParamsIndex, tocFile, I18N.AddWrapper("i18n_txt_rpt_issues_found"), false, I18N.AddWrapper("i18n_txt_rpt_pdf_unexpected_link_in_vnees_main_toc") + reference.Replace(csvDocroot.Replace('/', '\\').ToLower() + "\\", ""));
 					}
 					if (!suppressSuccessMessages) ReportBrokenLink(activity, actionParamsIndex, link, tocFile);
 				}
@@ -527,7 +529,7 @@ namespace ZALVAVIA.Automator
 					var reference = Extension.BuildFullPath(csvDocroot, bookmark.TargetFile).ToLower();
 					if ((reference.Contains(@"/add-info/") || reference.Contains(@"\add-info\")) && forbidLinksToAddInfo)
 					{
-						if (!suppressSuccessMessages) Extension.FindingPDF(activity, actionParamsIndex, tocFile, Path.GetFileName(tocFile), true, "Found bookmark pointing to document in add-info (which is not allowed): " + reference.Replace(csvDocroot.ToLower() + "\\", ""));
+						if (!suppressSuccessMessages) Extension.FindingPDF(activity, actionParamsIndex, tocFile, Path.GetFileName(tocFile), true, "Found bookmark pointing to document in add-info (which is not allowed): " + reference.Replace(csvDocroot.Replace('/', '\\').ToLower() + "\\", ""));
 					}
 					if (possibleExpectations.Contains(reference.ToLower()))
 					{
@@ -538,7 +540,7 @@ namespace ZALVAVIA.Automator
 					{
 						//INVERTED! all other bookmarks are bad, except links to toc files!
 						if (!suppressSuccessMessages && strict && !string.IsNullOrEmpty(bookmark.TargetFile) && !bookmark.TargetFile.ToLower().EndsWith("-toc.pdf"))
-							Extension.FindingPDF(activity, actionParamsIndex, tocFile, tocFile, false, I18N.AddWrapper("i18n_txt_rpt_pdf_unexpected_bookmark_in_vnees_main_toc") + reference.Replace(csvDocroot.ToLower() + "\\", ""));
+							Extension.FindingPDF(activity, actionParamsIndex, tocFile, tocFile, false, I18N.AddWrapper("i18n_txt_rpt_pdf_unexpected_bookmark_in_vnees_main_toc") + reference.Replace(csvDocroot.Replace('/', '\\').ToLower() + "\\", ""));
 					}
 					if (!suppressSuccessMessages) ReportBrokenBookmark(activity, actionParamsIndex, bookmark, tocFile);
 				}
@@ -546,7 +548,7 @@ namespace ZALVAVIA.Automator
 				{
 					foreach (var item in possibleExpectations)
 					{
-						Extension.FindingPDF(activity, actionParamsIndex, tocFile, tocFile, false, I18N.AddWrapper("i18n_txt_rpt_pdf_missing_link_in_vnees_main_toc") + item.Replace(csvDocroot.ToLower() + "\\", ""));
+						Extension.FindingPDF(activity, actionParamsIndex, tocFile, tocFile, false, I18N.AddWrapper("i18n_txt_rpt_pdf_missing_link_in_vnees_main_toc") + item.Replace(csvDocroot.Replace('/', '\\').ToLower() + "\\", ""));
 					}
 				}
 			}
@@ -558,7 +560,7 @@ namespace ZALVAVIA.Automator
 					if (file.Equals(Path.Combine(csvDocroot, @"gtoc.pdf"), StringComparison.InvariantCultureIgnoreCase))
 						continue;
 					//url-links to files in add-info are wrong
-					if (file.ToLower().Contains(@"\add-info\"))
+					if (file.ToLower().Replace('/', '\\').Contains(@"\add-info\"))
 					{
 						if (IsLinked(Path.Combine(csvDocroot, @"gtoc.pdf"), file) && forbidLinksToAddInfo)
 						{
@@ -569,7 +571,7 @@ namespace ZALVAVIA.Automator
 					{
 						//no ignore list
 						//maybe this is a file in an extra content section
-						if (file.ToLower().Contains(@"\add-info\")) continue;
+						if (file.ToLower().Replace('/', '\\').Contains(@"\add-info\")) continue;
 					}
 					else
 					{
@@ -585,7 +587,7 @@ namespace ZALVAVIA.Automator
 						if ((pdfLink.LinkType & LinkType.idoc) == LinkType.idoc) continue;
 						if ((pdfLink.LinkType & LinkType.rooted) == LinkType.rooted) continue;
 						if (string.IsNullOrEmpty(pdfLink.TargetFile)) continue;
-						if (Extension.BuildFullPath(csvDocroot, pdfLink.TargetFile).ToLower().Equals(file.ToLower()))
+						if (Extension.BuildFullPath(csvDocroot, pdfLink.TargetFile).ToLower().Equals(file.Replace('/', '\\').ToLower()))
 						{
 							foundReference = true;
 							if (!suppressSuccessMessages)
@@ -602,7 +604,7 @@ namespace ZALVAVIA.Automator
 							if ((bookmark.LinkType & LinkType.idoc) == LinkType.idoc) continue;
 							if ((bookmark.LinkType & LinkType.rooted) == LinkType.rooted) continue;
 							if (string.IsNullOrEmpty(bookmark.TargetFile)) continue;
-							if (Extension.BuildFullPath(csvDocroot, bookmark.TargetFile).ToLower().Equals(file.ToLower()))
+							if (Extension.BuildFullPath(csvDocroot, bookmark.TargetFile).ToLower().Equals(file.Replace('/', '\\').ToLower()))
 							{
 								foundReference = true;
 								if (!suppressSuccessMessages)

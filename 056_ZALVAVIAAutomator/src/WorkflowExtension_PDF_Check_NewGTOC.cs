@@ -40,7 +40,7 @@ namespace ZALVAVIA.Automator
 
                     // Files under add-info are never required to be linked. They are only reported
                     // when gtoc.pdf links to them and forbidding is switched on.
-                    if (file.ToLower().Contains("\\add-info\\"))
+                    if (file.ToLower().Replace('/', '\\').Contains("\\add-info\\"))
                     {
                         // The finding names Path.GetFileName(tocFile), which is empty in this
                         // branch.
@@ -347,7 +347,7 @@ namespace ZALVAVIA.Automator
                         string full_path = Extension.BuildFullPath(gtocDir, mf.TargetFile, false).ToLower(); // referenz would be c:\data\submissions\...\m5\...\a.pdf
                         string full_path2 = Extension.BuildFullPath(Path.Combine(gtocDir, "3e-gmo"), mf.TargetFile, false).ToLower(); // gtoc-3e<rest of the path> 
 
-                        if (full_path.Equals(file.ToLower()) || full_path2.Equals(file.ToLower()))
+                        if (full_path.Equals(file.Replace('/', '\\').ToLower()) || full_path2.Equals(file.Replace('/', '\\').ToLower()))
                             hasLink = true;
                     }
 
@@ -368,7 +368,7 @@ namespace ZALVAVIA.Automator
                             string full_path = Extension.BuildFullPath(refDir, bm.TargetFile, false).ToLower(); // referenz would be c:\data\submissions\...\m5\...\a.pdf
                             string full_path2 = Extension.BuildFullPath(Path.Combine(gtocDir, "3e-gmo"), bm.TargetFile, false).ToLower(); // gtoc-3e <rest of the path>
 
-                            if (full_path.Equals(file.ToLower()) || full_path2.Equals(file.ToLower()))
+                            if (full_path.Equals(file.Replace('/', '\\').ToLower()) || full_path2.Equals(file.Replace('/', '\\').ToLower()))
                                 hasLink = true;
                         }
                     }
@@ -376,7 +376,7 @@ namespace ZALVAVIA.Automator
                     // Uses non-short-circuit & between !hasLink and isCTD. With no real TOC file
                     // (isCTD false), nothing is reported as a missing link. The TOC files
                     // themselves are also exempt, because no table of contents links to itself.
-                    if (!hasLink & isCTD && !file.EndsWith("\\gtoc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.EndsWith("p1\\p1-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.EndsWith("p2\\p2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.EndsWith("p3\\p3-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.EndsWith("p3\\3e-gmo\\p3e-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.EndsWith("p4\\p4-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.EndsWith("p5\\p5-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.EndsWith("\\m2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.EndsWith("\\m3-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.EndsWith("p6\\p6-toc.pdf", StringComparison.InvariantCultureIgnoreCase))
+                    if (!hasLink & isCTD && !file.Replace('/', '\\').EndsWith("\\gtoc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.Replace('/', '\\').EndsWith("p1\\p1-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.Replace('/', '\\').EndsWith("p2\\p2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.Replace('/', '\\').EndsWith("p3\\p3-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.Replace('/', '\\').EndsWith("p3\\3e-gmo\\p3e-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.Replace('/', '\\').EndsWith("p4\\p4-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.Replace('/', '\\').EndsWith("p5\\p5-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.Replace('/', '\\').EndsWith("\\m2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.Replace('/', '\\').EndsWith("\\m3-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.Replace('/', '\\').EndsWith("p6\\p6-toc.pdf", StringComparison.InvariantCultureIgnoreCase))
                         Extension.FindingPDF(activity, actionParamsIndex, tocFile, tocFile, false, I18N.AddWrapper("i18n_txt_rpt_pdf_missing_link_to") + file);
                 }
             }

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using Zalvavia.YAPP;
 using System.Security.AccessControl;
@@ -319,11 +320,14 @@ namespace ZALVAVIA.Automator
         /// Tells whether file is the target of any link or bookmark found in tocFile. Four
         /// collections are searched: this instance's lists and those of _yappExtension. The
         /// comparison ignores case and uses a suffix match on the target resolved against tocFile's
-        /// folder.
+        /// folder. The lists are looked up under the key that names tocFile with either separator,
+        /// and file is compared with '\'.
         /// </summary>
         private bool IsLinked(string tocFile, string file)
         {
             string path = new FileInfo(tocFile).DirectoryName;
+            tocFile = new[] { _listHyperlinks, _listBookmarks, _yappExtension._listHyperlinks, _yappExtension._listBookmarks }.Where(d => d != null).SelectMany(d => d.Keys).FirstOrDefault(k => k.Replace('/', '\\').Equals(tocFile.Replace('/', '\\'), StringComparison.InvariantCultureIgnoreCase)) ?? tocFile;
+            file = file.Replace('/', '\\');
 
             if (_listHyperlinks.ContainsKey(tocFile))
             {
