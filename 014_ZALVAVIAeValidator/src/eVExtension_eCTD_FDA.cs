@@ -421,14 +421,16 @@ namespace ZALVAVIA.eValidator
             string strAppPath;
             string[] strAltRootDirs = null;
             string strAltRootDirsPar;
-            strAppPath = (childAppPath == null) ? Extension.GetVariable<string>("r_app_path").ToLower() : childAppPath;
+            strAppPath = ((childAppPath == null) ? Extension.GetVariable<string>("r_app_path") : childAppPath).Replace('/', '\\');
             strAltRootDirsPar = Extension.GetVariable<string>("r_alternative_root_paths", "");
             if (!String.IsNullOrEmpty(strAltRootDirsPar)) strAltRootDirs = strAltRootDirsPar.ToLower().Split('|');
             strSeqCurrent = (childSeq == null) ? Extension.GetVariable<string>("r_app_sequence", "") : childSeq;
             string seq = eCTD.GetSequenceFromFilePath(currentIndexFile, strAppPath, strAltRootDirsPar);
             if (!strAppPath.EndsWith("\\")) strAppPath += "\\";
 
-            currentIndexFile = currentIndexFile.ToLower();
+            // A grouped child's folder comes lower-cased (see ExamineRegulatoryActivity): the file is
+            // lower-cased to match it there.
+            currentIndexFile = ((childAppPath == null) ? currentIndexFile : currentIndexFile.ToLower()).Replace('/', '\\');
             if (seq.Equals(sequence))
                 return currentIndexFile;
 
