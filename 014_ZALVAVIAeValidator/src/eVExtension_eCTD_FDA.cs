@@ -207,11 +207,11 @@ namespace ZALVAVIA.eValidator
                 // If grouped child submission, rename to addendums
                 if (!String.IsNullOrEmpty(grpChildSubmId))
                 {
-                    dirCurrent = Extension.GetVariable<string>("r_app_path", "").ToLower();
+                    dirCurrent = Extension.GetVariable<string>("r_app_path", "");
                     dirParent = Extension.GetVariable<string>("r_app_name", "");
                     dirParent = System.Text.RegularExpressions.Regex.Match(dirParent, "(?i)^[a-z]*").Value + appNoCurrent;
-                    dirCurrent = dirCurrent.Replace(Extension.GetVariable<string>("r_app_name", "").ToLower(), dirParent.ToLower());
-                    fileFullPathCurrent = fileFullPathCurrent.Replace(Extension.GetVariable<string>("r_app_name", "").ToLower() + "\\" + Extension.GetVariable<string>("r_app_sequence", ""), dirParent.ToLower() + "\\" + seqNoCurrent);
+                    dirCurrent = dirCurrent.Replace(Extension.GetVariable<string>("r_app_name", ""), dirParent);
+                    fileFullPathCurrent = fileFullPathCurrent.Replace('/', '\\').Replace(Extension.GetVariable<string>("r_app_name", "") + "\\" + Extension.GetVariable<string>("r_app_sequence", ""), dirParent + "\\" + seqNoCurrent);
                 }
                 while ((!bReady) && (iLoop++ < 10000)) // 10000 = load max 10000 previous files
                 {
@@ -428,9 +428,7 @@ namespace ZALVAVIA.eValidator
             string seq = eCTD.GetSequenceFromFilePath(currentIndexFile, strAppPath, strAltRootDirsPar);
             if (!strAppPath.EndsWith("\\")) strAppPath += "\\";
 
-            // A grouped child's folder comes lower-cased (see ExamineRegulatoryActivity): the file is
-            // lower-cased to match it there.
-            currentIndexFile = ((childAppPath == null) ? currentIndexFile : currentIndexFile.ToLower()).Replace('/', '\\');
+            currentIndexFile = currentIndexFile.Replace('/', '\\');
             if (seq.Equals(sequence))
                 return currentIndexFile;
 

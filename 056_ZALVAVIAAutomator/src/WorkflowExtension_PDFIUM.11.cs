@@ -478,7 +478,7 @@ namespace ZALVAVIA.Automator {
             // Unlike the module check, targets here are resolved only against the TOC's own
             // folder.
             var file1 = Extension.BuildFullPath(myDocSource, info.TargetFile).ToLower();
-            if (file1.Equals(f.ToLower()))
+            if (file1.Equals(f.Replace('/', '\\').ToLower()))
               found = true;
           }
           if (!found) {
@@ -488,14 +488,14 @@ namespace ZALVAVIA.Automator {
               if ((info.LinkType & LinkType.rooted) == LinkType.rooted) continue;
               if (string.IsNullOrEmpty(info.TargetFile)) continue;
               var file1 = Extension.BuildFullPath(afolder, info.TargetFile).ToLower();
-              if (file1.Equals(f.ToLower()))
+              if (file1.Equals(f.Replace('/', '\\').ToLower()))
                 found = true;
             }
           }
           // Only the m2 and m3 TOC files are exempt from the unlinked-file finding here.
           if ((!hideFindings) && (!found)) {
-            if (!f.EndsWith("\\m2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
-                !f.EndsWith("\\m3-toc.pdf", StringComparison.InvariantCultureIgnoreCase)
+            if (!f.Replace('/', '\\').EndsWith("\\m2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
+                !f.Replace('/', '\\').EndsWith("\\m3-toc.pdf", StringComparison.InvariantCultureIgnoreCase)
                 ) {
               Extension.FindingPDF(activity, ai, tocFile, tocFile, false, new string[] { I18N.AddWrapper("i18n_txt_rpt_pdf_missing_link_to") + f });
             }

@@ -559,7 +559,7 @@ namespace ZALVAVIA.Automator
                         string full_path = Extension.BuildFullPath(gtocDir, mf.TargetFile, false).ToLower(); // referenz would be c:\data\submissions\...\m5\...\a.pdf
 
                         // Unlike the non-CTD check, there is no 3e-gmo alternate path here.
-                        if (full_path.Equals(file.ToLower()))
+                        if (full_path.Equals(file.Replace('/', '\\').ToLower()))
                             hasLink = true;
                     }
 
@@ -577,14 +577,14 @@ namespace ZALVAVIA.Automator
 
                             string full_path = Extension.BuildFullPath(refDir, bm.TargetFile, false).ToLower(); // referenz would be c:\data\submissions\...\m5\...\a.pdf
 
-                            if (full_path.Equals(file.ToLower()))
+                            if (full_path.Equals(file.Replace('/', '\\').ToLower()))
                                 hasLink = true;
                         }
                     }
 
                     // Only m2/m3 TOC files are exempt, and the result does not depend on whether
                     // the TOC exists.
-                    if (!hasLink && !file.EndsWith("\\m2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.EndsWith("\\m3-toc.pdf", StringComparison.InvariantCultureIgnoreCase))
+                    if (!hasLink && !file.Replace('/', '\\').EndsWith("\\m2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.Replace('/', '\\').EndsWith("\\m3-toc.pdf", StringComparison.InvariantCultureIgnoreCase))
                         Extension.FindingPDF(activity, actionParamsIndex, toc, toc, false, I18N.AddWrapper("i18n_txt_rpt_pdf_missing_link_to") + file);
                 }
             }

@@ -103,12 +103,12 @@ namespace Enterprise.Tests
         /// A VNeeS sequence whose gtoc.pdf links the p1 and p2 part TOCs (and, unexpected in strict
         /// mode, p2/overview.pdf), which link their part's files; p2/summary.pdf is linked by none
         /// (R4: the whole sequence, after R1-R3; R5: p1-toc.pdf as a main TOC without part TOCs,
-        /// which is to link every file beside it, itself too).
+        /// which is to link every file beside it, itself too; R6: p2-toc.pdf by the CTD-section check).
         /// </summary>
         [Theory]
-        [InlineData("{16E269BF-6198-4698-8005-0A70ADF1A5E1}", "{5DA3C4F4-7376-40DE-9261-C8C779D6372B}")]
-        [InlineData("{5A10B79D-C9CD-499C-9F37-6F43047E84E3}", "{81CFF407-799C-4842-8134-39BD5D92BC76}")]
-        public void VneesMainAndPartTocLinksAreFollowed(string mainTocCheck, string partTocCheck)
+        [InlineData("{16E269BF-6198-4698-8005-0A70ADF1A5E1}", "{5DA3C4F4-7376-40DE-9261-C8C779D6372B}", "{131A78DC-9044-4DE7-99F3-3453001ED189}")]
+        [InlineData("{5A10B79D-C9CD-499C-9F37-6F43047E84E3}", "{81CFF407-799C-4842-8134-39BD5D92BC76}", "{A4E24B06-7AE0-4D87-94F6-89F11A7B5C3F}")]
+        public void VneesMainAndPartTocLinksAreFollowed(string mainTocCheck, string partTocCheck, string ctdTocCheck)
         {
             var sequence = Path.Combine(_app, "0000");
             Directory.CreateDirectory(Path.Combine(sequence, "p1"));
@@ -124,13 +124,16 @@ namespace Enterprise.Tests
                                   Rule("R2", partTocCheck, "toc_file", "{{r_sequence_path}}/p1/p1-toc.pdf", "ignore_file_list", "") +
                                   Rule("R3", partTocCheck, "toc_file", "{{r_sequence_path}}/p2/p2-toc.pdf", "ignore_file_list", "") +
                                   Rule("R4", partTocCheck, "toc_file", "", "ignore_file_list", "") +
-                                  Rule("R5", mainTocCheck, "toc_file", "{{r_sequence_path}}/p1/p1-toc.pdf", "ignore_file_list", ""), "VNeeS");
+                                  Rule("R5", mainTocCheck, "toc_file", "{{r_sequence_path}}/p1/p1-toc.pdf", "ignore_file_list", "") +
+                                  Rule("R6", ctdTocCheck, "toc_file", "p2-toc.pdf", "ignore_file_list", ""), "VNeeS");
 
             Assert.Equal(new[] { "L10N[[i18n_txt_rpt_issues_found]] | L10N[[i18n_txt_rpt_pdf_unexpected_link_in_vnees_main_toc]]p2\\overview.pdf" }, run.Findings("R1"));
             Assert.Empty(run.Findings("R2"));
             Assert.Equal(new[] { p2 + " | L10N[[i18n_txt_rpt_pdf_missing_link_to]]" + Path.Combine(sequence, "p2", "summary.pdf") }, run.Findings("R3"));
             Assert.Equal(new[] { " | L10N[[i18n_txt_rpt_pdf_missing_link_to]]" + Path.Combine(sequence, "p2", "summary.pdf") }, run.Findings("R4"));
             Assert.Equal(new[] { p1 + " | L10N[[i18n_txt_rpt_pdf_missing_link_to]]" + p1 }, run.Findings("R5"));
+            Assert.Equal(new[] { p2 + " | L10N[[i18n_txt_rpt_pdf_missing_link_to]]" + Path.Combine(sequence, "p2", "summary.pdf"), p2 + " | L10N[[i18n_txt_rpt_pdf_missing_link_to]]" + p2 },
+                         run.Findings("R6").OrderByDescending(f => f.Length));
         }
     }
 }
