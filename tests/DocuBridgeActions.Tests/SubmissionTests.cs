@@ -120,11 +120,7 @@ namespace Enterprise.Tests
             File.WriteAllText(Path.Combine(application, "0001", "index.xml"),
                 "<ectd:ectd xmlns:ectd='http://www.ich.org/ectd' xmlns:xlink='http://www.w3.org/1999/xlink' dtd-version='3.2'><m5-clinical-study-reports><m5-3-clinical-study-reports><m5-3-1-reports-of-biopharmaceutic-studies><m5-3-1-1-bioavailability-study-reports>" +
                 "<leaf ID='stf-2' operation='replace' modified-file='../0000/index.xml#stf-2' xlink:href='m5/stf-2.xml'/></m5-3-1-1-bioavailability-study-reports></m5-3-1-reports-of-biopharmaceutic-studies></m5-3-clinical-study-reports></m5-clinical-study-reports></ectd:ectd>");
-            // the code lists naming eCTD sections and study file tags
-            var codeLists = Path.Combine(EngineTestHost.ConfigPath, "Repositories", "docuBridge");
-            Directory.CreateDirectory(codeLists);
-            File.WriteAllText(Path.Combine(codeLists, "ectd_3.2.xml"), "<ectd><m5-3-1-1-bioavailability-study-reports code='ectd:ectd#3.2/m5-3-1-1'/></ectd>");
-            File.WriteAllText(Path.Combine(codeLists, "study_2.2.xml"), "<study><file-tag code='ectd:study#2.2/study-report' name='study-report'/></study>");
+            // N5 names sections and file tags by the code lists shipped in config/Repositories/docuBridge
 
             var engine = Run(
                 Rule("N1", "{606B0C2B-CE3E-44E8-B542-C32DE65F9D94}", Service, "save_version_to", "r_version") +

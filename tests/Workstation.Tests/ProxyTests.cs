@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
@@ -30,20 +29,11 @@ namespace Enterprise.Tests
             }
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         [Fact]
         public void WebRequestGoesThroughTheProxyOfTheSettings()
         {
-            var proxy = "http://127.0.0.1:" + FreePort() + "/";
-            var target = "http://127.0.0.1:" + FreePort() + "/page";
+            var proxy = "http://127.0.0.1:" + EngineTestHost.FreePort() + "/";
+            var target = "http://127.0.0.1:" + EngineTestHost.FreePort() + "/page";
             var listener = new HttpListener();
             listener.Prefixes.Add(proxy);
             listener.Start();
