@@ -284,6 +284,7 @@ namespace ZALVAVIA.Automator {
           }
           catch {
           }
+          var fBackslash = f.Replace('/', '\\');
           bool found = false;
           foreach (var info in listHyperlinks) {
             // Only entries flagged iseq, and flagged neither idoc nor rooted, count as references
@@ -297,7 +298,7 @@ namespace ZALVAVIA.Automator {
             // finding.
             var file1 = Extension.BuildFullPath(myDocSource, info.TargetFile).ToLower();
             var file2 = Extension.BuildFullPath(System.IO.Path.Combine(myDocSource, "3e-gmo"), info.TargetFile).ToLower();
-            if (file1.Equals(f.Replace('/', '\\').ToLower()) || file2.Equals(f.Replace('/', '\\').ToLower()))
+            if (file1.Equals(fBackslash.ToLower()) || file2.Equals(fBackslash.ToLower()))
               found = true;
           }
           if (!found) {
@@ -310,23 +311,23 @@ namespace ZALVAVIA.Automator {
               // gtoc.pdf fallback replaced the TOC.
               var file1 = Extension.BuildFullPath(afolder, info.TargetFile).ToLower();
               var file2 = Extension.BuildFullPath(Path.Combine(myDocSource, "3e-gmo"), info.TargetFile).ToLower();
-              if (file1.Equals(f.Replace('/', '\\').ToLower()) || file2.Equals(f.Replace('/', '\\').ToLower()))
+              if (file1.Equals(fBackslash.ToLower()) || file2.Equals(fBackslash.ToLower()))
                 found = true;
             }
           }
           // TOC files themselves are exempt, because they are entry points rather than linked
           // documents.
           if ((!hideFindings) && (!found) && (bTocFileExists)) {
-            if (!f.Replace('/', '\\').EndsWith("\\gtoc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
-                !f.Replace('/', '\\').EndsWith("p1\\p1-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
-                !f.Replace('/', '\\').EndsWith("p2\\p2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
-                !f.Replace('/', '\\').EndsWith("p3\\p3-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
-                !f.Replace('/', '\\').EndsWith("p3\\3e-gmo\\p3e-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
-                !f.Replace('/', '\\').EndsWith("p4\\p4-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
-                !f.Replace('/', '\\').EndsWith("p5\\p5-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
-                !f.Replace('/', '\\').EndsWith("\\m2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
-                !f.Replace('/', '\\').EndsWith("\\m3-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
-                !f.Replace('/', '\\').EndsWith("p6\\p6-toc.pdf", StringComparison.InvariantCultureIgnoreCase)
+            if (!fBackslash.EndsWith("\\gtoc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
+                !fBackslash.EndsWith("p1\\p1-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
+                !fBackslash.EndsWith("p2\\p2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
+                !fBackslash.EndsWith("p3\\p3-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
+                !fBackslash.EndsWith("p3\\3e-gmo\\p3e-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
+                !fBackslash.EndsWith("p4\\p4-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
+                !fBackslash.EndsWith("p5\\p5-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
+                !fBackslash.EndsWith("\\m2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
+                !fBackslash.EndsWith("\\m3-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
+                !fBackslash.EndsWith("p6\\p6-toc.pdf", StringComparison.InvariantCultureIgnoreCase)
                 ) {
               Extension.FindingPDF(activity, ai, tocFile, tocFile, false, new string[] { I18N.AddWrapper("i18n_txt_rpt_pdf_missing_link_to") + f });
             }
@@ -469,6 +470,7 @@ namespace ZALVAVIA.Automator {
           }
           catch {
           }
+          var fBackslash = f.Replace('/', '\\');
           bool found = false;
           foreach (var info in listHyperlinks) {
             if ((info.LinkType & LinkType.iseq) != LinkType.iseq) continue;
@@ -478,7 +480,7 @@ namespace ZALVAVIA.Automator {
             // Unlike the module check, targets here are resolved only against the TOC's own
             // folder.
             var file1 = Extension.BuildFullPath(myDocSource, info.TargetFile).ToLower();
-            if (file1.Equals(f.Replace('/', '\\').ToLower()))
+            if (file1.Equals(fBackslash.ToLower()))
               found = true;
           }
           if (!found) {
@@ -488,14 +490,14 @@ namespace ZALVAVIA.Automator {
               if ((info.LinkType & LinkType.rooted) == LinkType.rooted) continue;
               if (string.IsNullOrEmpty(info.TargetFile)) continue;
               var file1 = Extension.BuildFullPath(afolder, info.TargetFile).ToLower();
-              if (file1.Equals(f.Replace('/', '\\').ToLower()))
+              if (file1.Equals(fBackslash.ToLower()))
                 found = true;
             }
           }
           // Only the m2 and m3 TOC files are exempt from the unlinked-file finding here.
           if ((!hideFindings) && (!found)) {
-            if (!f.Replace('/', '\\').EndsWith("\\m2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
-                !f.Replace('/', '\\').EndsWith("\\m3-toc.pdf", StringComparison.InvariantCultureIgnoreCase)
+            if (!fBackslash.EndsWith("\\m2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) &&
+                !fBackslash.EndsWith("\\m3-toc.pdf", StringComparison.InvariantCultureIgnoreCase)
                 ) {
               Extension.FindingPDF(activity, ai, tocFile, tocFile, false, new string[] { I18N.AddWrapper("i18n_txt_rpt_pdf_missing_link_to") + f });
             }

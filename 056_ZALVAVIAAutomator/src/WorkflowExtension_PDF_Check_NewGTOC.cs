@@ -327,6 +327,7 @@ namespace ZALVAVIA.Automator
                     try { activity.ReportProgress(tocFile.Replace(refDir, "") + ":" + Path.GetFileName(file), enumerated++, enumerateFiles.Count); }
                     catch { }
 
+                    string fileBackslash = file.Replace('/', '\\');
                     bool hasLink = false;
                     foreach (LinkInfo mf in listHyperlinks)
                     {
@@ -347,7 +348,7 @@ namespace ZALVAVIA.Automator
                         string full_path = Extension.BuildFullPath(gtocDir, mf.TargetFile, false).ToLower(); // referenz would be c:\data\submissions\...\m5\...\a.pdf
                         string full_path2 = Extension.BuildFullPath(Path.Combine(gtocDir, "3e-gmo"), mf.TargetFile, false).ToLower(); // gtoc-3e<rest of the path> 
 
-                        if (full_path.Equals(file.Replace('/', '\\').ToLower()) || full_path2.Equals(file.Replace('/', '\\').ToLower()))
+                        if (full_path.Equals(fileBackslash.ToLower()) || full_path2.Equals(fileBackslash.ToLower()))
                             hasLink = true;
                     }
 
@@ -368,7 +369,7 @@ namespace ZALVAVIA.Automator
                             string full_path = Extension.BuildFullPath(refDir, bm.TargetFile, false).ToLower(); // referenz would be c:\data\submissions\...\m5\...\a.pdf
                             string full_path2 = Extension.BuildFullPath(Path.Combine(gtocDir, "3e-gmo"), bm.TargetFile, false).ToLower(); // gtoc-3e <rest of the path>
 
-                            if (full_path.Equals(file.Replace('/', '\\').ToLower()) || full_path2.Equals(file.Replace('/', '\\').ToLower()))
+                            if (full_path.Equals(fileBackslash.ToLower()) || full_path2.Equals(fileBackslash.ToLower()))
                                 hasLink = true;
                         }
                     }
@@ -376,7 +377,7 @@ namespace ZALVAVIA.Automator
                     // Uses non-short-circuit & between !hasLink and isCTD. With no real TOC file
                     // (isCTD false), nothing is reported as a missing link. The TOC files
                     // themselves are also exempt, because no table of contents links to itself.
-                    if (!hasLink & isCTD && !file.Replace('/', '\\').EndsWith("\\gtoc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.Replace('/', '\\').EndsWith("p1\\p1-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.Replace('/', '\\').EndsWith("p2\\p2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.Replace('/', '\\').EndsWith("p3\\p3-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.Replace('/', '\\').EndsWith("p3\\3e-gmo\\p3e-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.Replace('/', '\\').EndsWith("p4\\p4-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.Replace('/', '\\').EndsWith("p5\\p5-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.Replace('/', '\\').EndsWith("\\m2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.Replace('/', '\\').EndsWith("\\m3-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.Replace('/', '\\').EndsWith("p6\\p6-toc.pdf", StringComparison.InvariantCultureIgnoreCase))
+                    if (!hasLink & isCTD && !fileBackslash.EndsWith("\\gtoc.pdf", StringComparison.InvariantCultureIgnoreCase) && !fileBackslash.EndsWith("p1\\p1-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !fileBackslash.EndsWith("p2\\p2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !fileBackslash.EndsWith("p3\\p3-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !fileBackslash.EndsWith("p3\\3e-gmo\\p3e-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !fileBackslash.EndsWith("p4\\p4-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !fileBackslash.EndsWith("p5\\p5-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !fileBackslash.EndsWith("\\m2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !fileBackslash.EndsWith("\\m3-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !fileBackslash.EndsWith("p6\\p6-toc.pdf", StringComparison.InvariantCultureIgnoreCase))
                         Extension.FindingPDF(activity, actionParamsIndex, tocFile, tocFile, false, I18N.AddWrapper("i18n_txt_rpt_pdf_missing_link_to") + file);
                 }
             }
@@ -544,6 +545,7 @@ namespace ZALVAVIA.Automator
                     try { activity.ReportProgress(toc.Replace(refDir, "") + ":" + Path.GetFileName(file), enumerated++, enumerateFiles.Count); }
                     catch { }
 
+                    string fileBackslash = file.Replace('/', '\\');
                     bool hasLink = false;
 
                     foreach (LinkInfo mf in listHyperlinks)
@@ -559,7 +561,7 @@ namespace ZALVAVIA.Automator
                         string full_path = Extension.BuildFullPath(gtocDir, mf.TargetFile, false).ToLower(); // referenz would be c:\data\submissions\...\m5\...\a.pdf
 
                         // Unlike the non-CTD check, there is no 3e-gmo alternate path here.
-                        if (full_path.Equals(file.Replace('/', '\\').ToLower()))
+                        if (full_path.Equals(fileBackslash.ToLower()))
                             hasLink = true;
                     }
 
@@ -577,14 +579,14 @@ namespace ZALVAVIA.Automator
 
                             string full_path = Extension.BuildFullPath(refDir, bm.TargetFile, false).ToLower(); // referenz would be c:\data\submissions\...\m5\...\a.pdf
 
-                            if (full_path.Equals(file.Replace('/', '\\').ToLower()))
+                            if (full_path.Equals(fileBackslash.ToLower()))
                                 hasLink = true;
                         }
                     }
 
                     // Only m2/m3 TOC files are exempt, and the result does not depend on whether
                     // the TOC exists.
-                    if (!hasLink && !file.Replace('/', '\\').EndsWith("\\m2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !file.Replace('/', '\\').EndsWith("\\m3-toc.pdf", StringComparison.InvariantCultureIgnoreCase))
+                    if (!hasLink && !fileBackslash.EndsWith("\\m2-toc.pdf", StringComparison.InvariantCultureIgnoreCase) && !fileBackslash.EndsWith("\\m3-toc.pdf", StringComparison.InvariantCultureIgnoreCase))
                         Extension.FindingPDF(activity, actionParamsIndex, toc, toc, false, I18N.AddWrapper("i18n_txt_rpt_pdf_missing_link_to") + file);
                 }
             }
