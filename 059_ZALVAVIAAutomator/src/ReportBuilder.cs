@@ -250,14 +250,14 @@ namespace ZALVAVIA.Automator
         }
 
         /// <summary>
-        /// Removes the application path from a text, so findings show paths relative to the
-        /// application given in the context.
+        /// Removes the application path, also in its '\' form, from a text, so findings show paths
+        /// relative to the application given in the context.
         /// </summary>
         public string CutOffPathInfo(string text)
         {
             if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(_appPath)) return text;
 
-            foreach (var prefix in new[] { _appPath.TrimEnd('\\', '/') + "\\", _appPath.TrimEnd('\\', '/') + "/" })
+            foreach (var prefix in new[] { _appPath.TrimEnd('\\', '/') + "\\", _appPath.TrimEnd('\\', '/') + "/", _appPath.TrimEnd('\\', '/').Replace('/', '\\') + "\\" })
             {
                 int index;
                 while ((index = text.IndexOf(prefix, StringComparison.OrdinalIgnoreCase)) >= 0)
@@ -277,8 +277,8 @@ namespace ZALVAVIA.Automator
         /// <summary>
         /// Adds one subject row set to a check. An info subject carries an infoonly marker and does
         /// not count; a finding adds 1 to the check's count. With omitDuplicates, a call whose rows
-        /// all stand under the same subject already is dropped. For a rule with a report name the
-        /// data become the columns of one row, which also goes to that sub report.
+        /// stand together, in order, under the same subject already is dropped. For a rule with a
+        /// report name the data become the columns of one row, which also goes to that sub report.
         /// </summary>
         public void AddFinding(string ruleId, string subjectTitle, string[] data, bool isInfo, bool omitDuplicates = true, bool isRaw = false)
         {
@@ -308,7 +308,7 @@ namespace ZALVAVIA.Automator
             }
 
             var subject = FindSubject(findings, subjectTitle, isInfo);
-            if (omitDuplicates && subject != null && rows.Count > 0 && rows.All(row => subject.SelectNodes("finding").Cast<XmlNode>().Any(f => f.OuterXml == row.OuterXml)))
+            if (omitDuplicates && subject != null && rows.Count > 0 && StandTogether(subject.SelectNodes("finding").Cast<XmlNode>().Select(f => f.OuterXml).ToList(), rows.Select(row => row.OuterXml).ToList()))
             {
                 return;
             }
@@ -325,6 +325,14 @@ namespace ZALVAVIA.Automator
                 AddToCount(findings, 1);
                 SetCheckResult(ruleId);
             }
+        }
+
+        /// <summary>
+        /// True when the rows stand in the standing rows together, one after the other.
+        /// </summary>
+        internal static bool StandTogether(List<string> standing, List<string> rows)
+        {
+            return Enumerable.Range(0, standing.Count).Any(start => standing.Skip(start).Take(rows.Count).SequenceEqual(rows));
         }
 
         public void AddHyperlink(string ruleId, string subjectTitle, string href, string data, bool isInfo, string target)

@@ -397,12 +397,12 @@ namespace ZALVAVIA.Automator
                 }
 
                 // Duplicates are only detected for findings stored one item each. A new finding is
-                // dropped when the same subject already holds an identical Detail for each of its
-                // items (the count correction added after them is not one of them).
+                // dropped when the same subject already holds the Details of its items together, in
+                // order (the count correction added after them is not one of them).
                 if (omitDuplicates && string.IsNullOrEmpty(activity.ReportName))
                 {
                     var newFindings = findings.Take(data.Count()).ToList();
-                    if (newFindings.Count > 0 && newFindings.All(newFinding => group.Findings.Any(f => f.Subject == subjectTitle && f.Detail == newFinding.Detail)))
+                    if (newFindings.Count > 0 && ReportBuilder.StandTogether(group.Findings.Where(f => f.Subject == subjectTitle).Select(f => f.Detail).ToList(), newFindings.Select(f => f.Detail).ToList()))
                     {
                         return;
                     }
