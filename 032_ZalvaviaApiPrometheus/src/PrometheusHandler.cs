@@ -66,9 +66,11 @@ namespace Zalvavia.Api.Prometheus
             _httpRequestsInProgress.Inc();
             var httpRequestDuration = new Stopwatch();
             httpRequestDuration.Start();
+            HttpResponseMessage response = null;
             try
             {
-                return await base.SendAsync(request, cancellationToken);
+                response = await base.SendAsync(request, cancellationToken);
+                return response;
             }
             finally
             {
@@ -78,8 +80,9 @@ namespace Zalvavia.Api.Prometheus
                 httpRequestDuration.Stop();
 
                 var owinContext = request.GetOwinContext();
-                // Status and method come from the OWIN context; without one they are null.
-                var code = owinContext?.Response.StatusCode.ToString();
+                // The code is that of the answer from the inner pipeline (500 when it threw); the method
+                // comes from the OWIN context, without one it is null.
+                var code = ((int?)response?.StatusCode ?? 500).ToString();
                 var method = owinContext?.Request.Method;
                 var controller = string.Empty;
                 var apiVersion = string.Empty;

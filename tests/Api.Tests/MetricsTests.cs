@@ -39,7 +39,7 @@ namespace Api.Tests
 
                 var scraped = await Scrape(client, "SCRAPER:s3cret:x");
                 Assert.Equal(HttpStatusCode.OK, scraped.StatusCode);
-                Assert.Contains("http_requests_received_total{code=\"200\",method=\"GET\"", await scraped.Content.ReadAsStringAsync());
+                Assert.Contains("http_requests_received_total{code=\"404\",method=\"GET\"", await scraped.Content.ReadAsStringAsync());
             }
         }
 
