@@ -1,6 +1,7 @@
 // Stand-in for the Microsoft.Owin request context types (package not served).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Security.Principal;
 
 namespace Microsoft.Owin
@@ -16,10 +17,14 @@ namespace Microsoft.Owin
     {
         string Method { get; set; }
 
+        Uri Uri { get; set; }
+
         /// <summary>
         /// Header values by name, compared case-insensitively.
         /// </summary>
         IDictionary<string, string[]> Headers { get; }
+
+        Stream Body { get; set; }
 
         RequestCookieCollection Cookies { get; }
 
@@ -32,6 +37,10 @@ namespace Microsoft.Owin
     public interface IOwinResponse
     {
         int StatusCode { get; set; }
+
+        IDictionary<string, string[]> Headers { get; }
+
+        Stream Body { get; set; }
     }
 
     public class OwinContext : IOwinContext
@@ -51,7 +60,11 @@ namespace Microsoft.Owin
     {
         public string Method { get; set; } = "GET";
 
+        public Uri Uri { get; set; }
+
         public IDictionary<string, string[]> Headers { get; } = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
+
+        public Stream Body { get; set; }
 
         /// <summary>
         /// Parsed from the Cookie headers on each read.
@@ -83,6 +96,10 @@ namespace Microsoft.Owin
     public class OwinResponse : IOwinResponse
     {
         public int StatusCode { get; set; } = 200;
+
+        public IDictionary<string, string[]> Headers { get; } = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
+
+        public Stream Body { get; set; }
     }
 
     public class RequestCookieCollection
