@@ -47,7 +47,7 @@ namespace ZALVAVIA.eValidator.eVSharedLib
                                 "&target_version=" + Uri.EscapeDataString(targetVersion ?? "");
             Logger.Info(handler => handler("Checking for updates: {0}", requestUrl));
 
-            using (var client = new HttpClient())
+            using (var client = new HttpClient(new HttpClientHandler { Proxy = System.Net.WebRequest.DefaultWebProxy }))
             using (var response = await client.GetAsync(requestUrl).ConfigureAwait(false))
             {
                 string content = await response.Content.ReadAsStringAsync().ConfigureAwait(false);

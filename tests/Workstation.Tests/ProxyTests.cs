@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
+using eValidatorWorkstation;
 using Xunit;
+using static Enterprise.Tests.WorkstationHost;
 
 namespace Enterprise.Tests
 {
@@ -60,6 +63,55 @@ namespace Enterprise.Tests
             finally
             {
                 AppDomain.Unload(domain);
+                listener.Close();
+            }
+        }
+
+        [Fact]
+        public void UpdateCheckGoesThroughTheProxyOfTheSettings()
+        {
+            var proxy = "http://127.0.0.1:" + EngineTestHost.FreePort() + "/";
+            var server = "http://127.0.0.1:" + EngineTestHost.FreePort() + "/updates/";
+            var asked = new List<string>();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(proxy);
+            listener.Prefixes.Add(server);
+            listener.Start();
+            Task.Run(() =>
+            {
+                while (listener.IsListening)
+                {
+                    var context = listener.GetContext();
+                    asked.Add(context.Request.LocalEndPoint.Port + " " + context.Request.RawUrl);
+                    context.Response.OutputStream.Write(Encoding.UTF8.GetBytes("{}"), 0, 2);
+                    context.Response.Close();
+                }
+            });
+            var setProxy = typeof(MainForm).Assembly.GetType("eValidatorWorkstation.Util").GetMethod("SetProxy");
+            try
+            {
+                WithMainForm(WriteProfile(""), (form, dialogs) =>
+                {
+                    ZALVAVIA.Automator.Globals.Config.AddAppSetting("update_server_url", server);
+                    SetUtil("ProxyUrl", proxy);
+                    SetUtil("ProxyBypass", false);
+                    setProxy.Invoke(null, null);
+                    Click(form, "_btnUpdates");
+                    SetUtil("ProxyBypass", true);
+                    setProxy.Invoke(null, null);
+                    Click(form, "_btnUpdates");
+
+                    Assert.Equal(new[] { "No updates are available.", "No updates are available." }, dialogs.Messages);
+                    Assert.StartsWith(new Uri(proxy).Port + " " + server + "?version=", asked[0]);
+                    Assert.StartsWith(new Uri(server).Port + " /updates/?version=", asked[1]);
+                });
+            }
+            finally
+            {
+                ZALVAVIA.Automator.Globals.Config.AddAppSetting("update_server_url", "");
+                SetUtil("ProxyUrl", "");
+                SetUtil("ProxyBypass", true);
+                setProxy.Invoke(null, null);
                 listener.Close();
             }
         }
