@@ -329,6 +329,50 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void ConfigurationUpdateWhosePackageIsMissingDidNotFinish()
+        {
+            var url = "http://127.0.0.1:" + FreePort() + "/updates/";
+            var server = new HttpListener();
+            server.Prefixes.Add(url);
+            server.Start();
+            Task.Run(() =>
+            {
+                while (server.IsListening)
+                {
+                    var context = server.GetContext();
+                    var body = Encoding.UTF8.GetBytes("{\"ConfigurationUpdate\":{\"Version\":\"2024.2\",\"DownloadUrl\":\"" + url + "package.zip\"}}");
+                    if (context.Request.Url.AbsolutePath.EndsWith("package.zip"))
+                        context.Response.StatusCode = 404;
+                    else
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+            });
+            File.Copy(Path.Combine(RepoRoot, "config", "Profiles", "Profile_ConfigurationUpdate.xml"), Path.Combine(ConfigPath, "Profiles", "Profile_ConfigurationUpdate.xml"), true);
+            var profile = TwoRules();
+            try
+            {
+                WithMainForm(profile, (form, dialogs) =>
+                {
+                    ZALVAVIA.Automator.Globals.Config.AddAppSetting("update_server_url", url);
+                    var configuration = Directory.GetFiles(ConfigPath, "*", SearchOption.AllDirectories).Select(f => f + File.GetLastWriteTimeUtc(f).Ticks).ToList();
+                    dialogs.On<eValidatorWorkstation.ViewsPresenters.Updates.UpdatesForm>(updates => Click(updates, "btnConfigurationUpdate"));
+                    Click(form, "_btnUpdates");
+                    WaitUntil(() => !form.Presenter.IsValidating && dialogs.Messages.Count == 1);
+
+                    Assert.Equal("The configuration update did not finish.", dialogs.Messages[0]);
+                    Assert.Equal(configuration, Directory.GetFiles(ConfigPath, "*", SearchOption.AllDirectories).Select(f => f + File.GetLastWriteTimeUtc(f).Ticks));
+                    Assert.Equal(profile, GetUtil<string>("Profile"));
+                });
+            }
+            finally
+            {
+                ZALVAVIA.Automator.Globals.Config.AddAppSetting("update_server_url", "");
+                server.Close();
+            }
+        }
+
+        [Fact]
         public void MissingOrEmptyApplicationFolderGivesTheProgramsMessage()
         {
             WithMainForm(TwoRules("eCTD"), (form, dialogs) =>

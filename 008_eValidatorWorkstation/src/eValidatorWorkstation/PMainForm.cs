@@ -411,7 +411,9 @@ namespace eValidatorWorkstation
             {
                 _configurationUpdate = null;
                 UpdateProfileUtils.CleanupUpdateCache();
-                _view.ShowMessage(I18N.L10NEx(_isAborted ? LocalDef.I18N_CONFIGURATION_UPDATES_ERROR_UNKNOWN : LocalDef.I18N_CONFIGURATION_UPDATES_RESTART, _isAborted ? "The configuration update did not finish." : "The configuration has been updated. Please restart the program."), _isAborted ? MessageBoxIcon.Error : MessageBoxIcon.Information);
+                // As the console: an Error finding in an enabled root group means the update failed.
+                bool isFailed = _isAborted || Handler.GetRootGroups().Any(g => g.IsEnabled && GetSeveritiesFull(g.GUID).Any(s => s.Name == "Error" && s.Counter > 0));
+                _view.ShowMessage(I18N.L10NEx(isFailed ? LocalDef.I18N_CONFIGURATION_UPDATES_ERROR_UNKNOWN : LocalDef.I18N_CONFIGURATION_UPDATES_RESTART, isFailed ? "The configuration update did not finish." : "The configuration has been updated. Please restart the program."), isFailed ? MessageBoxIcon.Error : MessageBoxIcon.Information);
                 if (!string.IsNullOrEmpty(_profileBeforeUpdate) && File.Exists(_profileBeforeUpdate))
                     LoadProfile(_profileBeforeUpdate);
             }
