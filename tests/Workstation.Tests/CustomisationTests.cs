@@ -90,10 +90,14 @@ namespace Enterprise.Tests
                     Assert.Equal("hello", handler.GetRuntimeVariable("r_two", ""));
                     Assert.Equal("", handler.GetRuntimeVariable("r_three", ""));
                     Assert.Equal(2, ((IWorkflowActivity)handler.GetItem("R1")).Severity);
+                    SetUtil("IsExitWithoutSaving", false);
+                    form.Close();
+                    Assert.Empty(dialogs.Messages);
                 });
             }
             finally
             {
+                SetUtil("IsExitWithoutSaving", true);
                 SetUtil("CommandLineArgs", args);
                 SetUtil("CustomSettings", new Dictionary<string, string>());
                 SetUtil("CustomParams", new Dictionary<string, string>());

@@ -43,7 +43,9 @@ namespace Enterprise.Tests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", EngineTestHost.NewTempFolder("userdata"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", EngineTestHost.NewTempFolder("userconfig"));
             CallUtil("InitSettings", new object[] { new[] { "/config:" + EngineTestHost.ConfigPath } });
-            new StartUp().SynchUserConfig();
+            // Program's own StartUp (made with Program's statics, pointing at the shared admin file),
+            // then the switch to the user's copy, as in Main
+            ((StartUp)typeof(MainForm).Assembly.GetType("eValidatorWorkstation.Program").GetField("_startup", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).SynchUserConfig();
             CallUtil("InitConfig");
             EngineContainer.LicenseData.IsMockup = true;
             EngineContainer.LicenseData.LoadLicense();

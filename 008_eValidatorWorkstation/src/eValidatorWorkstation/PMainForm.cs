@@ -365,11 +365,11 @@ namespace eValidatorWorkstation
                 }
             }
             foreach (string guid in Util.CustomEnable)
-                Handler.DisableEnableItem(guid, true, false);
+                Handler.DisableEnableItem(guid, true, false, false);
             foreach (string guid in Util.CustomDisable.SelectMany(names => names.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)))
-                Handler.DisableEnableItem(guid, false, false);
+                Handler.DisableEnableItem(guid, false, false, false);
             foreach (var severity in Util.CustomSeverity)
-                Handler.ChangeActivitySeverity(severity.Key, severity.Value);
+                Handler.ChangeActivitySeverity(severity.Key, severity.Value, false);
         }
 
         /// <summary>

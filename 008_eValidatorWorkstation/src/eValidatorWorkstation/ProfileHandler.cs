@@ -306,12 +306,12 @@ namespace eValidatorWorkstation {
         /// value the entry is dropped, so the map holds only real differences and IsDirty stays
         /// accurate.
         /// </summary>
-        public void ChangeActivitySeverity(string guid, int sev) {
-            if(!_rulesSeverityOrg.ContainsKey(guid)) {
+        public void ChangeActivitySeverity(string guid, int sev, bool trackChanges = true) {
+            if(trackChanges && !_rulesSeverityOrg.ContainsKey(guid)) {
                 _rulesSeverityOrg.Add(guid, Container.ProfileData.GetActivity(guid).Severity);
             }
             Container.ProfileData.GetActivity(guid).Severity = sev;
-            if(_rulesSeverityOrg[guid].Equals(sev)) {
+            if(trackChanges && _rulesSeverityOrg[guid].Equals(sev)) {
                 _rulesSeverityOrg.Remove(guid);
             }
         }
@@ -322,15 +322,15 @@ namespace eValidatorWorkstation {
         /// Same original-value tracking as for severities. Returns false for an unknown GUID as
         /// well as for a disabled item.
         /// </summary>
-        public bool DisableEnableItem(string guid, bool isEnable, bool isToggle) {
+        public bool DisableEnableItem(string guid, bool isEnable, bool isToggle, bool trackChanges = true) {
             WorkflowItem item = GetItem(guid);
             if(item != null) {
-                if(!_itemsEnabledDisabledOrg.ContainsKey(guid)) {
+                if(trackChanges && !_itemsEnabledDisabledOrg.ContainsKey(guid)) {
                     _itemsEnabledDisabledOrg.Add(guid, item.IsEnabled);
                 }
                 // A toggle ignores isEnable.
                 item.IsEnabled = isToggle ? !item.IsEnabled : isEnable;
-                if(_itemsEnabledDisabledOrg[guid].Equals(item.IsEnabled)) {
+                if(trackChanges && _itemsEnabledDisabledOrg[guid].Equals(item.IsEnabled)) {
                     _itemsEnabledDisabledOrg.Remove(guid);
                 }
             }
