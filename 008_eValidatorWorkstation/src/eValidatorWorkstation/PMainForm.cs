@@ -365,11 +365,11 @@ namespace eValidatorWorkstation
                 }
             }
             foreach (string guid in Util.CustomEnable)
-                Handler.DisableEnableItem(guid, true, false);
+                Handler.DisableEnableItem(guid, true, false, false);
             foreach (string guid in Util.CustomDisable.SelectMany(names => names.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)))
-                Handler.DisableEnableItem(guid, false, false);
+                Handler.DisableEnableItem(guid, false, false, false);
             foreach (var severity in Util.CustomSeverity)
-                Handler.ChangeActivitySeverity(severity.Key, severity.Value);
+                Handler.ChangeActivitySeverity(severity.Key, severity.Value, false);
         }
 
         /// <summary>
@@ -411,7 +411,9 @@ namespace eValidatorWorkstation
             {
                 _configurationUpdate = null;
                 UpdateProfileUtils.CleanupUpdateCache();
-                _view.ShowMessage(I18N.L10NEx(_isAborted ? LocalDef.I18N_CONFIGURATION_UPDATES_ERROR_UNKNOWN : LocalDef.I18N_CONFIGURATION_UPDATES_RESTART, _isAborted ? "The configuration update did not finish." : "The configuration has been updated. Please restart the program."), _isAborted ? MessageBoxIcon.Error : MessageBoxIcon.Information);
+                // As the console: an Error finding in an enabled root group means the update failed.
+                bool isFailed = _isAborted || Handler.GetRootGroups().Any(g => g.IsEnabled && GetSeveritiesFull(g.GUID).Any(s => s.Name == "Error" && s.Counter > 0));
+                _view.ShowMessage(I18N.L10NEx(isFailed ? LocalDef.I18N_CONFIGURATION_UPDATES_ERROR_UNKNOWN : LocalDef.I18N_CONFIGURATION_UPDATES_RESTART, isFailed ? "The configuration update did not finish." : "The configuration has been updated. Please restart the program."), isFailed ? MessageBoxIcon.Error : MessageBoxIcon.Information);
                 if (!string.IsNullOrEmpty(_profileBeforeUpdate) && File.Exists(_profileBeforeUpdate))
                     LoadProfile(_profileBeforeUpdate);
             }
