@@ -43,20 +43,8 @@ namespace Enterprise.Tests
             listener.Stop();
             var config = Path.Combine(ConfigPath, "update.config");
             File.WriteAllText(config, File.ReadAllText(Path.Combine(ConfigPath, "system.config")).Replace("<appSettings>", "<appSettings><add key=\"update_server_url\" value=\"" + url + "\"/>"));
-            var server = new HttpListener();
-            server.Prefixes.Add(url);
-            server.Start();
-            Task.Run(() =>
-            {
-                while (server.IsListening)
-                {
-                    var context = server.GetContext();
-                    var body = context.Request.Url.AbsolutePath.EndsWith("package.zip") ? zip :
-                        Encoding.UTF8.GetBytes("{\"ConfigurationUpdate\":{\"Version\":\"2024.2\",\"DownloadUrl\":\"" + url + "package.zip\"}}");
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                    context.Response.Close();
-                }
-            });
+            var server = Serve(url, request => request.Url.AbsolutePath.EndsWith("package.zip") ? zip :
+                Encoding.UTF8.GetBytes("{\"ConfigurationUpdate\":{\"Version\":\"2024.2\",\"DownloadUrl\":\"" + url + "package.zip\"}}"));
             try
             {
                 // DoStuff with /update after the licence check: the update server offers the

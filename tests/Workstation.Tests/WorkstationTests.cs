@@ -332,22 +332,8 @@ namespace Enterprise.Tests
         public void ConfigurationUpdateWhosePackageIsMissingDidNotFinish()
         {
             var url = "http://127.0.0.1:" + FreePort() + "/updates/";
-            var server = new HttpListener();
-            server.Prefixes.Add(url);
-            server.Start();
-            Task.Run(() =>
-            {
-                while (server.IsListening)
-                {
-                    var context = server.GetContext();
-                    var body = Encoding.UTF8.GetBytes("{\"ConfigurationUpdate\":{\"Version\":\"2024.2\",\"DownloadUrl\":\"" + url + "package.zip\"}}");
-                    if (context.Request.Url.AbsolutePath.EndsWith("package.zip"))
-                        context.Response.StatusCode = 404;
-                    else
-                        context.Response.OutputStream.Write(body, 0, body.Length);
-                    context.Response.Close();
-                }
-            });
+            var server = Serve(url, request => request.Url.AbsolutePath.EndsWith("package.zip") ? null :
+                Encoding.UTF8.GetBytes("{\"ConfigurationUpdate\":{\"Version\":\"2024.2\",\"DownloadUrl\":\"" + url + "package.zip\"}}"));
             File.Copy(Path.Combine(RepoRoot, "config", "Profiles", "Profile_ConfigurationUpdate.xml"), Path.Combine(ConfigPath, "Profiles", "Profile_ConfigurationUpdate.xml"), true);
             var profile = TwoRules();
             try
