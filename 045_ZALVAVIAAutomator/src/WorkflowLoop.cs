@@ -230,10 +230,7 @@ namespace ZALVAVIA.Automator
             {
                 try
                 {
-                    var document = new XmlDocument();
-                    using (var reader = XmlReader.Create(source.Substring(file + 6).Trim(), new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore }))
-                        document.Load(reader);
-                    return document.SelectNodes(source.Substring(7, file - 7));
+                    return XmlHelper.LoadXmlFile(source.Substring(file + 6).Trim(), DtdProcessing.Ignore).SelectNodes(source.Substring(7, file - 7));
                 }
                 catch (Exception ex)
                 {

@@ -257,7 +257,8 @@ namespace ZALVAVIA.Automator
         {
             if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(_appPath)) return text;
 
-            foreach (var prefix in new[] { _appPath.TrimEnd('\\', '/') + "\\", _appPath.TrimEnd('\\', '/') + "/", _appPath.TrimEnd('\\', '/').Replace('/', '\\') + "\\" })
+            var appPath = _appPath.TrimEnd('\\', '/');
+            foreach (var prefix in new[] { appPath + "\\", appPath + "/", appPath.Replace('/', '\\') + "\\" })
             {
                 int index;
                 while ((index = text.IndexOf(prefix, StringComparison.OrdinalIgnoreCase)) >= 0)
@@ -332,7 +333,7 @@ namespace ZALVAVIA.Automator
         /// </summary>
         internal static bool StandTogether(List<string> standing, List<string> rows)
         {
-            return Enumerable.Range(0, standing.Count).Any(start => standing.Skip(start).Take(rows.Count).SequenceEqual(rows));
+            return Enumerable.Range(0, Math.Max(0, standing.Count - rows.Count + 1)).Any(start => rows.Select((row, i) => row == standing[start + i]).All(same => same));
         }
 
         public void AddHyperlink(string ruleId, string subjectTitle, string href, string data, bool isInfo, string target)
