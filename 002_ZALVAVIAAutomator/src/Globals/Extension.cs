@@ -998,10 +998,10 @@ namespace ZALVAVIA.Automator.Globals
             {
                 var resolvedPath = BuildFullPath(dFIIndex.DirectoryName, strHREF, false).Replace('\\', Path.DirectorySeparatorChar);
 
-                var altResolvedPath = !string.IsNullOrEmpty(altRootPaths) ? resolvedPath.Replace(appPath, altRootPaths) : resolvedPath;
+                var altResolvedPaths = !string.IsNullOrEmpty(altRootPaths) ? altRootPaths.Split('|').Where(p => !string.IsNullOrEmpty(p)).Select(p => resolvedPath.Replace(appPath, p)) : new[] { resolvedPath };
 
                 return resolvedPath.StartsWith(ApplicationSequenceFoldersCombined[iSequence.ToString(format)], StringComparison.InvariantCultureIgnoreCase) ||
-                    altResolvedPath.StartsWith(ApplicationSequenceFoldersCombined[iSequence.ToString(format)], StringComparison.InvariantCultureIgnoreCase);
+                    altResolvedPaths.Any(p => p.StartsWith(ApplicationSequenceFoldersCombined[iSequence.ToString(format)], StringComparison.InvariantCultureIgnoreCase));
             }
 
             return false;
