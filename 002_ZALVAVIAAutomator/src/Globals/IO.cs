@@ -44,9 +44,9 @@ namespace ZALVAVIA.Automator.Globals
         /// </summary>
         public static string BuildFullPath1(string strPath1, string strPath2)
         {
+            strPath1 = strPath1.Replace("/", "\\");
             if (strPath1.Substring(strPath1.Length - 1, 1).Equals("\\", StringComparison.Ordinal))
                 strPath1 = strPath1.Substring(0, strPath1.Length - 1);
-            strPath1 = strPath1.Replace("/", "\\");
             strPath2 = strPath2.Replace("/", "\\");
 
             // A ".." that has no further backslash to strip in strPath1 is consumed but changes
@@ -329,7 +329,7 @@ namespace ZALVAVIA.Automator.Globals
 
             // Remove UNC prefix if needed
             if (path.StartsWith(@"\\?\UNC\", StringComparison.OrdinalIgnoreCase))
-                return path.Substring(8);
+                return @"\\" + path.Substring(8);
 
             // Remove normal prefix if needed
             if (path.StartsWith(@"\\?\"))
