@@ -121,7 +121,7 @@ namespace ZALVAVIA.Automator.Globals
                 {
                     // The lookup path is absolute from the document root, so it finds the label
                     // only when the profile document itself has a resx root.
-                    string i18n = (string)xProfile.XPathSelectElement("/resx/root/data[@name=\"i18n_severity_" + (string)element.Attribute("name") + "\"]/value");
+                    string i18n = (string)xProfile.XPathSelectElement("/resx/root/data[@name=\"i18n_severity_" + (string)element.Attribute("name") + "\"]/value") ?? string.Empty;
                     // The localized text is written to both i18n and name.
                     result.Add(new XElement("severity", new XAttribute("level", (string)element.Attribute("level")), new XAttribute("i18n", i18n), new XAttribute("name", i18n)));
                 }
