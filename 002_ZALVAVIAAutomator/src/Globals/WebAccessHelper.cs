@@ -78,19 +78,21 @@ public static class WebAccessHelper
     public static XElement MergeSessionAndGlobalSettings(XElement xSessionNodes, XNode xGlobalSettings, XNode xProfile)
     {
         // With no activity that carries a severity, the session nodes are returned as they are,
-        // even when null. Otherwise xSessionNodes must not be null.
+        // even when null. Otherwise a null xSessionNodes is replaced by a new element.
         var overriddenRules = xGlobalSettings.XPathSelectElements("activity[severity]").ToArray();
         if (!overriddenRules.Any())
         {
             return xSessionNodes;
         }
 
+        xSessionNodes ??= new XElement("root");
+
         foreach (var node in overriddenRules)
         {
-            // The rule name and guid are put into the XPath unescaped, so a single quote in either
-            // makes the query invalid. Only the first rule with that name anywhere in the profile
-            // is used.
-            var ruleFromProfile = xProfile.XPathSelectElement($"//rule[@name='{(string)node.Attribute("name")}']");
+            // The rule name is quoted as an XPath literal, while the guid is put into the XPath
+            // unescaped, so a single quote in the guid makes the query invalid. Only the first rule
+            // with that name anywhere in the profile is used.
+            var ruleFromProfile = xProfile.XPathSelectElement($"//rule[@name={ToXPathLiteral((string)node.Attribute("name"))}]");
             if (ruleFromProfile == null)
             {
                 continue;
@@ -116,6 +118,20 @@ public static class WebAccessHelper
         }
 
         return xSessionNodes;
+    }
+
+    private static string ToXPathLiteral(string value)
+    {
+        value ??= string.Empty;
+        if (!value.Contains('\''))
+        {
+            return "'" + value + "'";
+        }
+        if (!value.Contains('"'))
+        {
+            return "\"" + value + "\"";
+        }
+        return "concat('" + value.Replace("'", "', \"'\", '") + "')";
     }
 
     public static XElement GetSeverityAreaFromProfile(XElement xProfile)
@@ -321,11 +337,10 @@ public static class WebAccessHelper
             if (xSeverityAreaControlsValue != null)
             {
                 // The shared severity area is changed in place for each rule before it is added.
-                // XLinq copies an element that already has a parent, so each form keeps the
-                // severity of its own rule.
+                // A copy is added, so each form keeps the severity of its own rule.
                 xSeverityAreaControlsValue.Value = (string)xNode.Attribute("severity");
             }
-            xForm.Add(xSeverityArea);
+            xForm.Add(new XElement(xSeverityArea));
         }
         if (xChangeElement != null)
         {
@@ -389,10 +404,10 @@ public static class WebAccessHelper
     private static XElement GetSeverities(XElement xSeverities, XContainer xResx)
     {
         // Keys lose the "i18n_severity_" prefix, so "i18n_severity_High" becomes "High". With no
-        // resx the dictionary is null, and the lookup below throws.
+        // resx the dictionary is empty.
         var collectedTranslations = xResx?.Element("root")?.Elements("data").Where(el => el.Attribute("name")?.Value.StartsWith("i18n_severity_") ?? false)
             .Select(el => new KeyValuePair<string, string>((string)el.Attribute("name"), (string)el.Element("value")))
-            .ToDictionary(x => x.Key.Replace("i18n_severity_", ""), x => x.Value);
+            .ToDictionary(x => x.Key.Replace("i18n_severity_", ""), x => x.Value) ?? new Dictionary<string, string>();
         var defaultSuccessColor = Config.GetAppSetting<string>("override_success_color", string.Empty);
         if (string.IsNullOrEmpty(defaultSuccessColor))
         {
