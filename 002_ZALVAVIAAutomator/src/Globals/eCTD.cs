@@ -39,8 +39,9 @@ namespace ZALVAVIA.Automator.Globals
                         file = file.Replace(ap, "");
                         // Returns the first folder below the matching root. For example,
                         // "c:\app\0003\m1\x.pdf" gives "0003". A file directly in the root has no
-                        // further separator, so IndexOf returns -1 and Substring throws.
-                        return (file.Substring(0, file.IndexOf(@"\")));
+                        // further separator, so it gives the "????" marker.
+                        int sep = file.IndexOf(@"\");
+                        return (sep < 0 ? "????" : file.Substring(0, sep));
                     }
                 }
             }
