@@ -430,10 +430,9 @@ namespace ZALVAVIA.Automator.DocuBridge222
                     {
                         try
                         {
-                            // The Contains check removes duplicate module:function pairs. It also
-                            // matches substrings, so "M:F" is skipped once "M:F1" is already
-                            // present.
-                            if (!n.InnerText.Contains(fc.ModuleCode + ":" + fc.FunctionCode))
+                            // The Contains check removes duplicate module:function pairs by
+                            // comparing whole entries.
+                            if (!n.InnerText.Split('|').Contains(fc.ModuleCode + ":" + fc.FunctionCode))
                             {
                                 n.InnerText += fc.ModuleCode + ":" + fc.FunctionCode + "|";
                             }
@@ -454,11 +453,7 @@ namespace ZALVAVIA.Automator.DocuBridge222
             catch { }
 
 
-            // This item has no name attribute until the loop adds one. Each further attribute
-            // appends another "name" attribute to the same node and overwrites its text, so only
-            // the last value remains.
-            n = nUser.AppendChild(xUser.CreateElement("item"));
-
+            // Each attribute gets its own item node, named by the attribute key.
             try
             {
                 if (user.Attributes != null)
@@ -466,6 +461,7 @@ namespace ZALVAVIA.Automator.DocuBridge222
 
                     foreach (var attrib in user.Attributes)
                     {
+                        n = nUser.AppendChild(xUser.CreateElement("item"));
                         a = n.Attributes.Append(xUser.CreateAttribute("name"));
                         try
                         {
