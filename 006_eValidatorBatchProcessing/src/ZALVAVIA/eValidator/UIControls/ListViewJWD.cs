@@ -62,6 +62,9 @@ namespace ZALVAVIA.eValidator.UIControls
             LinkSubItem subItem = this.GetLinkSubItem(e.Location);
             if (subItem != null)
             {
+                // Clearing the row link here means OnMouseUp cannot fire for a row the pointer
+                // has already left.
+                this.linkItemCurrent = null;
                 this.BeginUpdate();
 
                 // The cursor is only changed when the hovered link changes, so repeated moves over
@@ -138,8 +141,7 @@ namespace ZALVAVIA.eValidator.UIControls
         /// <param name="e">The <see cref="MouseEventArgs"/> instance containing the event data.</param>
         protected override void OnMouseUp(MouseEventArgs e)
         {
-            // The row link takes priority: if both a row link and a cell link are tracked, only
-            // the row raises LinkClicked.
+            // OnMouseMove tracks at most one of the row link and the cell link at a time.
             if (this.linkItemCurrent != null)
             {
                 // The clicked link is recoloured before the event is raised, so handlers see it
