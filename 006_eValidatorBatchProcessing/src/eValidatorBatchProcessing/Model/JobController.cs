@@ -79,8 +79,10 @@ namespace eValidatorBatchProcessing.Model
                 bool loopEnd = false;
                 while (!loopEnd && !IsAbort) {
                     jobList.Clear();
-                    foreach (string jobId in _multiRun.Keys) {
-                        jobList.Add(jobId);
+                    lock (_myLock) {
+                        foreach (string jobId in _multiRun.Keys) {
+                            jobList.Add(jobId);
+                        }
                     }
                     if (jobList.Count > 0) {
                         bool started = false;
@@ -97,12 +99,12 @@ namespace eValidatorBatchProcessing.Model
                                 Thread.Sleep(1000);
                             // Removed only after starting, so a waiting job still counts for
                             // IsMultiRun and IsJobRunning.
-                            if (started) _multiRun.Remove(jobList[0]);
+                            if (started) lock (_myLock) _multiRun.Remove(jobList[0]);
                         }
                     }
                     else {
                         loopEnd = true;
-                        _multiRun.Clear();
+                        lock (_myLock) _multiRun.Clear();
                     }
                 }
             });
@@ -110,7 +112,7 @@ namespace eValidatorBatchProcessing.Model
         }
 
         public void StopAll() {
-            _multiRun.Clear();
+            lock (_myLock) _multiRun.Clear();
             IsAbort = true;
             // Stop all!
             foreach (KeyValuePair<string,IWorkerBee> xThread in _threads.ToList()) {
@@ -131,7 +133,7 @@ namespace eValidatorBatchProcessing.Model
         /// job instead of retrying it.
         /// </summary>
         public bool StartJob(string jobId, Dictionary<string, string> jobSettings) {
-            lock (MyLock) {
+            lock (_myLock) {
                 // Get max parallel from settings
                 _maxJobs = Util.MaxParallel;
                 // Recounted from _threads on each call, so finished and aborted jobs free their
