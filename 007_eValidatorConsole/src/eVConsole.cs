@@ -375,7 +375,7 @@ namespace eValidatorConsole
                 {
                     CustomSettings.Add(setting, value);
                 }
-                if (setting.StartsWith("set_param_") && !CustomParams.ContainsKey(setting))
+                if (setting.StartsWith("set_param_") && !CustomParams.ContainsKey(setting.Substring("set_param_".Length)))
                 {
                     CustomParams.Add(setting.Substring("set_param_".Length), value);
                 }
@@ -488,7 +488,12 @@ namespace eValidatorConsole
             // processes tell live locks from stale ones, and lets updaters wait for running
             // validations.
             CreateLockFile(ProfileLockFilePath);
-            return ExecuteProfile(Profile, jobId);
+            if (!ExecuteProfile(Profile, jobId))
+            {
+                RemoveLockFile(ProfileLockFilePath);
+                return false;
+            }
+            return true;
         }
 
         /// <summary>
@@ -628,7 +633,8 @@ namespace eValidatorConsole
             string appFormat = _eVContainer.ProfileDataExport.Format;
             // The format comes from the profile, not from AppFormat. "File" formats need an
             // existing file. Other formats are checked as folders here only in interactive mode
-            // and never for "None"; batch mode relies on CheckAppFolder below.
+            // and never for "None" or an eCTD index.xml path; batch mode relies on CheckAppFolder
+            // below.
             if (appFormat.Equals("File", StringComparison.InvariantCultureIgnoreCase))
             {
                 if (!IsBatchMode)
@@ -647,7 +653,7 @@ namespace eValidatorConsole
             }
             else
             {
-                if (!IsBatchMode && !appFormat.Equals("None", StringComparison.InvariantCultureIgnoreCase))
+                if (!IsBatchMode && !appFormat.Equals("None", StringComparison.InvariantCultureIgnoreCase) && !(appFormat.Equals("eCTD") && ApplicationPath.EndsWith("\\index.xml", StringComparison.InvariantCultureIgnoreCase)))
                 {
                     if (!Directory.Exists(ApplicationPath))
                     {
@@ -1102,12 +1108,17 @@ namespace eValidatorConsole
             }
             if (!format.Equals("File"))
             {
-                if (!Directory.Exists(ApplicationPath))
+                string appFolder = ApplicationPath;
+                if (format.Equals("eCTD") && appFolder.EndsWith("\\index.xml", StringComparison.InvariantCultureIgnoreCase))
+                {
+                    appFolder = appFolder.Replace("\\index.xml", "");
+                }
+                if (!Directory.Exists(appFolder))
                 {
                     PrintError("!" + I18N.L10N("i18n_application_does_not_exist"));
                     return false;
                 }
-                if (!Misc.IsReportFolderCollision(ApplicationPath, ReportFolder, format))
+                if (!Misc.IsReportFolderCollision(appFolder, ReportFolder, format))
                 {
                     PrintError("!" + I18N.L10N("i18n_report_folder_collision"));
                     return false;
