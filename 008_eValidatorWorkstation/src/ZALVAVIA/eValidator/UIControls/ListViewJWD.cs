@@ -57,9 +57,11 @@ namespace ZALVAVIA.eValidator.UIControls
 
                 // if the mouse is over a link sub item, set the cursor of the view to hand cursor and return
                 LinkSubItem item2 = GetLinkSubItem(e.Location);
-                // In this branch linkItemCurrent is left as it was.
                 if (item2 != null)
                 {
+                    // Clearing the row link here means OnMouseUp cannot fire for a row the pointer
+                    // has already left.
+                    linkItemCurrent = null;
                     // BeginUpdate and EndUpdate stay paired only when no exception occurs in
                     // between.
                     this.BeginUpdate();
