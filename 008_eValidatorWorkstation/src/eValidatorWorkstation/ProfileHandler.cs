@@ -147,7 +147,7 @@ namespace eValidatorWorkstation {
             xUrl.Credentials = System.Net.CredentialCache.DefaultCredentials;
             // Scripts are off but the document() function is on, because the stylesheet reads the
             // previous parameter file through it.
-            XsltSettings settings = new XsltSettings(false, true);
+            XsltSettings settings = new XsltSettings(true, false);
             settings.EnableDocumentFunction = true;
 
             XslCompiledTransform xsl = new XslCompiledTransform();
@@ -379,7 +379,7 @@ namespace eValidatorWorkstation {
                 Container.ProfileData.Settings[key].Value = value;
                 // _settingsOrg[key] is present here because the same conditions guaranteed its
                 // insertion above.
-                if(trackChanges && (value is string) && _settingsOrg[key].Equals(value as string)) {
+                if(trackChanges && (value is string) && string.Equals(_settingsOrg[key], value as string)) {
                     _settingsOrg.Remove(key);
                 }
             } else {
@@ -475,7 +475,7 @@ namespace eValidatorWorkstation {
                     Container.ProfileData.IsEncrypted = false;
                     try {
                         Container.ProfileData.SaveProfile(path, updateResources, switchToSavedProfile);
-                    } catch { }
+                    } catch { Container.ProfileData.IsEncrypted = true; throw; }
                     Container.ProfileData.IsEncrypted = true;
 
                     XmlDocument xner = new XmlDocument();
