@@ -114,7 +114,7 @@ namespace eValidatorWorkstation
                     AlignHorizontal = TextAlignmentHorizontal.Default,
                     Text = entry.Value,
                     Key = entry.Key,
-                    Image = (Image)_pictures[entry.Key]
+                    Image = _pictures.ContainsKey(entry.Key) ? (Image)_pictures[entry.Key] : null
                 };
                 BetterListViewItem currentRootItem = bItem;
                 // The help text goes in a collapsed child item. Selecting that child resolves to
