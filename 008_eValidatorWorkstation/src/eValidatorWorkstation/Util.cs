@@ -804,11 +804,14 @@ namespace eValidatorWorkstation
                 return true;
             }
 
-            IsolatedStorageFile storage = IsolatedStorageHandler.Form1.Get(Config.GetAppSetting<bool>("use_machine_isolated_storage", false));
-
-            // An empty file named after the binder's MD5 records the binding that CanLoadBinder
-            // checks.
-            IsolatedStorageFileStream fis = new IsolatedStorageFileStream(profileOrBinder.GetMD5FromFile(), FileMode.Create, storage);
+            using (IsolatedStorageFile storage = IsolatedStorageHandler.Form1.Get(Config.GetAppSetting<bool>("use_machine_isolated_storage", false)))
+            {
+                // An empty file named after the binder's MD5 records the binding that CanLoadBinder
+                // checks.
+                using (IsolatedStorageFileStream fis = new IsolatedStorageFileStream(profileOrBinder.GetMD5FromFile(), FileMode.Create, storage))
+                {
+                }
+            }
 
             return true;
         }
