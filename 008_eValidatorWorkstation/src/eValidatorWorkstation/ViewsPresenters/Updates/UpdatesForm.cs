@@ -148,6 +148,13 @@ namespace eValidatorWorkstation.ViewsPresenters.Updates
 		private void SoftwareUpdate_OnDownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
 		{
 			var isSigned = false;
+			if (e.Error != null || e.Cancelled)
+			{
+				Logger.Error("Unable to download software update.", e.Error);
+				_downloadProgress.Close();
+				Close();
+				return;
+			}
 			var path = e.UserState.ToString();
 
 			try
