@@ -221,6 +221,10 @@ namespace eValidatorWorkstation
                     }
                 }
             }
+            else if (checkBoxEncryptPassword.Checked && _encryptPasswordOrg && txtProxyPassword.Text.Equals(_passwordOrg))
+            {
+                txtProxyPassword.Text = Util.ProxyPassword;
+            }
 
             // This is built from the final box text, which is the encoded form with the thumbprint
             // suffix when encryption ran above.
