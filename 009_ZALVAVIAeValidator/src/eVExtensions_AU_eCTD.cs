@@ -401,7 +401,7 @@ namespace ZALVAVIA.eValidator
 
 
 
-            while (lProgressRelated++ <= lProgressSequence)
+            for (; lProgressRelated <= lProgressSequence; lProgressRelated++)
             {
                 xmlFileBuilder.Clear().Append(Extension.GetSpecifiedIndexFile(lProgressRelated.ToString("0000"), sourceFile));
                 if (!xmlFileBuilder.ToString().EndsWith("au-regional.xml"))
@@ -413,11 +413,11 @@ namespace ZALVAVIA.eValidator
                 XmlNamespaceManager nsmgr = Extension.GetXmlNameSpaceManager(xmlFileBuilder.ToString(), parseDTD);
                 if (nsmgr == null || xDoc == null) continue;
 
-                string rSeqNmuber = xDoc.SelectSingleNode("//jw:au-envelope/jw:related-sequence-number", nsmgr).InnerText;
-                string cSeqNmuber = xDoc.SelectSingleNode("//jw:au-envelope/jw:sequence-number", nsmgr).InnerText;
+                string rSeqNmuber = xDoc.SelectSingleNode("//jw:au-envelope/jw:related-sequence-number", nsmgr)?.InnerText;
+                string cSeqNmuber = xDoc.SelectSingleNode("//jw:au-envelope/jw:sequence-number", nsmgr)?.InnerText;
 
                 // reset the reading file
-                if (!rSeqNmuber.Equals(cSeqNmuber) || relatedSequenceNumber.Equals(rSeqNmuber))
+                if (relatedSequenceNumber.Equals(rSeqNmuber) || relatedSequenceNumber.Equals(cSeqNmuber))
                 {
                     //reset source file
                     xmlFileBuilder.Clear().Append(Extension.GetSpecifiedIndexFile(lProgressRelated.ToString("0000"), sourceFile));
