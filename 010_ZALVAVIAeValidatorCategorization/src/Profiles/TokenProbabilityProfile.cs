@@ -59,9 +59,10 @@ namespace ZALVAVIA.eValidator.Categorization.Profiles
     }
 
     /// <summary>
-    /// Has no Serializable attribute, unlike TokenCount, although lists of it are written by
+    /// Marked Serializable, like TokenCount, since lists of it are written by
     /// GetObjectData.
     /// </summary>
+    [Serializable]
     public class TokenProbability
     {
         public string Token { get; set; }
