@@ -59,7 +59,7 @@ namespace ZALVAVIA.eValidator.Categorization.Tokenizers
 			foreach (CircularBuffer<char> buffer in buffers)
 			{
 				buffer.Add('_');
-				while (buffer.Get(0) != '_')
+				while (buffer.IsFull() && buffer.Get(0) != '_')
 				{
 					yield return buffer.ToString();
 					buffer.Add('_');
