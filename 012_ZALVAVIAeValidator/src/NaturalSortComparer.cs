@@ -51,7 +51,8 @@ namespace ZALVAVIA.eValidator
                 if (x1[i] != y1[i])
                 {
                     returnVal = PartCompare(x1[i], y1[i]);
-                    return isAscending ? returnVal : -returnVal;
+                    if (returnVal != 0)
+                        return isAscending ? returnVal : -returnVal;
                 }
             }
             // With one string a prefix of the other, the one with more parts sorts first, which is
