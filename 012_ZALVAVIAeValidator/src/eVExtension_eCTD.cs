@@ -278,9 +278,9 @@ namespace ZALVAVIA.eValidator
                             if (!string.IsNullOrEmpty(seq))
                             {
                                 // The number attribute is the last 4 characters of the folder
-                                // name; a name shorter than 4 characters throws and is only
-                                // logged, so that entry is left out.
-                                doc.DocumentElement.AppendChild(XmlHelper.Child(doc, "sequence", seq, XmlHelper.Attr(doc, "number", seq.Substring(seq.Length - 4))));
+                                // name; a name shorter than 4 characters is padded with leading
+                                // zeros first.
+                                doc.DocumentElement.AppendChild(XmlHelper.Child(doc, "sequence", seq, XmlHelper.Attr(doc, "number", seq.PadLeft(4, '0').Substring(seq.PadLeft(4, '0').Length - 4))));
                             }
                         }
                         catch(Exception ex)
@@ -295,7 +295,7 @@ namespace ZALVAVIA.eValidator
                         {
                             if (!string.IsNullOrEmpty(seq))
                             {
-                                doc.DocumentElement.AppendChild(XmlHelper.Child(doc, "sequence", seq, XmlHelper.Attr(doc, "number", seq.Substring(seq.Length - 4))));
+                                doc.DocumentElement.AppendChild(XmlHelper.Child(doc, "sequence", seq, XmlHelper.Attr(doc, "number", seq.PadLeft(4, '0').Substring(seq.PadLeft(4, '0').Length - 4))));
                             }
                         }
                         catch (Exception ex)
