@@ -1231,7 +1231,7 @@ namespace ZALVAVIA.eValidator
                             else
                                 Extension.Finding(rule, actionIndex, I18N.AddWrapper("i18n_txt_rpt_fda_not_a_form"), true, formFile);
                         }
-                        foreach (PDFieldInfo fieldInfo in page.GetFieldInfo())
+                        foreach (PDFieldInfo fieldInfo in page.GetFieldInfo() ?? Enumerable.Empty<PDFieldInfo>())
                         {
                             if (!String.IsNullOrEmpty(fieldInfo.Name))
                             {
@@ -1444,7 +1444,7 @@ namespace ZALVAVIA.eValidator
                             }
                             string strAppIDFormPDF = Extension.GetVariable<string>(FDA_APPNO, "");
                             bool bFormFound = false;
-                            foreach (PDFieldInfo fieldInfo in page.GetFieldInfo())
+                            foreach (PDFieldInfo fieldInfo in page.GetFieldInfo() ?? Enumerable.Empty<PDFieldInfo>())
                             {
                                 if (!String.IsNullOrEmpty(fieldInfo.Name))
                                 {
@@ -1563,7 +1563,7 @@ namespace ZALVAVIA.eValidator
                             }
                             string strAppIDFormPDF = Extension.GetVariable<string>(FDA_APPNO, "");
                             bool bFormFound = false;
-                            foreach (PDFieldInfo fieldInfo in page.GetFieldInfo())
+                            foreach (PDFieldInfo fieldInfo in page.GetFieldInfo() ?? Enumerable.Empty<PDFieldInfo>())
                             {
                                 if (!String.IsNullOrEmpty(fieldInfo.Name))
                                 {
