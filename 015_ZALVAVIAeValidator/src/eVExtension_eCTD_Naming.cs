@@ -579,11 +579,15 @@ namespace ZALVAVIA.eValidator
                         expression = expressionMatch.Substring(2, expressionMatch.Length - 4);
                     }
 
-                    // An empty "{{}}" is not replaced, so while it remains the loop has no exit
-                    // unless an exception is thrown.
+                    // An empty "{{}}" is not replaced, so the loop stops and returns the partly
+                    // resolved string.
                     if (!string.IsNullOrEmpty(expression))
                     {
                         s = s.Replace(expressionMatch, nRef.SelectSingleNode(expression, nsmgr).InnerText);
+                    }
+                    else
+                    {
+                        break;
                     }
                 }
                 catch (Exception e)
