@@ -298,8 +298,10 @@ namespace ZALVAVIA.eValidator
             string newChecksum = finding.SelectSingleNode("../finding").InnerText.Replace("Correct (calculated) checksum: ", "").Substring(0, 32);
 
             // Only content blocks whose param starts with "m" are searched. If no property
-            // matches, child is null and the assignment throws.
+            // matches, nothing is changed.
             XmlNode child = xDoc.SelectSingleNode("//jp:content-block[substring(@param,1,1)='m']/jp:doc-content[@xlink:href='" + href + "'][jp:title='" + title + "']/jp:property[@name='checksum']", nsmgr);
+            if (child == null)
+                return false;
             child.InnerText = newChecksum;
 
             return true;
