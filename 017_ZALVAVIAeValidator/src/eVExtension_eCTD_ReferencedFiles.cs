@@ -684,7 +684,7 @@ namespace ZALVAVIA.eValidator
 						}
 					}
 				}
-				catch (IOException ex)
+				catch (Exception ex)
 				{
 					Extension.Finding(rule, actionParamsIndex, "i18n_rpt_cannot_load_file".AddWrapper(), true,
 					                  new[] {backbone.FileName + ":" + ex.Message});
