@@ -6,16 +6,19 @@ namespace ZALVAVIA.eValidator
     public static class XmlHelper
     {
         /// <summary>
-        /// Each character that XmlConvert.IsXmlChar rejects is replaced by the whole replacement
+        /// Each character that XmlConvert.IsXmlChar rejects, unless it is half of a valid surrogate pair, is replaced by the whole replacement
         /// string, which may be empty to drop it.
         /// </summary>
         public static string ReplaceInvalidCharacters(this string value, string invalidCharacterReplacement)
         {
             var sb = new StringBuilder();
-            foreach (var c in value)
+            for (var i = 0; i < value.Length; i++)
             {
+                var c = value[i];
                 if (XmlConvert.IsXmlChar(c))
                     sb.Append(c);
+                else if (i + 1 < value.Length && XmlConvert.IsXmlSurrogatePair(value[i + 1], c))
+                    sb.Append(c).Append(value[++i]);
                 else
                     sb.Append(invalidCharacterReplacement);
             }
