@@ -89,9 +89,11 @@ namespace ZALVAVIA.eValidator.Xpt
                 bytes[0] = 0b10000000;
 
             var absValue = Math.Abs(value);
-            // Exponent is chosen so the fraction falls below 1, e.g. 1.0 gives exponent 1 and
+            // Exponent is chosen so the fraction falls in [1/16, 1), e.g. 1.0 gives exponent 1 and
             // fraction 0.0625.
-            var exponent = (int) Math.Log(absValue, IbmBase) + 1;
+            var exponent = (int) Math.Floor(Math.Log(absValue, IbmBase)) + 1;
+            if (absValue >= Math.Pow(IbmBase, exponent))
+                exponent++;
 
             var value4Ibm = absValue / Math.Pow(IbmBase, exponent);
             var value4Mantissa = value4Ibm * Math.Pow(2.0, 56);
