@@ -289,7 +289,7 @@ namespace ZALVAVIA.eValidator.Xpt
 
 				// read each character of MEMBER buffer
 				var memberBufferPosition = 0;
-				while (memberBufferPosition < buffer.Length)
+				while (memberBufferPosition < buffer.Length && nameStrLengthTotal > 0)
 				{
 					while (memberBufferPosition < buffer.Length && namestrPosition < nameStrLengthTotal)
 					{
@@ -298,8 +298,8 @@ namespace ZALVAVIA.eValidator.Xpt
 						memberBufferPosition++;
 					}
 
-					// When the row length is zero this is true on every pass without advancing
-					// through the record.
+					// A zero row length never reaches this point; the enclosing loop skips such
+					// records.
 					if (namestrPosition == nameStrLengthTotal)
 					{
 						// reset for next cycle
