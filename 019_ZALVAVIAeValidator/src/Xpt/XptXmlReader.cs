@@ -101,10 +101,11 @@ namespace ZALVAVIA.eValidator.Xpt
 			reader.ReadStartElement("Member");
 			this.ReadMemberMetadata(reader, member);
 
-			// Returning early leaves the reader inside the Member element, so a following
+			// Returning early moves the reader to the closing XptDocument tag, so a following
 			// ReadMember call returns null.
 			if (this._memberMetaDataReadHandler != null && !this._memberMetaDataReadHandler(member))
 			{
+				SkipToEndOfDocument(reader);
 				return member;
 			}
 
@@ -112,12 +113,24 @@ namespace ZALVAVIA.eValidator.Xpt
 
 			if (this._nameStrReadHandler != null && !this._nameStrReadHandler(member))
 			{
+				SkipToEndOfDocument(reader);
 				return member;
 			}
 
 			this.ReadObservations(reader, member);
-            reader.ReadEndElement();
+			if (reader.Depth > 0)
+			{
+				reader.ReadEndElement();
+			}
 			return member;
+		}
+
+		private static void SkipToEndOfDocument(XmlReader reader)
+		{
+			while (reader.Depth > 0 && !reader.EOF)
+			{
+				reader.Skip();
+			}
 		}
 
 		private void ReadMemberMetadata(XmlReader reader, XptMember member)
@@ -135,7 +148,13 @@ namespace ZALVAVIA.eValidator.Xpt
 
 		private void ReadNameStrs(XmlReader reader, XptMember member)
 		{
+			reader.MoveToContent();
+			var isEmptyNameStrs = reader.IsEmptyElement;
 			reader.ReadStartElement("NameStrs");
+			if (isEmptyNameStrs)
+			{
+				return;
+			}
 			while (reader.Name == "NameStr")
 			{
 				reader.ReadStartElement("NameStr");
@@ -166,7 +185,13 @@ namespace ZALVAVIA.eValidator.Xpt
 
 		private void ReadObservations(XmlReader reader, XptMember member)
 		{
+			reader.MoveToContent();
+			var isEmptyObservations = reader.IsEmptyElement;
 			reader.ReadStartElement("Observations");
+			if (isEmptyObservations)
+			{
+				return;
+			}
 			while (reader.Name == "Observation")
 			{
 				reader.ReadStartElement("Observation");
@@ -190,8 +215,9 @@ namespace ZALVAVIA.eValidator.Xpt
 
 				if (this._observationHandler != null && !this._observationHandler(member, observation))
 				{
-					// Stopping early skips the closing tags. Later reads then find no further
+					// Stopping early skips the rest of the document. Later reads then find no further
 					// members.
+					SkipToEndOfDocument(reader);
 					return;
 				}
 				reader.ReadEndElement();
