@@ -115,14 +115,14 @@ namespace ZALVAVIA.eValidator
             // Equals. It replaces the previous and initial checks, which are tested with Contains
             // and can be combined.
             if (options.Equals("check_all_sequences"))
-                CheckPreviousElementsComplete(rule, pIndex, xmlFile, xPath, relation, namespacePrefix);
+                CheckPreviousElementsComplete(rule, pIndex, xmlFile, xPath, relation, namespacePrefix, parseDTD);
             else
             {
                 if (options.Contains("check_against_previous_sequence"))
-                    CheckPreviousElement(rule, pIndex, xmlFile, xPath, relation, false, namespacePrefix, false);
+                    CheckPreviousElement(rule, pIndex, xmlFile, xPath, relation, false, namespacePrefix, parseDTD);
 
                 if (options.Contains("check_against_initial_sequence"))
-                    CheckPreviousElement(rule, pIndex, xmlFile, xPath, relation, true, namespacePrefix, true);
+                    CheckPreviousElement(rule, pIndex, xmlFile, xPath, relation, true, namespacePrefix, parseDTD);
             }
         }
 
@@ -246,7 +246,7 @@ namespace ZALVAVIA.eValidator
         /// Runs the element-persistence check against every sequence from 0000 up to, but not
         /// including, the current one. A non-numeric current sequence gives max 0, so nothing runs.
         /// </summary>
-        private void CheckPreviousElementsComplete(IWorkflowActivity rule, int implementationIndex, string indexFile, string xPath, CustomRelation relation, string namespacePrefix)
+        private void CheckPreviousElementsComplete(IWorkflowActivity rule, int implementationIndex, string indexFile, string xPath, CustomRelation relation, string namespacePrefix, bool parseDTD)
         {
             string baseFolder = Extension.GetVariable<string>("r_app_path");
             string sequence = Extension.GetVariable<string>("r_app_sequence");
@@ -266,7 +266,7 @@ namespace ZALVAVIA.eValidator
                     // The label passed is the current sequence number, zero-padded, not the raw
                     // variable, so "12" would appear as "0012". An exception for one sequence is
                     // logged, and the loop goes on to the next.
-                    CheckPreviousElement(rule, implementationIndex, indexFile, xPath, i.ToString("0000"), max.ToString("0000"), namespacePrefix);
+                    CheckPreviousElement(rule, implementationIndex, indexFile, xPath, i.ToString("0000"), max.ToString("0000"), namespacePrefix, parseDTD);
                 }
                 catch (Exception ex)
                 {
