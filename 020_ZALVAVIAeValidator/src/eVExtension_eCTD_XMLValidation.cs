@@ -93,8 +93,10 @@ namespace ZALVAVIA.eValidator {
 								XmlNamespaceManager xmlnsManager = new XmlNamespaceManager(xmlDoc.NameTable);
 								XmlHelper.SetNamespaces(xmlnsManager, xmlDoc);
 								string schemaLocationAttribute = xmlDoc.DocumentElement.GetAttribute("xsi:schemaLocation");
-								fileSchema = IO.BuildFullPath1(new FileInfo(backbone.FileName).DirectoryName, schemaLocationAttribute.Trim().Substring(schemaLocationAttribute.Trim().IndexOf(" ") + 1).Trim());
-								schemaNamespace = schemaLocationAttribute.Trim().Substring(0, schemaLocationAttribute.Trim().IndexOf(" ")).Trim();
+								if (schemaLocationAttribute.Trim().IndexOf(" ") >= 0) {
+									fileSchema = IO.BuildFullPath1(new FileInfo(backbone.FileName).DirectoryName, schemaLocationAttribute.Trim().Substring(schemaLocationAttribute.Trim().IndexOf(" ") + 1).Trim());
+									schemaNamespace = schemaLocationAttribute.Trim().Substring(0, schemaLocationAttribute.Trim().IndexOf(" ")).Trim();
+								}
 							}
 
 							try {
