@@ -152,7 +152,7 @@ namespace ZALVAVIA.eValidator
 
             string indexFile = Extension.GetParamResolved(P_XML_FILE, parameterList, modParams, modify: false);
             string strBackboneKey = Extension.GetParamResolved(P_BACKBONE_KEY, parameterList, modParams, modify: false, defaultValue: "jp_1.0");
-            List<string> operations = new List<string>(Extension.GetParamResolved("operations", parameterList, modParams, modify: false).Split(new char[] { ',' }));
+            List<string> operations = new List<string>(Extension.GetParamResolved("operations", parameterList, modParams, modify: false).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
             bool parseDTD = Misc.BoolFromString(Extension.GetParamResolved(P_PARSE_DTD, parameterList, modParams, modify: false));
 
             //try backbonekey first, fallback to file if failed
@@ -371,7 +371,7 @@ namespace ZALVAVIA.eValidator
 
             Dictionary<string, ActionParam> parameterList = rule.Implementations[implementationIndex].ActionParameters;
             string fileIndex = Extension.GetParamResolved(P_XML_FILE, parameterList, modParams, modify: false);
-            string strXpath = Extension.GetParamResolved(P_XPATH, parameterList, modParams, modify: false);
+            string strXpath = Extension.GetParamResolved(P_XPATH, parameterList, modParams, modify: false, defaultValue: "");
             string strBackboneKey = Extension.GetParamResolved(P_BACKBONE_KEY, parameterList, modParams, modify: false, defaultValue: "jp_1.0");
             string strCheckMode = Extension.GetParamResolved(P_CHECK_MODE, parameterList, modParams, modify: false);
             bool parseDTD = Misc.BoolFromString(Extension.GetParamResolved(P_PARSE_DTD, parameterList, modParams, modify: false));
@@ -397,7 +397,7 @@ namespace ZALVAVIA.eValidator
                 return ;
             }
 
-            XmlNodeList xmlList = xmlIndexFileContent.SelectNodes(strXpath, nsmgr);
+            XmlNodeList xmlList = xmlIndexFileContent.SelectNodes(String.IsNullOrEmpty(strXpath) ? XPath_Leaf : strXpath, nsmgr);
             int max = xmlList.Count;
             int i = 0;
             string _currentSequenceNumberPath = Extension.GetVariable<string>("r_app_sequence");
@@ -682,7 +682,7 @@ namespace ZALVAVIA.eValidator
                                         // "Append" and if it's not an "Delete" with "only properties changed"
                                         if (!property.Operation.Equals("append", StringComparison.OrdinalIgnoreCase))
                                         {
-                                            if (!ResolveReference(property.Modified, strIndexFile, property.Id).Equals(property.HREF) ||
+                                            if (!_reference.Substring(_reference.IndexOf(@";;") + 2).Equals(property.HREF) ||
                                                 property.Operation.Equals("delete", StringComparison.OrdinalIgnoreCase))
                                             {
                                                 _dictLifeCycleDocumentList[ResolveReference(property.Modified, strIndexFile, property.Id)].Operation = "xxxxxx";
