@@ -450,6 +450,7 @@ namespace ZALVAVIA.eValidator
                 namingFolders = namingFolders.Replace("/*/", "/" + underscoreFolderPattern + "/");
                 namingFolders = namingFolders.Replace("**", "[a-z0-9-/]{0,}").Replace("*", "[a-z0-9-]{0,}");
                 namingFolders = namingFolders.Replace("???", ".*");
+                namingFolders = namingFolders.Replace("/?a/", "(/.*/|/)");
                 namingFolders = namingFolders.Replace("/?b/", "([a-z0-9-/]{1,}|/)");
                 folderRx = new Regex(@ignoreCaseOption + "^" + namingFolders + "$");
             }
