@@ -13,11 +13,11 @@ namespace ZALVAVIA.eValidator
         [XmlElement("cv")]
         public CvFile[] CvFiles;
 
-        private readonly Dictionary<string, CvFile> _cvOidDictionary;
+        private Dictionary<string, CvFile> _cvOidDictionary;
 
         /// <summary>
-        /// Used by XmlSerializer; the identifier dictionary stays null, so GetByOid throws on such
-        /// an instance.
+        /// Used by XmlSerializer; the identifier dictionary is built on the first GetByOid call on
+        /// such an instance.
         /// </summary>
         public CvFileList()
         {
@@ -42,6 +42,11 @@ namespace ZALVAVIA.eValidator
             if (string.IsNullOrEmpty(oid))
             {
                 return null;
+            }
+
+            if (_cvOidDictionary == null)
+            {
+                _cvOidDictionary = CvFiles.Where(cv => cv.Oid != null && !cv.Oid.Equals("na")).ToDictionary(cv => cv.Oid);
             }
 
             if (!_cvOidDictionary.TryGetValue(oid, out var result))
