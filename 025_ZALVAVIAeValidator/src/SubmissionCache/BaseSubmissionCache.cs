@@ -550,7 +550,7 @@ namespace ZALVAVIA.eValidator.SubmissionCache
                     return true;
                 // Also include all sub. units using an extension in the sub. id root field (which actually belongs to the legacy sub. id root)
                 // Such sub. unit are typically sequence 0.
-                if (submissionUnit.SubmissionIdExtension != null)
+                if (submissionUnit.SubmissionIdExtension != null && submissionUnit.SubmissionIdExtension == legacyRegulatoryActivityId)
                     return true;
             }
 
