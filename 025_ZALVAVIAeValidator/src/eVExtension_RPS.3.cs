@@ -114,7 +114,7 @@ namespace ZALVAVIA.eValidator
                                                 }
                                                 else if (!isCodeEquals)
                                                 {
-                                                    couDetailMismatchedKeywordDisplayNames.Add(new XElement("keyword", new XAttribute(COU_LEAF_XML_TYPE, GetLeafKeywordTypeDescription(leafKeyword)), new XAttribute("old", leafKeyword.Value), new XAttribute("new", GetKeywordFromCurrentSubmissionUnitOrDatabase(newCoUKeyword.CodeSystem, newCoUKeyword.Code)?.ValueDisplayNameValue)));
+                                                    couDetailMismatchedKeywordDisplayNames.Add(new XElement("keyword", new XAttribute(COU_LEAF_XML_TYPE, GetLeafKeywordTypeDescription(leafKeyword)), new XAttribute("old", leafKeyword.Value), new XAttribute("new", GetKeywordFromCurrentSubmissionUnitOrDatabase(newCoUKeyword.CodeSystem, newCoUKeyword.Code)?.ValueDisplayNameValue ?? "")));
                                                 }
                                                 break;
                                             }
