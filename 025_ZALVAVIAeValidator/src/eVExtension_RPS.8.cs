@@ -215,10 +215,14 @@ namespace ZALVAVIA.eValidator
                 {
 
                     var xd = new XmlDocument();
-                    // LoadXml throws on a null or malformed ContactPersonXml. Such a contact
-                    // passed the grouping above as "<nothing />", but here it aborts the whole
-                    // loop into the outer catch. The contacts found so far stay in findings and
-                    // are still written out.
+                    // A contact without ContactPersonXml passed the grouping above as
+                    // "<nothing />" and is skipped here. LoadXml throws on a malformed one, which
+                    // aborts the whole loop into the outer catch. The contacts found so far stay
+                    // in findings and are still written out.
+                    if (string.IsNullOrEmpty(nContact.ContactPersonXml))
+                    {
+                        continue;
+                    }
                     xd.LoadXml(nContact.ContactPersonXml);
 
                     var ns = new XmlNamespaceManager(xd.NameTable);
