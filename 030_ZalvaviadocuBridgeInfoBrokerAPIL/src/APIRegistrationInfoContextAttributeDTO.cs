@@ -16,9 +16,9 @@ namespace Zalvavia.docuBridge.InfoBroker.API.Legacy.v3
         }
 
         [DataMember]
-        public object Value { get; }
+        public object Value { get; private set; }
 
         [DataMember]
-        public bool Inherit { get; }
+        public bool Inherit { get; private set; }
     }
 }
