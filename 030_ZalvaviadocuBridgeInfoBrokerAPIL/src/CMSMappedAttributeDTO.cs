@@ -54,7 +54,7 @@ namespace Zalvavia.docuBridge.InfoBroker.API.Legacy.v3
                 {
                     return null;
                 }
-                else if (AttributeValue.Count == 2)
+                else if (AttributeValue.Count == 1)
                 {
                     return AttributeValue[0];
                 }
@@ -133,7 +133,7 @@ namespace Zalvavia.docuBridge.InfoBroker.API.Legacy.v3
             {
                 return null;
             }
-            else if (convertedAttributeValues.Count == 2)
+            else if (convertedAttributeValues.Count == 1)
             {
                 return convertedAttributeValues[0];
             }
