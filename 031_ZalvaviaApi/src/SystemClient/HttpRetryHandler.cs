@@ -71,6 +71,7 @@ namespace Zalvavia.Api.SystemClient
             if (result.Result != null)
             {
                 Log.Warn($"Request {method} {uri} failed with {result.Result.StatusCode}. Waiting {timeSpan} before next retry. Retry attempt {retryCount}");
+                result.Result.Dispose();
             }
             else
             {
