@@ -53,8 +53,8 @@ namespace Zalvavia.docuBridge.SubmissionService.API.Legacy.v1
 
         public override int GetHashCode()
         {
-            // Throws if name or namespace is null, even though equality accepts nulls.
-            return Name.GetHashCode() ^ Namespace.GetHashCode();
+            // A null name or namespace counts as zero, as equality accepts nulls.
+            return (Name == null ? 0 : Name.GetHashCode()) ^ (Namespace == null ? 0 : Namespace.GetHashCode());
         }
 
         /// <summary>
