@@ -220,9 +220,10 @@ namespace ZALVAVIA.Automator
                     Engine.WorkflowWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(ValidationCompleted);
                     Engine.WorkflowWorker.RunWorkerAsync();
                 }
-            catch
+            catch (Exception ex)
             {
                 this.EngineStatus = "?";
+                throw Globals.ExceptionHandling.CreateFaultException(ex.Message);
             }
         }
 
@@ -239,9 +240,17 @@ namespace ZALVAVIA.Automator
             {
             _engine.RuntimeData.Reporting.Save();
             }
-            // The status becomes "Completed" even when the run ended suspended, cancelled or with
-            // an error. Callers cannot tell these cases apart through GetEngineStatus.
-            this.EngineStatus = "Completed";
+            // The status becomes "?" when the run ended with an error, which is logged. Otherwise,
+            // including a suspended or cancelled run, it is "Completed".
+            if (e.Error != null)
+            {
+                Logger.Error("Workflow run failed.", e.Error);
+                this.EngineStatus = "?";
+            }
+            else
+            {
+                this.EngineStatus = "Completed";
+            }
         }
 
         public void RunItem(string itemGUID)
@@ -249,6 +258,10 @@ namespace ZALVAVIA.Automator
             WorkflowItem item = Engine.ProfileData.GetItem(itemGUID);
             if (item != null)
             {
+                if(!item.IsEnabled)
+                {
+                    throw new Exception("Destination item is disabled");
+                }
                 this.Engine.RuntimeData.Set("r_execution_mode", "running");
                 Engine.RunWorkflow(item, false);
             }
@@ -256,12 +269,6 @@ namespace ZALVAVIA.Automator
             {
                 Logger.Error("Could not find " + itemGUID);
                 throw Globals.ExceptionHandling.CreateFaultException("Could not find " + itemGUID);
-            }
-            // This check runs only after RunWorkflow has already been called on the item. A
-            // disabled item is still handed to the engine before the exception is thrown.
-            if(!item.IsEnabled)
-            {
-                throw new Exception("Destination item is disabled");
             }
             if (Engine.ProfileData.IsSuspended)
             {
