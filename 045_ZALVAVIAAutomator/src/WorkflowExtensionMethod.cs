@@ -34,7 +34,7 @@ namespace ZALVAVIA.Automator
             Parameters = ParseParameters(parameters);
             CommonParametersString = commonParameters;
             CommonParameters = ParseParameters(commonParameters);
-            AssemblyPath = run?.Target.GetType().Assembly.Location;
+            AssemblyPath = run == null ? null : (run.Target?.GetType().Assembly ?? run.Method.Module.Assembly).Location;
         }
 
         /// <summary>
