@@ -961,7 +961,7 @@ namespace ZALVAVIA.Automator
 
         /// <summary>
         /// Each "{{...}}" span is replaced with " False " no matter what replaceWith says. A "{{"
-        /// without a closing "}}" makes Substring throw.
+        /// without a closing "}}" is left as it is.
         /// </summary>
         private string ReplaceNonBoolElements(string expression, string replaceWith)
         {
@@ -969,6 +969,10 @@ namespace ZALVAVIA.Automator
             while (opIndex >= 0)
             {
                 int closingArgIndex = expression.IndexOf("}}", opIndex);
+                if (closingArgIndex < 0)
+                {
+                    break;
+                }
                 expression = expression.Substring(0, opIndex) + " False " + expression.Substring(closingArgIndex + 2);
                 opIndex = expression.IndexOf("{{");
             }
