@@ -13,7 +13,7 @@ namespace ZALVAVIA.Automator
         /// <summary>
         /// UTF XML encoding version
         /// </summary>
-        public const string TXT_XML_ENCODING = "Encoding.UTF8.HeaderName";
+        public const string TXT_XML_ENCODING = "utf-8";
 
         // formating
         //	copyright notice
