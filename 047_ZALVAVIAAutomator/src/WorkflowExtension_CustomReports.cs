@@ -619,11 +619,13 @@ namespace ZALVAVIA.Automator
 
             XmlDocument oXMLDoc = CustomReports[reportId].Item3;
             XmlNode section = oXMLDoc.SelectSingleNode("//section[@id='" + sectionId + "']");
-            // An existing section only has its title updated here. The code below still inserts a
-            // further section element into the panel.
-            if (section != null && !string.IsNullOrEmpty(title))
+            // An existing section only has its title updated here; no further section element is
+            // inserted into the panel.
+            if (section != null)
             {
-                section.SelectSingleNode("title").InnerText = title;
+                if (!string.IsNullOrEmpty(title))
+                    section.SelectSingleNode("title").InnerText = title;
+                return;
             }
             XmlNode panel = oXMLDoc.SelectSingleNode("//panel[@id='" + panelId + "']");
             if (panel == null)
@@ -831,7 +833,8 @@ namespace ZALVAVIA.Automator
                     XmlHelper.Attr(oXMLDoc, "page", (_splitCount[reportId] + 2).ToString())));
             }
             // Save XML and build HTML
-            CloseCustomReport(reportId);
+            CustomReports[reportId].Item3.Save(CustomReports[reportId].Item1);
+            CreateHtmlReport(CustomReports[reportId].Item1, CustomReports[reportId].Item2);
             _splitCount[reportId]++;
          
             // After saving, this page's links are replaced by "previous" (from the second split
