@@ -294,9 +294,10 @@ namespace ZALVAVIA.Automator
         /// </summary>  
         void AddConvertedNpgsqlParameter(Npgsql.NpgsqlCommand cmd, string inputParamName, string inputParamValue, NpgsqlTypes.NpgsqlDbType inputTypeResolved)
         {
-            // Only these eight types add a parameter. Any other NpgsqlDbType falls through and
-            // adds nothing. Convert uses the current culture, so "1,5" and "1.5" for Double or
-            // Numeric depend on the machine's locale settings.
+            // These eight types get a converted value; any other NpgsqlDbType gets the text as it
+            // is, which Npgsql rejects with an error when the type cannot take it. Convert uses
+            // the current culture, so "1,5" and "1.5" for Double or Numeric depend on the
+            // machine's locale settings.
             if (inputTypeResolved == NpgsqlDbType.Integer)
                 cmd.Parameters.Add(inputParamName, inputTypeResolved).Value = Convert.ToInt32(inputParamValue); // Int
             else if (inputTypeResolved == NpgsqlDbType.Smallint)
@@ -311,6 +312,8 @@ namespace ZALVAVIA.Automator
                 cmd.Parameters.Add(inputParamName, inputTypeResolved).Value = Convert.ToDecimal(inputParamValue); // Decimal
             else if (inputTypeResolved == NpgsqlDbType.Date || inputTypeResolved == NpgsqlDbType.Timestamp)
                 cmd.Parameters.Add(inputParamName, inputTypeResolved).Value = Convert.ToDateTime(inputParamValue); // DateTime
+            else
+                cmd.Parameters.Add(inputParamName, inputTypeResolved).Value = inputParamValue; // String and other types
         }
 
         /// <summary>
@@ -1545,7 +1548,7 @@ namespace ZALVAVIA.Automator
                 // Save Result to Variable
                 if (!string.IsNullOrEmpty(pResultVariable))
                 {
-                    Extension.SetVariable<string>(pResultVariable, result.ToString());
+                    Extension.SetVariable<string>(pResultVariable, Convert.ToString(result));
                 }
 
                 if (!string.IsNullOrEmpty(pSuccessVariable))
@@ -2813,9 +2816,6 @@ namespace ZALVAVIA.Automator
 
                             // Resolve input type string like "Integer" to NpgsqlDbType.Integer for correct adding
                             NpgsqlTypes.NpgsqlDbType inputTypeResolved;
-                            // A type name that parses but is not handled by
-                            // AddConvertedNpgsqlParameter is accepted here, yet no parameter gets
-                            // added for it.
                             bool success = Enum.TryParse(inputType, out inputTypeResolved);
 
                             // If type is not valid, abort & set Error Message
@@ -2853,8 +2853,8 @@ namespace ZALVAVIA.Automator
                             // Split in 2 parts to get Parameter Name and Value
                             string outputType = paramSplit[0];
                             // Output uses the same "Type;name" form as the Oracle action.
-                            // "Refcursor" is the NpgsqlDbType member name, and it differs in case
-                            // from the "RefCursor" text compared below.
+                            // "Refcursor" is the NpgsqlDbType member name, and it is the
+                            // text compared below.
                             string outputParamName = paramSplit[1];
 
                             // Resolve output type string like "Integer" to NpgsqlDbType.Integer for correct adding/declaration
@@ -2930,12 +2930,12 @@ namespace ZALVAVIA.Automator
 
                     // Tables are named in RefCursor declaration order, the same way as in the
                     // Oracle action. A table is renamed only when the recorded type text is
-                    // exactly "RefCursor".
+                    // exactly "Refcursor".
                     int refCursorCount = 0;
                     // Loop over saved output types and check for refcursor. If found set the datatables name from the saved tuple name.
                     foreach (var (pName, pType) in outputParams)
                     {
-                        if (pType == "RefCursor")
+                        if (pType == "Refcursor")
                         {
                             ds.Tables[refCursorCount].TableName = pName;
                             refCursorCount++;
@@ -2958,7 +2958,7 @@ namespace ZALVAVIA.Automator
 
                         // Output values other than RefCursor are appended under the root element,
                         // named after the parameter.
-                        if (sqlCmd.Parameters.Contains(outputParamName) && outputType != "RefCursor")
+                        if (sqlCmd.Parameters.Contains(outputParamName) && outputType != "Refcursor")
                         {
                             XmlHelper.Append(xmlDoc, xmlDoc.DocumentElement, outputParamName, sqlCmd.Parameters[outputParamName].Value.ToString());
                         }
