@@ -108,7 +108,7 @@ namespace ZALVAVIA.Automator.docuBridge
                 }
 
                 // Set to true before the loop; any failing attribute sets it back to false and
-                // later attributes do not restore it unless verification succeeds.
+                // later attributes do not restore it.
                 if (!string.IsNullOrEmpty(saveSuccessTo)) Extension.SetVariable(saveSuccessTo, bool.TrueString);
 
                 foreach (var kvp in attributes)
@@ -134,7 +134,7 @@ namespace ZALVAVIA.Automator.docuBridge
                             }
                             if (success)
                             {
-                                if (!string.IsNullOrEmpty(saveSuccessTo)) Extension.SetVariable(saveSuccessTo, bool.TrueString);
+                                if (!string.IsNullOrEmpty(saveSuccessTo) && xResult.DocumentElement.ChildNodes.Count == 0) Extension.SetVariable(saveSuccessTo, bool.TrueString);
                             }
                             else
                             {
