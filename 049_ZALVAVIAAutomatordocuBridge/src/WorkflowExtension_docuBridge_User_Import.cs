@@ -523,9 +523,9 @@ namespace ZALVAVIA.Automator.docuBridge
             {
                 foreach (string seq in appSequences.Split(','))
                 {
-                    // This Replace is case-sensitive, unlike the one above, so a path differing
-                    // only in case from the pool path is not made relative here.
-                    string seqPath = Path.Combine(appPath.Replace(pool.Path, ""), seq).ToLower();
+                    // This Replace is case-insensitive, like the one above, so a path differing
+                    // only in case from the pool path is still made relative here.
+                    string seqPath = Path.Combine(appPath.Replace(pool.Path, "", StringComparison.OrdinalIgnoreCase), seq).ToLower();
                     if (seqPath.StartsWith("\\")) seqPath = seqPath.Substring(1);
                     bool isMissing = true;
                     foreach (IndexFile indexFile in indexFiles)
