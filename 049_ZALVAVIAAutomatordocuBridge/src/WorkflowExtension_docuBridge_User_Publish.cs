@@ -85,7 +85,7 @@ namespace ZALVAVIA.Automator.docuBridge
                         {
                             // Duplicate names throw ArgumentException inside the try and are
                             // reported as publish errors.
-                            parameters.Add(namedParam.Split('=')[0], namedParam.Split('=')[1]);
+                            parameters.Add(namedParam.Split(new[] { '=' }, 2)[0], namedParam.Split(new[] { '=' }, 2)[1]);
                         }
                     }
                     else
