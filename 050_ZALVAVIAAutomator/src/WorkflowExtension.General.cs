@@ -746,7 +746,7 @@ namespace ZALVAVIA.Automator
                             catch (Exception ex)
                             {
                                 Logger.Error((handler) => handler("Error deleting file {0}", path), ex);
-                                if (retries_max <= 0)
+                                if (retries_max < 0)
                                 {
                                     Extension.HandleError(activity, actionParamsIndex, saveResultTo, saveErrorTo, reportFindings, path, ex);
                                 }
@@ -775,7 +775,7 @@ namespace ZALVAVIA.Automator
                             catch (Exception ex)
                             {
                                 Logger.Error((handler) => handler("Error deleting folder {0}", path), ex);
-                                if (retries_max <= 0)
+                                if (retries_max < 0)
                                 {
                                     Extension.HandleError(activity, actionParamsIndex, saveResultTo, saveErrorTo, reportFindings, path, ex);
                                 }
@@ -821,7 +821,7 @@ namespace ZALVAVIA.Automator
                                 catch (Exception ex)
                                 {
                                     Logger.Error((handler) => handler("Cannot delete file {0}", file), ex);
-                                    if (tries <= 0)
+                                    if (tries < 0)
                                     {
                                         // The error names the folder passed in, not the individual
                                         // file. The file name appears only in the log entry.
