@@ -60,10 +60,9 @@ namespace ZALVAVIA.Automator
                 return;
             }
             var sizeFrom = new Dictionary<string, long>();
-			// An empty file_sizes_from still splits into one empty element, which has no "=" and
-			// becomes "*.*,"; Convert.ToInt64 of that empty text throws, and this loop is outside
-			// the try below.
-			string[] foo = fileSizesFrom.Split(',');
+			// An empty file_sizes_from yields no entries, so no lower bound is stored; this loop is
+			// outside the try below.
+			string[] foo = string.IsNullOrEmpty(fileSizesFrom) ? new string[0] : fileSizesFrom.Split(',');
 			string[] parts;
 			for (int i = 0; i <= foo.GetUpperBound(0); i++)
 			{
@@ -105,21 +104,26 @@ namespace ZALVAVIA.Automator
                     long fromSize = long.MaxValue;
 					long toSize = long.MaxValue;
 					string ext = Path.GetExtension(fileName).ToLower();
+					string wildExt = "*" + ext;
 					// The "*.*" entry is applied first as a default and is then overridden by a
 					// per-extension entry.
 					if (sizeFrom.ContainsKey("*.*")) fromSize = sizeFrom["*.*"];
 					if (sizeTo.ContainsKey("*.*")) toSize = sizeTo["*.*"];
-					// Extensions are looked up first with the dot (".txt") and then without it
-					// ("txt"), so either key form works.
-					if (sizeFrom.ContainsKey(ext)) {
+					// Extensions are looked up first in wildcard form ("*.txt"), then with the dot
+					// (".txt") and then without it ("txt"), so any of these key forms works.
+					if (sizeFrom.ContainsKey(wildExt)) {
+						fromSize = sizeFrom[wildExt];
+					} else if (sizeFrom.ContainsKey(ext)) {
 						fromSize = sizeFrom[ext];
 					} else if (ext.StartsWith(".")) {
 						ext = ext.Substring(1);
 						if (sizeFrom.ContainsKey(ext)) fromSize = sizeFrom[ext];
 					}
                     // ext may already have lost its dot in the from-lookup above; in that case
-                    // only the dotless key is tried for the upper bound.
-                    if (sizeTo.ContainsKey(ext)) {
+                    // only the wildcard and dotless keys are tried for the upper bound.
+                    if (sizeTo.ContainsKey(wildExt)) {
+						toSize = sizeTo[wildExt];
+					} else if (sizeTo.ContainsKey(ext)) {
 						toSize = sizeTo[ext];
 					} else if (ext.StartsWith(".")) {
 						ext = ext.Substring(1);
@@ -385,9 +389,9 @@ namespace ZALVAVIA.Automator
 				return;
 			}
 			outerLoopPath = Extension.GetParamResolved(P_PATH, aps, modParams, false);
-			// This default is only used when the parameter is absent; the filter is a regex, and
-			// "*" alone is not a valid one, so new Regex would throw here.
-			string fileCheckFilter = Extension.GetParamResolved(P_FILTER, aps, modParams, true, "*");
+			// This default is only used when the parameter is absent; the filter is a regex, so
+			// the default ".*" matches every name.
+			string fileCheckFilter = Extension.GetParamResolved(P_FILTER, aps, modParams, true, ".*");
 			Regex srchFileName = new Regex(fileCheckFilter);
 			string checkType = Extension.GetParamResolved(P_CHECK_TYPE, aps, modParams, false, "1");
 			string codeForFileNameFound = Extension.GetParamResolved(P_SAVE_RESULT_TO, aps, modParams, false, "").Trim();
@@ -512,11 +516,10 @@ namespace ZALVAVIA.Automator
                             // always removes a slot that ReadBlock never fills; a maxRead of 100
                             // gives a 101-char buffer and 100 chars of content.
                             char[] buf = new char[maxRead + 1];
-                            sr.ReadBlock(buf, 0, maxRead);
-                            // Every buffer slot is appended, so when the file is shorter than
-                            // maxRead the unfilled slots stay in content as '\0' characters and
-                            // can affect the regex match.
-                            foreach (char c in buf) content += c;
+                            int read = sr.ReadBlock(buf, 0, maxRead);
+                            // Only the filled slots plus one extra slot are appended, so a file
+                            // shorter than maxRead leaves no '\0' characters in content.
+                            for (int i = 0; i <= read; i++) content += buf[i];
                             content = content.Substring(0, content.Length - 1); // cut off the extra buffer character
                         }
 					}
