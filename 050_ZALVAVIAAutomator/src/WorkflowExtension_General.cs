@@ -86,7 +86,7 @@ namespace ZALVAVIA.Automator
             var addHoursStr = Extension.GetParamResolved("add_hours", ActionParameters, modParams, false, "0");
             var addMinutesStr = Extension.GetParamResolved("add_minutes", ActionParameters, modParams, false, "0");
             var addSecondsStr = Extension.GetParamResolved("add_seconds", ActionParameters, modParams, false, "0");
-            var format = Extension.GetParamResolved("format", ActionParameters, modParams, false, "YYYY-MM-DD");
+            var format = Extension.GetParamResolved("format", ActionParameters, modParams, false, "yyyy-MM-dd");
             var timeZone = Extension.GetParamResolved("time_zone", ActionParameters, modParams, false, "");
             var saveSuccessTo = Extension.GetParamResolved(P_SAVE_SUCCESS_TO, ActionParameters, modParams, true);
             var saveErrorTo = Extension.GetParamResolved(P_SAVE_ERROR_TO, ActionParameters, modParams, true);
@@ -103,8 +103,7 @@ namespace ZALVAVIA.Automator
             try
             {
                 // An empty format falls back to the extension's default pattern. Note that the
-                // format is used as a .NET custom format string, so the default "YYYY-MM-DD" is
-                // not interpreted as year-month-day by string.Format.
+                // format is used as a .NET custom format string.
                 if (string.IsNullOrEmpty(format))
                 {
                     format = Extension.GetDefaultDateTimeFormat();
@@ -159,7 +158,7 @@ namespace ZALVAVIA.Automator
             var date1 = Extension.GetParamResolved("date1", ActionParameters, modParams).Trim();
             var date2 = Extension.GetParamResolved("date2", ActionParameters, modParams).Trim();
             var saveTo = Extension.GetParamResolved(P_SAVE_RESULT_TO, ActionParameters, modParams, false);
-            var format = Extension.GetParamResolved("format", ActionParameters, modParams, false, "YYYY-MM-DD");
+            var format = Extension.GetParamResolved("format", ActionParameters, modParams, false, "yyyy-MM-dd");
             string resultTimeUnit = Extension.GetParamResolved("result_time_unit", ActionParameters, modParams, false, "");
             var saveSuccessTo = Extension.GetParamResolved(P_SAVE_SUCCESS_TO, ActionParameters, modParams, true);
             var saveErrorTo = Extension.GetParamResolved(P_SAVE_ERROR_TO, ActionParameters, modParams, true);
@@ -694,9 +693,8 @@ namespace ZALVAVIA.Automator
             var saveToFile = Extension.GetParamResolved(P_SAVE_TO_FILE, ActionParameters, modParams, false, string.Empty);
             var hideFindings = Misc.BoolFromString(Extension.GetParamResolved(P_HIDE_FINDINGS, ActionParameters, modParams, false, "false"));
 
-            // Supplying a filter switches secret masking off, just as the include_secrets_in_log
-            // setting does.
-            bool includeSecret = !string.IsNullOrEmpty(filter) || Misc.BoolFromString(Config.GetAppSetting<string>("include_secrets_in_log", "false"));
+            // Secret masking is switched off only by the include_secrets_in_log setting.
+            bool includeSecret = Misc.BoolFromString(Config.GetAppSetting<string>("include_secrets_in_log", "false"));
 
             // Secret prefixes are only loaded when secrets are excluded; with an empty array
             // nothing is treated as secret.
