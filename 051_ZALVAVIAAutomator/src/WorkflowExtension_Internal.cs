@@ -705,6 +705,8 @@ namespace ZALVAVIA.Automator
             var isReportingError = Misc.BoolFromString(Extension.GetParamResolved(P_REPORT_ERROR, par, modParams, false, "false"));
             var saveErrorTo = Extension.GetParamResolved(P_SAVE_ERROR_TO, par, modParams, false, "").Trim();
 
+            if (activity.IsTest) return;
+
             // empty parameter is true
             bool makeSubFolder = true;
             if (!string.IsNullOrEmpty(createSubFolder)) makeSubFolder = Misc.BoolFromString(createSubFolder);
@@ -1422,6 +1424,8 @@ namespace ZALVAVIA.Automator
             var saveErrorTo = Extension.GetParamResolved(P_SAVE_ERROR_TO, par, modParams, false, string.Empty);
             var isReportingError = Misc.BoolFromString(Extension.GetParamResolved(P_REPORT_ERROR, par, modParams, false, bool.FalseString));
 
+            if (activity.IsTest) return;
+
             // Be optimistic
             if (!string.IsNullOrEmpty(saveSuccessTo)) Extension.SetVariable(saveSuccessTo, bool.TrueString);
 
@@ -2080,9 +2084,9 @@ namespace ZALVAVIA.Automator
                         // consumed and closed its stream.
                         using (FileStream reader = ads.OpenRead())
                         {
-                            // OpenOrCreate does not truncate. A longer existing file keeps its
-                            // trailing bytes after the copied data.
-                            using (FileStream writer = new FileStream(saveToFile, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                            // Create truncates an existing file, so no old trailing bytes remain
+                            // after the copied data.
+                            using (FileStream writer = new FileStream(saveToFile, FileMode.Create, FileAccess.ReadWrite))
                             {
                                 reader.Seek(0, SeekOrigin.Begin);
                                 reader.CopyTo(writer);
@@ -2966,11 +2970,11 @@ namespace ZALVAVIA.Automator
                     {
                         if (string.IsNullOrEmpty(previous))
                         {
-                            return Report_CreateGroupTree(Report, item as IWorkflowCompositeItem, Report.DocumentElement, Report.SelectSingleNode("//*[@id='" + previous + "']"), false);
+                            return Report_CreateGroupTree(Report, item as IWorkflowCompositeItem, Report.DocumentElement, Report.DocumentElement.ChildNodes[0], false);
                         }
                         else
                         {
-                            return Report_CreateGroupTree(Report, item as IWorkflowCompositeItem, Report.DocumentElement, Report.DocumentElement.ChildNodes[0], true);
+                            return Report_CreateGroupTree(Report, item as IWorkflowCompositeItem, Report.DocumentElement, Report.SelectSingleNode("//*[id='" + previous + "']"), true);
                         }
 
                     }
