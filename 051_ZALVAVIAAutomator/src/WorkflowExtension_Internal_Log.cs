@@ -73,10 +73,9 @@ namespace ZALVAVIA.Automator
 			var ap = activity.Implementations[actionParamIndex].ActionParameters;
 			bool deletelog = Misc.BoolFromString(Extension.GetParamResolved("delete_log_file", ap, modParams, false, "false"));
 			bool enableLog = Misc.BoolFromString(Extension.GetParamResolved("enable_log", ap, modParams, false, "false"));
-			// The default here is the literal text "false", not an empty string, so when the
-			// parameter resolves to nothing by default the branch below treats "false" as a new
-			// log file name.
-			string newLog = Extension.GetParamResolved("new_log_file", ap, modParams, false, "false");
+			// The default here is an empty string, so when the parameter is not given the
+			// branch below keeps the current log file.
+			string newLog = Extension.GetParamResolved("new_log_file", ap, modParams, false, "");
 			// Parameters are read and resolved before the test check, so a test run still
 			// exercises parameter resolution but never touches the logger or the run variables.
 			if (activity.IsTest == true)
