@@ -835,9 +835,9 @@ namespace ZALVAVIA.Automator
                         // rather than left out.
                         settings[@"_jobid"] = jobId;
                         // When no run-as user name was resolved, the creator is taken from the
-                        // parent job's "_user" setting. If no parent settings were read, this
-                        // indexer throws, and the inner catch reports it as a scheduling failure.
-                        settings[@"r_ticket_created_by"] = string.IsNullOrEmpty(userName) ? parentSettings["_user"] : userName;
+                        // parent job's "_user" setting. If no parent settings were read, the
+                        // resolved user name is kept as it is.
+                        settings[@"r_ticket_created_by"] = string.IsNullOrEmpty(userName) && parentSettings != null ? parentSettings["_user"] : userName;
                         settings["r_ticket_created_date"] = DateTime.Now.ToString("s");
 
                         idInRuntimeEnvironment = client.AddScheduledJob(scheduleCron, settings, date ? (DateTimeOffset?) parsedDate : null);
