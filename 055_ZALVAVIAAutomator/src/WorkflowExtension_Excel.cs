@@ -715,20 +715,28 @@ namespace ZALVAVIA.Automator
 				// rich_text may be an XML document or a raw XML string. The first branch is used
 				// when GetXmlDocument returns a document. Both must deserialize as a list of
 				// RichTextSegment.
-				XmlDocument xmlDocument = _extension.GetXmlDocument(string_rich_text, false, activity, null);
-				if (xmlDocument != null)
+				try
 				{
-					using (XmlNodeReader reader = new XmlNodeReader(xmlDocument.DocumentElement))
+					XmlDocument xmlDocument = _extension.GetXmlDocument(string_rich_text, false, activity, null);
+					if (xmlDocument != null)
 					{
-						richTextSegments = (List<RichTextSegment>)deserializer.Deserialize(reader);
+						using (XmlNodeReader reader = new XmlNodeReader(xmlDocument.DocumentElement))
+						{
+							richTextSegments = (List<RichTextSegment>)deserializer.Deserialize(reader);
+						}
+					}
+					else
+					{
+						using (StringReader reader = new StringReader(string_rich_text))
+						{
+							richTextSegments = (List<RichTextSegment>)deserializer.Deserialize(reader);
+						}
 					}
 				}
-				else
+				catch (Exception InnerException)
 				{
-					using (StringReader reader = new StringReader(string_rich_text))
-					{
-						richTextSegments = (List<RichTextSegment>)deserializer.Deserialize(reader);
-					}
+					_extension.HandleError(activity, actionParamsIndex, string_save_success_to, string_save_error_to, bool_report_error, InnerException.Message, InnerException);
+					return;
 				}
 
 				excelRange.IsRichText = true;
@@ -1366,7 +1374,16 @@ namespace ZALVAVIA.Automator
 			{
 				_extension.SetVariable(String_save_success_to, true);
 			}
-			ExcelPackage packageFromCache = GetPackageFromCache(String_file_path);
+			ExcelPackage packageFromCache;
+			try
+			{
+				packageFromCache = GetPackageFromCache(String_file_path);
+			}
+			catch (Exception InnerException)
+			{
+				_extension.HandleError(activity, num, String_save_success_to, String_save_error_to, Bool_report_error, InnerException.Message, InnerException);
+				return;
+			}
 			ExcelWorksheet excelWorksheet;
 			try
 			{
@@ -1380,7 +1397,14 @@ namespace ZALVAVIA.Automator
                                                                                                                                          String_worksheet), argumentException);
 				return;
 			}
-			excelWorksheet.Drawings.Remove(String_image_id);
+			try
+			{
+				excelWorksheet.Drawings.Remove(String_image_id);
+			}
+			catch (Exception InnerException)
+			{
+				_extension.HandleError(activity, num, String_save_success_to, String_save_error_to, Bool_report_error, InnerException.Message, InnerException);
+			}
 		}
 
 		[Export("MethodExport")]
