@@ -422,7 +422,7 @@ namespace ZALVAVIA.Automator
             }
             else
             {
-                resultBuilder.Append($"DEBUG: Unknonwn Element type: ").AppendLine(element.GetType().ToString());
+                _extension.LoggInfo($"DEBUG: Unknonwn Element type: {element.GetType()}");
             }
         }
 
@@ -486,22 +486,22 @@ namespace ZALVAVIA.Automator
                 {
                     if (knownProperties.NumberingId is null)
                     {
-                        knownProperties.NumberingId = style.StyleParagraphProperties.NumberingProperties.NumberingId;
+                        knownProperties.NumberingId = (NumberingId)style.StyleParagraphProperties.NumberingProperties.NumberingId?.CloneNode(true);
                     }
 
                     if (knownProperties.NumberingLevelReference is null)
                     {
-                        knownProperties.NumberingLevelReference = style.StyleParagraphProperties.NumberingProperties.NumberingLevelReference;
+                        knownProperties.NumberingLevelReference = (NumberingLevelReference)style.StyleParagraphProperties.NumberingProperties.NumberingLevelReference?.CloneNode(true);
                     }
                 }
                 else
                 {
-                    knownProperties = style.StyleParagraphProperties.NumberingProperties;
+                    knownProperties = (NumberingProperties)style.StyleParagraphProperties.NumberingProperties.CloneNode(true);
                 }
                 
                 if (knownProperties.NumberingId != null && knownProperties.NumberingLevelReference != null)
                 {
-                    return style.StyleParagraphProperties.NumberingProperties;
+                    return knownProperties;
                 }
             }
 
