@@ -70,7 +70,7 @@ namespace ZALVAVIA.Automator
             Page = li.Page;
             Target = li.Target;
             LinkType = li.LinkType;
-            TargetFile = li.Target;
+            TargetFile = li.TargetFile;
             DestPage = li.DestPage;
             Name = li.Name;
             DestRaw = li.DestRaw;
