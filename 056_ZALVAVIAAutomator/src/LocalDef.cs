@@ -36,7 +36,7 @@ namespace ZALVAVIA.Automator
         public const string I18N_TXT_RPT_PDF_COULD_NOT_GET_HYPERLINKS = "i18n_txt_rpt_pdf_could_not_get_hyperlinks";
         public const string I18N_TXT_RPT_PDF_COULD_NOT_GET_BOOKMARKS = "i18n_txt_rpt_pdf_could_not_get_bookmarks";
         public const string I18N_TXT_RPT_PDF_UNEXPECTED_LINK_IN_NEES_MAIN_TOC = "i18n_txt_rpt_pdf_unexpected_link_in_nees_main_toc";
-        public const string I18N_TXT_RPT_PDF_UNEXPECTED_BOOKMARK_IN_NEES_MAIN_TOC = "i18n_txt_rpt_pdf_unexpected_link_in_nees_main_toc";
+        public const string I18N_TXT_RPT_PDF_UNEXPECTED_BOOKMARK_IN_NEES_MAIN_TOC = "i18n_txt_rpt_pdf_unexpected_bookmark_in_nees_main_toc";
         public const string I18N_TXT_RPT_PDF_UNEXPECTED_LINK_IN_VNEES_MAIN_TOC = "i18n_txt_rpt_pdf_unexpected_link_in_vnees_main_toc";
         public const string I18N_TXT_RPT_PDF_UNEXPECTED_BOOKMARK_IN_VNEES_MAIN_TOC = "i18n_txt_rpt_pdf_unexpected_bookmark_in_vnees_main_toc";
         public const string I18N_TXT_RPT_PDF_MISSING_LINK_IN_NEES_MAIN_TOC = "i18n_txt_rpt_pdf_missing_link_in_nees_main_toc";
