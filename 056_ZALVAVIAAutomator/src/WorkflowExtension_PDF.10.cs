@@ -792,6 +792,12 @@ namespace ZALVAVIA.Automator
                 else if (pdidoc.HasOutline() && pdidoc.PageCount > pageLimit)
                 {
                     bool hasInternalLink = false;
+                    List<int> listBookmarkIDs = new List<int>();
+                    foreach (var item in _listBookmarks[file])
+                    {
+                        if (!listBookmarkIDs.Contains(item.ID))
+                            listBookmarkIDs.Add(item.ID);
+                    }
                     foreach (var item in _listBookmarks[file])
                     {
                         if (item.IsInternalLink)
@@ -813,6 +819,18 @@ namespace ZALVAVIA.Automator
                         // Only this default-text finding marks the action as failed.
                         if (!param_hide_findings && string.IsNullOrEmpty(param_report_text))
                             Extension.FindingPDF(activity, actionParamsIndex, file, "Bookmarks exist, but all of them are external ones", actionFailed: true, file, pdidoc.PageCount + "");
+                        if (!param_hide_findings && !string.IsNullOrEmpty(param_report_text))
+                            Extension.FindingPDF(activity, actionParamsIndex, file, null, actionFailed: false, file, param_report_text);
+                    }
+                    else if (listBookmarkIDs.Count < bookmark_min_count)
+                    {
+                        if (!string.IsNullOrEmpty(param_save_result_to))
+                        {
+                            Extension.SetVariable(param_save_result_to, "too few bookmarks" + "|" + listBookmarkIDs.Count);
+                        }
+
+                        if (!param_hide_findings && string.IsNullOrEmpty(param_report_text))
+                            Extension.FindingPDF(activity, actionParamsIndex, file, null, actionFailed: false, file, listBookmarkIDs.Count + "");
                         if (!param_hide_findings && !string.IsNullOrEmpty(param_report_text))
                             Extension.FindingPDF(activity, actionParamsIndex, file, null, actionFailed: false, file, param_report_text);
                     }
