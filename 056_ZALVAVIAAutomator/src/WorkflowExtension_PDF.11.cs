@@ -319,10 +319,17 @@ namespace ZALVAVIA.Automator
                         {
                             Logger.Error("Error processing boookmark in " + strFile, ex);
                             // On failure the bookmark is processed again with level 0 and count 0,
-                            // so it still appears in the list. It then never matches a level check
+                            // so it can still appear in the list. It then never matches a level check
                             // in CheckBookmarkState, except when checking all levels, where a
                             // count of 0 still raises no issue.
-                            ProcessBookmark(strFile, inputPDF, item, fullTitle, typesToLookFor, deepTreeScan, ref listBookmarks, 0, 0, id, processMultiAction, caseSensitive);
+                            try
+                            {
+                                ProcessBookmark(strFile, inputPDF, item, fullTitle, typesToLookFor, deepTreeScan, ref listBookmarks, 0, 0, id, processMultiAction, caseSensitive);
+                            }
+                            catch (Exception ex2)
+                            {
+                                Logger.Error("Error processing boookmark in " + strFile, ex2);
+                            }
                         }
                     }
                 }
