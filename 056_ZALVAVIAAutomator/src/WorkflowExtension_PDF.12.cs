@@ -142,13 +142,13 @@ namespace ZALVAVIA.Automator
 
                 doc = (PDIDocument)res;
 
-                // Extraction is narrowed by the union of inclusive and required types only;
-                // excluded types are removed later, per link, in the reporting loop.
-                this.GetHyperlinks(doc, file, (inclFilter | reqFilter), totalsOnly, deepTreeScan, ref hyperlinks, processMultiActions, includeEncrypted, caseSensitive);
+                // Every link is extracted, so the cached list serves any later call; the type
+                // filters are applied later, per link, in the reporting loop.
+                this.GetHyperlinks(doc, file, LinkType.unknown, false, deepTreeScan, ref hyperlinks, processMultiActions, includeEncrypted, caseSensitive);
 
                 try
                 {
-                    if (createdDoc) doc.Close();
+                    if (createdDoc && !linkType.Contains("destproblem")) doc.Close();
                 }
                 catch { }
 
