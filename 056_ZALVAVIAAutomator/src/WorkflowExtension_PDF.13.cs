@@ -86,7 +86,7 @@ namespace ZALVAVIA.Automator
             // never get noinheritzoom.
             if (pdDestname.IsName() || pdDestname.IsString())
             {
-                if (pdActionkind.GetName().Equals("GoToR"))
+                if (!pdActionkind.IsNull() && pdActionkind.GetName().Equals("GoToR"))
                     showZoom = true;
             }
 
@@ -280,9 +280,9 @@ namespace ZALVAVIA.Automator
                             // is added when the URI is also a rooted path such as "C:\docs\a.pdf".
                             // The inner try absorbs IsPathRooted failing on characters not allowed
                             // in paths.
-                            li.Target = pdURI.GetUnicodeString();
                             try
                             {
+                                li.Target = pdURI.GetUnicodeString();
                                 if (li.Target != null)
                                 {
                                     try
@@ -423,7 +423,7 @@ namespace ZALVAVIA.Automator
                 objActionRaw = inputPDF.Navigator.GetObject("/Next", objActionRaw);
                 for (int i = 0; i < pdNextArray.GetArray().Length; i++)
                 {
-                    ProcessHyperlinkAction(file, inputPDF, pdNextArray.GetArray()[i], objActionRaw, iPage, typesToLookFor, deepTreeScan, ref listHyperlinks, id, true, caseSensitive);
+                    ProcessHyperlinkAction(file, inputPDF, pdNextArray.GetArray()[i], objActionRaw.IsArray() ? objActionRaw.GetArray()[i] : objActionRaw, iPage, typesToLookFor, deepTreeScan, ref listHyperlinks, id, true, caseSensitive);
                 }
             }
         }
