@@ -333,6 +333,8 @@ namespace ZALVAVIA.Automator
                     catch (Exception exp)
                     {
                         Extension.HandleError(activity, index, saveSuccessTo, saveErrorTo, !hideFindings, "Could not check document for scanned content", exp);
+                        try { if (closePDF) pdf.Close(); }
+                        catch { }
                         return;
                     }
                 }
@@ -341,6 +343,8 @@ namespace ZALVAVIA.Automator
                 if (_listFonts.ContainsKey(fileName) && _listFonts[fileName].Count > 0 && scannedOnly)
                 {
                     Extension.HandleError(activity, index, saveSuccessTo, saveErrorTo, !hideFindings, "Document contains text and cannot be processed, documents must contain scanned content only.");
+                    try { if (closePDF) pdf.Close(); }
+                    catch { }
                     return;
                 }
 
@@ -591,8 +595,8 @@ namespace ZALVAVIA.Automator
 
                             if (includeScaled)
                             {
-                                w = Convert.ToDecimal(page.Width.ToString());
-                                h = Convert.ToDecimal(page.Height.ToString());
+                                w = Convert.ToDecimal(page.ScaledWidth.ToString());
+                                h = Convert.ToDecimal(page.ScaledHeight.ToString());
                                 mm_w = new decimal(254) * w / new decimal(720);
                                 mm_h = new decimal(254) * h / new decimal(720);
 
@@ -633,8 +637,8 @@ namespace ZALVAVIA.Automator
 
                         if (includeScaled)
                         {
-                            w = Convert.ToDecimal(page.Width.ToString());
-                            h = Convert.ToDecimal(page.Height.ToString());
+                            w = Convert.ToDecimal(page.ScaledWidth.ToString());
+                            h = Convert.ToDecimal(page.ScaledHeight.ToString());
                             mm_w = new decimal(254) * w / new decimal(720);
                             mm_h = new decimal(254) * h / new decimal(720);
 
