@@ -418,8 +418,8 @@ namespace ZALVAVIA.Automator
             {
                 hyperlinks = new List<LinkInfo>();
 
-                // loaded starts as true and is passed by ref. The document is closed on every path
-                // through this block, whatever its value.
+                // loaded starts as true and is passed by ref. The document is closed only when
+                // this call loaded it; a document that was already open is left open.
                 bool loaded = true;
                 try
                 {
@@ -452,7 +452,8 @@ namespace ZALVAVIA.Automator
                         }
                         try
                         {
-                            doc.Close();
+                            if (loaded)
+                                doc.Close();
                         }
                         catch
                         {
@@ -518,7 +519,8 @@ namespace ZALVAVIA.Automator
 
                         try
                         {
-                            doc.Close();
+                            if (loaded)
+                                doc.Close();
                         }
                         catch
                         {
