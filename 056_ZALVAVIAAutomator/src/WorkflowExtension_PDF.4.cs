@@ -408,6 +408,8 @@ namespace ZALVAVIA.Automator
             //to prevent crazy "incorrect" link reporting on earlier modules where relative paths are legitimately linking into mutliple m# folders..
             //when this happens, it is the next module link re: current module that needs reporting.
             var reportedIncorrectLinks = new List<string>();
+            // Broken and corrupt links are reported during the first pass over the links only.
+            bool brokenLinksReported = false;
 
             foreach (var filePath in files)
             {
@@ -432,12 +434,12 @@ namespace ZALVAVIA.Automator
                 {
                     // Broken and corrupt links are reported whatever their other flags are, before
                     // the filters below skip non-matching links.
-                    if ((linkInfo.LinkType & LinkType.broken) == LinkType.broken)
+                    if (!brokenLinksReported && (linkInfo.LinkType & LinkType.broken) == LinkType.broken)
                     {
                         ReportBrokenLink(activity, implIDontNeedThis, linkInfo, tocFile);
                     }
 
-                    if ((linkInfo.LinkType & LinkType.corrupt) == LinkType.corrupt)
+                    if (!brokenLinksReported && (linkInfo.LinkType & LinkType.corrupt) == LinkType.corrupt)
                     {
                         ReportBrokenLink(activity, implIDontNeedThis, linkInfo, tocFile);
                     }
@@ -485,6 +487,7 @@ namespace ZALVAVIA.Automator
                         targetMatched = true;
                     }
                 }
+                brokenLinksReported = true;
 
                 // The module TOC files themselves need not be linked from this TOC. Every other
                 // file under the module folder must match at least one link target.
@@ -668,13 +671,14 @@ namespace ZALVAVIA.Automator
             catch
             {
             }
-            if (!_listAnnotations.ContainsKey(file)) return;
+            IEnumerable<LinkInfo> annotations = null;
+            if (_listAnnotations.ContainsKey(file)) annotations = _listAnnotations[file];
 
-            if (_listAnnotations[file] == null) return;
+            if (annotations == null) annotations = new List<LinkInfo>();
             var xmlResult = new System.Xml.XmlDocument();
             xmlResult.AppendChild(xmlResult.CreateElement("root"));
 
-            foreach (var annot in _listAnnotations[file])
+            foreach (var annot in annotations)
             {
                 if (report) Extension.FindingPDF(activity, implIDontNeedThis, file, null, false, file, (annot.Page + 1).ToString("000000"), annot.Target, annot.Action);
 
