@@ -356,11 +356,12 @@ namespace ZALVAVIA.Automator
                             // The file is recorded before it is opened, so a later call does not
                             // open it again even when loading throws.
                             _examinedFiles_ev5_549.Add(file);
+                            PDIDocument pdi = null;
                             try
                             {
                                 bool corruptionFound = false;
 
-                                PDIDocument pdi = PDIDocument.Load(file, false, false);
+                                pdi = PDIDocument.Load(file, false, false);
                                 Logger.Info("Opened:: " + file);
 
                                 if (pdi == null)
@@ -407,6 +408,18 @@ namespace ZALVAVIA.Automator
                                 }
                                 AddToListOfCorruptedPDFs(file);
                                 return true; // this causes the following IsCorruptedPDF() to return true, too
+                            }
+                            finally
+                            {
+                                try
+                                {
+                                    if (pdi != null)
+                                        pdi.Close();
+                                }
+                                catch (Exception ex)
+                                {
+                                    Logger.Error(handler => handler("Error closing PDI: {0}", file), ex);
+                                }
                             }
 
                         }
