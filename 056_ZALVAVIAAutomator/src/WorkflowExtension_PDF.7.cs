@@ -96,6 +96,7 @@ namespace ZALVAVIA.Automator
                 }
                 else if (oPDFDoc is string && (oPDFDoc as string).Equals("file not found"))
                 {
+                    if (!string.IsNullOrEmpty(saveSuccessToX)) Extension.SetVariable(saveSuccessToX, "false");
                     if (!string.IsNullOrEmpty(saveErrorToX)) Extension.SetVariable(saveErrorToX, "Could not open document");
                     return;
                 }
@@ -719,7 +720,7 @@ namespace ZALVAVIA.Automator
 
                 bool quitEarly = false; //experience tells us PDF.net crashed only on these when IsUserPasswordSet is true...extract text might also crash just this action...let's skip it for .net
                 // Fonts are cached per file path, so later font actions on the same file reuse the
-                // list. The document is read and closed only when no cache entry exists yet.
+                // list. The document is read only when no cache entry exists yet, and closed either way.
                 if (!_listFonts.ContainsKey(pdf))
                 {
                     try
@@ -733,6 +734,10 @@ namespace ZALVAVIA.Automator
                         // this, a read failure would look like a document without text.
                         quitEarly = true;
                     }
+                    try { if (standalonePDIdocument) document.Close(); } catch { }
+                }
+                else
+                {
                     try { if (standalonePDIdocument) document.Close(); } catch { }
                 }
 
