@@ -77,6 +77,7 @@ namespace ZALVAVIA.Automator
                 try
                 {
 
+                    bool isPortfolio = false;
                     PDObject extensions = pdi.Navigator.GetObject("/Catalog/Extensions");
                     if (extensions != null && !extensions.IsNull())
                     {
@@ -88,6 +89,7 @@ namespace ZALVAVIA.Automator
                             extensions = pdi.Navigator.GetObject("/Catalog");
                             if (extensions.ToString().Contains("/Collection"))
                             {
+                                isPortfolio = true;
                                 if (!string.IsNullOrEmpty(save_result_to))
                                 {
                                     Extension.SetVariable(save_result_to, "portfolio");
@@ -97,7 +99,7 @@ namespace ZALVAVIA.Automator
                             }
                         }
                     }
-                    else
+                    if (!isPortfolio)
                     {
                         if (!findPortfoliosOnly)
                         {
@@ -395,9 +397,8 @@ namespace ZALVAVIA.Automator
                             }
                         }
                     }
-                    // When document actions are excluded, save_result_to and save_details_to are
-                    // never written here, so they stay at their reset values even if document
-                    // level JavaScript was found.
+                    // When document actions are excluded, only the document level JavaScript
+                    // result is written to save_result_to and save_details_to.
                     if (!exclude_document_action_scripts)
                     {
                         var wcCatalog = pdi.Navigator.GetObject("/Catalog/AA/WC");
@@ -465,9 +466,9 @@ namespace ZALVAVIA.Automator
                             if (!hideFindings && string.IsNullOrEmpty(report_text)) Extension.Finding(activity, implIndex, "Documents with Javascript for the document scope DP action", false, pdfcmd);
                             if (!hideFindings && !string.IsNullOrEmpty(report_text)) Extension.Finding(activity, implIndex, "Documents with Javascript for the document scope DP action", false, report_text);
                         }
-                        if (!string.IsNullOrEmpty(save_result_to)) Extension.SetVariable(save_result_to, searchType);
-                        if (!string.IsNullOrEmpty(save_details_to)) Extension.SetVariable(save_details_to, searchDetails);
                     }
+                    if (!string.IsNullOrEmpty(save_result_to)) Extension.SetVariable(save_result_to, searchType);
+                    if (!string.IsNullOrEmpty(save_details_to)) Extension.SetVariable(save_details_to, searchDetails);
                 }
                 catch 
                 {
@@ -563,16 +564,17 @@ namespace ZALVAVIA.Automator
 
                     Thread _me = null;
                     AutoResetEvent _waitHandle = new AutoResetEvent(false);
+                    CancellationTokenSource cts = new CancellationTokenSource();
                     // The object scan runs on a pool thread so it can be abandoned after a timeout
                     // that grows with the object count.
                     WaitCallback callback = (object oo) =>
                     {
                         // _me is published so the waiting thread knows the work item started and
-                        // can abort it on timeout.
+                        // can cancel it on timeout.
                         _me = Thread.CurrentThread;
                         try
                         {
-                            for (int i = 1; i < numObjects; i++)
+                            for (int i = 1; i < numObjects && !cts.IsCancellationRequested; i++)
                             {
                                 var haspdf = pdi.Navigator.GetObject(i, 0);
                                 if (!haspdf.IsNull())
@@ -647,12 +649,13 @@ namespace ZALVAVIA.Automator
                         {
                             Logger.Error("Timeout in JavaScript check: " + (pdi as PDIDocument).Filename);
                             try
-                            {//Thread is pool thread that will remain pooled, so no need to call Interrupt() or Join() here
-                                // Thread.Abort is supported on .NET Framework; any failure to
-                                // abort is ignored.
-                                _me.Abort();
+                            {//Thread is pool thread that will remain pooled, so no need to call Interrupt() here
+                                // The scan stops at its next object; it is awaited below so the
+                                // document is not closed while still in use.
+                                cts.Cancel();
                             }
                             catch { }
+                            _waitHandle.WaitOne();
                         }
                     }
                     else
@@ -661,7 +664,7 @@ namespace ZALVAVIA.Automator
                     }
 
                     // foundSomething is read after the wait, so on timeout it reflects only the
-                    // objects scanned before the abort.
+                    // objects scanned before the cancellation.
                     if (foundSomething && !string.IsNullOrEmpty(save_result_to)) Extension.SetVariable(save_result_to, "JavaScript");
                     if (foundSomething && !hideFindings && string.IsNullOrEmpty(report_text)) Extension.Finding(activity, implIndex, "Documents with Javascript", false, pdfcmd);
                     if (foundSomething && !hideFindings && !string.IsNullOrEmpty(report_text)) Extension.Finding(activity, implIndex, "Documents with Javascript", false, report_text);
