@@ -156,7 +156,7 @@ namespace ZALVAVIA.Automator
                      // Excerpt lengths use the same min..max range, and the last one is cut to
                      // what is still missing, so the excerpts always add up to exactly
                      // requestedTextLength.
-                     int newTextClipLength = prng.Next(textMinLength, textMaxLength + 1);
+                     int newTextClipLength = Math.Max(1, prng.Next(textMinLength, textMaxLength + 1));
 
                      if (newTextClipLength > remainingLength)
                         newTextClipLength = remainingLength;
@@ -342,6 +342,7 @@ namespace ZALVAVIA.Automator
          // The string "file not found" is returned by the loader as a marker, not as a document.
          if (doc is string && (doc as string).Equals("file not found"))
          {
+            if (!string.IsNullOrEmpty(saveSuccessVarName)) Extension.SetVariable(saveSuccessVarName, "false");
             if (!string.IsNullOrEmpty(saveErrorVarName)) Extension.SetVariable(saveErrorVarName, "Could not open document");
             return;
          }
@@ -798,7 +799,7 @@ namespace ZALVAVIA.Automator
                 I18N.AddWrapper("i18n_txt_rpt_pdf_protection_found"),
                 false, file, protectionText);
 
-         if (!doc_results.Equals("[Open Password]") && !hideFindings && !string.IsNullOrEmpty(reportText))
+         if (!string.IsNullOrEmpty(protectionText) && !hideFindings && !string.IsNullOrEmpty(reportText))
             Extension.FindingPDF(activity, N, file,
                 I18N.AddWrapper("i18n_txt_rpt_pdf_protection_found"),
                 false, reportText);
