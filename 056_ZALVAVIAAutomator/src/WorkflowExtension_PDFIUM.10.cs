@@ -623,7 +623,7 @@ namespace ZALVAVIA.Automator
                 }
 
                 string resultFindings = "";
-                if (!pex.IsUserPasswordSet && !pex.IsSecurityException)
+                if (!pex.IsUserPasswordSet && !pex.IsSecurityException && pex.PdfiumDoc != null)
                 {
                     // Printing counts as denied only when both the print bit (4) and the
                     // high-quality print bit (2048) are clear, so a document that allows either
