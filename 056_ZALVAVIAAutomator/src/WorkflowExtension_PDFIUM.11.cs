@@ -119,11 +119,11 @@ namespace ZALVAVIA.Automator {
         // Cached lists are keyed by the full TOC path, so each PDF is parsed at most once per
         // extension instance.
         if (_listHyperlinks.ContainsKey(tocFile)) {
-          listHyperlinks = _listHyperlinks[tocFile];
+          listHyperlinks = new List<LinkInfo>(_listHyperlinks[tocFile]);
           if (_listHyperlinks.ContainsKey(tocM3file) && tocFile.Contains("p3-toc")) {
             foreach (var o in _listHyperlinks[tocM3file]) {
               try {
-                listHyperlinks.Add(o);
+                if (!listHyperlinks.Any(l => l.ID == o.ID && l.Page == o.Page && l.TargetFile == o.TargetFile && l.FullTargetPath == o.FullTargetPath)) listHyperlinks.Add(o);
               }
               catch {
               }
@@ -133,9 +133,11 @@ namespace ZALVAVIA.Automator {
         else {
           listHyperlinks = new List<LinkInfo>();
           PDFEx pdf;
-          // A PDFEx handed in through modParams is used as is, instead of loading the file again.
-          if (modParams == null || !modParams.ContainsKey(P_PDFEX))
-            pdf = pdfium_TryLoadPDF(tocFile, modParams, true, false);
+          // A PDFEx handed in through modParams is used when it holds this TOC. Any other TOC is
+          // loaded here and closed again without touching modParams.
+          bool ownPdf = modParams == null || !modParams.ContainsKey(P_PDFEX) || !string.Equals(((PDFEx)modParams[P_PDFEX].Value).File, tocFile, StringComparison.InvariantCultureIgnoreCase);
+          if (ownPdf)
+            pdf = pdfium_TryLoadPDF(tocFile, null, true, false);
           else
             pdf = (PDFEx)modParams[P_PDFEX].Value;
 
@@ -152,8 +154,17 @@ namespace ZALVAVIA.Automator {
             pdfium_ProcessHyperlinks(tocFile, pdf, false, ref listHyperlinks, ref index, processMultiActions, pattern);
             if (tocFile.Contains("p3-toc") && File.Exists(tocM3file)) {
               var pdf2 = pdfium_TryLoadPDF(tocM3file, modParams, true, false);
-              var index2 = 0;
-              pdfium_ProcessHyperlinks(tocM3file, pdf2, false, ref listTargetHyperlinks, ref index2, processMultiActions, pattern);
+              try {
+                var index2 = 0;
+                pdfium_ProcessHyperlinks(tocM3file, pdf2, false, ref listTargetHyperlinks, ref index2, processMultiActions, pattern);
+              }
+              finally {
+                try {
+                  pdf2.Close(modParams);
+                }
+                catch {
+                }
+              }
               foreach (var o in listTargetHyperlinks) {
                 try {
                   listHyperlinks.Add(o);
@@ -170,7 +181,7 @@ namespace ZALVAVIA.Automator {
           // Errors while closing are ignored so that the collected links are still cached and
           // checked.
           try {
-            pdf.Close(modParams);
+            pdf.Close(ownPdf ? null : modParams);
           }
           catch {
           }
@@ -194,11 +205,11 @@ namespace ZALVAVIA.Automator {
         // Bookmarks follow the same load, merge and cache steps as hyperlinks, with a separate
         // cache.
         if (_listBookmarks.ContainsKey(tocFile)) {
-          listBookmarks = _listBookmarks[tocFile];
+          listBookmarks = new List<LinkInfo>(_listBookmarks[tocFile]);
           if (_listBookmarks.ContainsKey(tocM3file) && tocFile.Contains("p3-toc")) {
             foreach (var o in _listBookmarks[tocM3file]) {
               try {
-                listBookmarks.Add(o);
+                if (!listBookmarks.Any(l => l.ID == o.ID && l.Page == o.Page && l.TargetFile == o.TargetFile && l.FullTargetPath == o.FullTargetPath)) listBookmarks.Add(o);
               }
               catch {
               }
@@ -208,8 +219,9 @@ namespace ZALVAVIA.Automator {
         else {
           listBookmarks = new List<LinkInfo>();
           PDFEx pdf;
-          if (modParams == null || !modParams.ContainsKey(P_PDFEX))
-            pdf = pdfium_TryLoadPDF(tocFile, modParams, true, false);
+          bool ownPdf = modParams == null || !modParams.ContainsKey(P_PDFEX) || !string.Equals(((PDFEx)modParams[P_PDFEX].Value).File, tocFile, StringComparison.InvariantCultureIgnoreCase);
+          if (ownPdf)
+            pdf = pdfium_TryLoadPDF(tocFile, null, true, false);
           else
             pdf = (PDFEx)modParams[P_PDFEX].Value;
 
@@ -222,8 +234,17 @@ namespace ZALVAVIA.Automator {
             pdfium_ProcessBookmarks(tocFile, pdf, false, ref listBookmarks, 0, ref index, processMultiActions, "", pattern);
             if (tocFile.Contains("p3-toc") && File.Exists(tocM3file)) {
               var pdf2 = pdfium_TryLoadPDF(tocM3file, modParams, true, false);
-              var index2 = 0;
-              pdfium_ProcessBookmarks(tocM3file, pdf2, false, ref listTargetBookmarks, 0, ref index2, processMultiActions, "", pattern);
+              try {
+                var index2 = 0;
+                pdfium_ProcessBookmarks(tocM3file, pdf2, false, ref listTargetBookmarks, 0, ref index2, processMultiActions, "", pattern);
+              }
+              finally {
+                try {
+                  pdf2.Close(modParams);
+                }
+                catch {
+                }
+              }
               foreach (var o in listTargetBookmarks) {
                 try {
                   listBookmarks.Add(o);
@@ -238,7 +259,7 @@ namespace ZALVAVIA.Automator {
             Logger.Error(handler => handler("Could not process bookmarks from {0}", tocFile), e2);
           }
           try {
-            pdf.Close(modParams);
+            pdf.Close(ownPdf ? null : modParams);
           }
           catch {
           }
@@ -381,8 +402,9 @@ namespace ZALVAVIA.Automator {
         else {
           listHyperlinks = new List<LinkInfo>();
           PDFEx pdf;
-          if (modParams == null || !modParams.ContainsKey(P_PDFEX))
-            pdf = pdfium_TryLoadPDF(tocFile, modParams, true, false);
+          bool ownPdf = modParams == null || !modParams.ContainsKey(P_PDFEX) || !string.Equals(((PDFEx)modParams[P_PDFEX].Value).File, tocFile, StringComparison.InvariantCultureIgnoreCase);
+          if (ownPdf)
+            pdf = pdfium_TryLoadPDF(tocFile, null, true, false);
           else
             pdf = (PDFEx)modParams[P_PDFEX].Value;
 
@@ -400,7 +422,7 @@ namespace ZALVAVIA.Automator {
             Logger.Error(handler => handler("Could not process hyperlinks from {0}", tocFile), e2);
           }
           try {
-            pdf.Close(modParams);
+            pdf.Close(ownPdf ? null : modParams);
           }
           catch {
           }
@@ -418,8 +440,9 @@ namespace ZALVAVIA.Automator {
         else {
           listBookmarks = new List<LinkInfo>();
           PDFEx pdf;
-          if (modParams == null || !modParams.ContainsKey(P_PDFEX))
-            pdf = pdfium_TryLoadPDF(tocFile, modParams, true, false);
+          bool ownPdf = modParams == null || !modParams.ContainsKey(P_PDFEX) || !string.Equals(((PDFEx)modParams[P_PDFEX].Value).File, tocFile, StringComparison.InvariantCultureIgnoreCase);
+          if (ownPdf)
+            pdf = pdfium_TryLoadPDF(tocFile, null, true, false);
           else
             pdf = (PDFEx)modParams[P_PDFEX].Value;
 
@@ -436,7 +459,7 @@ namespace ZALVAVIA.Automator {
             Logger.Error(handler => handler("Could not process bookmarks from {0}", tocFile), e2);
           }
           try {
-            pdf.Close(modParams);
+            pdf.Close(ownPdf ? null : modParams);
           }
           catch {
           }
