@@ -150,8 +150,7 @@ namespace ZALVAVIA.Automator
                 foreach (PdfPage pdfPage in pe.PdfiumDoc.Pages)
                 {
                     int tt = pdfPage.PageIndex + 1;
-                    // Pages are compared as strings, so an entry like "03" or " 3" with a space
-                    // after a comma never matches page 3.
+                    // Pages are compared as strings, so an entry like "03" never matches page 3.
                     if (pageList.Count > 0 && !pageList.Contains(tt.ToString()))
                     {
                         continue;
@@ -655,13 +654,14 @@ namespace ZALVAVIA.Automator
         }
 
         /// <summary>
-        /// Entries without "-" are kept as given, including text like "last". Ranges where either
-        /// side is not numeric are dropped, and a reversed range like "5-2" adds nothing.
+        /// Entries are trimmed, then those without "-" are kept as given, including text like
+        /// "last". Ranges where either side is not numeric are dropped, and a reversed range like
+        /// "5-2" adds nothing.
         /// </summary>
         private List<string> ResolvePages(List<string> list)
         {
             List<string> ol = new List<string>();
-            foreach (string page in list)
+            foreach (string page in list.Select(p => p.Trim()))
             {
                 if (!page.Contains("-"))
                 {
