@@ -138,7 +138,7 @@ namespace ZALVAVIA.Automator
                 PdfiumDoc.Producer = "ZALVAVIA eValidator";
                 TimeSpan ts = System.TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now);
                 // Builds the PDF date offset form, e.g. +01'00; it becomes "Z" at UTC.
-                string offset = (ts < TimeSpan.Zero ? "-" : "+") + ts.Hours.ToString("00") + "'" + ts.Minutes.ToString("00");
+                string offset = (ts < TimeSpan.Zero ? "-" : "+") + Math.Abs(ts.Hours).ToString("00") + "'" + Math.Abs(ts.Minutes).ToString("00");
                 if (ts.Equals(TimeSpan.Zero)) offset = "Z";
                 PdfiumDoc.ModificationDate = "D:" + DateTime.Now.ToString("yyyyMMddHHmmss") + offset;
                 PdfiumDoc.Save(File + "_$changed$", SaveFlags.NoIncremental | SaveFlags.ObjectStream | SaveFlags.RemoveUnusedObjects, 0);
@@ -163,8 +163,8 @@ namespace ZALVAVIA.Automator
                 {
                     if (System.IO.File.Exists(File + "_$changed$"))
                     {
-                        // The original is moved aside first, so on a failed second move a leftover
-                        // "$org$" file can block later retries.
+                        // The original is moved aside first; on a failed second move it is moved
+                        // back before the next try.
                         System.IO.File.Move(File, File + "$org$");
                         System.IO.File.Move(File + "_$changed$", File);
                         System.IO.File.Delete(File + "$org$");
@@ -179,6 +179,15 @@ namespace ZALVAVIA.Automator
                 {
                     Logger.Error("Error when renaming modified PDF: " + File);
                     Logger.Error(ex);
+                    try
+                    {
+                        if (!System.IO.File.Exists(File) && System.IO.File.Exists(File + "$org$"))
+                            System.IO.File.Move(File + "$org$", File);
+                    }
+                    catch (Exception restoreEx)
+                    {
+                        Logger.Error(restoreEx);
+                    }
                     errors++;
                     System.Threading.Thread.Sleep(1000);
                 }
