@@ -51,7 +51,7 @@ namespace ZALVAVIA.Automator
 			if (!string.IsNullOrEmpty(save_trailer_error_to)) Extension.SetVariable(save_trailer_error_to, "");
 
 			// ignore corrupted not necessary - just not PDF or PDF is ignored
-			if (pdfium_IgnoreThisDocumentEx(activity, iImplementationToUse, true, file, ignore_file_list, show_ignored, false)) return;
+			if (pdfium_IgnoreThisDocumentEx(activity, iImplementationToUse, true, file, ignore_file_list, false, show_ignored)) return;
 			// Ignore handling runs first, so that corrupted or filtered files of any type are
 			// reported in the ignore counters.
 			if (!file.EndsWith(".pdf", StringComparison.CurrentCultureIgnoreCase)) return;
@@ -447,7 +447,7 @@ namespace ZALVAVIA.Automator
                 if (!pex.IsUserPasswordSet && !pex.IsSecurityException)
                 {
                     // hack via Patagames for visually identification but not technical correct identification
-                    bCorrupted = (!bCorrupted && pdfium_CheckInvalidPageContent(activity, pex) != -1)
+                    bCorrupted = (!bCorrupted && pdfium_CheckInvalidPageContent(activity, pex) == 0)
                         ? pdfium_IsCorrruptedXFA(pex, string.IsNullOrEmpty(bCorruptedIdentificationStrings) ? null : bCorruptedIdentificationStrings.Split('|').ToList())
                         : true;
                 }
