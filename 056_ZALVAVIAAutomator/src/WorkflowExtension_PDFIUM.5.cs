@@ -38,8 +38,8 @@ namespace ZALVAVIA.Automator
             // external file reference check
             if (!string.IsNullOrEmpty(inf.FullTargetPath) || !inf.IsInternalLink)
             {
-                // A missing external file fails only in a deep check; a shallow check returns true
-                // for it.
+                // A missing external file passes a deep check, as it is reported as broken
+                // elsewhere; a shallow check, which only tests existence, fails it.
                 if (!this.Extension.FileExists(inf.FullTargetPath))
                     return isDeepCheck;
             }
@@ -703,6 +703,10 @@ namespace ZALVAVIA.Automator
                 _listFontsPDFIUM = new Dictionary<string, List<FontInfo>>();
             // Fonts are cached by path, so the document is scanned only once for each file. Any
             // exception during the scan stops it and keeps the fonts found so far.
+            if (_listFontsPDFIUM.ContainsKey(strPath) && localPdfExOpened)
+            {
+                try { pex.Close(modParams); } catch { }
+            }
             if (!_listFontsPDFIUM.ContainsKey(strPath))
             {
                 try
