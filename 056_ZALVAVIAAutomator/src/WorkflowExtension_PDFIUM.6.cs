@@ -561,10 +561,18 @@ namespace ZALVAVIA.Automator
                 return;
             }
 
-            // A document without XFA returns without calling Close, so a document this action
-            // opened itself stays open on that path. Success stays False and the value variable
+            // A document without XFA returns early, after closing a document this action
+            // opened itself. Success stays False and the value variable
             // stays empty.
-            if (!pdfium_HasXfaData(pex)) return;
+            if (!pdfium_HasXfaData(pex))
+            {
+                try
+                {
+                    if (autoClose) pex.Close(modParams);
+                }
+                catch { }
+                return;
+            }
             string xfaData = null;
             try
             {
