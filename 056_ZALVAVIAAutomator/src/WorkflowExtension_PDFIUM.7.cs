@@ -304,7 +304,9 @@ namespace ZALVAVIA.Automator
                 }
 
                 int id = 0;
-                pdfium_ProcessHyperlinks(file, pex, excessiveUsage, ref hyperlinks, ref id, processMultiActions, caseSensitive);
+                // Every link is extracted, also for a threshold check, so the cached list serves
+                // any later call.
+                pdfium_ProcessHyperlinks(file, pex, false, ref hyperlinks, ref id, processMultiActions, caseSensitive);
                 // The file entry has to exist before any hyperlinks are added to it. An empty
                 // document still gets cached, so later actions skip parsing it again.
                 AddFileToCachedHyperlinkList(file);
@@ -494,7 +496,7 @@ namespace ZALVAVIA.Automator
                     long ltot = 0;
                     if (_linkTotals.ContainsKey("#") && _linkTotals["#"].Length > 1)
                     ltot = _linkTotals["#"][1];
-                    if (_yappExtension._linkTotals != null)
+                    if (_yappExtension != null && _yappExtension._linkTotals != null)
                     {
                         if (_yappExtension._linkTotals.ContainsKey("#") && _yappExtension._linkTotals["#"].Length > 1)
                             ltot += _yappExtension._linkTotals["#"][1];
