@@ -442,7 +442,7 @@ namespace ZALVAVIA.Automator
                                                     pex.File, String.Join(",", invalidFiles.ToArray()));
 
                                             if (!hideFindings && !String.IsNullOrEmpty(reportText))
-                                                Extension.FindingPDF(activity, actionIndex, file, I18N.AddWrapper("i18n_txt_rpt_pdf_portfolio_found"), false,
+                                                Extension.FindingPDF(activity, actionIndex, file, I18N.AddWrapper("i18n_txt_rpt_pdf_invalid_attachments_found"), true,
                                                     reportText);
                                         }
                                     }
