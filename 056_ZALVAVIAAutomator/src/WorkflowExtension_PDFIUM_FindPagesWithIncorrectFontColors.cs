@@ -105,6 +105,7 @@ namespace ZALVAVIA.Automator
             {
                 // One unparsable colour ends the whole step before the document is opened.
                 Extension.HandleError(activity, id, saveSuccessTo, saveErrorTo, reportError, "", I18N.AddWrapperWithDefault("i18n_txt_color_parameter_error", "Invalid color value"));
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(culture_old.ToString());
                 return;
             }
 
@@ -126,6 +127,7 @@ namespace ZALVAVIA.Automator
             {
                 Extension.HandleError(activity, id, saveSuccessTo, saveErrorTo, reportError, I18N.AddWrapperWithDefault("i18n_txt_rpt_pdf_corrupted_or_invalid", "Document(s) could not be opened"), file);
                 if (!string.IsNullOrEmpty(saveErrorTo)) Extension.SetVariable(saveErrorTo, "Could not open document");
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(culture_old.ToString());
                 return;
             }
 
