@@ -51,10 +51,12 @@ namespace ZALVAVIA.Automator
         /// <summary>
         /// With pending changes, the document is saved and swapped in for the original file;
         /// otherwise it is just disposed. A "pdfex" entry is removed only when a Pdfium document
-        /// was open. Errors are logged, never thrown.
+        /// was open. Errors are logged, never thrown; false tells that pending changes were not
+        /// written or that closing failed.
         /// </summary>
-        public void Close(Dictionary<string, ActionParam> modParams = null)
+        public bool Close(Dictionary<string, ActionParam> modParams = null)
         {
+            bool closed = true;
             try
             {
                 if (PdfiumDoc != null)
@@ -62,7 +64,7 @@ namespace ZALVAVIA.Automator
 
                     if (IsSaveRequired)
                     {
-                        Update();
+                        closed = Update();
                     }
                     else
                     {
@@ -85,10 +87,11 @@ namespace ZALVAVIA.Automator
             catch (Exception ex)
             {
                 Logger.Error("Error closing document: " + File, ex);
+                closed = false;
             }
 
 
-
+            return closed;
         }
 
         /// <summary>
@@ -131,7 +134,7 @@ namespace ZALVAVIA.Automator
             }
         }
 
-        private void Update()
+        private bool Update()
         {
             try
             {
@@ -192,6 +195,7 @@ namespace ZALVAVIA.Automator
                     System.Threading.Thread.Sleep(1000);
                 }
             }
+            return success;
         }
     }
 

@@ -133,10 +133,11 @@ namespace ZALVAVIA.Automator
             pdfex.IsSaveRequired = true;
             try
             {
-                // Close errors are swallowed so that a failed save or dispose does not abort the
+                // A failed save or dispose is reported through HandleError and does not abort the
                 // workflow.
-                if (disposeAfterFinish)
-                    pdfex.Close(modParams);
+                if (disposeAfterFinish && !pdfex.Close(modParams))
+                    Extension.HandleError(activity, myDictionaryIndex, saveSuccessTo, saveErrorTo,
+                        reportError, "Error when saving modified PDF", pdf);
             }
             catch { }
         }
@@ -225,8 +226,9 @@ namespace ZALVAVIA.Automator
             }
             try
             {
-                if (disposeAfterFinish)
-                    pdfex.Close(modParams);
+                if (disposeAfterFinish && !pdfex.Close(modParams))
+                    Extension.HandleError(activity, myDictionaryIndex, saveSuccessTo, saveErrorTo,
+                        reportError, "Error when saving modified PDF", pdf);
             }
             catch { }
         }
