@@ -433,11 +433,11 @@ namespace ZALVAVIA.Automator
                     try
                     {
                         object pdfDoc = LoadPDFDocument(toc, modParams, ref usePDFium, true);
-                        // A load failure also ends the whole foreach loop over TOCs, not just this
-                        // file.
-                        if (pdfDoc == null) break;
+                        // A load failure skips only this file, and the loop goes on with the
+                        // remaining TOCs.
+                        if (pdfDoc == null) continue;
 
-                        if (pdfDoc is string && ((string)pdfDoc).Equals("file not found")) break;
+                        if (pdfDoc is string && ((string)pdfDoc).Equals("file not found")) continue;
 
                         if (pdfDoc is PDFEx)
                         {
@@ -487,9 +487,9 @@ namespace ZALVAVIA.Automator
                     try
                     {
                         object pdfDoc = LoadPDFDocument(toc, modParams, ref usePDFium, true);
-                        if (pdfDoc == null) break;
+                        if (pdfDoc == null) continue;
 
-                        if (pdfDoc is string && ((string)pdfDoc).Equals("file not found")) break;
+                        if (pdfDoc is string && ((string)pdfDoc).Equals("file not found")) continue;
 
                         if (pdfDoc is PDFEx)
                         {
