@@ -154,7 +154,8 @@ namespace ZALVAVIA.Automator
                         typ = (PdfTypeName)t;
                     }
 
-                    t.Dispose();
+                    if (typ == null)
+                        t.Dispose();
                 }
 
                 try
@@ -791,9 +792,9 @@ namespace ZALVAVIA.Automator
 
                     if (pex.PdfiumDoc.Info.TryGetValue(parameter_item_name, out meta))
                     {
-                        // Only string values are read. A non-string value causes a cast failure
-                        // that isn't caught here.
-                        result = (meta as PdfTypeString).UnicodeString;
+                        // Only string values are read. A non-string value gives an empty result.
+                        var metaString = meta.Resolve() as PdfTypeString;
+                        result = metaString != null ? metaString.UnicodeString : "";
                     }
                     else
                     {
