@@ -229,6 +229,7 @@ namespace ZALVAVIA.Automator
 
             var isStarted = false;
             var output = "";
+            var outputDone = new ManualResetEvent(false);
             var error = "";
 
             process.Start();
@@ -287,6 +288,10 @@ namespace ZALVAVIA.Automator
                         Extension.Finding(activity, implementationIndex, message, false, "Error executing script:" + ex.Message);
                     }
                 }
+                finally
+                {
+                    outputDone.Set();
+                }
             }), null);
 
             while (!isStarted)
@@ -296,6 +301,7 @@ namespace ZALVAVIA.Automator
 
             if (process.WaitForExit(timeOut))
             {
+                outputDone.WaitOne();
                 // All line breaks are removed before parsing. Text that spans lines is joined, so
                 // "a\r\nb" becomes "ab".
                 output = output.Replace("\r\n", "").Replace("\n", "").Replace("\r", "");
