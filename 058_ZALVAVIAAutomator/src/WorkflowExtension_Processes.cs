@@ -153,6 +153,8 @@ namespace ZALVAVIA.Automator
                 string output = "";
                 bool isThreadStarted = true;
                 string error = "";
+                var outputRead = new System.Threading.ManualResetEvent(!proc.StartInfo.RedirectStandardOutput);
+                var errorRead = new System.Threading.ManualResetEvent(string.IsNullOrEmpty(saveErrorTo));
                 proc.Start();
 
                 if (!string.IsNullOrEmpty(saveErrorTo))
@@ -174,6 +176,7 @@ namespace ZALVAVIA.Automator
                                 Logger.Error(errLine);
                                 errLine = proc.StandardError.ReadLine();
                             }
+                            errorRead.Set();
                         }
                     );
                     System.Threading.ThreadPool.QueueUserWorkItem(writeErrorToVariable);
@@ -230,6 +233,8 @@ namespace ZALVAVIA.Automator
                                             w.Close();
                                         }
                                     }
+                                    if (!string.IsNullOrEmpty(saveResultTo))
+                                        Extension.SetVariable(saveResultTo, output);
                                 }
                                 else //save results to variables
                                 {
@@ -263,6 +268,10 @@ namespace ZALVAVIA.Automator
                                     Extension.SetVariable(saveErrorTo, error);
                                 }
                             }
+                            finally
+                            {
+                                outputRead.Set();
+                            }
                         });
                     System.Threading.ThreadPool.QueueUserWorkItem(writeResultToVariableOrFile);
                 }
@@ -275,6 +284,11 @@ namespace ZALVAVIA.Automator
                     // A timeout of -1 waits without limit, so HasExited below is then true once
                     // the wait returns.
                     proc.WaitForExit(timeout);
+                    if (proc.HasExited)
+                    {
+                        outputRead.WaitOne(timeout);
+                        errorRead.WaitOne(timeout);
+                    }
                     if (!proc.HasExited)
                     {
                         if (killProcessAfterTimeout)
