@@ -1167,10 +1167,10 @@ namespace ZALVAVIA.Automator
                 // If the group id is valid we try to locate the group in the report.
                 // Otherwise we can return a default-completed list.
                 XmlNode xmlNode = _reportBuilder.Report.SelectSingleNode(string.Format("//group[id='{0}']/results", groupId));
-                // Unknown groups return an empty list, not zero counters for every level.
+                // Unknown groups return the severity list without adding any counts.
                 if (xmlNode == null)
                 {
-                    return new List<Severity>();
+                    return severityCounters.Values.ToList();
                 }
 
                 foreach (XmlNode severityNode in xmlNode.SelectNodes("severity"))
