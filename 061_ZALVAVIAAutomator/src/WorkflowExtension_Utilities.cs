@@ -213,13 +213,13 @@ namespace ZALVAVIA.Automator
 
             // Report Errors
             string error = "";
-            // Findings are only reported, and the error text only built, when report_error is on;
-            // otherwise save_error_to is set to an empty string even after a failure.
-            if (reportError)
+            // Findings are only reported when report_error is on; the error text is built whenever
+            // save_error_to is set.
+            if (reportError || !string.IsNullOrEmpty(saveErrorTo))
             {
                 foreach (string finding in findings)
                 {
-                    Extension.Finding(activity, paramIndex, I18N.AddWrapper("i18n_rpt_cannot_process_file"), true, finding);
+                    if (reportError) Extension.Finding(activity, paramIndex, I18N.AddWrapper("i18n_rpt_cannot_process_file"), true, finding);
                     if (!string.IsNullOrEmpty(saveErrorTo)) error += I18N.L10N("i18n_rpt_cannot_process_file") + ": " + finding + Environment.NewLine;
                 }
             }
@@ -958,8 +958,7 @@ namespace ZALVAVIA.Automator
                         if (_timerRelease == null) _timerRelease = new Dictionary<string, Timer>();
 
                         // The key is added before the open, so when the open throws a null entry
-                        // stays behind; the outer ContainsKey check then treats this lock name as
-                        // already held.
+                        // stays behind while retrying; it is removed when the wait times out.
                         if (!_fsLock.ContainsKey(lockName)) _fsLock.Add(lockName, null);
 
                         // FileShare.Read lets other processes read the lock file but not open it
@@ -1011,6 +1010,7 @@ namespace ZALVAVIA.Automator
                             // up on the first failed attempt after 10 s have passed.
                             if (now.AddSeconds(Convert.ToInt32(timeoutWait)) < later) // Too much time has elapsed
                             {
+                                if (_fsLock.ContainsKey(lockName) && _fsLock[lockName] == null) _fsLock.Remove(lockName);
                                 Extension.HandleError(activity, paramIndex, saveSuccessTo, saveErrorTo, reportError, "Could not obtain lock in time", ex);
                                 return;
                             }
@@ -1092,8 +1092,12 @@ namespace ZALVAVIA.Automator
                 // A null entry left by a failed acquire makes this throw, which the empty catch
                 // ignores before the entry is removed.
                 try { File.Delete(_fsLock[lockName].Name); } catch { }
-                // The auto-release timer is not disposed here, so it can still fire later for this
-                // name.
+                // The auto-release timer for this name is disposed and removed here.
+                if (_timerRelease != null && _timerRelease.ContainsKey(lockName))
+                {
+                    if (_timerRelease[lockName] != null) _timerRelease[lockName].Dispose();
+                    _timerRelease.Remove(lockName);
+                }
                 _fsLock.Remove(lockName);
 
                 Extension.SetProgressText(activity, "", Extension.GetVariable("r_job_id", ""));
