@@ -403,6 +403,8 @@ namespace ZALVAVIA.Automator
 
                 // We need to get the HttpWebRequest as HttpWebRequest since some of the settings like KeepAlive, SecurityProtocol, Date, Accept 
                 // are only available in the HttpWebRequest
+                try
+                {
                 HttpWebRequest req = (HttpWebRequest)HttpWebRequest.Create(url);
 
                 if (!string.IsNullOrEmpty(authenticationLevel))
@@ -553,8 +555,6 @@ namespace ZALVAVIA.Automator
                 {
                     req.ContentType = contentType;
                 }
-                try
-                {
                     if (RequestCanContainBody(req))
                     {
                         // The check uses Contains, so a type such as "multipart/form-data;
@@ -562,7 +562,8 @@ namespace ZALVAVIA.Automator
                         // replaced by the one generated below.
                         if (req.ContentType != null && req.ContentType.Contains("multipart/form-data"))
                         {
-                            var multipartContent = new MultipartFormDataContent();
+                            using (var multipartContent = new MultipartFormDataContent())
+                            {
 
                             // Only parameters whose key matches the form-data root pattern become
                             // top-level parts. Each one is resolved before parsing.
@@ -594,6 +595,7 @@ namespace ZALVAVIA.Automator
 
                             using (var stream = req.GetRequestStream())
                                 multipartContent.CopyToAsync(stream).GetAwaiter().GetResult();
+                            }
                         }
                         else if (!string.IsNullOrEmpty(data))
                         {
@@ -669,6 +671,9 @@ namespace ZALVAVIA.Automator
                         }
                     }
 
+                    using (httpWebResponse)
+                    {
+
                     // The WebResponse contains also a property to get the StatusCode but due to the inheritance structure and the way its 
                     // defined the property is not visible when using this object and calling the method GetResponse
                     if (!string.IsNullOrEmpty(responseCodeVariableName))
@@ -732,15 +737,20 @@ namespace ZALVAVIA.Automator
                                 // declares.
                                 byte[] buffer = new byte[8192];
                                 int bytesLastRead;
+                                Decoder decoder = Encoding.UTF8.GetDecoder();
+                                char[] chars = new char[Encoding.UTF8.GetMaxCharCount(buffer.Length)];
                                 do
                                 {
                                     bytesLastRead = responseStream.Read(buffer, 0, buffer.Length);
-                                    stringBuilder.Append(Encoding.UTF8.GetString(buffer, 0, bytesLastRead));
+                                    int charCount = decoder.GetChars(buffer, 0, bytesLastRead, chars, 0, bytesLastRead == 0);
+                                    stringBuilder.Append(chars, 0, charCount);
                                 } while (bytesLastRead > 0);
 
                                 Extension.SetVariable(varResponse, stringBuilder.ToString());
                             }
                         }
+                    }
+
                     }
 
                     if (!string.IsNullOrEmpty(varCommunicationSuccess))
@@ -851,13 +861,13 @@ namespace ZALVAVIA.Automator
             // ContentLength counts UTF-8 bytes, not characters. For example, "é" is one character
             // but two bytes.
             req.ContentLength = Encoding.UTF8.GetByteCount(data);
-            using (var stream = req.GetRequestStream())
-            {
-                stream.Write(Encoding.UTF8.GetBytes(data), 0, Encoding.UTF8.GetByteCount(data));
-            }
             if (string.IsNullOrEmpty(req.ContentType))
             {
                 req.ContentType = "application/xml; charset=utf-8";
+            }
+            using (var stream = req.GetRequestStream())
+            {
+                stream.Write(Encoding.UTF8.GetBytes(data), 0, Encoding.UTF8.GetByteCount(data));
             }
         }
 
