@@ -1423,7 +1423,15 @@ using System.Xml.Xsl;
 				var xrSettings = new XmlReaderSettings();
 				xrSettings.DtdProcessing = DtdProcessing.Parse;
 				xrSettings.XmlResolver = null;
-				doc_src = XmlReader.Create(xmlFile, xrSettings);
+				try
+				{
+					doc_src = XmlReader.Create(xmlFile, xrSettings);
+				}
+				catch (Exception ex)
+				{
+					Extension.HandleError(activity, implementationIndex, saveSuccessTo, saveErrorTo, reportError, "Error transforming XML file " + xmlFile, ex);
+					return;
+				}
 			}
 			else
 			{
@@ -1435,7 +1443,7 @@ using System.Xml.Xsl;
 				var resolver = (useDummy) ? new DocumentFunctionResolver() : new XmlUrlResolver();
 				var resolver_1 = new XmlUrlResolver();
 				resolver_1.Credentials = CredentialCache.DefaultCredentials;
-				var s = new XsltSettings(false, true);
+				var s = new XsltSettings(false, false);
 				s.EnableDocumentFunction = true;
 				var xs = new XslCompiledTransform();
 				if (!string.IsNullOrEmpty(xsltFile))
@@ -1504,7 +1512,7 @@ using System.Xml.Xsl;
 				if (!string.IsNullOrEmpty(saveFile))
 				{
 					ms.Seek(0, SeekOrigin.Begin);
-					File.WriteAllText(saveFile, new StreamReader(ms).ReadToEnd(), xws.Encoding);
+					File.WriteAllText(saveFile, new StreamReader(ms, xws.Encoding).ReadToEnd(), xws.Encoding);
 				}
 
 				if (!string.IsNullOrEmpty(saveVar))
@@ -1512,12 +1520,12 @@ using System.Xml.Xsl;
 					ms.Seek(0, SeekOrigin.Begin);
 					if (useIndirection)
 					{
-						Extension.SetVariable((saveVar + "_"), new StreamReader(ms).ReadToEnd());
+						Extension.SetVariable((saveVar + "_"), new StreamReader(ms, xws.Encoding).ReadToEnd());
 						Extension.SetVariable(saveVar, (saveVar + "_"));
 					}
 					else
 					{
-						Extension.SetVariable(saveVar, new StreamReader(ms).ReadToEnd());
+						Extension.SetVariable(saveVar, new StreamReader(ms, xws.Encoding).ReadToEnd());
 					}
 				}
 
@@ -2249,7 +2257,7 @@ using System.Xml.Xsl;
 
 					if (!string.IsNullOrEmpty(saveTo))
 					{
-						Extension.SetVariable<bool>(saveTo, true);
+						Extension.SetVariable<bool>(saveTo, (bool)nav.Evaluate(xPathExpr.Expression, nsmgr));
 					}
 					break;
 				case XPathResultType.NodeSet:
@@ -2390,6 +2398,7 @@ using System.Xml.Xsl;
 						break;
 					}
 				case XPathResultType.String:
+					xPathExpr.SetContext(nsmgr);
 					if (!customValue.StartsWith("[custom_enum")) rex = new Regex(customValue);
 					// Test against value from file
 					if (!CompareToCustomValue(activity, rex, (string)nav.Evaluate(xPathExpr), xPathExtEnum, rel, customValueUnhandled))
@@ -2680,7 +2689,7 @@ using System.Xml.Xsl;
 			{
 				foreach (var enumVal in _externalEnums[fileName])
 				{
-					if (Regex.IsMatch(enumVal, value))
+					if (Regex.IsMatch(value, enumVal))
 						return true;
 				}
 			}
