@@ -73,6 +73,23 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void User_HasAnItemPerAttribute_AndEachDistinctFunctionKey()
+        {
+            var core = (CoreServicesService)_f.Host.Modules.Single(m => m is CoreServicesService);
+            lock (core.Store)
+            {
+                var bob = core.Store.Users.Single(u => u.Name == "bob");
+                bob.Attributes = new[] { new UsmAttributeValueDto { ModuleCode = "docuBridge", Key = "site", Value = "Berlin" }, new UsmAttributeValueDto { ModuleCode = "docuBridge", Key = "phone", Value = "123" } };
+                bob.FunctionKeys = new[] { new UsmFunctionKeyDto { ModuleCode = "docuBridge", FunctionCode = "Import1" }, new UsmFunctionKeyDto { ModuleCode = "docuBridge", FunctionCode = "Import" } };
+            }
+
+            var engine = Run(Rule("U9", "{7BFE327C-04BC-44EB-BE6C-B03A078A0061}", Service, "user_name", "bob", "save_result_to", "r_user"));
+
+            Assert.True(engine.Findings() == "", engine.Findings());
+            Assert.EndsWith("<item name=\"FunctionKeys\">docuBridge:Import1|docuBridge:Import</item><item name=\"site\">Berlin</item><item name=\"phone\">123</item></user>", engine.Xml("r_user"));
+        }
+
+        [Fact]
         public void CloseConnections_LogsOutTheUserSession_TheNextActionLogsInAgain()
         {
             var engine = Run(
