@@ -61,6 +61,15 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void ImportTest_OfListedSequences_InAnApplicationPathWrittenInOtherCaseThanThePool()
+        {
+            var engine = Run(
+                Rule("I5", "{FEE6A2D3-3185-4F16-B33D-0E74DDB19890}", Service, "application_path", Path.Combine(_f.Pools, "Incoming") + @"\app-2", "application_sequences", "0000", "is_test_mode", "true", "save_success_to", "r_importable"));
+
+            Assert.True(engine.Findings() == "", engine.Findings());
+        }
+
+        [Fact]
         public void ExchangeExport_ThenExchangeImportOfThePackage()
         {
             // an application of its own, so that its copy stays out of the other tests' way
