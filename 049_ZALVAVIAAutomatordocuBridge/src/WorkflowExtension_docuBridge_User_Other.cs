@@ -196,7 +196,7 @@ namespace ZALVAVIA.Automator.docuBridge
                 if (param.Key.Equals("dvo_ids")) continue;
                 if (param.Key.Equals("custom_procedure")) continue;
                 // "named_param_" values use the form "name=value" and are passed under the part
-                // before "="; for "a=b=c" only "a" and "b" survive. Values without "=" are
+                // before the first "="; for "a=b=c" the value is "b=c". Values without "=" are
                 // dropped.
                 if (param.Key.StartsWith("named_param_"))
                 {
@@ -205,7 +205,7 @@ namespace ZALVAVIA.Automator.docuBridge
                     {
                         // A duplicate name throws ArgumentException here, outside the try, so it
                         // bypasses the action's error handling.
-                        paramDictionary.Add(namedParam.Split('=')[0], namedParam.Split('=')[1]);
+                        paramDictionary.Add(namedParam.Split(new[] { '=' }, 2)[0], namedParam.Split(new[] { '=' }, 2)[1]);
                     }
                 }
                 else
