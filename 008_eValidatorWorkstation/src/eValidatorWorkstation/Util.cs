@@ -283,9 +283,8 @@ namespace eValidatorWorkstation
                 }
 
                 // Parameters are stored without the "set_param_" prefix; for example "set_param_x"
-                // is stored as "x". The duplicate check looks up the full key, while the stored
-                // key is the shortened one.
-                if (s.StartsWith("set_param_") && !CustomParams.ContainsKey(s))
+                // is stored as "x".
+                if (s.StartsWith("set_param_") && !CustomParams.ContainsKey(s.Substring("set_param_".Length)))
                 {
                     CustomParams.Add(s.Substring("set_param_".Length), val);
                 }
