@@ -290,7 +290,7 @@ namespace eValidatorBatchProcessing
                     CustomSettings.Add(key, val);
 
                 }
-                else if (key.StartsWith("set_param_") && !CustomParams.ContainsKey(key))
+                else if (key.StartsWith("set_param_") && !CustomParams.ContainsKey(key.Substring("set_param_".Length)))
                 {
                     CustomParams.Add(key.Substring("set_param_".Length), val);
                 }
