@@ -185,5 +185,16 @@ namespace Enterprise.Tests
             Assert.Equal(-1, run.ExitCode);
             Assert.Equal("Error: The selected application path is not in the list of allowed application paths.", run.Lines("Error:").Single());
         }
+
+        [Fact]
+        public void ValidatesSequenceGivenByItsIndexXml()
+        {
+            var profile = WriteProfile(Rule("R1", EscapeJson, "json_string", "x", "save_value_to_variable", "r_escaped"), "eCTD");
+
+            var run = ConsoleHost.Run("/index:" + Sequence() + "\\index.xml", "/profile:" + profile, "/report:" + NewTempFolder("report"));
+
+            Assert.True(run.ExitCode == 0, run.Output);
+            Assert.Empty(run.Lines("Error:"));
+        }
     }
 }
