@@ -377,5 +377,36 @@ namespace Enterprise.Tests
                 Assert.False(form.Presenter.IsValidating);
             });
         }
+
+        [Fact]
+        public void ProfileSelectListsABinderWithoutPicture()
+        {
+            var profiles = Path.Combine(ConfigPath, "Profiles");
+            var binder = Path.Combine(profiles, "ProfileBinder_nopicture.xml");
+            File.WriteAllText(binder, "<binder name=\"Binder without picture\"><Profile file=\"ws_nopicture.xml\"/></binder>");
+            var pictures = Path.Combine(profiles, "pics.xml");
+            var original = File.ReadAllText(pictures);
+            File.WriteAllText(pictures, "<pictures/>");
+            string shown = null;
+            try
+            {
+                WithMainForm(TwoRules(), (form, dialogs) =>
+                {
+                    dialogs.On<ProfileSelect>(select =>
+                    {
+                        var list = GetField<ComponentOwl.BetterListView.BetterListView>(select, "listViewProfileBrowser");
+                        shown = list.Items.Single(i => (string)i.Key == binder).Text;
+                        Click(select, "btnCancel");
+                    });
+                    Click(form, "_btnProfile");
+                });
+            }
+            finally
+            {
+                File.WriteAllText(pictures, original);
+                File.Delete(binder);
+            }
+            Assert.Equal("Binder without picture", shown);
+        }
     }
 }
