@@ -65,6 +65,24 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void RegulatoryActivityHoldsItsInitialAndContinuationSequencesOnly()
+        {
+            var app = new EctdApp();
+            app.Sequence("0000", AuRegional("0000", "0000"), new Leaf(M23, "qos", "m2/23-qos/quality-overall-summary.pdf"));
+            app.Sequence("0001", "<tga_ectd><au-envelope><sequence-number>0001</sequence-number></au-envelope></tga_ectd>");
+            app.Sequence("0002", AuRegional("0002", "0001"));
+            app.Sequence("0003", AuRegional("0003", "0000"));
+            var engine = app.Run("0003", Rule("R1", GetRegulatoryActivityOperations, "xml_file", InSeq("0003"), "xpath", "//xxx:leaf", "parse_dtd", "false",
+                "save_result_to_variable", "r_activity", "save_result_to_file", "", "current_sequence", "0003", "related_sequence", "0000"));
+
+            var activity = engine.RuntimeData.Get<string>("r_activity_");
+            Assert.Contains("<sequence number=\"0000\">", activity);
+            Assert.Contains("<sequence number=\"0003\">", activity);
+            Assert.DoesNotContain("<sequence number=\"0001\">", activity);
+            Assert.DoesNotContain("<sequence number=\"0002\">", activity);
+        }
+
+        [Fact]
         public void PrefixesOfTheChecksNameTheDefaultNamespaceUnlessTheDocumentDeclaresThem()
         {
             var doc = new XmlDocument();
