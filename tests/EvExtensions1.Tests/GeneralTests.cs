@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Xunit;
 using static Enterprise.Tests.EctdApp;
@@ -41,6 +42,22 @@ namespace Enterprise.Tests
             var engine = app.Run("0002", SequenceRule("R1"));
 
             Assert.Contains("i18n_txt_rpt_general_sequence_not_initial", Report(engine).Findings("R1").Single().Text);
+        }
+
+        [Fact]
+        public void ShortEctd4SequenceFoldersAreSavedToTheResultFile()
+        {
+            var app = new EctdApp();
+            app.Sequence("1", AuRegional("1", "1"));
+            app.Sequence("2", AuRegional("2", "1"));
+            app.Sequence("3", AuRegional("3", "1"));
+            var result = Path.Combine(NewTempFolder("sequences"), "sequences.xml");
+            app.Run("2", Rule("R1", CheckSequenceNumber, "save_previous_sequences", "r_prev", "save_next_sequences", "r_next", "initial_sequence_number", "1",
+                "check_seq_folder_syntax_only", "false", "exclude_non_numeric_sequences_in_history", "true", "save_result_to_file", result, "is_ectd4", "true"));
+
+            var saved = File.ReadAllText(result);
+            Assert.Contains("<sequence number=\"0001\">1</sequence>", saved);
+            Assert.Contains("<sequence number=\"0003\">3</sequence>", saved);
         }
 
         [Fact]
