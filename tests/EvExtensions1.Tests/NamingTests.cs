@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 using static Enterprise.Tests.EctdApp;
 using static Enterprise.Tests.EngineTestHost;
@@ -52,6 +54,18 @@ namespace Enterprise.Tests
                 "include_cross_application_links", "false", "ignore_dtd", "true"));
 
             Assert.Contains("../0000/m2/23-qos/quality-overall-summary.pdf <=== [qos-ref] m2-3-quality-overall-summary", Report(engine).Findings("R1").Single().Text);
+        }
+
+        [Fact]
+        public void EmptyXPathMarkerInNamingFileEndsTheCheck()
+        {
+            var naming = "<resx><naming><codebase key=\"ich_3.2\"><item element=\"/ectd:ectd/m2-common-technical-document-summaries/m2-3-quality-overall-summary\" " +
+                "path=\"m2/23-qos/{{}}\" /></codebase></naming></resx>";
+            var profile = Profile(Rule("R1", CheckNaming, "xml_file", InSeq("0000"), "backbone_key", "ich_3.2", "check_type", "folders", "ignore_dtd", "true"), "eCTD")
+                .Replace("</profile>", naming + "</profile>");
+            var engine = StartWithProfile(profile, App().Root, "0000");
+
+            Assert.True(Task.Run(() => engine.RunProfile()).Wait(TimeSpan.FromMinutes(1)), "the naming check does not end");
         }
     }
 }
