@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Xunit;
 using ZALVAVIA.Automator;
@@ -46,6 +47,20 @@ namespace Enterprise.Tests
             var findings = Report(engine).Findings("R1").Select(f => f.Text).ToList();
             Assert.Contains(findings, f => f.Contains("i18n_txt_rpt_reffile_is_not_in_this_sequence") && f.EndsWith("../0000/m2/23-qos/quality-overall-summary.pdf"));
             Assert.Equal(2, findings.Count(f => f.Contains("i18n_txt_rpt_reffile_multiple_operations")));
+        }
+
+        [Fact]
+        public void BackboneThatCannotBeLoadedIsReported()
+        {
+            var app = new EctdApp();
+            var index = app.Sequence("0000", AuRegional("0000", "0000"));
+            File.WriteAllText(index, "<ectd>");
+            var engine = StartWithProfile(Profile(Rule("R1", CheckReferencedFile, "backbone_key", "ich", "check_mode", "iapp",
+                "xpath_leaf", "", "parse_dtd", "false"), "eCTD"), app.Root, "0000");
+            engine.RuntimeData.Set("r_backbones_found", new List<IdentifiedBackbone> { new IdentifiedBackbone("ich_3.2", index, "") });
+            engine.RunProfile();
+
+            Assert.Contains("i18n_rpt_cannot_load_file", Report(engine).Findings("R1").Single().Text);
         }
     }
 }
