@@ -66,5 +66,26 @@ namespace Enterprise.Tests
             Assert.Contains("json", ((FindingsReport)engine.RuntimeData.Reporting).Findings("R1").Single().Text);
             Assert.Equal("false", engine.RuntimeData.Get<object>("r_ok_R1"));
         }
+
+        [Fact]
+        public void XmlWrittenWithMetaDataOnlyCreatesXptAgain()
+        {
+            var dir = NewTempFolder("xpt");
+            var xml = Path.Combine(dir, "dm.xml");
+            File.WriteAllText(xml, DmXml);
+            var xpt = Path.Combine(dir, "dm.xpt");
+            var metaXml = Path.Combine(dir, "dm-meta.xml");
+            var engine = StartWithProfile(Profile(
+                Rule("R1", Create, "xml_file", xml, "output_file", xpt, "report_error", "true", "save_success_to", "r_ok_R1", "save_error_to", "r_error_R1") +
+                Rule("R2", Convert, "xpt_file", xpt, "output_format", "xml", "output_file", metaXml, "report_error", "true", "save_success_to", "r_ok_R2",
+                    "save_error_to", "r_error_R2", "csv_separator", ",", "only_meta_data", "true", "xml_invalid_character_replacement", "", "save_anything_changed_to", "") +
+                Rule("R3", Create, "xml_file", metaXml, "output_file", Path.Combine(dir, "dm-meta.xpt"), "report_error", "true", "save_success_to", "r_ok_R3",
+                    "save_error_to", "r_error_R3")));
+            engine.RunProfile();
+
+            Assert.Empty(((FindingsReport)engine.RuntimeData.Reporting).Findings());
+            Assert.Contains("<Observations />", File.ReadAllText(metaXml));
+            Assert.Equal(true, engine.RuntimeData.Get<object>("r_ok_R3"));
+        }
     }
 }
