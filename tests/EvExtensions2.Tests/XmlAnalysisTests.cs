@@ -53,5 +53,17 @@ namespace Enterprise.Tests
             IdentifyBackbones(xsd, Path.Combine(app, "0001"), "submissionunit.xml");
             Assert.Contains("code", Run(xsd).Findings("R1").Single().Data.Single());
         }
+
+        [Fact]
+        public void BackboneValidationWithDeliveredSchemaUsesConfiguredSchemaWithoutSchemaLocation()
+        {
+            var app = Create("0001/submissionunit.xml", "<?xml version=\"1.0\"?><submissionUnit xmlns=\"urn:hl7-org:v3\"><id root=\"1.2.3\"/><code/><title>Unit</title></submissionUnit>");
+            var engine = StartWithProfile(EctdProfile(Rule("R1", "{C504A5F6-8367-421D-B9F0-3C305D227678}", "backbones", "", "use_delivered_dtd_or_schema", "true",
+                "include_history", "false", "save_success_to", "r_valid")), app, "0001");
+            IdentifyBackbones(engine, Path.Combine(app, "0001"), "submissionunit.xml");
+
+            Assert.Contains("code", Run(engine).Findings("R1").Single().Data.Single());
+            Assert.Equal("False", engine.RuntimeData.Get<string>("r_valid"));
+        }
     }
 }
