@@ -67,5 +67,21 @@ namespace Enterprise.Tests
             Assert.StartsWith("Listing: ../0000/m5/53/listing.pdf - L10N[[i18n_txt_jp_rpt_href_must_point_to_current_seq", findings[0]);
             Assert.StartsWith("Report: ../0000/m5/53/report.pdf - L10N[[i18n_txt_jp_rpt_lcm_reference_missing_in_current", findings[1]);
         }
+
+        [Fact]
+        public void ModifiedFileChecksRunWithoutOperationsAndXpath()
+        {
+            var app = Create(
+                "0000/index.xml", Index(Leaf("rpl1", "replace", "m5/53/report-v2.pdf", "Report v2", "modified-file=\"../0002/index.xml#rep1\"")),
+                "0000/m5/53/report-v2.pdf", "v2");
+            const string index = "{{r_sequence_path_backslash}}index.xml";
+            var report = Run(StartWithProfile(EctdProfile(
+                Rule("R1", "{2DF8C4DF-7409-4E8A-98AC-6EAD502071CB}", "xml_file", index, "backbone_key", "ich_3.2", "operations", "", "parse_dtd", "false") +
+                Rule("R2", "{F8EBCF48-CBC8-49C9-8C06-A014428B31FE}", "xml_file", index, "backbone_key", "ich_3.2", "check_mode", "", "parse_dtd", "false")),
+                app, "0000"));
+
+            Assert.StartsWith("modified: ../0002/index.xml#rep1", report.Findings("R1").Single().Data.Single());
+            Assert.Contains("ID=[rpl1]", report.Findings("R2").Single().Data.Single());
+        }
     }
 }
