@@ -104,5 +104,15 @@ namespace Enterprise.Tests
             Assert.True(rule.IsAborted);
             Assert.Contains("Could not load the required extension module", ((FindingsReport)engine.RuntimeData.Reporting).Findings("R9").Single().Text);
         }
+
+        [Fact]
+        public void ConditionWithUnclosedBracesEndsInsteadOfLooping()
+        {
+            var engine = StartWithProfile(GroupLoopProfile);
+            var group = engine.ProfileData.GetItem("G1");
+            var evaluation = new Thread(() => Record.Exception(() => group.EvaluateCondition("True and {{r_flag"))) { IsBackground = true };
+            evaluation.Start();
+            Assert.True(evaluation.Join(TimeSpan.FromSeconds(30)));
+        }
     }
 }
