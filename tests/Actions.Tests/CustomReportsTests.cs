@@ -53,5 +53,29 @@ namespace Enterprise.Tests
             Assert.Contains("<td>Name</td><td>Total</td>", html);
             Assert.Contains("<td>a.pdf</td><td>Sum: 42</td>", html);
         }
+
+        [Fact]
+        public void PanelBeyondThePageLimitOpensTheNextPageAndASectionIsAddedOnce()
+        {
+            var dir = NewTempFolder("custom-report-pages");
+            File.WriteAllText(Path.Combine(dir, "style.xsl"), Stylesheet);
+            var report = Path.Combine(dir, "custom.xml");
+
+            var engine = StartWithProfile(Profile(
+                Rule("R1", Create, "file_path", report, "file_path_stylesheet", Path.Combine(dir, "style.xsl"), "report_id", "C1") +
+                Rule("R2", Panel, "report_id", "C1", "panel_id", "P1", "title", "First") +
+                Rule("R3", Panel, "report_id", "C1", "panel_id", "P2", "title", "Second", "save_success_to", "r_second", "save_errors_to", "r_second_error") +
+                Rule("R4", Section, "report_id", "C1", "panel_id", "P2", "section_id", "S1", "title", "Files", "header", "Name") +
+                Rule("R5", Section, "report_id", "C1", "panel_id", "P2", "section_id", "S1", "title", "Files", "header", "Name") +
+                Rule("R6", Close, "report_id", "C1"),
+                "None", "<setting name=\"p_create_report\">false</setting><setting name=\"p_max_panels_per_page\">1</setting>"));
+            engine.RunProfile();
+
+            Assert.Equal("true", engine.Var("r_second"));
+            Assert.Null(engine.Var("r_second_error"));
+            var html = Regex.Replace(File.ReadAllText(Path.Combine(dir, "custom.html")), @">\s+<", "><");
+            Assert.Contains("<h1>Second</h1>", html);
+            Assert.Single(Regex.Matches(html, "<h2>Files</h2>"));
+        }
     }
 }
