@@ -128,5 +128,36 @@ namespace Enterprise.Tests
             Assert.NotEmpty(engine.Var("r_none_error"));
             Assert.Single(engine.Report().Findings("S4"));
         }
+
+        [Fact]
+        public void DateActionsWithoutFormatUseYearMonthDay()
+        {
+            var engine = Run(
+                Rule("D1", "{9751DF14-96D8-4FD6-8B45-CCAA442D0867}", "variable", "r_date", "save_success_to", "", "save_error_to", "", "report_error", "true") +
+                Rule("D2", "{87612D83-B255-4D32-B39E-F910EF1E1D30}", "date1", "2024-01-01", "date2", "2024-01-03", "result_time_unit", "d", "save_result_to", "r_days", "save_success_to", "", "save_error_to", "r_days_error", "report_error", "true"));
+
+            Assert.Equal(DateTime.Now.ToString("yyyy-MM-dd"), engine.Var("r_date"));
+            Assert.Equal("2", engine.Var("r_days"));
+            Assert.Empty(engine.Report().Findings("D1"));
+            Assert.Empty(engine.Report().Findings("D2"));
+        }
+
+        [Fact]
+        public void FileSizeContentAndExistenceChecksTakeTheirUsualInput()
+        {
+            var dir = NewTempFolder("file-checks");
+            File.WriteAllText(Path.Combine(dir, "a.txt"), "abc");
+            File.WriteAllText(Path.Combine(dir, "b.log"), new string('x', 2048));
+
+            var engine = Run(
+                Rule("C1", "{F2421D09-CB90-4908-96FE-4E0ABFA44B60}", "path", dir, "file_sizes_from", "*.txt=0", "file_sizes_to", "*.txt=100", "filter", "", "check_mode", "files_in_folder") +
+                Rule("C2", "{CDEF3524-5032-47D4-9F11-EF9697DC2E05}", "file", Path.Combine(dir, "a.txt"), "regex_for_content", "^abc$", "max_read", "100", "save_success_to", "r_content_ok", "save_result_to", "") +
+                Rule("C3", "{196CFC86-D816-4B0E-8D72-A143CF753423}", "path", dir, "check_mode", "files_in_folder", "check_type", "*", "save_count_to", "r_all"));
+
+            Assert.Contains("a.txt: .00 KB", engine.FindingText("C1"));
+            Assert.Single(engine.Report().Findings("C1"));
+            Assert.Equal("true", engine.Var("r_content_ok"));
+            Assert.Equal("2", engine.Var("r_all"));
+        }
     }
 }
