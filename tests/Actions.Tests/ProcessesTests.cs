@@ -40,5 +40,17 @@ namespace Enterprise.Tests
                 return true; // no longer there
             }
         }
+
+        [Fact]
+        public void OutputWrittenToAFileIsAlsoSavedToTheVariable()
+        {
+            var file = System.IO.Path.Combine(NewTempFolder("process-output"), "out.txt");
+
+            var engine = Run(
+                Rule("P1", StartProcess, "file_path", "/bin/sh", "working_directory", "", "arguments", "-c \"echo one; sleep 0.5; echo two\"", "wait_for_completion", "true", "save_output_to_var", "r_output", "redirect_output_to_file", file));
+
+            Assert.Equal("onetwo", engine.Var("r_output"));
+            Assert.Equal("one" + Environment.NewLine + "two" + Environment.NewLine, System.IO.File.ReadAllText(file));
+        }
     }
 }
