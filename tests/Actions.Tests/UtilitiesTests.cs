@@ -74,5 +74,27 @@ namespace Enterprise.Tests
             Assert.False(File.Exists(Path.Combine(locks, "L1")));
             Assert.Contains("Error decrypting password!", engine.FindingText("U7"));
         }
+
+        [Fact]
+        public void FailedExtractionGivesItsErrorTextAndALockIsObtainedAfterAWaitTimedOut()
+        {
+            var dir = NewTempFolder("utilities-errors");
+            var locks = Directory.CreateDirectory(Path.Combine(dir, "locks")).FullName;
+            File.WriteAllBytes(Path.Combine(dir, "broken.zip"), new byte[] { 1, 2, 3, 4 });
+            // another holder keeps the lock file for two seconds
+            var held = new FileStream(Path.Combine(locks, "L1"), FileMode.Create, FileAccess.ReadWrite, FileShare.None);
+            using (new System.Threading.Timer(_ => held.Dispose(), null, 2000, System.Threading.Timeout.Infinite))
+            {
+                var engine = Run(
+                    Rule("E1", Extract, "file", Path.Combine(dir, "broken.zip"), "extract_to", dir, "save_error_to", "r_extract_error", "save_success_to", "r_extracted") +
+                    Rule("L1", "{13D7D8C0-2049-4C22-AA45-80ED4E71633E}", "lock_name", "L1", "lock_path", locks, "timeout_wait", "1", "save_success_to", "r_first", "save_error_to", "r_first_error") +
+                    Rule("L2", "{13D7D8C0-2049-4C22-AA45-80ED4E71633E}", "lock_name", "L1", "lock_path", locks, "timeout_wait", "10", "save_success_to", "r_second", "save_error_to", "r_second_error"));
+
+                Assert.NotEqual("true", engine.Var("r_extracted"));
+                Assert.NotEmpty(engine.Var("r_extract_error"));
+                Assert.Contains("Could not obtain lock in time", engine.Var("r_first_error"));
+                Assert.Equal("true", engine.Var("r_second"));
+            }
+        }
     }
 }
