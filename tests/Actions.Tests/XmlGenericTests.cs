@@ -123,5 +123,30 @@ namespace Enterprise.Tests
             Assert.Equal("true", engine.Var("r_from_json_ok"));
             Assert.Equal("<array><arrayItem><a>1</a></arrayItem><arrayItem><a>2</a></arrayItem></array>", engine.Var("r_from_json_"));
         }
+
+        [Fact]
+        public void XPathValueCheckUsesNamespacesBooleanResultsAndRegexEnumerations()
+        {
+            var file = WriteBooks("xpath-value");
+            var dir = Path.GetDirectoryName(file);
+            var nsFile = Path.Combine(dir, "ns-books.xml");
+            File.WriteAllText(nsFile, Books.Replace("<catalog>", "<catalog xmlns=\"urn:books\">"));
+            var enumFile = Path.Combine(dir, "titles.txt");
+            File.WriteAllText(enumFile, "^A.*$\n^B.*$\n");
+            const string CheckValue = "{B878A0EE-B877-43C1-8236-55761FD2556A}";
+
+            var engine = Run(
+                Rule("V1", CheckValue, "xml_file", nsFile, "xpath", "string(/n:catalog/n:book[1]/n:title)", "namespaces", "n=urn:books", "custom_value", "^Alpha$", "custom_relation", "", "save_result_to", "r_title", "parse_dtd", "false", "save_error_to", "r_title_error") +
+                Rule("V2", CheckValue, "xml_file", file, "xpath", "count(//book) > 5", "custom_value", ".*", "custom_relation", "", "save_result_to", "r_many", "parse_dtd", "false") +
+                Rule("V3", CheckValue, "xml_file", file, "xpath", "//book/title", "custom_value", "[custom_enum_regex]" + enumFile, "custom_relation", "match", "save_result_to", "", "parse_dtd", "false"));
+
+            Assert.Equal("Alpha", engine.Var("r_title"));
+            Assert.Null(engine.Var("r_title_error"));
+            Assert.Empty(engine.Report().Findings("V1"));
+            Assert.Equal(false, engine.RuntimeData.Get<object>("r_many"));
+            Assert.Single(engine.Report().Findings("V2"));
+            Assert.Contains("Gamma", engine.FindingText("V3"));
+            Assert.Single(engine.Report().Findings("V3"));
+        }
     }
 }
