@@ -178,5 +178,26 @@ namespace Enterprise.Tests
             Assert.Equal("Error connecting to the database", Var(engine, "r_error"));
             Assert.Contains(Report(engine).Findings("R1"), f => f.Subject == "Error connecting to the database");
         }
+
+        [Fact]
+        public void StatementWithoutResultAndProcedureWithTextParameterSucceed()
+        {
+            var db = Path.Combine(NewTempFolder("sqlite-statement"), "test.db");
+            var cs = Pg;
+            var t = Table;
+            var engine = Run(
+                Act("R1", SqliteCreate, "database_path", db),
+                Act("R2", SqliteQuery, "connection_string", "Data Source=" + db, "sql_query", "CREATE TABLE t(id INTEGER)", "save_result_to_variable", "r_result", "save_success_to", "r_created", "save_error_to", "r_created_error"),
+                Act("R3", PgQuery, "connection_string", cs, "sql_query", "CREATE TABLE " + t + " (id int, name text); INSERT INTO " + t + " VALUES (1, 'a'), (2, 'b')"),
+                Act("R4", PgQuery, "connection_string", cs, "sql_query", "CREATE FUNCTION f" + t + "(p_name text, OUT p_id integer) AS $$ SELECT id FROM " + t + " WHERE name = p_name $$ LANGUAGE sql"),
+                Act("R5", PgProcedure, "connection_string", cs, "procedure_name", "f" + t, "input_parameter", "Text;p_name=b", "output_parameter", "Integer;p_id", "save_result_to_variable", "r_proc", "save_error_to", "r_proc_error"),
+                Act("R6", PgQuery, "connection_string", cs, "sql_query", "DROP FUNCTION f" + t + "; DROP TABLE " + t));
+
+            Assert.Equal("true", Var(engine, "r_created"));
+            Assert.Null(Var(engine, "r_created_error"));
+            Assert.Equal("", Var(engine, "r_result"));
+            Assert.Null(Var(engine, "r_proc_error"));
+            Assert.Contains("<p_id>2</p_id>", Var(engine, "r_proc"));
+        }
     }
 }
