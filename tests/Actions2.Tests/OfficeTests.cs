@@ -193,6 +193,22 @@ namespace Enterprise.Tests
             Assert.Contains(((FindingsReport)engine.RuntimeData.Reporting).Findings("R1"), f => f.Text.Contains(file));
         }
 
+        [Fact]
+        public void ExcelBadRichTextAndImageOfUnloadedWorkbookGiveErrors()
+        {
+            const string RemoveImage = "{1CF59BFC-6FB8-4FA4-9095-DF87B27BEE15}";
+            var file = NewWorkbook();
+            var engine = Run(
+                OpenNew(file),
+                Rule("R1", SetCell, "file_path", file, "worksheet", "S1", "address", "A1", "rich_text", "<notsegments/>", "save_success_to", "r_rich", "save_error_to", "r_rich_error"),
+                Rule("R2", RemoveImage, "file_path", Path.Combine(Path.GetDirectoryName(file), "other.xlsx"), "worksheet", "S1", "image_id", "logo", "save_success_to", "r_removed", "save_error_to", "r_removed_error"));
+
+            Assert.Equal("false", Var(engine, "r_rich"));
+            Assert.NotEmpty(Var(engine, "r_rich_error"));
+            Assert.Equal("false", Var(engine, "r_removed"));
+            Assert.NotEmpty(Var(engine, "r_removed_error"));
+        }
+
         /// <summary>
         /// A document with a heading, a paragraph and a one-cell table, its style definitions and
         /// settings.
