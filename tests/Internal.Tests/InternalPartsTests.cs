@@ -54,6 +54,25 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void LogWithoutNewFileKeepsTheCurrentFile()
+        {
+            try
+            {
+                Logg.ConfigureLogging();
+                var current = Logg.LogFile;
+                var engine = Run(ReportProfile(Group("G1", "1",
+                    Rule("L1", "{618C03DA-3B60-4E22-89A9-5101ED8EC44B}", "enable_log", "true"))));
+
+                Assert.Equal("True", engine.Var("r_log_enabled"));
+                Assert.Equal(current, Logg.LogFile);
+            }
+            finally
+            {
+                Logg.ConfigureLogging();
+            }
+        }
+
+        [Fact]
         public void LicenseDetailsLeaveOutSecuredKeys()
         {
             // The licence values as a loaded licence holds them, set in the test's own code.
