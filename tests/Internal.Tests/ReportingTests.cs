@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 using static Enterprise.Tests.EngineTestHost;
 using static Enterprise.Tests.InternalHost;
@@ -41,6 +42,25 @@ namespace Enterprise.Tests
             Assert.Equal("Hello", engine.Var("r_text"));
             Assert.Equal("Hello World", engine.Var("r_formatted"));
             Assert.Equal("http://host/reports/run 1/report.html", engine.Var("r_url"));
+        }
+
+        [Fact]
+        public void EnabledRootGroupsTakeTheirProfilePlaceInTheReport()
+        {
+            const string ChangeStatus = "{061BFC9A-6200-4EDB-9E08-4EB40A5B4C52}";
+            string Disabled(string group) => group.Replace("enabled=\"true\"", "enabled=\"false\"");
+            var engine = Run(ReportProfile(
+                Disabled(Group("G0", "0", Rule("R0", SetValue, "variable", "r_g0", "value", "x", "regex", ""))) +
+                Group("G1", "1",
+                    Rule("R1", ChangeStatus, "item_guid", "G0", "is_enabled", "true", "is_visible", "", "save_success_to", "r_g0_on", "save_error_to", "r_g0_error") +
+                    Rule("R2", ChangeStatus, "item_guid", "G2", "is_enabled", "true", "is_visible", "", "save_success_to", "r_g2_on", "save_error_to", "r_g2_error")) +
+                Disabled(Group("G2", "2", Rule("R3", SetValue, "variable", "r_g2", "value", "x", "regex", ""))) +
+                Group("G3", "3", Rule("R4", SetValue, "variable", "r_g3", "value", "x", "regex", ""))));
+            var report = engine.ReportXml();
+
+            Assert.Equal("true", engine.Var("r_g0_on"));
+            Assert.Equal("true", engine.Var("r_g2_on"));
+            Assert.Equal("G0|G1|G2|G3", string.Join("|", report.SelectNodes("/*/group/id").Cast<System.Xml.XmlNode>().Select(n => n.InnerText)));
         }
     }
 }
