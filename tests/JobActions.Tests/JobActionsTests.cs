@@ -229,6 +229,21 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void ScheduledJob_OfAWorkflowThatIsNoJob_RunsAsTheGivenUserId()
+        {
+            var engine = Run(
+                Act("T1", StartJob, "job__profile", "Nightly", "job__name_or_application_path", "app-8", "job_application_folder_relative", "", "job_run_as_user_id", "6", "job_start_at", "2030-01-02T03:04:05",
+                    "var_save_jobid_to", "r_scheduled", "var_save_success_to", "r_planned", "var_save_error_to", "r_plan_error") +
+                Act("T2", Remove, "job_id", "{{r_scheduled}}", "job_is_scheduled", "true", "save_success_to", "r_unscheduled"),
+                "");
+
+            Assert.Equal("", Var(engine, "r_plan_error"));
+            Assert.Equal("true", Var(engine, "r_planned"));
+            Assert.NotEmpty(Var(engine, "r_scheduled"));
+            Assert.Equal("True", Var(engine, "r_unscheduled"));
+        }
+
+        [Fact]
         public void VariablesOfAnotherJob_SetAndReadThroughItsEngineListener()
         {
             var other = Start();
