@@ -105,5 +105,33 @@ namespace Enterprise.Tests
             Assert.Contains("form_data_1", ((FindingsReport)engine.RuntimeData.Reporting).Findings("R1").Single().Text);
             Assert.Equal("false", engine.RuntimeData.Get<string>("r_ok"));
         }
+
+        [Fact]
+        public void RestCallWithDataButNoContentType_AndRepeatedCallsWithEmptyAnswers()
+        {
+            var url = Serve(1);
+            var quiet = "http://127.0.0.1:" + FreePort() + "/";
+            string Call(string guid, string to, string method, string data, string responseTo, string okTo) =>
+                RestRule(guid, to, "").Replace("<param name=\"method\">POST</param>", "<param name=\"method\">" + method + "</param>")
+                    .Replace("<param name=\"content_type\">multipart/form-data</param>", "<param name=\"content_type\"></param>")
+                    .Replace("<param name=\"data\"></param>", "<param name=\"data\">" + data + "</param>")
+                    .Replace("<param name=\"save_response_to\">r_response</param>", "<param name=\"save_response_to\">" + responseTo + "</param>")
+                    .Replace("<param name=\"save_success_to\">r_ok</param>", "<param name=\"save_success_to\">" + okTo + "</param>")
+                    .Replace("<param name=\"timeout\">10000</param>", "<param name=\"timeout\">3000</param>");
+            using (EngineTestHost.Serve(quiet, r => new byte[0]))
+            {
+                var engine = StartWithProfile(Profile(
+                    Call("R1", url, "POST", "hello", "r_echo", "r_posted") +
+                    Call("R2", quiet, "GET", "", "", "r_get1") +
+                    Call("R3", quiet, "GET", "", "", "r_get2") +
+                    Call("R4", quiet, "GET", "", "", "r_get3")));
+                engine.RunProfile();
+
+                Assert.Empty(((FindingsReport)engine.RuntimeData.Reporting).Findings());
+                Assert.Equal("true", engine.RuntimeData.Get<string>("r_posted"));
+                Assert.Equal("application/xml; charset=utf-8\nhello", engine.RuntimeData.Get<string>("r_echo"));
+                Assert.Equal("true", engine.RuntimeData.Get<string>("r_get3"));
+            }
+        }
     }
 }
