@@ -789,7 +789,7 @@ namespace ZALVAVIA.Automator
                 objActionRaw = inputPDF.Navigator.GetObject("/Next", objActionRaw);
                 for (int i = 0; i < objAnext.GetArray().Length; i++)
                 {
-                    ProcessBookmarkAction(file, inputPDF, objAnext.GetArray()[i], objActionRaw, strTitle, typesToLookFor, deepTreeScan, ref listBookmarks, bookmarkLevel, count, id, true, caseSensitive);
+                    ProcessBookmarkAction(file, inputPDF, objAnext.GetArray()[i], objActionRaw.IsArray() ? objActionRaw.GetArray()[i] : objActionRaw, strTitle, typesToLookFor, deepTreeScan, ref listBookmarks, bookmarkLevel, count, id, true, caseSensitive);
                 }
             }
 
