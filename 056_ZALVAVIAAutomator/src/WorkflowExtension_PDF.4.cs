@@ -93,14 +93,15 @@ namespace ZALVAVIA.Automator
 
                         try
                         {
-                            // Links are gathered into listHyperlinks by ref. The document is
-                            // closed on both the success and the failure path, and close errors
-                            // are ignored.
+                            // Links are gathered into listHyperlinks by ref. A document this
+                            // call loaded is closed on both the success and the failure path, and
+                            // close errors are ignored.
                             GetHyperlinks(document, tocFile, LinkType.notset, false, false, ref listHyperlinks, processMultiActions, includeEncrypted, caseSensitive);
 
                             try
                             {
-                                document.Close();
+                                if (wasCreated)
+                                    document.Close();
                             }
                             catch
                             {
@@ -113,7 +114,8 @@ namespace ZALVAVIA.Automator
 
                             try
                             {
-                                document.Close();
+                                if (wasCreated)
+                                    document.Close();
                             }
                             catch
                             {
@@ -367,7 +369,8 @@ namespace ZALVAVIA.Automator
 
                             try
                             {
-                                document.Close();
+                                if (wasCreated)
+                                    document.Close();
                             }
                             catch
                             {
@@ -380,7 +383,8 @@ namespace ZALVAVIA.Automator
 
                             try
                             {
-                                document.Close();
+                                if (wasCreated)
+                                    document.Close();
                             }
                             catch
                             {
