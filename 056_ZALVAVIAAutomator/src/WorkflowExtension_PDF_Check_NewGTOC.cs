@@ -184,7 +184,7 @@ namespace ZALVAVIA.Automator
                             Logger.Error((handler) => handler("Could not process hyperlinks from {0}", tocFile), ex);
                         }
 
-                        try { _pdfDoc.Close(); }
+                        try { if (usePDFium) _pdfDoc.Close(); }
                         catch { }
 
                     }
@@ -278,7 +278,7 @@ namespace ZALVAVIA.Automator
                             Extension.FindingPDF(activity, actionParamsIndex, tocFile, I18N.AddWrapper("i18n_txt_rpt_pdf_could_not_get_bookmarks"), true, tocFile);
                             Logger.Error((handler) => handler("Could not process bookmarks from {0}", tocFile), ex);
                         }
-                        try { _pdfDoc.Close(); }
+                        try { if (usePDFium) _pdfDoc.Close(); }
                         catch { }
                     }
                     catch (Exception _ex)
@@ -457,7 +457,7 @@ namespace ZALVAVIA.Automator
                             Extension.FindingPDF(activity, actionParamsIndex, toc, I18N.AddWrapper("i18n_txt_rpt_pdf_could_not_get_hyperlinks"), true, toc);
                             Logger.Error((handler) => handler("Could not process hyperlinks from {0}", toc), ex);
                         }
-                        try { _pdfDoc.Close(); }
+                        try { if (usePDFium) _pdfDoc.Close(); }
                         catch { }
 
                     }
@@ -507,7 +507,7 @@ namespace ZALVAVIA.Automator
                             Extension.FindingPDF(activity, actionParamsIndex, toc, I18N.AddWrapper("i18n_txt_rpt_pdf_could_not_get_bookmarks"), true, toc);
                             Logger.Error((handler) => handler("Could not process bookmarks from {0}", toc), ex);
                         }
-                        try { _pdfDoc.Close(); }
+                        try { if (usePDFium) _pdfDoc.Close(); }
                         catch { }
                     }
                     catch (Exception _ex)
