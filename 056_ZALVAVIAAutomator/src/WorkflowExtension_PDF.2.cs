@@ -184,8 +184,8 @@ namespace ZALVAVIA.Automator
             string name = Extension.GetParamResolved("compression_name", mgmtParams, modParams, false, "").Trim();
 
             // All outputs are reset before any early return, so values from an earlier run never
-            // remain. Success starts as "true" and is only turned to "false" for ignored or
-            // non-PDF files.
+            // remain. Success starts as "true" and is only turned to "false" for ignored, missing
+            // or non-PDF files.
             if (!string.IsNullOrEmpty(saveErrorTo)) Extension.SetVariable<string>(saveErrorTo, "");
             if (!string.IsNullOrEmpty(saveResult)) Extension.SetVariable<string>(saveResult, "");
             if (!string.IsNullOrEmpty(saveSuccessTo)) Extension.SetVariable<string>(saveSuccessTo, "true");
@@ -214,6 +214,7 @@ namespace ZALVAVIA.Automator
             }
             else if (objLoad != null && objLoad is string && (objLoad as string).Equals("file not found"))
             {
+                if (!string.IsNullOrEmpty(saveSuccessTo)) Extension.SetVariable<string>(saveSuccessTo, "false");
                 if (!string.IsNullOrEmpty(saveErrorTo)) Extension.SetVariable<string>(saveErrorTo, "Could not open document");
                 return;
             }
