@@ -338,8 +338,8 @@ namespace ZALVAVIA.Automator
 
             if (!string.IsNullOrEmpty(save_error_to)) Extension.SetVariable(save_error_to, "");
             if (!string.IsNullOrEmpty(save_result_to)) Extension.SetVariable(save_result_to, "");
-            // Success is preset to "true" and only flipped to "false" for ignored or non-PDF
-            // files; a failed load reports through HandleError and save_error_to instead.
+            // Success is preset to "true" and only flipped to "false" for ignored, missing or
+            // non-PDF files; a failed load reports through HandleError and save_error_to instead.
             if(!string.IsNullOrEmpty(save_success_to)) Extension.SetVariable(save_success_to, "true");
             if (IgnoreThisDocument(activity, implIndex, pdfcmd, ignoreList, showIgnored))
             {
@@ -366,6 +366,8 @@ namespace ZALVAVIA.Automator
             }
             else if (doc is string && (doc as string).Equals("file not found"))
             {
+                if (!string.IsNullOrEmpty(save_success_to))
+                    Extension.SetVariable(save_success_to, "false");
                 if (!string.IsNullOrEmpty(save_error_to))
                     Extension.SetVariable(save_error_to, "Could not open document");
                 return;
@@ -537,6 +539,8 @@ namespace ZALVAVIA.Automator
             }
             else if (doc is string && (doc as string).Equals("file not found"))
             {
+                if (!string.IsNullOrEmpty(save_success_to))
+                    Extension.SetVariable(save_success_to, "false");
                 if (!string.IsNullOrEmpty(save_error_to))
                     Extension.SetVariable(save_error_to, "Could not open document");
                 return;
