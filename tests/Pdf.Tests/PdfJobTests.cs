@@ -1,8 +1,11 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using PdfSharp.Pdf.Advanced;
 using PdfSharp.Pdf.Security;
 using Xunit;
+using ZALVAVIA.Automator;
 using static Enterprise.Tests.EngineTestHost;
 using static Enterprise.Tests.PdfProfile;
 using static Enterprise.Tests.TestPdf;
@@ -227,6 +230,107 @@ namespace Enterprise.Tests
             Assert.Contains(findings, f => f.Contains("i18n_txt_rpt_pdf_document_requires_password") && f.EndsWith(locked));
             Assert.Contains(findings, f => f.Contains("i18n_txt_rpt_pdf_protection_found") && f.Contains(restricted) && f.Contains("i18n_txt_rpt_pdf_document_denies_printing"));
             Assert.Empty(engine.Findings("INIT"));
+        }
+
+        [Fact]
+        public void TocChecksInTheLoopLeaveItsDocumentOpenForLaterChecks()
+        {
+            var annotated = Annotated(_folder);
+
+            // the TOC checks are handed the loop's open document, whichever TOC they name
+            var engine = Run(new[] { annotated },
+                PdfRule("R1", "{16E269BF-6198-4698-8005-0A70ADF1A5E1}", "toc_file", Plain("toc1.pdf")),
+                PdfRule("R2", "{227B7EA2-06A1-49E5-9C91-E9077FED5311}", "toc_file", Plain("toc2.pdf")),
+                PdfRule("R3", "{5DA3C4F4-7376-40DE-9261-C8C779D6372B}", "toc_file", Plain("toc3.pdf")),
+                PdfRule("R4", "{AB9A5E77-33DB-4D02-8AC6-32C5C547FA3F}"));
+
+            Assert.Equal(new[] { " | " + annotated + " | 000001 | Fix this" }, engine.Findings("R4"));
+        }
+
+        [Fact]
+        public void HyperlinksCountedFirstAreFoundLaterAndDestinationsAreTestedOnTheOpenDocument()
+        {
+            Plain("target.pdf");
+            var linked = Hyperlinked(_folder);
+            // page 1 links the named destination "summary" (page 2), page 2 the missing "annex" (a broken link)
+            var named = Write(_folder, "named.pdf", 2, doc =>
+            {
+                doc.Internals.Catalog.Elements["/Dests"] = Dict(doc, true, "/summary", Array(doc, doc.Pages[1].Reference, "/Fit"));
+                for (int i = 0; i < 2; i++)
+                    doc.Pages[i].Annotations.Elements.Add(Dict(doc, true, "/Type", "/Annot", "/Subtype", "/Link", "/Rect", Array(doc, 10, 10, 60, 30),
+                        "/A", Dict(doc, false, "/S", "/GoTo", "/D", i == 0 ? "/summary" : "/annex")));
+            });
+
+            var engine = StartWithProfile(Profile(
+                EngineTestHost.Rule("R1", "{CB5B5E4A-D1C0-4BFF-90ED-64E5C91D6F64}", "pdf", linked, "ignore_file_list", "", "type_list", "excessiveusage") +
+                EngineTestHost.Rule("R2", "{CB5B5E4A-D1C0-4BFF-90ED-64E5C91D6F64}", "pdf", linked, "ignore_file_list", "", "type_list", "broken") +
+                EngineTestHost.Rule("R3", "{CB5B5E4A-D1C0-4BFF-90ED-64E5C91D6F64}", "pdf", named, "ignore_file_list", "", "type_list", "destproblem", "save_count_to", "r_named_links")));
+            engine.RunProfile();
+
+            Assert.Equal(new[] { " | " + linked + " | 000001 | gone.pdf" }, engine.Findings("R2"));
+            Assert.Equal("2", engine.Var("r_named_links"));
+            Assert.Empty(engine.Findings("R3"));
+        }
+
+        [Fact]
+        public void BrokenLinkOfModuleTocIsReportedOnce()
+        {
+            var module = Path.Combine(_folder, "m2");
+            Directory.CreateDirectory(module);
+            Write(module, "overview.pdf");
+            Write(module, "summary.pdf");
+            var toc = Write(module, "m2-toc.pdf", 1, doc =>
+            {
+                var links = new[] { "overview.pdf", "summary.pdf", "gone.pdf" };
+                for (int i = 0; i < links.Length; i++)
+                    doc.Pages[0].AddFileLink(new PdfSharp.Pdf.PdfRectangle(new PdfSharp.Drawing.XRect(10, 10 + 30 * i, 50, 20)), links[i]);
+            });
+
+            var engine = StartWithProfile(Profile(EngineTestHost.Rule("R1", "{227B7EA2-06A1-49E5-9C91-E9077FED5311}", "toc_file", toc, "ignore_file_list", "")));
+            engine.RunProfile();
+
+            Assert.Single(engine.Findings("R1"), f => f.Contains("gone.pdf"));
+        }
+
+        [Fact]
+        public void AttachmentsOfDocumentWithExtensionsAreFound()
+        {
+            var attached = Write(_folder, "extended.pdf", 1, doc =>
+            {
+                doc.Internals.Catalog.Elements["/Extensions"] = Dict(doc, false, "/ADBE", Dict(doc, false, "/BaseVersion", "/1.7", "/ExtensionLevel", 3));
+                doc.AddEmbeddedFile("tool.exe", new MemoryStream(new byte[] { 1, 2, 3 }));
+            });
+
+            var engine = Run(new[] { attached },
+                PdfRule("R1", "{139AB9A0-A60D-4BC3-9723-FD4B70B3D997}", "invalid_embedded_file_types", "\\.exe$", "save_result_to", "r_attachments"));
+
+            Assert.Contains("tool.exe", engine.Var("r_attachments"));
+        }
+
+        [Fact]
+        public void RandomExcerptsOfZeroLengthEndTheExtraction()
+        {
+            var file = Write(_folder, "text.pdf", 2, text: "Quality summary");
+
+            EngineContainer engine = null;
+            var extraction = new Thread(() => engine = Run(new[] { file },
+                PdfRule("R1", "{B29F934E-2432-4402-B5A8-18825FB534DA}", "text_length", "10", "random_selection", "true", "random_text_max_length", "0", "random_text_min_length", "0",
+                    "save_text_to_var", "r_text", "save_text_to_file", "", "save_error_to", "", "save_success_to", "", "save_char_count_to", ""))) { IsBackground = true };
+            extraction.Start();
+
+            Assert.True(extraction.Join(TimeSpan.FromSeconds(30)));
+            Assert.Equal(10, engine.Var("r_text").Length);
+        }
+
+        [Fact]
+        public void ProtectionWithReportTextIsReportedForProtectedDocumentsOnly()
+        {
+            var (_, restricted) = Protected(_folder);
+
+            var engine = Run(new[] { restricted, Plain() },
+                PdfRule("R1", "{565E82BF-6889-4684-BE4F-F128A3683A12}", "check_mode", "no_print", "save_result_to", "", "report_text", "Printing denied"));
+
+            Assert.Equal(new[] { "L10N[[i18n_txt_rpt_pdf_protection_found]] | Printing denied" }, engine.Findings("R1"));
         }
     }
 }
