@@ -108,11 +108,12 @@ namespace ZALVAVIA.Automator
                     Extension.Finding(activity, acti, "Opening settings", false, new string[] { pex.File, "Opening settings have been updated." });
                 }
 
-                // Close errors are ignored so that a successful update still completes without an
-                // exception.
+                // A failed save is reported through HandleError, so the update still completes
+                // without an exception.
                 try
                 {
-                    if (bcloseDoc) pex.Close(modParams);
+                    if (bcloseDoc && !pex.Close(modParams))
+                        Extension.HandleError(activity, acti, save_success_to, save_error_to, report_error, "Error when saving modified PDF", pdf);
                 }
                 catch
                 {
