@@ -831,8 +831,9 @@ namespace ZALVAVIA.Automator
 
             try
             {
-                if (shouldClose)
-                    pex.Close(modParams);
+                if (shouldClose && !pex.Close(modParams))
+                    Extension.HandleError(activity, actionIndex, resultsOK, resultsError, report_error,
+                           "Error when saving modified PDF", file);
             }
             catch
             {
