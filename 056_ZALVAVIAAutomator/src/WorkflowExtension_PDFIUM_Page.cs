@@ -589,7 +589,8 @@ namespace ZALVAVIA.Automator
                 if (!string.IsNullOrEmpty(successVar)) Extension.SetVariable<string>(successVar, "true");
                 try
                 {
-                    if (closeDocument) doc.Close(modParams);
+                    if (closeDocument && !doc.Close(modParams))
+                        Extension.HandleError(activity, i, successVar, errMessageVar, reportError, "Error when saving modified PDF", file);
                 }
                 catch
                 {
