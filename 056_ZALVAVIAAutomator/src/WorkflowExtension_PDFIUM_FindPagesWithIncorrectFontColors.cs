@@ -277,8 +277,10 @@ namespace ZALVAVIA.Automator
 
             try
             {
-                // Close errors are swallowed so result output below still happens.
-                if (bMustClose) pdf.Close(modParams);
+                // A failed save is reported through HandleError, and result output below still
+                // happens.
+                if (bMustClose && !pdf.Close(modParams))
+                    Extension.HandleError(activity, id, saveSuccessTo, saveErrorTo, reportError, "Error when saving modified PDF", file);
             }
             catch
             {
