@@ -355,7 +355,7 @@ namespace ZALVAVIA.Automator {
                     if (dictActionType.Is<PdfTypeName>()) {
                         actionType                    = (PdfTypeName)dictActionType;
                     }
-                    dictActionType.Dispose();
+                    if (actionType == null) dictActionType.Dispose();
                 }
 
                 inf.BookmarkLevel                     = bookmarkLevel;
