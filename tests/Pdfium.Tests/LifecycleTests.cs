@@ -37,5 +37,24 @@ namespace Enterprise.Tests
             Assert.Equal(new[] { "L10N[[i18n_txt_rpt_pdf_corrupted_or_invalid]] | " + appended }, engine.Findings("R1"));
             Assert.Equal("Missing %%EOF", engine.Var("r_trailer"));
         }
+
+        [Fact]
+        public void FileThatIsNotPdfLoadedWithoutLoopFailsNoCheckAndStaysReportedWhenIgnoredOnesAreShown()
+        {
+            var notPdf = Path.Combine(NewTempFolder("pdfium"), "notes.pdf");
+            File.WriteAllText(notPdf, "meeting notes, not a PDF");
+
+            var engine = StartWithProfile(Profile(
+                EngineTestHost.Rule("R1", "{32A09AE6-EA33-4CD7-8331-1BA20D2445DD}", "pdf", notPdf, "ignore_file_list", "", "check_mode", "no_print", "save_result_to", "r_protection") +
+                EngineTestHost.Rule("R2", "{05D85C5A-DDC6-4D0A-BA5B-0226A79B8471}", "pdf", notPdf, "ignore_file_list", "") +
+                EngineTestHost.Rule("R3", "{05D85C5A-DDC6-4D0A-BA5B-0226A79B8471}", "pdf", notPdf, "ignore_file_list", "", "show_ignored", "true")));
+            engine.RunProfile();
+
+            Assert.Empty(engine.Findings("R1"));
+            Assert.Equal("", engine.Var("r_protection"));
+            var corrupted = new[] { "L10N[[i18n_txt_rpt_pdf_corrupted_or_invalid]] | " + notPdf };
+            Assert.Equal(corrupted, engine.Findings("R2"));
+            Assert.Equal(corrupted, engine.Findings("R3"));
+        }
     }
 }
