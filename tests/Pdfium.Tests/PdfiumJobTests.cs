@@ -333,5 +333,78 @@ namespace Enterprise.Tests
                 Assert.False(catalog.ContainsKey("/OpenAction"));
             }
         }
+
+        [Fact]
+        public void PagesListedWithSpacesAfterTheCommasAreAllRead()
+        {
+            var file = Write(_folder, "three.pdf", 3);
+
+            var engine = RunPdfium(new[] { file }, PdfRule("R1", "{22C90949-9939-4497-860D-2C83838A52C7}", "pages", "1, 3", "save_result_to_var", "r_text"));
+
+            Assert.Equal("Page 1Page 3", engine.Var("r_text").Replace("\r", "").Replace("\n", ""));
+        }
+
+        [Fact]
+        public void HyperlinkThresholdCountsTheLinksAndLeavesThemToLaterChecks()
+        {
+            var target = Plain("target.pdf");
+            var linked = Hyperlinked(_folder);
+            var rest = new[] { "invalid_link_syntax", "", "weblink_pattern", "", "destination_pattern", "", "save_result_to", "", "save_success_to", "", "save_error_to", "", "case_sensitive", "" };
+
+            var engine = RunPdfium(new[] { linked, target },
+                PdfRule("R1", "{40CA4DE3-8F98-4DAC-BBBA-6350A3CC1830}", new[] { "type_list", "excessiveusage", "threshold", "1", "save_count_to", "r_links_[mod_param:#index]" }.Concat(rest).ToArray()),
+                PdfRule("R2", "{40CA4DE3-8F98-4DAC-BBBA-6350A3CC1830}", new[] { "type_list", "broken", "threshold", "" }.Concat(rest).ToArray()));
+
+            Assert.Equal(new[] { "L10N[[i18n_txt_rpt_pdf_link_threshold|1]] | " + linked + " | 4" }, engine.Findings("R1"));
+            Assert.Equal(new[] { "4", "0" }, new[] { engine.Var("r_links_0"), engine.Var("r_links_1") });
+            Assert.Equal(new[] { " | " + linked + " | 000001 | gone.pdf" }, engine.Findings("R2"));
+        }
+
+        [Fact]
+        public void VneesPartTocLinksIntoAddInfoAreReportedOnceOnEveryRun()
+        {
+            var p3 = Path.Combine(_folder, "0000", "p3");
+            Directory.CreateDirectory(Path.Combine(p3, "3e-gmo"));
+            Write(p3, "overview.pdf");
+            Write(Path.Combine(p3, "3e-gmo"), "p3e-toc.pdf", 1, doc => doc.Pages[0].AddFileLink(Box(10), "../../add-info/extra.pdf"));
+            var toc = Write(p3, "p3-toc.pdf", 1, doc =>
+            {
+                doc.Pages[0].AddFileLink(Box(10), "overview.pdf");
+                doc.Pages[0].AddFileLink(Box(40), "3e-gmo/p3e-toc.pdf");
+            });
+            var check = new[] { "toc_file", toc, "ignore_file_list", "", "forbid_links_to_add_info", "true" };
+
+            var engine = StartWithProfile(Profile(EngineTestHost.Rule("R1", "{81CFF407-799C-4842-8134-39BD5D92BC76}", check) + EngineTestHost.Rule("R2", "{81CFF407-799C-4842-8134-39BD5D92BC76}", check)));
+            engine.RunProfile();
+
+            var addInfo = new[] { "p3-toc.pdf - should not have a link or bookmark to files in add-info | ..\\..\\add-info\\extra.pdf" };
+            Assert.Equal(addInfo, engine.Findings("R1"));
+            Assert.Equal(addInfo, engine.Findings("R2"));
+        }
+
+        [Fact]
+        public void InfoItemThatIsNotTextReadsAsEmpty()
+        {
+            var file = Write(_folder, "revision.pdf", 1, doc => doc.Info.Elements["/Revision"] = new PdfInteger(3));
+
+            var engine = RunPdfium(new[] { file },
+                PdfRule("R1", "{A7391039-E8BC-4CEC-9570-7C1ABA8EB294}", "item_name", "Revision", "save_value_to", "r_revision", "save_success_to", "r_revision_ok", "save_error_to", ""));
+
+            Assert.Empty(engine.Findings("R1"));
+            Assert.Equal(new[] { "", "true" }, new[] { engine.Var("r_revision"), engine.Var("r_revision_ok") });
+        }
+
+        [Fact]
+        public void InfoEditThatCannotBeSavedIsNoSuccess()
+        {
+            var file = Plain("title.pdf");
+            // the name the edited copy is saved under is taken by a folder
+            Directory.CreateDirectory(file + "_$changed$");
+
+            var engine = StartWithProfile(Profile(EngineTestHost.Rule("R1", "{1EFF9A90-FAED-40A5-9DBD-810EE56086C8}", "pdf", file, "ignore_file_list", "", "item_name", "Title", "item_value", "Final", "save_success_to", "r_saved")));
+            engine.RunProfile();
+
+            Assert.Equal("false", engine.Var("r_saved"));
+        }
     }
 }
