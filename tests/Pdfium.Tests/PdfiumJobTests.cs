@@ -383,6 +383,19 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void VneesPartTocCheckedInALoopOverOtherFilesReadsTheToc()
+        {
+            var p1 = Path.Combine(_folder, "0000", "p1");
+            Directory.CreateDirectory(p1);
+            Write(p1, "cover.pdf");
+            var toc = Write(p1, "p1-toc.pdf", 1, doc => doc.Pages[0].AddFileLink(Box(10), "cover.pdf"));
+
+            var engine = RunPdfium(new[] { Plain() }, PdfRule("R1", "{81CFF407-799C-4842-8134-39BD5D92BC76}", "toc_file", toc, "save_success_to", "", "save_error_to", ""));
+
+            Assert.Empty(engine.Findings("R1"));
+        }
+
+        [Fact]
         public void InfoItemThatIsNotTextReadsAsEmpty()
         {
             var file = Write(_folder, "revision.pdf", 1, doc => doc.Info.Elements["/Revision"] = new PdfInteger(3));
