@@ -731,6 +731,8 @@
 						// If even one internal bookmark exists, the document passes. Only
 						// documents whose bookmarks are all external are reported.
 						bool hasInternalBookmarks = false;
+						// Entries of one bookmark share an ID, so bookmarks are counted by distinct ID.
+						int bookmarkCount = _listBookmarks[file].Select(l => l.ID).Distinct().Count();
 						foreach (var LnkInf in _listBookmarks[file])
 						{
 							if (LnkInf.IsInternalLink)
@@ -751,6 +753,15 @@
 									new string[] { file, PdfLnkDoc.PdfiumDoc.Pages.Count.ToString() });
 							if (!hideFindings && !string.IsNullOrEmpty(report_text)) 
 								Extension.FindingPDF(activity, iParams, file, params_repl: new string[] { file, report_text });
+						}
+						else if (bookmarkCount < bookmarkMinimumCountInt)
+						{
+							if (!string.IsNullOrEmpty(resultVar))
+							{
+								Extension.SetVariable(resultVar, "too few bookmarks|" + bookmarkCount.ToString());
+							}
+							if (!hideFindings && string.IsNullOrEmpty(report_text)) Extension.FindingPDF(activity, iParams, file, params_repl: new string[] { file, bookmarkCount.ToString() });
+							if (!hideFindings && !string.IsNullOrEmpty(report_text)) Extension.FindingPDF(activity, iParams, file, params_repl: new string[] { file, report_text });
 						}
 
 					}
