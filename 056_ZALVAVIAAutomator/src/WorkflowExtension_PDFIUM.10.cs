@@ -614,8 +614,6 @@ namespace ZALVAVIA.Automator
                 if ((pex.IsUserPasswordSet || pex.IsSecurityException)
                      && eCheckMode.HasFlag(CheckMode.cannot_open))
                 {
-                    // The "[Open Password]" marker is later compared by exact text to suppress the
-                    // second protection finding.
                     if (!string.IsNullOrEmpty(save_result_to)) resultSaveContent = "[Open Password]";
                     if (!hide_findings && string.IsNullOrEmpty(report_text)) Extension.FindingPDF(activity, acti, pdf, I18N.AddWrapper("i18n_txt_rpt_pdf_document_requires_password"),
                                                             false, new string[] { pdf });
@@ -716,9 +714,7 @@ namespace ZALVAVIA.Automator
                     false,
                     new string[] { pdf,
                                 resultFindings});
-                // When report_text is set, a protection finding is raised for every openable
-                // document, even when resultFindings is empty.
-                if (!resultSaveContent.Equals("[Open Password]") && !hide_findings && !string.IsNullOrEmpty(report_text)) Extension.FindingPDF(activity, acti, pdf,
+                if (!string.IsNullOrEmpty(resultFindings) && !hide_findings && !string.IsNullOrEmpty(report_text)) Extension.FindingPDF(activity, acti, pdf,
                             I18N.AddWrapper("i18n_txt_rpt_pdf_protection_found"),
                             false,
                             new string[] { report_text });
