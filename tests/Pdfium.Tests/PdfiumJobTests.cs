@@ -419,5 +419,29 @@ namespace Enterprise.Tests
 
             Assert.Equal("false", engine.Var("r_saved"));
         }
+
+        [Fact]
+        public void DocumentWithTooFewBookmarksIsReported()
+        {
+            var marked = Bookmarked(_folder);
+
+            var engine = RunPdfium(new[] { marked },
+                PdfRule("R1", "{B54D05DF-7029-4991-83C6-54B3A027AC87}", "page_threshold", "1", "bookmarks_min_count", "3", "save_result_to", "r_existence"));
+
+            Assert.Equal(new[] { " | " + marked + " | 2" }, engine.Findings("R1"));
+            Assert.Equal("too few bookmarks|2", engine.Var("r_existence"));
+        }
+
+        [Fact]
+        public void ProtectionWithReportTextIsReportedForProtectedDocumentsOnly()
+        {
+            var (locked, restricted) = Protected(_folder);
+
+            var engine = RunPdfium(new[] { locked, restricted, Plain() },
+                PdfRule("R1", "{32A09AE6-EA33-4CD7-8331-1BA20D2445DD}", "check_mode", "cannot_open, no_print", "save_result_to", "", "report_text", "Protected"));
+
+            Assert.Equal(new[] { "L10N[[i18n_txt_rpt_pdf_document_requires_password]] | Protected",
+                "L10N[[i18n_txt_rpt_pdf_protection_found]] | Protected" }, engine.Findings("R1"));
+        }
     }
 }
