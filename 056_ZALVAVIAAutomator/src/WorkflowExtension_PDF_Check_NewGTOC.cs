@@ -184,7 +184,7 @@ namespace ZALVAVIA.Automator
                             Logger.Error((handler) => handler("Could not process hyperlinks from {0}", tocFile), ex);
                         }
 
-                        try { _pdfDoc.Close(); }
+                        try { if (usePDFium) _pdfDoc.Close(); }
                         catch { }
 
                     }
@@ -278,7 +278,7 @@ namespace ZALVAVIA.Automator
                             Extension.FindingPDF(activity, actionParamsIndex, tocFile, I18N.AddWrapper("i18n_txt_rpt_pdf_could_not_get_bookmarks"), true, tocFile);
                             Logger.Error((handler) => handler("Could not process bookmarks from {0}", tocFile), ex);
                         }
-                        try { _pdfDoc.Close(); }
+                        try { if (usePDFium) _pdfDoc.Close(); }
                         catch { }
                     }
                     catch (Exception _ex)
@@ -433,11 +433,11 @@ namespace ZALVAVIA.Automator
                     try
                     {
                         object pdfDoc = LoadPDFDocument(toc, modParams, ref usePDFium, true);
-                        // A load failure also ends the whole foreach loop over TOCs, not just this
-                        // file.
-                        if (pdfDoc == null) break;
+                        // A load failure skips only this file, and the loop goes on with the
+                        // remaining TOCs.
+                        if (pdfDoc == null) continue;
 
-                        if (pdfDoc is string && ((string)pdfDoc).Equals("file not found")) break;
+                        if (pdfDoc is string && ((string)pdfDoc).Equals("file not found")) continue;
 
                         if (pdfDoc is PDFEx)
                         {
@@ -457,7 +457,7 @@ namespace ZALVAVIA.Automator
                             Extension.FindingPDF(activity, actionParamsIndex, toc, I18N.AddWrapper("i18n_txt_rpt_pdf_could_not_get_hyperlinks"), true, toc);
                             Logger.Error((handler) => handler("Could not process hyperlinks from {0}", toc), ex);
                         }
-                        try { _pdfDoc.Close(); }
+                        try { if (usePDFium) _pdfDoc.Close(); }
                         catch { }
 
                     }
@@ -487,9 +487,9 @@ namespace ZALVAVIA.Automator
                     try
                     {
                         object pdfDoc = LoadPDFDocument(toc, modParams, ref usePDFium, true);
-                        if (pdfDoc == null) break;
+                        if (pdfDoc == null) continue;
 
-                        if (pdfDoc is string && ((string)pdfDoc).Equals("file not found")) break;
+                        if (pdfDoc is string && ((string)pdfDoc).Equals("file not found")) continue;
 
                         if (pdfDoc is PDFEx)
                         {
@@ -507,7 +507,7 @@ namespace ZALVAVIA.Automator
                             Extension.FindingPDF(activity, actionParamsIndex, toc, I18N.AddWrapper("i18n_txt_rpt_pdf_could_not_get_bookmarks"), true, toc);
                             Logger.Error((handler) => handler("Could not process bookmarks from {0}", toc), ex);
                         }
-                        try { _pdfDoc.Close(); }
+                        try { if (usePDFium) _pdfDoc.Close(); }
                         catch { }
                     }
                     catch (Exception _ex)

@@ -283,9 +283,8 @@ namespace eValidatorWorkstation
                 }
 
                 // Parameters are stored without the "set_param_" prefix; for example "set_param_x"
-                // is stored as "x". The duplicate check looks up the full key, while the stored
-                // key is the shortened one.
-                if (s.StartsWith("set_param_") && !CustomParams.ContainsKey(s))
+                // is stored as "x".
+                if (s.StartsWith("set_param_") && !CustomParams.ContainsKey(s.Substring("set_param_".Length)))
                 {
                     CustomParams.Add(s.Substring("set_param_".Length), val);
                 }
@@ -804,11 +803,14 @@ namespace eValidatorWorkstation
                 return true;
             }
 
-            IsolatedStorageFile storage = IsolatedStorageHandler.Form1.Get(Config.GetAppSetting<bool>("use_machine_isolated_storage", false));
-
-            // An empty file named after the binder's MD5 records the binding that CanLoadBinder
-            // checks.
-            IsolatedStorageFileStream fis = new IsolatedStorageFileStream(profileOrBinder.GetMD5FromFile(), FileMode.Create, storage);
+            using (IsolatedStorageFile storage = IsolatedStorageHandler.Form1.Get(Config.GetAppSetting<bool>("use_machine_isolated_storage", false)))
+            {
+                // An empty file named after the binder's MD5 records the binding that CanLoadBinder
+                // checks.
+                using (IsolatedStorageFileStream fis = new IsolatedStorageFileStream(profileOrBinder.GetMD5FromFile(), FileMode.Create, storage))
+                {
+                }
+            }
 
             return true;
         }

@@ -442,7 +442,7 @@ namespace ZALVAVIA.Automator
                                                     pex.File, String.Join(",", invalidFiles.ToArray()));
 
                                             if (!hideFindings && !String.IsNullOrEmpty(reportText))
-                                                Extension.FindingPDF(activity, actionIndex, file, I18N.AddWrapper("i18n_txt_rpt_pdf_portfolio_found"), false,
+                                                Extension.FindingPDF(activity, actionIndex, file, I18N.AddWrapper("i18n_txt_rpt_pdf_invalid_attachments_found"), true,
                                                     reportText);
                                         }
                                     }
@@ -831,8 +831,9 @@ namespace ZALVAVIA.Automator
 
             try
             {
-                if (shouldClose)
-                    pex.Close(modParams);
+                if (shouldClose && !pex.Close(modParams))
+                    Extension.HandleError(activity, actionIndex, resultsOK, resultsError, report_error,
+                           "Error when saving modified PDF", file);
             }
             catch
             {

@@ -184,8 +184,8 @@ namespace ZALVAVIA.Automator
             string name = Extension.GetParamResolved("compression_name", mgmtParams, modParams, false, "").Trim();
 
             // All outputs are reset before any early return, so values from an earlier run never
-            // remain. Success starts as "true" and is only turned to "false" for ignored or
-            // non-PDF files.
+            // remain. Success starts as "true" and is only turned to "false" for ignored, missing
+            // or non-PDF files.
             if (!string.IsNullOrEmpty(saveErrorTo)) Extension.SetVariable<string>(saveErrorTo, "");
             if (!string.IsNullOrEmpty(saveResult)) Extension.SetVariable<string>(saveResult, "");
             if (!string.IsNullOrEmpty(saveSuccessTo)) Extension.SetVariable<string>(saveSuccessTo, "true");
@@ -214,6 +214,7 @@ namespace ZALVAVIA.Automator
             }
             else if (objLoad != null && objLoad is string && (objLoad as string).Equals("file not found"))
             {
+                if (!string.IsNullOrEmpty(saveSuccessTo)) Extension.SetVariable<string>(saveSuccessTo, "false");
                 if (!string.IsNullOrEmpty(saveErrorTo)) Extension.SetVariable<string>(saveErrorTo, "Could not open document");
                 return;
             }
@@ -333,6 +334,8 @@ namespace ZALVAVIA.Automator
                     catch (Exception exp)
                     {
                         Extension.HandleError(activity, index, saveSuccessTo, saveErrorTo, !hideFindings, "Could not check document for scanned content", exp);
+                        try { if (closePDF) pdf.Close(); }
+                        catch { }
                         return;
                     }
                 }
@@ -341,6 +344,8 @@ namespace ZALVAVIA.Automator
                 if (_listFonts.ContainsKey(fileName) && _listFonts[fileName].Count > 0 && scannedOnly)
                 {
                     Extension.HandleError(activity, index, saveSuccessTo, saveErrorTo, !hideFindings, "Document contains text and cannot be processed, documents must contain scanned content only.");
+                    try { if (closePDF) pdf.Close(); }
+                    catch { }
                     return;
                 }
 
@@ -591,8 +596,8 @@ namespace ZALVAVIA.Automator
 
                             if (includeScaled)
                             {
-                                w = Convert.ToDecimal(page.Width.ToString());
-                                h = Convert.ToDecimal(page.Height.ToString());
+                                w = Convert.ToDecimal(page.ScaledWidth.ToString());
+                                h = Convert.ToDecimal(page.ScaledHeight.ToString());
                                 mm_w = new decimal(254) * w / new decimal(720);
                                 mm_h = new decimal(254) * h / new decimal(720);
 
@@ -633,8 +638,8 @@ namespace ZALVAVIA.Automator
 
                         if (includeScaled)
                         {
-                            w = Convert.ToDecimal(page.Width.ToString());
-                            h = Convert.ToDecimal(page.Height.ToString());
+                            w = Convert.ToDecimal(page.ScaledWidth.ToString());
+                            h = Convert.ToDecimal(page.ScaledHeight.ToString());
                             mm_w = new decimal(254) * w / new decimal(720);
                             mm_h = new decimal(254) * h / new decimal(720);
 

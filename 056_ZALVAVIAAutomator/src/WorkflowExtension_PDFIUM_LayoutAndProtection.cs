@@ -108,11 +108,12 @@ namespace ZALVAVIA.Automator
                     Extension.Finding(activity, acti, "Opening settings", false, new string[] { pex.File, "Opening settings have been updated." });
                 }
 
-                // Close errors are ignored so that a successful update still completes without an
-                // exception.
+                // A failed save is reported through HandleError, so the update still completes
+                // without an exception.
                 try
                 {
-                    if (bcloseDoc) pex.Close(modParams);
+                    if (bcloseDoc && !pex.Close(modParams))
+                        Extension.HandleError(activity, acti, save_success_to, save_error_to, report_error, "Error when saving modified PDF", pdf);
                 }
                 catch
                 {
@@ -613,8 +614,6 @@ namespace ZALVAVIA.Automator
                 if ((pex.IsUserPasswordSet || pex.IsSecurityException)
                      && eCheckMode.HasFlag(CheckMode.cannot_open))
                 {
-                    // The "[Open Password]" marker is later compared by exact text to suppress the
-                    // second protection finding.
                     if (!string.IsNullOrEmpty(save_result_to)) resultSaveContent = "[Open Password]";
                     if (!hide_findings && string.IsNullOrEmpty(report_text)) Extension.FindingPDF(activity, acti, pdf, I18N.AddWrapper("i18n_txt_rpt_pdf_document_requires_password"),
                                                             false, new string[] { pdf });
@@ -623,7 +622,7 @@ namespace ZALVAVIA.Automator
                 }
 
                 string resultFindings = "";
-                if (!pex.IsUserPasswordSet && !pex.IsSecurityException)
+                if (!pex.IsUserPasswordSet && !pex.IsSecurityException && pex.PdfiumDoc != null)
                 {
                     // Printing counts as denied only when both the print bit (4) and the
                     // high-quality print bit (2048) are clear, so a document that allows either
@@ -715,9 +714,7 @@ namespace ZALVAVIA.Automator
                     false,
                     new string[] { pdf,
                                 resultFindings});
-                // When report_text is set, a protection finding is raised for every openable
-                // document, even when resultFindings is empty.
-                if (!resultSaveContent.Equals("[Open Password]") && !hide_findings && !string.IsNullOrEmpty(report_text)) Extension.FindingPDF(activity, acti, pdf,
+                if (!string.IsNullOrEmpty(resultFindings) && !hide_findings && !string.IsNullOrEmpty(report_text)) Extension.FindingPDF(activity, acti, pdf,
                             I18N.AddWrapper("i18n_txt_rpt_pdf_protection_found"),
                             false,
                             new string[] { report_text });
