@@ -280,7 +280,7 @@ namespace ZALVAVIA.eValidator
                                 // The number attribute is the last 4 characters of the folder
                                 // name; a name shorter than 4 characters is padded with leading
                                 // zeros first.
-                                doc.DocumentElement.AppendChild(XmlHelper.Child(doc, "sequence", seq, XmlHelper.Attr(doc, "number", seq.PadLeft(4, '0').Substring(seq.PadLeft(4, '0').Length - 4))));
+                                doc.DocumentElement.AppendChild(XmlHelper.Child(doc, "sequence", seq, XmlHelper.Attr(doc, "number", seq.PadLeft(4, '0').Substring(Math.Max(0, seq.Length - 4)))));
                             }
                         }
                         catch(Exception ex)
@@ -295,7 +295,7 @@ namespace ZALVAVIA.eValidator
                         {
                             if (!string.IsNullOrEmpty(seq))
                             {
-                                doc.DocumentElement.AppendChild(XmlHelper.Child(doc, "sequence", seq, XmlHelper.Attr(doc, "number", seq.PadLeft(4, '0').Substring(seq.PadLeft(4, '0').Length - 4))));
+                                doc.DocumentElement.AppendChild(XmlHelper.Child(doc, "sequence", seq, XmlHelper.Attr(doc, "number", seq.PadLeft(4, '0').Substring(Math.Max(0, seq.Length - 4)))));
                             }
                         }
                         catch (Exception ex)
