@@ -512,15 +512,12 @@ namespace ZALVAVIA.Automator
                         if (maxRead == -1) {
                             content = sr.ReadToEnd();
                         } else {
-                            // The buffer holds one char beyond maxRead so the trailing cut below
-                            // always removes a slot that ReadBlock never fills; a maxRead of 100
-                            // gives a 101-char buffer and 100 chars of content.
-                            char[] buf = new char[maxRead + 1];
+                            // Only the slots that ReadBlock filled become content, so a file
+                            // shorter than maxRead leaves no '\0' characters in it; a maxRead of
+                            // 100 gives at most 100 chars of content.
+                            char[] buf = new char[maxRead];
                             int read = sr.ReadBlock(buf, 0, maxRead);
-                            // Only the filled slots plus one extra slot are appended, so a file
-                            // shorter than maxRead leaves no '\0' characters in content.
-                            for (int i = 0; i <= read; i++) content += buf[i];
-                            content = content.Substring(0, content.Length - 1); // cut off the extra buffer character
+                            content = new string(buf, 0, read);
                         }
 					}
 				}
