@@ -5,6 +5,7 @@ namespace ZALVAVIA.Automator
     using System.Collections.Generic;
     using System.ComponentModel.Composition;
     using System.IO;
+    using System.Linq;
     using System.Runtime.InteropServices;
     using System.Text.RegularExpressions;
     using System.Xml;
@@ -792,12 +793,8 @@ namespace ZALVAVIA.Automator
                 else if (pdidoc.HasOutline() && pdidoc.PageCount > pageLimit)
                 {
                     bool hasInternalLink = false;
-                    List<int> listBookmarkIDs = new List<int>();
-                    foreach (var item in _listBookmarks[file])
-                    {
-                        if (!listBookmarkIDs.Contains(item.ID))
-                            listBookmarkIDs.Add(item.ID);
-                    }
+                    // Entries of one bookmark share an ID, so bookmarks are counted by distinct ID.
+                    int bookmarkCount = _listBookmarks[file].Select(l => l.ID).Distinct().Count();
                     foreach (var item in _listBookmarks[file])
                     {
                         if (item.IsInternalLink)
@@ -822,15 +819,15 @@ namespace ZALVAVIA.Automator
                         if (!param_hide_findings && !string.IsNullOrEmpty(param_report_text))
                             Extension.FindingPDF(activity, actionParamsIndex, file, null, actionFailed: false, file, param_report_text);
                     }
-                    else if (listBookmarkIDs.Count < bookmark_min_count)
+                    else if (bookmarkCount < bookmark_min_count)
                     {
                         if (!string.IsNullOrEmpty(param_save_result_to))
                         {
-                            Extension.SetVariable(param_save_result_to, "too few bookmarks" + "|" + listBookmarkIDs.Count);
+                            Extension.SetVariable(param_save_result_to, "too few bookmarks" + "|" + bookmarkCount);
                         }
 
                         if (!param_hide_findings && string.IsNullOrEmpty(param_report_text))
-                            Extension.FindingPDF(activity, actionParamsIndex, file, null, actionFailed: false, file, listBookmarkIDs.Count + "");
+                            Extension.FindingPDF(activity, actionParamsIndex, file, null, actionFailed: false, file, bookmarkCount + "");
                         if (!param_hide_findings && !string.IsNullOrEmpty(param_report_text))
                             Extension.FindingPDF(activity, actionParamsIndex, file, null, actionFailed: false, file, param_report_text);
                     }
