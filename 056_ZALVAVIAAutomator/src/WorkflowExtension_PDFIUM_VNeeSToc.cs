@@ -135,7 +135,7 @@ namespace ZALVAVIA.Automator {
           PDFEx pdf;
           // A PDFEx handed in through modParams is used when it holds this TOC. Any other TOC is
           // loaded here and closed again without touching modParams.
-          bool ownPdf = modParams == null || !modParams.ContainsKey(P_PDFEX) || !string.Equals(((PDFEx)modParams[P_PDFEX].Value).File, tocFile, StringComparison.InvariantCultureIgnoreCase);
+          bool ownPdf = IsOtherThanHandedInPdf(modParams, tocFile);
           if (ownPdf)
             pdf = pdfium_TryLoadPDF(tocFile, null, true, false);
           else
@@ -219,7 +219,7 @@ namespace ZALVAVIA.Automator {
         else {
           listBookmarks = new List<LinkInfo>();
           PDFEx pdf;
-          bool ownPdf = modParams == null || !modParams.ContainsKey(P_PDFEX) || !string.Equals(((PDFEx)modParams[P_PDFEX].Value).File, tocFile, StringComparison.InvariantCultureIgnoreCase);
+          bool ownPdf = IsOtherThanHandedInPdf(modParams, tocFile);
           if (ownPdf)
             pdf = pdfium_TryLoadPDF(tocFile, null, true, false);
           else
@@ -402,7 +402,7 @@ namespace ZALVAVIA.Automator {
         else {
           listHyperlinks = new List<LinkInfo>();
           PDFEx pdf;
-          bool ownPdf = modParams == null || !modParams.ContainsKey(P_PDFEX) || !string.Equals(((PDFEx)modParams[P_PDFEX].Value).File, tocFile, StringComparison.InvariantCultureIgnoreCase);
+          bool ownPdf = IsOtherThanHandedInPdf(modParams, tocFile);
           if (ownPdf)
             pdf = pdfium_TryLoadPDF(tocFile, null, true, false);
           else
@@ -440,7 +440,7 @@ namespace ZALVAVIA.Automator {
         else {
           listBookmarks = new List<LinkInfo>();
           PDFEx pdf;
-          bool ownPdf = modParams == null || !modParams.ContainsKey(P_PDFEX) || !string.Equals(((PDFEx)modParams[P_PDFEX].Value).File, tocFile, StringComparison.InvariantCultureIgnoreCase);
+          bool ownPdf = IsOtherThanHandedInPdf(modParams, tocFile);
           if (ownPdf)
             pdf = pdfium_TryLoadPDF(tocFile, null, true, false);
           else
@@ -570,6 +570,13 @@ namespace ZALVAVIA.Automator {
         }
       }
       return found;
+    }
+
+    /// <summary>
+    /// True when tocFile is not the PDFEx that modParams hands in, so the caller loads and closes it itself.
+    /// </summary>
+    private static bool IsOtherThanHandedInPdf(Dictionary<string, ActionParam> modParams, string tocFile) {
+      return modParams == null || !modParams.ContainsKey(P_PDFEX) || !string.Equals(((PDFEx)modParams[P_PDFEX].Value).File, tocFile, StringComparison.InvariantCultureIgnoreCase);
     }
     #endregion
 
