@@ -1,5 +1,8 @@
+using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Xml.Linq;
 using Xunit;
 using ZALVAVIA.Automator;
@@ -36,6 +39,35 @@ namespace Enterprise.Tests
         public static XElement Result(EngineContainer engine, string guid) => XElement.Parse(engine.RuntimeData.Get<string>("r_res_" + guid + "_"));
 
         private static void AssertNoFindings(EngineContainer engine) => Assert.Empty(((FindingsReport)engine.RuntimeData.Reporting).Findings());
+
+        /// <summary>
+        /// A submission cache model of the RPS assembly (the tests do not reference it), e.g.
+        /// Model("ContextOfUse", "IdRoot", "cou-1"); its properties set from name/value pairs.
+        /// </summary>
+        private static object Model(string type, params object[] properties)
+        {
+            var model = Activator.CreateInstance(Assembly.LoadFrom(Path.Combine(OutDir, "eVExtensions", "eVExtension_RPS.dll"))
+                .GetType("ZALVAVIA.eValidator.SubmissionCache.Models." + type, true));
+            for (int i = 0; i + 1 < properties.Length; i += 2)
+                model.GetType().GetProperty((string)properties[i]).SetValue(model, properties[i + 1]);
+            return model;
+        }
+
+        private static object Get(object model, string property) => model.GetType().GetProperty(property).GetValue(model);
+
+        [Fact]
+        public void ContextsOfUseAreEqualWhenOneKeywordListContainsTheOther()
+        {
+            var small = Model("ContextOfUse", "Code", "ich_cou_1", "PriorityNumber", "1");
+            var large = Model("ContextOfUse", "Code", "ich_cou_1", "PriorityNumber", "1");
+            ((IList)Get(small, "Keywords")).Add(Model("ContextOfUseKeyword", "Code", "A", "CodeSystem", "1.2.3"));
+            ((IList)Get(large, "Keywords")).Add(Model("ContextOfUseKeyword", "Code", "A", "CodeSystem", "1.2.3"));
+            ((IList)Get(large, "Keywords")).Add(Model("ContextOfUseKeyword", "Code", "B", "CodeSystem", "1.2.3"));
+            var comparer = Model("ContextOfUsePriorityNumberComparer");
+
+            Assert.Equal(true, Invoke(comparer, "Equals", large, small));
+            Assert.Equal(true, Invoke(comparer, "Equals", small, large));
+        }
 
         [Fact]
         public void ScopeLoadsEarlierSequenceAndWritesCvXml()

@@ -81,15 +81,15 @@ namespace ZALVAVIA.eValidator.SubmissionCache.Models
 				return false;
 			}
 
-			// Keywords of the larger list are removed by those of the smaller; equality holds when
-			// nothing is left, so the longer list must be covered by the shorter one. Except uses
+			// Keywords of the smaller list are removed by those of the larger; equality holds when
+			// nothing is left, so the shorter list must be covered by the longer one. Except uses
 			// the keyword type's own equality.
 			if (cou1.Keywords.Count >= cou2.Keywords.Count)
 			{
-				return !cou1.Keywords.Except(cou2.Keywords).Any();
+				return !cou2.Keywords.Except(cou1.Keywords).Any();
 			}
 
-			return !cou2.Keywords.Except(cou1.Keywords).Any();
+			return !cou1.Keywords.Except(cou2.Keywords).Any();
 		}
 
 		/// <summary>
