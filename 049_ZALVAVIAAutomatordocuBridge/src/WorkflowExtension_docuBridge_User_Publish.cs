@@ -73,10 +73,11 @@ namespace ZALVAVIA.Automator.docuBridge
                 };
                 var parameters = new Dictionary<string, string>();
 
-                // Unlike ExecuteCustomProcedure, all non-named parameters, including credentials
-                // and the other common ones, are forwarded as publish parameters.
+                // As in ExecuteCustomProcedure, credentials and the other common parameters are not
+                // forwarded; all other non-named parameters are forwarded as publish parameters.
                 foreach (var p in actionParams)
                 {
+                    if (P_COMMON_PARAMS.Contains(p.Key)) continue;
                     // add parameters with named_param_ prefix
                     if (p.Key.StartsWith("named_param_"))
                     {

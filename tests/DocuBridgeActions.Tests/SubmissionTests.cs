@@ -1,11 +1,15 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Xml;
 using Connector.Tests;
+using Newtonsoft.Json;
 using Xunit;
 using Zalvavia.docuBridge.ExplorerService.API.Legacy.v1;
+using Zalvavia.docuBridge.SubmissionService.API.Legacy.v1;
 using Zalvavia.SubmissionRepository.API.Client.v3;
 using ZalvaviaServices;
 using static Enterprise.Tests.DocuBridgeHost;
@@ -103,6 +107,31 @@ namespace Enterprise.Tests
             Assert.Equal("True", engine.Var("r_published"));
             Assert.Equal(ConnectorFixture.Pdf, File.ReadAllText(Path.Combine(_f.Pools, "outgoing", "app-1", "0001", "m1", "us", "cover.pdf")));
             Assert.Contains(_f.Store.Jobs.Store.Jobs, j => j.Id == engine.Var("r_publish_job") && j.JobType == "Publish");
+        }
+
+        [Fact]
+        public void Publish_SendsNoConnectionCredentialsAsPublishParameters()
+        {
+            // the stand-in keeps no publish parameters: its Publish route is wrapped to see the request
+            var module = _f.Host.Modules.Single(m => m is SubmissionService);
+            var routes = (List<(string, string[] Template, Func<ServiceRequest, object> Handler, bool)>)typeof(ServiceModule).GetField("_routes", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(module);
+            var index = routes.FindIndex(r => string.Join("/", r.Template) == "api/submissionio/Publish");
+            var publish = routes[index];
+            PublishRequestDTO request = null;
+            routes[index] = (publish.Item1, publish.Template, r => { request = JsonConvert.DeserializeObject<PublishRequestDTO>(r.Body, module.JsonSettings); return publish.Handler(r); }, publish.Item4);
+            try
+            {
+                var engine = Run(
+                    Rule("P2", "{DEA09E0E-D1DE-4718-BB49-4552D60200E7}", Service, "docubridge_password", "secret", "pool_type", "Publishing", "pool_name", "outgoing", "application_name", "app-1", "folder_id", "D1", "format", "eCTD"));
+
+                Assert.True(engine.Findings() == "", engine.Findings());
+                Assert.Equal("outgoing", request.Format.Parameters["pool_name"]);
+                Assert.DoesNotContain("docubridge_password", request.Format.Parameters.Keys);
+            }
+            finally
+            {
+                routes[index] = publish;
+            }
         }
         [Fact]
         public void InfoQueries_VersionPoolsJobCurrentViewAndRepositorySequences()
