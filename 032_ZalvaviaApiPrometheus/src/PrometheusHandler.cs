@@ -81,26 +81,26 @@ namespace Zalvavia.Api.Prometheus
 
                 var owinContext = request.GetOwinContext();
                 // The code is that of the answer from the inner pipeline (500 when it threw); the method
-                // comes from the OWIN context, without one it is null.
+                // comes from the OWIN context, without one it is empty (prometheus-net refuses null labels).
                 var code = ((int?)response?.StatusCode ?? 500).ToString();
-                var method = owinContext?.Request.Method;
+                var method = owinContext?.Request.Method ?? string.Empty;
                 var controller = string.Empty;
                 var apiVersion = string.Empty;
                 var action = string.Empty;
 
                 // These property keys are filled in by Web API and API versioning during dispatch,
-                // so they are only present once the request reached action selection; otherwise
-                // the labels stay empty.
+                // so they are only present once the request reached action selection; otherwise,
+                // or when they hold no value (no version asked for), the labels stay empty.
                 if (request.Properties.ContainsKey("MS_HttpActionDescriptor"))
                 {
                     var actionDescriptor = request.Properties["MS_HttpActionDescriptor"] as HttpActionDescriptor;
-                    controller = actionDescriptor?.ControllerDescriptor?.ControllerName;
-                    action = actionDescriptor?.ActionName;
+                    controller = actionDescriptor?.ControllerDescriptor?.ControllerName ?? string.Empty;
+                    action = actionDescriptor?.ActionName ?? string.Empty;
                 }
 
                 if (request.Properties.ContainsKey("MS_ApiVersionRequestProperties"))
                 {
-                    apiVersion = (request.Properties["MS_ApiVersionRequestProperties"] as ApiVersionRequestProperties)?.RawRequestedApiVersion;
+                    apiVersion = (request.Properties["MS_ApiVersionRequestProperties"] as ApiVersionRequestProperties)?.RawRequestedApiVersion ?? string.Empty;
                 }
 
                 // Whole milliseconds converted to seconds, e.g. 1534 ms gives 1.534.

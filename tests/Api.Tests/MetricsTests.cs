@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Http;
 using Microsoft.Owin;
+using Microsoft.Web.Http.Versioning;
 using Xunit;
 using Zalvavia.Api.Configuration;
 using Zalvavia.Api.Prometheus;
@@ -43,11 +44,36 @@ namespace Api.Tests
             }
         }
 
+        [Fact]
+        public async Task Metrics_CountARequestWithoutOwinContextOrApiVersion_AndPassItsAnswerOn()
+        {
+            var config = new HttpConfiguration();
+            config.UseMetrics(SystemConfiguration.Current.GetMetricsOptions());
+            config.Routes.MapHttpRoute("default", "api/{controller}");
+            using (var client = new HttpClient(new HttpServer(config)) { BaseAddress = new Uri("http://localhost/") })
+            {
+                // No OWIN context and versioning's properties without a requested version: method and apiVersion are null.
+                var request = new HttpRequestMessage(HttpMethod.Get, "api/unversioned");
+                request.Properties["MS_ApiVersionRequestProperties"] = new ApiVersionRequestProperties();
+                var response = await client.SendAsync(request);
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.Equal("\"pong\"", await response.Content.ReadAsStringAsync());
+
+                var scraped = await Scrape(client, "scraper:s3cret:x");
+                Assert.Contains("http_requests_received_total{code=\"200\",method=\"\",controller=\"Unversioned\",apiVersion=\"\",action=\"Get\"} 1", await scraped.Content.ReadAsStringAsync());
+            }
+        }
+
         private static Task<HttpResponseMessage> Scrape(HttpClient client, string credentials)
         {
             var request = new HttpRequestMessage(HttpMethod.Get, "metrics");
             request.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(credentials)));
             return client.SendAsync(request);
+        }
+
+        public class UnversionedController : ApiController
+        {
+            public string Get() => "pong";
         }
 
         /// <summary>
