@@ -813,12 +813,11 @@ namespace ZALVAVIA.Automator.DocuBridge222
 
                     var found = submissionService.FindItems(view.ViewId, finddto);
                     ViewNodeDTO nodeDto = found.Items.OfType<ViewNodeDTO>().ToArray().FirstOrDefault();
-                    // If any study leaf is not found in the view, the method returns the partial
-                    // document at once. Leaves after it are skipped, and finally still discards
-                    // the session.
+                    // A study leaf that is not found in the view is skipped; the leaves after it
+                    // are still added.
                     if (nodeDto == null)
                     {
-                        return doc;
+                        continue;
                     }
 
                     // Only the part after the last backslash is compared. With no backslash,

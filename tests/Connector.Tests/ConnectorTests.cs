@@ -135,5 +135,15 @@ namespace Connector.Tests
                     (document["file"].InnerText, document["sequence"].InnerText, document["study"]["study-id"].InnerText, document["study"]["stf"].InnerText));
             }
         }
+
+        [Fact]
+        public void CurrentView_SkipsALeafNotInTheView_AndStillAddsTheLeavesAfterIt()
+        {
+            using (var db = _f.Connect("bob"))
+            {
+                var view = db.GetCurrentView("O5", "0001", new[] { @"0001\m5\stf-missing", @"0001\m5\stf-1" });
+                Assert.Equal("report.xml", Assert.Single(view.SelectNodes("/root/document").Cast<System.Xml.XmlNode>())["file"].InnerText);
+            }
+        }
     }
 }
