@@ -70,6 +70,24 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void MergedContextOfUseKeepsItsIdExtensionAndMatchesAgain()
+        {
+            object Unit(string documentReferenceIdExtension)
+            {
+                var unit = Model("SubmissionUnit");
+                ((IList)Get(unit, "ContextOfUses")).Add(Model("ContextOfUse", "IdRoot", "cou-1", "IdExtension", "ext-1", "DocumentReferenceIdExtension", documentReferenceIdExtension));
+                return unit;
+            }
+
+            var unitType = Unit(null).GetType();
+            var view = Activator.CreateInstance(unitType, Activator.CreateInstance(unitType, Unit("doc-ext"), Unit(null)), Unit(null));
+
+            var context = ((IEnumerable)Get(view, "ContextOfUses")).Cast<object>().Single();
+            Assert.Equal("ext-1", Get(context, "IdExtension"));
+            Assert.Equal("doc-ext", Get(context, "DocumentReferenceIdExtension"));
+        }
+
+        [Fact]
         public void ScopeLoadsEarlierSequenceAndWritesCvXml()
         {
             var app = new RpsApplication();

@@ -173,9 +173,11 @@ namespace ZALVAVIA.eValidator.SubmissionCache.Models
                     {
                         SubmissionUnitIdFk = newContextOfUse.SubmissionUnitIdFk,
                         IdRoot = newContextOfUse.IdRoot ?? oldContextOfUSe.IdRoot,
+                        IdExtension = newContextOfUse.IdExtension ?? oldContextOfUSe.IdExtension,
                         Code = newContextOfUse.Code ?? oldContextOfUSe.Code,
                         StatusCode = newContextOfUse.StatusCode ?? oldContextOfUSe.StatusCode,
                         DocumentReferenceIdRoot = newContextOfUse.DocumentReferenceIdRoot ?? oldContextOfUSe.DocumentReferenceIdRoot,
+                        DocumentReferenceIdExtension = newContextOfUse.DocumentReferenceIdExtension ?? oldContextOfUSe.DocumentReferenceIdExtension,
                         PriorityNumber = newContextOfUse.PriorityNumber ?? oldContextOfUSe.PriorityNumber,
                         IsUpdate = false,
                         Keywords = new List<ContextOfUseKeyword>(oldContextOfUSe.Keywords),
