@@ -504,7 +504,7 @@ namespace ZALVAVIA.Automator
                 string outputToVar = ext.GetParamResolved("out_var",
                   this.Implementations[kvp.Key].ActionParameters,
                   modParams, false);
-                ext.OutFile(outputToVar);
+                ext.OutVar(outputToVar);
               }
 
               // Marked complete only after the run and output handling succeed; an exception

@@ -47,6 +47,18 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void StepWithOutVarSetsTheVariableInsteadOfWritingAFile()
+        {
+            var engine = StartWithProfile(Profile(
+                Rule("R1", EscapeJson, "json_string", "a", "save_value_to_variable", "r_escaped", "out_var", "var=r_out|format=text|mode=overwrite|value=done")));
+            var files = Directory.GetFiles(".").Length;
+            engine.RunProfile();
+
+            Assert.Equal("done", engine.RuntimeData.Get<string>("r_out"));
+            Assert.Equal(files, Directory.GetFiles(".").Length);
+        }
+
+        [Fact]
         public void BackgroundWorkerRunsProfile()
         {
             var engine = StartWithProfile(GroupLoopProfile);
