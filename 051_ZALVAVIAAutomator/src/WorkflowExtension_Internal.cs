@@ -1848,10 +1848,10 @@ namespace ZALVAVIA.Automator
                             throw new Exception(I18N.L10NEx("i18n_txt_rpt_internal_report_not_updated", "Could not update report to add newly enabled item."));
                         }
                     }
-                    else
+                    else if (string.IsNullOrEmpty(isVisible))
                     {
-                        // An item that was already enabled returns here, before the visible
-                        // attribute in the report is updated below.
+                        // An item that was already enabled, with no visibility given, leaves the
+                        // report as it is.
                         return;
                     }
                 }

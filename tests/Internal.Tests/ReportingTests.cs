@@ -62,5 +62,17 @@ namespace Enterprise.Tests
             Assert.Equal("true", engine.Var("r_g2_on"));
             Assert.Equal("G0|G1|G2|G3", string.Join("|", report.SelectNodes("/*/group/id").Cast<System.Xml.XmlNode>().Select(n => n.InnerText)));
         }
+
+        [Fact]
+        public void EnablingAnEnabledCheckStillSetsItsVisibilityInTheReport()
+        {
+            const string ChangeStatus = "{061BFC9A-6200-4EDB-9E08-4EB40A5B4C52}";
+            var engine = Run(ReportProfile(Group("G1", "1",
+                Rule("R0", SetValue, "variable", "r_r0", "value", "x", "regex", "") +
+                Rule("R1", ChangeStatus, "item_guid", "R0", "is_enabled", "true", "is_visible", "false", "save_success_to", "r_r0_hidden", "save_error_to", "r_r0_error"))));
+
+            Assert.Equal("true", engine.Var("r_r0_hidden"));
+            Assert.Equal("false", engine.ReportXml().SelectSingleNode("//check[id='R0']/@visible").Value);
+        }
     }
 }
