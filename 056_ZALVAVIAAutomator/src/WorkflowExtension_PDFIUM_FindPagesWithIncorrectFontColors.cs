@@ -181,9 +181,10 @@ namespace ZALVAVIA.Automator
                         continue;
                     }
 
-                    // Parsed on every processed page with the en-US culture; an empty or
-                    // non-numeric tolerance throws and goes to the outer catch, ending the loop.
-                    double tolerance = Convert.ToDouble(colorTolerance);
+                    // Parsed on every processed page with the en-US culture; an empty tolerance
+                    // means 0 (exact colour), a non-numeric one throws and goes to the outer
+                    // catch, ending the loop.
+                    double tolerance = string.IsNullOrEmpty(colorTolerance) ? 0 : Convert.ToDouble(colorTolerance);
 
                     XmlNode pageNode = null;
 

@@ -124,6 +124,18 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void FontColoursWithoutToleranceAreCheckedForTheExactColour()
+        {
+            var pages = Write(_folder, "colours.pdf", 2, doc => SetContent(doc.Pages[1], "BT /F1 12 Tf 72 720 Td (Black text) Tj ET BT 1 0 0 rg /F1 12 Tf 72 700 Td (Red warning) Tj ET"));
+
+            var engine = RunPdfium(new[] { pages },
+                PdfRule("R1", "{53B98860-6114-4E3D-9771-1F68D5F2E04C}", "pages", "*", "show_in_report", "true", "color_for_text", "0,0,0", "color_tolerance", "", "save_success_to", "r_colours_ok"));
+
+            Assert.Equal(new[] { "L10N[[i18n_txt_font_color_text_error|{def}Pages with incorrect text font colors]] | " + pages + " | 2" }, engine.Findings("R1"));
+            Assert.Equal("true", engine.Var("r_colours_ok"));
+        }
+
+        [Fact]
         public void TextIsExtractedFromPagesAndFromAnArea()
         {
             var file = Write(_folder, "text.pdf", 2, doc => SetContent(doc.Pages[1], "BT /F1 12 Tf 72 720 Td (Quality summary 2) Tj ET BT /F1 12 Tf 72 100 Td (Footer) Tj ET"), text: "Quality summary");
