@@ -296,6 +296,8 @@ namespace ZALVAVIA.Automator
 				fileList.AddRange(IO.EnumerateFiles(rootFolder, "*.*", SearchOption.AllDirectories));
 				//list of "other bad references (links but no bookmarks to other folders)
 				var otherTargets = new List<string>();
+				//broken and corrupt links are reported during the first pass over the links only
+				bool brokenLinksReported = false;
 				foreach (string file in fileList)
 				{
 					//apply ignore-rule if defined
@@ -317,12 +319,12 @@ namespace ZALVAVIA.Automator
 					{
 						if ((pdfLink.LinkType & LinkType.broken) == LinkType.broken)
 						{
-							if (!suppressSuccessMessages)
+							if (!suppressSuccessMessages && !brokenLinksReported)
 								ReportBrokenLink(activity, actionParamsIndex, pdfLink, tocFile);
 						}
 						if ((pdfLink.LinkType & LinkType.corrupt) == LinkType.corrupt)
 						{
-							if (!suppressSuccessMessages)
+							if (!suppressSuccessMessages && !brokenLinksReported)
 								ReportBrokenLink(activity, actionParamsIndex, pdfLink, tocFile);
 						}
 						//we are only interested in internal path-links (external path-links cannot be anticipated)
@@ -345,6 +347,7 @@ namespace ZALVAVIA.Automator
 							referenceFound = true;
 						}
 					}
+					brokenLinksReported = true;
 					if (!referenceFound && !file.EndsWith(Path.Combine("m1", "m1-toc.pdf")) && !file.EndsWith(Path.Combine("m2", "m2-toc.pdf")) && !file.EndsWith(Path.Combine("m3", "m3-toc.pdf")) && !file.EndsWith(Path.Combine("m4", "m4-toc.pdf")) && !file.EndsWith(Path.Combine("m5", "m5-toc.pdf")))
 					{
 						if (!suppressSuccessMessages)

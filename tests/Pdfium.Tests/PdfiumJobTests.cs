@@ -70,6 +70,26 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void BrokenLinkOfModuleTocIsReportedOnce()
+        {
+            var module = Path.Combine(_folder, "m1");
+            Directory.CreateDirectory(module);
+            Write(module, "overview.pdf");
+            Write(module, "summary.pdf");
+            var toc = Write(module, "m1-toc.pdf", 1, doc =>
+            {
+                doc.Pages[0].AddFileLink(Box(10), "overview.pdf");
+                doc.Pages[0].AddFileLink(Box(40), "summary.pdf");
+                doc.Pages[0].AddFileLink(Box(70), "gone.pdf");
+            });
+
+            var engine = StartWithProfile(Profile(EngineTestHost.Rule("R1", "{62C84DC8-F293-4824-86CB-AB83798C7E99}", "toc_file", toc, "ignore_file_list", "")));
+            engine.RunProfile();
+
+            Assert.Single(engine.Findings("R1"), f => f.Contains("i18n_txt_rpt_pdf_hyperlink_is_not_working") && f.Contains("gone.pdf"));
+        }
+
+        [Fact]
         public void PageCountAndSizesAreReadAndOddSizesFound()
         {
             var mixed = Write(_folder, "mixed.pdf", 3, doc =>
